@@ -1,0 +1,44 @@
+/*
+ * Lets a view bind an ICommand to an element's drop, so dropping data on that element runs the
+ * command with the dropped IDataObject. Setting the attached property to a non-null command on a
+ * UIElement hooks that element's Drop event.
+ */
+using System.Windows;
+using System.Windows.Input;
+
+namespace TransferUI.AttachBehavior.DragDrop
+{
+	public static class PropertyHelper
+	{
+		public static readonly DependencyProperty DropCommandProperty =
+			DependencyProperty.RegisterAttached("DropCommand",
+				typeof(ICommand),
+				typeof(PropertyHelper),
+				new PropertyMetadata(null, OnDropCommandChange));
+
+		public static void SetDropCommand(DependencyObject source, ICommand value)
+		{
+			source.SetValue(DropCommandProperty, value);
+		}
+
+		public static ICommand GetDropCommand(DependencyObject source)
+		{
+			return (ICommand)source.GetValue(DropCommandProperty);
+		}
+
+		private static void OnDropCommandChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var command = e.NewValue as ICommand;
+			var element = d as UIElement;
+			if (command != null && element != null)
+			{
+				// The handler keeps this command; a later change adds another handler beside it
+				// rather than replacing it.
+				element.Drop += (sender, args) =>
+				{
+					command.Execute(args.Data);
+				};
+			}
+		}
+	}
+}

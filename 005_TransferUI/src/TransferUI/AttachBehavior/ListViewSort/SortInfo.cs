@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+
+namespace TransferUI.AttachBehavior.ListViewSort
+{
+    public class SortInfo
+    {
+        public GridViewColumnHeader LastSortColumn { get; set; }
+
+        public UIElementAdorner CurrentAdorner { get; set; }
+
+    }
+}

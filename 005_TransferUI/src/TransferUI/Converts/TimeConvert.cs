@@ -1,0 +1,41 @@
+/*
+ * Turns a bound duration value into display text for WPF bindings by passing the value and the
+ * binding's converter parameter to ToolsHelperView.GetTimeLength. A null value is passed straight
+ * back unchanged, and converting back from text is refused with NotSupportedException.
+ */
+using System;
+using System.Windows.Data;
+using System.Windows;
+using System.Globalization;
+using System.Windows.Media.Animation;
+using ToolsHelper;
+using ToolsHelper.Controls;
+using ToolsHelper.SysLog;
+using TransferUI.ViewModel;
+using TransferUI.Entity;
+using TransferUI.Utilities;
+using TransferUI.Interface.ViewInterface;
+
+namespace TransferUI.Converts
+{
+    public class TimeConvert : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value != null)
+            {
+                string TimeLength = ToolsHelperView.GetTimeLength(value, parameter);
+                return TimeLength;
+            }
+            else
+            {
+                return value;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,70 @@
+namespace TransferUI.Model
+{
+    public enum MenuItemType
+    {
+        folder,
+        item
+    }
+
+    public enum MenuItemCategory
+    {
+        None,
+        Audio,
+        Videos,
+        Photos,
+        Desktop,
+        FileSystemFolder,
+        System,
+        JailbreakSystem,
+        UserStorage,
+        Tools,
+        Apps,
+        Podcasts,
+        iTunesU,
+        Notes,
+        CallHistory,
+        Message,
+        Contacts,
+        Bookmarks,
+        SafariHistory,
+        Safari,
+        Calendar,
+        Backups,
+        Music,
+        RingTones,
+        AudioBooks,
+        Playlists,
+        VoiceMemos,
+        VoiceMail,
+        Movies,
+        SlowMovie,
+        HomeVideo,
+        TVShows,
+        MusicVideos,
+        CameraRoll,
+        PhotoStream,
+        PhotoVideo,
+        PhotoShare,
+        MyAlbums,
+        PhotoBursts,
+        PhotoTimeLapse,
+        Panoramas,
+        PhotoLibrary,
+        iBooks,
+        PDFs,
+        PurchasedBooks,
+        newCollections,
+        junkScan,
+        SystemLogs,
+        ShutDown,
+        Reboot,
+        CrashLogs,
+        iTunesOpenAutomaticlly,
+        Other,
+        AllMedia, 
+        iCloud,
+        ItunesLibrary
+    }
+
+    
+}

@@ -1,0 +1,17 @@
+namespace TransferUI.Transfer.PrepareData
+{
+    public enum ImportType
+    {
+        Media,
+        Photo,
+        Book,
+        App,
+    }
+
+    public enum StateType
+    {
+        Success,
+        Failed,
+        NotSupport
+    }
+}

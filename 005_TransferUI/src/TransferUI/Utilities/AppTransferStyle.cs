@@ -1,0 +1,9 @@
+namespace TransferUI.Utilities
+{
+    public enum AppTransferStyle
+    {
+        App,
+        Docment,
+        AppAndDocment
+    }
+}

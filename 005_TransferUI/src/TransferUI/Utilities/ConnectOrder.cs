@@ -1,0 +1,8 @@
+namespace TransferUI.Utilities
+{
+    public enum ConnectOrder
+    {
+        Time,
+        Connect
+    }
+}

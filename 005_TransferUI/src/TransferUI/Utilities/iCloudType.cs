@@ -1,0 +1,10 @@
+namespace TransferUI.Utilities
+{
+    public enum iCloudType
+    {
+        Calendar,
+        Contact,
+        Note,
+        Bookmark
+    }
+}

@@ -1,0 +1,12 @@
+namespace TransferUI.View.Windows
+{
+    public enum TipsType
+    {
+        None,
+        Loading,
+        Modify,
+        Delete,
+        Refresh,
+        Insert
+    }
+}

@@ -1,0 +1,9 @@
+namespace TransferUI.ViewModel.WindowViewModel
+{
+    public enum ResultEnum
+    {
+        Clone,
+        Merge,
+        Other
+    }
+}
