@@ -4,6 +4,7 @@
  * changes swap the panel's drop shadow between a stronger and a fainter one.
  */
 using DriverInstall.Utilities;
+using ToolsHelper.Tool;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,6 @@
 using DriverInstall.Utilities;
 using DriverInstall.ViewModel;
+using ToolsHelper.Tool;
 using System;
 using System.Linq;
 using System.Text;

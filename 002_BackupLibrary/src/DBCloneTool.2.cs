@@ -543,8 +543,9 @@ namespace BackupLibrary
                     GetUniquePath(pathList, tAttachment.Substring(2));
                 }
 
+                // keys the target already indexes, whose files are not copied again
                 List<string> sourceKeyList = new List<string>();
-                foreach (MBFileRecord mbFile in sourceDictDomainAppDb)
+                foreach (MBFileRecord mbFile in targetDictDomainAppDb)
                 {
                     sourceKeyList.Add(mbFile.key);
                 }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ToolsHelper.SQLite;
 using System.Data.SQLite;
 using System.Data.Common;
-using ToolsHelper.PlistHelper;
 
 namespace BackupLibrary
 {

@@ -6,11 +6,8 @@ using System.IO;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Diagnostics;
-using calriVioHelper;
 using ToolsHelper;
 using ToolsHelper.SysLog;
-using ToolsHelper.Helpers;
-using ToolsHelper.CommHelper;
 
 namespace BackupLibrary
 {
@@ -151,7 +148,7 @@ namespace BackupLibrary
         /// </summary>
         /// <param name="targetMbFileRecords">merged mb file data.</param>
         /// <param name="targetBackupItemFolder">target backup dir.</param>
-        private static void WriteNewBackupItemMbdbFiles(List<MBFileRecord> targetMbFileRecords ,string targetBackupItemFolder )
+        internal static void WriteNewBackupItemMbdbFiles(List<MBFileRecord> targetMbFileRecords ,string targetBackupItemFolder )
         {
             string manifestMdbFile = Path.Combine(targetBackupItemFolder, "Manifest.mbdb");
 
@@ -504,7 +501,7 @@ namespace BackupLibrary
         /// </summary>
         /// <param name="targetBackupPath">target backup folder</param>
         /// <param name="dbKey">database path</param>
-        private static void UpdateTargetBackupItemMBDBFile(string targetBackupPath, string dbKey)
+        internal static void UpdateTargetBackupItemMBDBFile(string targetBackupPath, string dbKey)
         {
             
             List<MBFileRecord> mbFileRecords = mbdb.ReadMBDB(targetBackupPath);

@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
-using symeVex.DB;
 namespace BackupLibrary
 {
     /// <summary>
@@ -216,17 +215,17 @@ namespace BackupLibrary
                     // a URL.
                     Dictionary<int, int> counterList = new Dictionary<int, int>();
 
-                    // Adds a {0} placeholder on both commands. The placeholder is filled by
+                    // Adds a {0} placeholder to both select texts. The placeholder is filled by
                     // string.Format inside the loop.
-                    sourceCmd.CommandText += " and parent={0}";
-                    cmd2.CommandText += " and parent={0}";
+                    string sourceChildrenSql = sourceCmd.CommandText + " and parent={0}";
+                    string targetChildrenSql = cmd2.CommandText + " and parent={0}";
 
                     foreach (var item1 in tileDatas)
                     {
-                        // string.Format writes the folder id into the stored text itself, so the
-                        // placeholder is gone from CommandText once it has been filled.
-                        sourceCmd.CommandText = string.Format(sourceCmd.CommandText, item1.Key);
-                        cmd2.CommandText = string.Format(cmd2.CommandText, item1.Value);
+                        // string.Format fills the folder id into a copy of the text, so each paired
+                        // folder gets its own children.
+                        sourceCmd.CommandText = string.Format(sourceChildrenSql, item1.Key);
+                        cmd2.CommandText = string.Format(targetChildrenSql, item1.Value);
 
                         // Target children of the paired folder, id to URL.
                         // reader["url"].ToString() turns NULL into "", so children without a URL

@@ -5,7 +5,7 @@ using System.Text;
 using System.Data.SQLite;
 using System.Data;
 using System.IO;
-using ToolsHelper;
+using SysLog = ToolsHelper.SysLog;
 using ToolsHelper.SysLog;
 
 namespace BackupLibrary
@@ -215,8 +215,13 @@ namespace BackupLibrary
                                         {
                                             try
                                             {
-                                                targetCmd.CommandText = "select Z_ENT from Z_PRIMARYKEY where Z_NAME='CallRecord'";
-                                                var Z_ENT = targetCmd.ExecuteScalar();
+                                                // Only the new call database (iOS 8 on) has Z_PRIMARYKEY.
+                                                object Z_ENT = null;
+                                                if (new Version(targetIOSVersion) >= new Version("8.0"))
+                                                {
+                                                    targetCmd.CommandText = "select Z_ENT from Z_PRIMARYKEY where Z_NAME='CallRecord'";
+                                                    Z_ENT = targetCmd.ExecuteScalar();
+                                                }
                                                 if (new Version(targetIOSVersion) >= new Version("8.0"))
                                                 {
                                                     targetCmd.CommandText = "insert into ZCALLRECORD(Z_ENT,Z_OPT, ZANSWERED,ZCALLTYPE,ZADDRESS,ZDATE,ZDURATION,ZNUMBER_AVAILABILITY,ZORIGINATED,ZISO_COUNTRY_CODE,ZNAME,ZREAD,ZFACE_TIME_DATA,ZUNIQUE_ID)\r\n" +

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Data.SQLite;
 using ToolsHelper.SysLog;
 using ToolsHelper;
-using ToolsHelper.Entity;
-using ToolsHelper.LiteDB;
 
 namespace BackupLibrary
 {

@@ -49,7 +49,8 @@ namespace BackupLibrary
         private static string tIOSVersion; //目标device的版本号
 
         /// <summary>
-        /// Raised once per selected kind with the kind and the bool that MergeDBRecords returned.
+        /// Raised once per selected kind: MessageNotificationEvent as the kind starts, and
+        /// MergeDataResultEvent with the kind and the bool that MergeDBRecords returned.
         /// </summary>
         public event MessageNotificationHandler MessageNotificationEvent;
         public event MergeDataResultHandler MergeDataResultEvent;
@@ -69,8 +70,13 @@ namespace BackupLibrary
                 // then moves on to the next kind.
                 try
                 {
-                    // The same sourceTableKeyList is passed for every kind, and MergeDBRecords
-                    // returns false only when its per-kind helper threw.
+                    if (MessageNotificationEvent != null)
+                    {
+                        MessageNotificationEvent(type);
+                    }
+                    // sourceTableKeyList collects the keys of one kind, so it is emptied before
+                    // each kind; MergeDBRecords returns false only when its per-kind helper threw.
+                    sourceTableKeyList.Clear();
                     var isSuccess = MergeDBRecords(sourceTableKeyList, mergeBaseModel.SourceBackupPath, mergeBaseModel.TargetBackupPath, mergeBaseModel.SourceIOSVersion, mergeBaseModel.TargetIOSVersion, type);
                     //clone finsh
                     if (MergeDataResultEvent != null)
@@ -137,11 +143,13 @@ namespace BackupLibrary
                     backupItemRelativePath = MESSAGE_DB_NAME;
                     break;
                 case BackupDataBaseEnum.Contacts:
+                case BackupDataBaseEnum.Contact:
                     sourceDBPath = Path.Combine(sourceBackupPath, CONTACT_DB_NAME);
                     targetDBPath = Path.Combine(targetBackupPath, CONTACT_DB_NAME);
                     backupItemRelativePath = CONTACT_DB_NAME;
                     break;
                 case BackupDataBaseEnum.Notes:
+                case BackupDataBaseEnum.Note:
                     sourceDBPath = Path.Combine(sourceBackupPath, NOTE_DB_NAME);
                     targetDBPath = Path.Combine(targetBackupPath, NOTE_DB_NAME);
                     backupItemRelativePath = NOTE_DB_NAME;
@@ -236,6 +244,7 @@ namespace BackupLibrary
 
                             #region Contact
                             case BackupDataBaseEnum.Contacts:
+                            case BackupDataBaseEnum.Contact:
                                 try
                                 {
                                     // The returned map pairs source ABPerson IDs with the IDs the
@@ -259,6 +268,7 @@ namespace BackupLibrary
                            
                             #region Note
                             case BackupDataBaseEnum.Notes:
+                            case BackupDataBaseEnum.Note:
                                 try
                                 {
                                     MergeNoteRecords(sourceTableKeyList, conn, bckConn, minIOSVersion);

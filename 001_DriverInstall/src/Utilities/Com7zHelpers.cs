@@ -6,6 +6,7 @@
  * CompressDirectory builds one archive of a chosen type from a folder.
  */
 using DriverInstall;
+using ToolsHelper.Tool;
 using System;
 using System.Diagnostics;
 using System.IO;

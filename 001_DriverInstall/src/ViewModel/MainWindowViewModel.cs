@@ -12,6 +12,7 @@ using System.ServiceProcess;
 using System.Windows.Threading;
 
 using DriverInstall.Utilities;
+using ToolsHelper.Tool;
 
 using FormsKeys = System.Windows.Forms.Keys;
 using WinformMsg = System.Windows.Forms.Message;
@@ -925,7 +926,7 @@ namespace DriverInstall.ViewModel
                                                     ProgressMessageTx = LanguageResManager.GetResourceValue("Msg_DownloadFile_Damaged");
                                                 }));
                                             }
-                                            else if (CommonTools.GetMd5(filepath).Trim().ToLower().Equals(UrlDics.ElementAt(downloadUrlStep - 1).Key.ToString().Trim().ToLower()))
+                                            else if (CommonTools.GetFileMd5(filepath).Trim().ToLower().Equals(UrlDics.ElementAt(downloadUrlStep - 1).Key.ToString().Trim().ToLower()))
                                             {
                                                 downAndInstall = true;
                                                
@@ -1046,7 +1047,7 @@ namespace DriverInstall.ViewModel
                                         ProgressMessageTx = LanguageResManager.GetResourceValue("Msg_DownloadFile_Damaged");
                                     }));
                                 }
-                                else if (CommonTools.GetMd5(filepath).Trim().ToLower().Equals(md5Url.Trim().ToLower()))
+                                else if (CommonTools.GetFileMd5(filepath).Trim().ToLower().Equals(md5Url.Trim().ToLower()))
                                 {
                                     downAndInstall = true;
                                     

@@ -428,7 +428,7 @@ namespace iTunesAnalyze.Entity
                             #region 取得相应的my play list数据
                             try
                             {
-                                playListDict = (Dictionary<string, object>)LibraryWriteData.PListReadWrite.readPlist(retFileName);
+                                playListDict = (Dictionary<string, object>)PListReadWrite.readPlist(retFileName);
                             }
                             catch (Exception ex)
                             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using ToolsHelper.Decode;
 using ToolsHelper.SysLog;
 using iTunesAnalyze;
 using iTunesAnalyze.Util;
@@ -187,10 +186,6 @@ namespace iTunesAnalyze.iTunesLibCom
             try
             {
                 toStatus = itApp.LibraryPlaylist.AddFile(filePath);
-                foreach (IITTrack track in toStatus.Tracks)
-                {
-                    track.Album = "fdsfdsffdsf";
-                }
             }
             catch (Exception ex)
             {

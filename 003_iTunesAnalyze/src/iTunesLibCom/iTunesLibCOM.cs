@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ToolsHelper.Decode;
 using ToolsHelper.SysLog;
 using iTunesAnalyze;
 using iTunesAnalyze.Util;

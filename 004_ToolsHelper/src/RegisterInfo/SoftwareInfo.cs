@@ -76,6 +76,14 @@ namespace ToolsHelper.RegisterInfo
         private static bool _isSupportStorage = false;
         private static bool _isSupportAth = false;
         private static bool _isSupportConverter = false;
+        private static bool _isSupportMedia = false;
+        private static bool _isSupportApp = false;
+        private static bool _isProSplitFree = false;
+        /// <summary>
+        /// How many items an unregistered copy may export from, and import to, each device.
+        /// </summary>
+        private static int _exportNum = 20;
+        private static int _importNum = 20;
         private static string _iTunesSupportMaxVersion = "";
         private static string _iTunesSupportMinVersion = "";
         private static string _systemiTunesVersion = "";
@@ -329,6 +337,27 @@ namespace ToolsHelper.RegisterInfo
         {
             get { return _isSupportConverter; }
             set { _isSupportConverter = value; }
+        }
+        public bool IsSupportMedia
+        {
+            get { return _isSupportMedia; }
+        }
+        public bool IsSupportApp
+        {
+            get { return _isSupportApp; }
+        }
+        public bool IsProSplitFree
+        {
+            get { return _isProSplitFree; }
+            set { _isProSplitFree = value; }
+        }
+        public int ExportNum
+        {
+            get { return _exportNum; }
+        }
+        public int ImportNum
+        {
+            get { return _importNum; }
         }
 
        
@@ -821,6 +850,8 @@ namespace ToolsHelper.RegisterInfo
                 _isSupportWifi = false;
                 _isSupportAth = true;
                 _isSupportConverter = true;
+                _isSupportMedia = true;
+                _isSupportApp = true;
                 _iTunesSupportMaxVersion = "12.9.9.0";
                 _iTunesSupportMinVersion = "9.0.0.0";
                 _iosSupportMaxVersion = "9.9.9.0";
@@ -838,6 +869,8 @@ namespace ToolsHelper.RegisterInfo
                 _isSupportWifi = false;
                 _isSupportAth = true;
                 _isSupportConverter = true;
+                _isSupportMedia = true;
+                _isSupportApp = false;
                 _iTunesSupportMaxVersion = "12.9.9.0";
                 _iTunesSupportMinVersion = "9.0.0.0";
                 _iosSupportMaxVersion = "9.9.9.0";
@@ -852,6 +885,8 @@ namespace ToolsHelper.RegisterInfo
                 _isSupportiTunesLib = false;
                 _isSupportWifi = false;
                 _isSupportAth = true;
+                _isSupportMedia = true;
+                _isSupportApp = true;
                 _iTunesSupportMaxVersion = "12.9.9.0";
                 _iTunesSupportMinVersion = "9.0.0.0";
                 _iosSupportMaxVersion = "9.9.9.0";

@@ -1501,5 +1501,226 @@ namespace ToolsHelper.Tool
                 GC.Collect();
             }
         }
+
+        #region driver installer
+
+        /// <summary>
+        /// Deletes every file and folder inside path; with deleteFolder the folder itself goes too.
+        /// </summary>
+        public static void ClearDirectoryContent(string path, bool deleteFolder)
+        {
+            if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+            {
+                return;
+            }
+            foreach (string file in Directory.GetFiles(path))
+            {
+                try
+                {
+                    File.SetAttributes(file, FileAttributes.Normal);
+                    File.Delete(file);
+                }
+                catch (Exception ex)
+                {
+                    LogMessager.WriteInfo(string.Format("Delete file {0} error:{1}", file, ex.Message));
+                }
+            }
+            foreach (string folder in Directory.GetDirectories(path))
+            {
+                ClearDirectoryContent(folder, true);
+            }
+            if (deleteFolder)
+            {
+                try
+                {
+                    Directory.Delete(path, true);
+                }
+                catch (Exception ex)
+                {
+                    LogMessager.WriteInfo(string.Format("Delete folder {0} error:{1}", path, ex.Message));
+                }
+            }
+        }
+
+        /// <summary>
+        /// cache folder of a kind under the app data path, created when missing.
+        /// </summary>
+        private static string GetCachePath(string folderName)
+        {
+            string cachePath = Path.Combine(Path.Combine(GetAPPDATAPath(), "Cache"), folderName);
+            if (!Directory.Exists(cachePath))
+            {
+                Directory.CreateDirectory(cachePath);
+            }
+            return cachePath;
+        }
+
+        public static string GetAdPictrueCachePath()
+        {
+            return GetCachePath("ADPictrue");
+        }
+
+        public static string GetDecompressCachePath()
+        {
+            return GetCachePath("Decompress");
+        }
+
+        public static string GetiMobieXMLCachePath()
+        {
+            return GetCachePath("XML");
+        }
+
+        public static string GetLibResourceCachePath()
+        {
+            return GetCachePath("LibResource");
+        }
+
+        public static string GetDownloadFileCachePath()
+        {
+            return GetCachePath("DownloadFile");
+        }
+
+        /// <summary>
+        /// file version of the file, e.g. 12.5.1.21; 0.0.0.0 when it has none.
+        /// </summary>
+        public static Version GetFileVersion(string filePath)
+        {
+            FileVersionInfo fileInfo = FileVersionInfo.GetVersionInfo(filePath);
+            return new Version(fileInfo.FileMajorPart, fileInfo.FileMinorPart, fileInfo.FileBuildPart, fileInfo.FilePrivatePart);
+        }
+
+        /// <summary>
+        /// file name at the end of a path or URL, without the URL's query.
+        /// </summary>
+        public static string GetNameByPath(string path)
+        {
+            string name = path;
+            int queryIndex = name.IndexOfAny(new char[] { '?', '#' });
+            if (queryIndex >= 0)
+            {
+                name = name.Substring(0, queryIndex);
+            }
+            return name.Substring(name.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+        }
+
+        /// <summary>
+        /// Installs an msi package quietly with msiexec and waits for it; true when it installed.
+        /// </summary>
+        public static bool Install(string msiPath)
+        {
+            if (string.IsNullOrEmpty(msiPath) || !File.Exists(msiPath))
+            {
+                return false;
+            }
+            try
+            {
+                ProcessStartInfo info = new ProcessStartInfo("msiexec.exe", string.Format("/i \"{0}\" /qn /norestart", msiPath));
+                info.UseShellExecute = false;
+                info.CreateNoWindow = true;
+                using (Process process = Process.Start(info))
+                {
+                    process.WaitForExit();
+                    // 3010: installed, a restart is needed to finish.
+                    return process.ExitCode == 0 || process.ExitCode == 3010;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Writes the embedded resource resourceName of the calling assembly to folder\fileName
+        /// and returns that path; empty when the assembly holds no such resource.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static string LoadResource(string folder, string resourceName, string fileName)
+        {
+            Assembly assembly = Assembly.GetCallingAssembly();
+            string filePath = Path.Combine(folder, fileName);
+            using (Stream resource = assembly.GetManifestResourceStream(resourceName))
+            {
+                if (resource == null)
+                {
+                    LogMessager.WriteInfo(string.Format("Resource {0} not found.", resourceName));
+                    return "";
+                }
+                if (!File.Exists(filePath))
+                {
+                    using (FileStream file = File.Create(filePath))
+                    {
+                        resource.CopyTo(file);
+                    }
+                }
+            }
+            return filePath;
+        }
+
+        /// <summary>
+        /// Opens url in the default browser.
+        /// </summary>
+        public static void OpenURL(string url)
+        {
+            try
+            {
+                Process.Start(url);
+            }
+            catch (Exception ex)
+            {
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+            }
+        }
+
+        /// <summary>
+        /// Ends every process of that name (without .exe).
+        /// </summary>
+        public static void KillProc(string processName)
+        {
+            foreach (Process process in Process.GetProcessesByName(processName))
+            {
+                try
+                {
+                    process.Kill();
+                }
+                catch (Exception ex)
+                {
+                    LogMessager.WriteInfo(string.Format("Kill process {0} error:{1}", processName, ex.Message));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Paths of the installed device-support files whose signatures the driver installer
+        /// checks; each is empty when its file is not there.
+        /// </summary>
+        public static void GetiTunesDllsPath(out string iTunesMobileDeviceDllPath, out string AirTrafficHostDllPath, out string AppleMobileBackupExePath, out string CoreFoundationDllPath)
+        {
+            string iTunesDllPath;
+            GetDigitalSignatureDllPath(out iTunesMobileDeviceDllPath, out AirTrafficHostDllPath, out iTunesDllPath);
+            string deviceSupportDir = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Apple Inc.\Apple Mobile Device Support", "InstallDir", null);
+            string appSupportDir = iTunesFolderPath(FolderType.AppSupportFolder);
+            AppleMobileBackupExePath = string.IsNullOrEmpty(deviceSupportDir) ? "" : Path.Combine(deviceSupportDir, "AppleMobileBackup.exe");
+            CoreFoundationDllPath = string.IsNullOrEmpty(appSupportDir) ? "" : Path.Combine(appSupportDir, "CoreFoundation.dll");
+            if (!File.Exists(iTunesMobileDeviceDllPath))
+            {
+                iTunesMobileDeviceDllPath = "";
+            }
+            if (!File.Exists(AirTrafficHostDllPath))
+            {
+                AirTrafficHostDllPath = "";
+            }
+            if (!File.Exists(AppleMobileBackupExePath))
+            {
+                AppleMobileBackupExePath = "";
+            }
+            if (!File.Exists(CoreFoundationDllPath))
+            {
+                CoreFoundationDllPath = "";
+            }
+        }
+
+        #endregion
     }
 }

@@ -1,0 +1,154 @@
+// Stand-in for the maker's device library and the device: the connection monitor. Each subfolder of
+// DEVICE_STANDIN_ROOT that holds a device.xml is a connected device; a subfolder that appears is a device
+// plugged in, one that disappears a device unplugged. Events fire on a worker thread.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using CalrivioPodLib.CPod;
+using IPhoneConnector;
+
+namespace CalrivioPodLib
+{
+    public class CIPodConnect
+    {
+        private const int PollMilliseconds = 1000;
+
+        private static readonly CIPodConnect Instance = new CIPodConnect();
+
+        private readonly object _scanLock = new object();
+        private readonly object _timerLock = new object();
+        private readonly Dictionary<string, string> _connected = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private Timer _timer;
+        private IntPtr _windowHandle;
+        private IPodLoadAction _loadAction = IPodLoadAction.SerialNumber;
+
+        public delegate void DeviceConnectedHandler(object sender, EventArgs e);
+
+        public delegate void DeviceDisconnectedHandlder(object sender, EventArgs e);
+
+        public delegate void IPodCreatedFinishedEventHander(string serialnumber);
+
+        public delegate void NeedCreateXMLExtentionHandler(ref bool RunHelperExe);
+
+        /// <summary>A device was found; sender is its DeviceBaseInfo.</summary>
+        public event DeviceConnectedHandler OnIPodConnected;
+
+        /// <summary>A device went away; sender is its serial number.</summary>
+        public event DeviceDisconnectedHandlder OnIPodDisconnected;
+
+        /// <summary>A found device is ready in CIPodManager under this serial number.</summary>
+        public event IPodCreatedFinishedEventHander OnIPodCreatedFinished;
+
+        public event NeedCreateXMLExtentionHandler NeedCreateXMLEvent;
+
+        private CIPodConnect()
+        {
+        }
+
+        public static CIPodConnect GetInstance()
+        {
+            return Instance;
+        }
+
+        /// <summary>Whether devices can be served: the device root folder is set and exists.</summary>
+        public bool VerifyCigSupport()
+        {
+            string root = DeviceFolder.RootPath;
+            return root != null && Directory.Exists(root);
+        }
+
+        /// <summary>Keeps the window that listens; device changes are found by watching the root folder.</summary>
+        public void ListenForDeviceChanges(IntPtr handle)
+        {
+            _windowHandle = handle;
+        }
+
+        /// <summary>Starts watching the root folder for device folders that appear or disappear.</summary>
+        public void StartListen()
+        {
+            lock (_timerLock)
+            {
+                if (_timer == null)
+                    _timer = new Timer(state => Scan(), null, PollMilliseconds, PollMilliseconds);
+            }
+        }
+
+        /// <summary>Stops watching the root folder.</summary>
+        public void StopListen()
+        {
+            lock (_timerLock)
+            {
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
+            }
+        }
+
+        /// <summary>Connects, on a worker thread, every device present now.</summary>
+        public void ConnectedAllIPod(IPodLoadAction action)
+        {
+            _loadAction = action;
+            ThreadPool.QueueUserWorkItem(state => Scan());
+        }
+
+        private void Scan()
+        {
+            if (!Monitor.TryEnter(_scanLock))
+                return;
+            try
+            {
+                List<string> folders = DeviceFolder.GetDeviceFolders();
+                List<string> gone = new List<string>();
+                foreach (string folder in _connected.Keys)
+                {
+                    if (!folders.Contains(folder))
+                        gone.Add(folder);
+                }
+                foreach (string folder in gone)
+                {
+                    string serial = _connected[folder];
+                    _connected.Remove(folder);
+                    DeviceDisconnectedHandlder handler = OnIPodDisconnected;
+                    if (handler != null)
+                        handler(serial, EventArgs.Empty);
+                }
+                foreach (string folder in folders)
+                {
+                    if (!_connected.ContainsKey(folder))
+                        Connect(folder);
+                }
+            }
+            finally
+            {
+                Monitor.Exit(_scanLock);
+            }
+        }
+
+        private void Connect(string folder)
+        {
+            CIPod pod;
+            try
+            {
+                pod = new CIPod(folder);
+            }
+            catch (Exception ex)
+            {
+                // A device.xml that cannot be read yet (still being written) is tried again at the next scan.
+                IPhoneConnectionListener.OnFailToConnect(ex.Message);
+                return;
+            }
+            string serial = pod.DeviceInfo.SerialNumber;
+            _connected[folder] = serial;
+            DeviceConnectedHandler connected = OnIPodConnected;
+            if (connected != null)
+                connected(new DeviceBaseInfo(serial, pod.DeviceInfo.DeviceName, pod.DeviceInfo.Family), EventArgs.Empty);
+            CIPodManager.getInstence().Add(pod);
+            IPodCreatedFinishedEventHander finished = OnIPodCreatedFinished;
+            if (finished != null)
+                finished(serial);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the maker's device library and the device: a file or folder of the device or of a backup.
+namespace CalrivioPodLib.Entity
+{
+    public class FileInfoEntity
+    {
+        public string FileName { get; set; }
+
+        public string FilePath { get; set; }
+
+        public long FileSize { get; set; }
+
+        /// <summary>Last write time: nanoseconds since 1970 (UTC), as text.</summary>
+        public string LastEditedTime { get; set; }
+    }
+}

@@ -1,0 +1,305 @@
+// Stand-in for the maker's device library and the device: the base of a media job that runs on its own
+// thread and reports through events (message ids are keys of the caller's language resources).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using CalrivioPodLib.Exceptions;
+using CalrivioPodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Transfer.ResultData;
+
+namespace CalrivioPodLib.Transfer.MediaTrans
+{
+    public abstract class AbstractProgress
+    {
+        public const string MsgCompleted = "MSG_COM_Transfer_Completed";
+        public const string MsgTransferring = "MSG_COM_Transfer_Transferring";
+        public const string MsgFailed = "MSG_TranResult_Failed_Not_Existed";
+        public const string MsgExisted = "MSG_TranResult_Skiped_Existed";
+        public const string MsgOutOfDiskSpace = "Ex_OutOfDiskSpace";
+
+        private volatile bool _cancel;
+
+        public delegate void StartProgressHandler();
+
+        public delegate void CurrentTransferTypeHandler(string typeName);
+
+        public delegate void TransferFileCountHandler(double transCount);
+
+        public delegate void ProgressFileNameHandler(string fileName);
+
+        public delegate void FileProgressMessageHandler(string messID, params object[] parms);
+
+        public delegate void FileErrorMessageHandler(string messID, params object[] parms);
+
+        public delegate void FileTotalProgressMessageHandler(string messID, params object[] parms);
+
+        public delegate void FileProgressCompleteHandle(string messID, params object[] parms);
+
+        public delegate void TrackCreateCompletedHandler(object track);
+
+        public delegate void SyncCigErrorMsgHandler(int errorCode);
+
+        public delegate void InputPassCodeMessageHandler(IPod ipod);
+
+        public event StartProgressHandler StartProgressEvent;
+
+        public event CurrentTransferTypeHandler CurrentTransferTypeEvent;
+
+        public event TransferFileCountHandler TransferFileCountEvent;
+
+        public event ProgressFileNameHandler ProgressFileNameEvent;
+
+        public event FileProgressMessageHandler FileProgressMessageEvent;
+
+        public event FileErrorMessageHandler FileErrorMessageEvent;
+
+        /// <summary>One item of the job is done.</summary>
+        public event FileTotalProgressMessageHandler FileTotalProgressMessageEvent;
+
+        /// <summary>The whole job is done.</summary>
+        public event FileProgressCompleteHandle FileProgressCompleteEvent;
+
+        public event TrackCreateCompletedHandler TrackCreateCompletedEvent;
+
+        public event SyncCigErrorMsgHandler SyncCigErrorMsgEvent;
+
+        /// <summary>The device asks for its passcode (a device folder never does).</summary>
+        public event InputPassCodeMessageHandler InputPassCodeMessageEvent;
+
+        protected bool IsCanceled
+        {
+            get { return _cancel; }
+        }
+
+        /// <summary>Starts the job on its own thread.</summary>
+        public void startProgress()
+        {
+            _cancel = false;
+            Thread thread = new Thread(Run);
+            thread.IsBackground = true;
+            thread.Name = GetType().Name;
+            thread.Start();
+        }
+
+        public void CancelTransfer()
+        {
+            _cancel = true;
+        }
+
+        private void Run()
+        {
+            StartProgressHandler start = StartProgressEvent;
+            if (start != null)
+                start();
+            DoProgress();
+        }
+
+        /// <summary>The job's work; it ends by calling OnComplete.</summary>
+        protected abstract void DoProgress();
+
+        /// <summary>
+        /// Copies files onto a device and records them, one by one, into the given playlist when there is one,
+        /// reporting each file; the results go to ResultDataManager. Returns the number of files added.
+        /// </summary>
+        protected int ImportTracks(IPod pod, IList<NewTrack> tracks, Playlist playlist)
+        {
+            ResultDataManager results = ResultDataManager.getInstence();
+            OnFileCount(tracks.Count);
+            pod.StartSync();
+            long total = 0;
+            int added = 0;
+            foreach (NewTrack newTrack in tracks)
+            {
+                if (IsCanceled)
+                    break;
+                string name = newTrack.FileName;
+                OnFileName(name);
+                OnMessage(MsgTransferring, name);
+                try
+                {
+                    total += new FileInfo(newTrack.FilePath).Length;
+                    Track track = pod.Tracks.Add(newTrack, true, total);
+                    if (playlist != null)
+                        playlist.AddTrack(track);
+                    OnTransferType(track.MediaType.ToString());
+                    OnTrackCreated(track);
+                    added++;
+                }
+                catch (TrackAlreadyExistsException)
+                {
+                    results.AddSkipToCollection(name, MsgExisted);
+                }
+                catch (OutOfDiskSpaceException)
+                {
+                    results.AddFailedToCollection(name, MsgOutOfDiskSpace);
+                    OnError(MsgOutOfDiskSpace, name);
+                    break;
+                }
+                catch (IOException)
+                {
+                    results.AddFailedToCollection(name);
+                    OnError(MsgFailed, name);
+                }
+                OnItemDone(MsgTransferring, name);
+            }
+            pod.SaveChanges();
+            return added;
+        }
+
+        /// <summary>Copies files of a device out to a folder of this computer (under a unique name each).</summary>
+        protected int ExportTracks(IPod pod, IList<Track> tracks, string folder, bool folderByKind)
+        {
+            ResultDataManager results = ResultDataManager.getInstence();
+            OnFileCount(tracks.Count);
+            int done = 0;
+            foreach (Track track in tracks)
+            {
+                if (IsCanceled)
+                    break;
+                string name = track.GetDisplayName();
+                OnFileName(name);
+                OnMessage(MsgTransferring, name);
+                string source = pod == null ? null : DeviceFolder.FullPath(pod.DeviceRoot, track.FilePath);
+                if (source == null || !File.Exists(source))
+                {
+                    results.AddFailedToCollection(name, MsgFailed);
+                    OnError(MsgFailed, name);
+                    OnItemDone(MsgTransferring, name);
+                    continue;
+                }
+                try
+                {
+                    string target = folderByKind ? Path.Combine(folder, track.MediaType.ToString()) : folder;
+                    Directory.CreateDirectory(target);
+                    string fileName = SafeFileName(name) + Path.GetExtension(source);
+                    string path = Path.Combine(target, fileName);
+                    for (int i = 1; File.Exists(path); i++)
+                        path = Path.Combine(target, SafeFileName(name) + " (" + i + ")" + Path.GetExtension(source));
+                    pod.FileSystem.CopyFileFromDevice(source, path);
+                    OnTransferType(track.MediaType.ToString());
+                    done++;
+                }
+                catch (IOException)
+                {
+                    results.AddFailedToCollection(name, MsgFailed);
+                    OnError(MsgFailed, name);
+                }
+                OnItemDone(MsgTransferring, name);
+            }
+            return done;
+        }
+
+        /// <summary>Copies tracks of one device onto another, with their details.</summary>
+        protected int CopyTracksBetween(IPod source, IPod target, IList<Track> tracks, Playlist playlist)
+        {
+            List<NewTrack> newTracks = new List<NewTrack>();
+            foreach (Track track in tracks)
+            {
+                newTracks.Add(new NewTrack
+                {
+                    FilePath = DeviceFolder.FullPath(source.DeviceRoot, track.FilePath),
+                    Title = track.Title,
+                    Artist = track.Artist,
+                    Album = track.Album,
+                    AlbumArtist = track.AlbumArtist,
+                    Genre = track.Genre,
+                    Composer = track.Composer,
+                    Comments = track.Comment,
+                    Year = track.Year,
+                    TrackNumber = track.TrackNumber,
+                    AlbumTrackCount = track.AlbumTrackCount,
+                    DiscNumber = track.DiscNumber,
+                    TotalDiscCount = track.TotalDiscCount,
+                    Length = track.LengthMilliSeconds,
+                    Bitrate = track.Bitrate,
+                    SampleRate = track.SampleRate,
+                    AudioChannels = track.AudioChannels,
+                    DBMediaType = track.MediaType,
+                    ArtworkFile = string.IsNullOrEmpty(track.ArtworkFile) ? null : DeviceFolder.FullPath(source.DeviceRoot, track.ArtworkFile)
+                });
+            }
+            return ImportTracks(target, newTracks, playlist);
+        }
+
+        /// <summary>What a file is taken as when added: its own kind, else the node's, else video or audio.</summary>
+        protected static NewTrack TrackFromFile(string file, MediaType? kind, bool isVideo)
+        {
+            return new NewTrack
+            {
+                FilePath = file,
+                Title = Path.GetFileNameWithoutExtension(file),
+                IsVideo = isVideo,
+                DBMediaType = kind ?? (isVideo ? MediaType.Video : MediaType.Audio)
+            };
+        }
+
+        private static string SafeFileName(string name)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars())
+                name = name.Replace(c, '_');
+            return name;
+        }
+
+        protected static IPod FindPod(string identifyKey)
+        {
+            return CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(identifyKey);
+        }
+
+        protected void OnTransferType(string typeName)
+        {
+            CurrentTransferTypeHandler handler = CurrentTransferTypeEvent;
+            if (handler != null)
+                handler(typeName);
+        }
+
+        protected void OnFileCount(double count)
+        {
+            TransferFileCountHandler handler = TransferFileCountEvent;
+            if (handler != null)
+                handler(count);
+        }
+
+        protected void OnFileName(string fileName)
+        {
+            ProgressFileNameHandler handler = ProgressFileNameEvent;
+            if (handler != null)
+                handler(fileName);
+        }
+
+        protected void OnMessage(string messID, params object[] parms)
+        {
+            FileProgressMessageHandler handler = FileProgressMessageEvent;
+            if (handler != null)
+                handler(messID, parms);
+        }
+
+        protected void OnError(string messID, params object[] parms)
+        {
+            FileErrorMessageHandler handler = FileErrorMessageEvent;
+            if (handler != null)
+                handler(messID, parms);
+        }
+
+        protected void OnItemDone(string messID, params object[] parms)
+        {
+            FileTotalProgressMessageHandler handler = FileTotalProgressMessageEvent;
+            if (handler != null)
+                handler(messID, parms);
+        }
+
+        protected void OnTrackCreated(object track)
+        {
+            TrackCreateCompletedHandler handler = TrackCreateCompletedEvent;
+            if (handler != null)
+                handler(track);
+        }
+
+        protected void OnComplete(string messID, params object[] parms)
+        {
+            FileProgressCompleteHandle handler = FileProgressCompleteEvent;
+            if (handler != null)
+                handler(messID, parms);
+        }
+    }
+}

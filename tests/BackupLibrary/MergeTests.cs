@@ -1,0 +1,254 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BackupLibrary;
+using Xunit;
+using F = Tests.BackupLibrary.BackupFixture;
+
+namespace Tests.BackupLibrary
+{
+    /// <summary>
+    /// Each merge kind: the records of backup A land in backup B beside B's own; where the merge
+    /// looks for a twin in B, a second merge adds nothing more.
+    /// </summary>
+    public class MergeTests
+    {
+        private static bool Merge(F f, BackupDataBaseEnum kind, string version = "9.0")
+        {
+            return DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, version, version, kind);
+        }
+
+        [Fact]
+        public void MessagesWithAttachmentFile()
+        {
+            using (F f = new F())
+            {
+                string attachment = "Library/SMS/Attachments/ab/12/photo.jpg";
+                string attachmentKey = F.Key("MediaDomain", attachment);
+                f.Create(f.A, F.Sms,
+                    "insert into chat(guid, chat_identifier, service_name) values('c1', '+100', 'SMS')",
+                    "insert into handle(id, service) values('+100', 'SMS')", "insert into chat_handle_join values(1, 1)",
+                    "insert into message(guid, text, handle_id, date) values('m1', 'from A', 1, 1)", "insert into chat_message_join values(1, 1)",
+                    "insert into attachment(guid, filename) values('a1', '~/" + attachment + "')", "insert into message_attachment_join values(1, 1)");
+                File.WriteAllText(Path.Combine(f.A, attachmentKey), "jpeg");
+                f.AddToManifest(f.A, attachmentKey, "MediaDomain", attachment);
+                f.Create(f.B, F.Sms,
+                    "insert into chat(guid, chat_identifier, service_name) values('c9', '+900', 'SMS')",
+                    "insert into handle(id, service) values('+900', 'SMS')", "insert into chat_handle_join values(1, 1)",
+                    "insert into message(guid, text, handle_id, date) values('m9', 'B own', 1, 1)", "insert into chat_message_join values(1, 1)");
+                // The device's attachment triggers call functions only the device has; the merge must lift them.
+                foreach (string trigger in new[] { "delete_attachment_files", "before_delete_attachment_files", "before_delete_on_attachment", "after_delete_on_attachment" })
+                {
+                    F.Exec(Path.Combine(f.B, F.Sms), "create trigger " + trigger + " before delete on attachment begin select delete_attachment_path(old.filename); end");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Message));
+
+                string db = Path.Combine(f.B, F.Sms);
+                Assert.Equal("B own,from A", F.Column(db, "message", "text"));
+                Assert.Equal("+900,+100", F.Column(db, "chat", "chat_identifier"));
+                Assert.Equal("'~/" + attachment + "'", "'" + F.Column(db, "attachment", "filename") + "'");
+                Assert.Equal(2L, F.Scalar(db, "select message_id from message_attachment_join"));
+                Assert.Equal("jpeg", File.ReadAllText(Path.Combine(f.B, attachmentKey)));
+                List<MBFileRecord> manifest = mbdb.ReadMBDB(f.B);
+                Assert.Contains(manifest, r => r.key == attachmentKey && r.Domain == "MediaDomain");
+                Assert.Equal(new FileInfo(db).Length, manifest.Single(r => r.key == F.Sms).FileLength);
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Message));
+                Assert.Equal("+900,+100", F.Column(db, "chat", "chat_identifier"));
+                Assert.Equal("+900,+100", F.Column(db, "handle", "id"));
+                Assert.Equal(1L, F.Scalar(db, "select count(*) from attachment"));
+                Assert.Equal(3L, F.Scalar(db, "select message_id from message_attachment_join where attachment_id=(select rowid from attachment)"));
+                Assert.Equal(4L, F.Scalar(db, "select count(*) from sqlite_master where type='trigger'"));
+            }
+        }
+
+        [Fact]
+        public void ContactsJoinThePersonOfTheSameName()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.AddressBook,
+                    "insert into ABMultiValueLabel(value) values('_$!<Mobile>!$_')",
+                    "insert into ABPerson(First, Last) values('Ann', 'Lee')", "insert into ABPerson(First) values('Bob')",
+                    "insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 3, 0, 1, '555-1234'), (1, 4, 0, null, 'ann@a.example'), (2, 3, 0, 1, '555-9999')",
+                    "insert into ABPersonFullTextSearch_content(docid, c0First, c15Phone) values(1, 'Ann', '5551234'), (2, 'Bob', '5559999')");
+                f.Create(f.B, F.AddressBook,
+                    "insert into ABMultiValueLabel(value) values('_$!<Home>!$_'), ('_$!<Mobile>!$_')",
+                    "insert into ABPerson(First, Last) values('Ann', 'Lee')",
+                    "insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 3, 0, 2, '555-1234')",
+                    "insert into ABPersonFullTextSearch_content(docid, c0First, c15Phone) values(1, 'Ann', '5551234')",
+                    // iOS 9 triggers call functions only the device has; the merge must lift them and put them back.
+                    "create trigger person_changed after insert on ABPerson begin select ab_person_changed(new.ROWID); end");
+                f.Create(f.A, F.AddressBookImages);
+                f.Create(f.B, F.AddressBookImages);
+
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.True(Merge(f, BackupDataBaseEnum.Contact));
+                    string db = Path.Combine(f.B, F.AddressBook);
+                    Assert.Equal("Ann,Bob", F.Column(db, "ABPerson", "First"));
+                    Assert.Equal("555-1234,ann@a.example", F.Scalar(db, "select group_concat(value) from (select value from ABMultiValue where record_id=1 order by UID)"));
+                    Assert.Equal(2L, F.Scalar(db, "select label from ABMultiValue where value='555-9999' and record_id=2"));
+                    Assert.Equal("9999", F.Column(db, "ABPhoneLastFour", "value"));
+                    Assert.Equal(1L, F.Scalar(db, "select count(*) from sqlite_master where type='trigger' and name='person_changed'"));
+                }
+            }
+        }
+
+        [Fact]
+        public void NotesWithTheirBodies()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "A" : "B";
+                    f.Create(backup, F.Notes,
+                        "insert into Z_PRIMARYKEY values(7, 'Note', 0, 1), (8, 'NoteBody', 0, 1)", "insert into ZSTORE values(1, 'LOCAL_NOTES_STORE')",
+                        "insert into ZNOTE(Z_PK, Z_ENT, ZBODY, ZSTORE, ZCREATIONDATE, ZMODIFICATIONDATE, ZGUID, ZTITLE) values(1, 7, 1, 1, 5.0, 6.0, 'g" + name + "', 'note " + name + "')",
+                        "insert into ZNOTEBODY(Z_PK, Z_ENT, ZOWNER, ZCONTENT) values(1, 8, 1, 'body " + name + "')");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Note));
+
+                string db = Path.Combine(f.B, F.Notes);
+                Assert.Equal("note B,note A", F.Column(db, "ZNOTE", "ZTITLE"));
+                Assert.Equal("body A", F.Scalar(db, "select ZCONTENT from ZNOTEBODY b join ZNOTE n on n.ZBODY=b.Z_PK and b.ZOWNER=n.Z_PK where n.ZGUID='gA'"));
+            }
+        }
+
+        [Fact]
+        public void OldCallHistoryLinksCallsToContacts()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, read, answered) values('+1 555 0100 4321', 100, 5, 1, -1, 'A', 1, 1)");
+                f.Create(f.B, F.OldCalls, "insert into call(address, date, duration, flags, id, name, read, answered) values('5550000', 200, 9, 0, -1, 'B', 1, 1)");
+                f.Create(f.B, F.AddressBook, "insert into ABMultiValue(record_id, property, value) values(42, 3, '555-4321')");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.CallHistory, "7.1"));
+
+                string db = Path.Combine(f.B, F.OldCalls);
+                Assert.Equal("5550000,+1 555 0100 4321", F.Column(db, "call", "address"));
+                Assert.Equal(42L, F.Scalar(db, "select id from call where name='A'"));
+            }
+        }
+
+        [Fact]
+        public void NewCallHistory()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)",
+                        "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME, ZUNIQUE_ID) values(2, 1, 500.0, 3, x'2B313030', '" + (backup == f.A ? "A" : "B") + "', 'u')");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("B,A", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
+            }
+        }
+
+        [Fact]
+        public void CalendarEventsKeepOneCalendarAndStore()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "A" : "B";
+                    f.Create(backup, F.Calendar,
+                        "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', 0, 4, 'cal" + name + "')",
+                        "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('event " + name + "', 10.0, 20.0, 1, 'ev" + name + "', 2)");
+                }
+
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+                }
+
+                string db = Path.Combine(f.B, F.Calendar);
+                Assert.Equal("event B,event A,event A", F.Column(db, "CalendarItem", "summary"));
+                Assert.Equal("1,1,1", F.Column(db, "CalendarItem", "calendar_id"));
+                Assert.Equal(1L, F.Scalar(db, "select count(*) from Calendar"));
+                Assert.Equal(1L, F.Scalar(db, "select count(*) from Store"));
+            }
+        }
+
+        [Fact]
+        public void Voicemail()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.Voicemail, "insert into voicemail(remote_uid, date, sender, duration, flags) values(1, 100, '+100', 4, 0)");
+                f.Create(f.B, F.Voicemail, "insert into voicemail(remote_uid, date, sender, duration, flags) values(1, 200, '+900', 7, 0)");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.VoiceMail));
+
+                Assert.Equal("+900,+100", F.Column(Path.Combine(f.B, F.Voicemail), "voicemail", "sender"));
+            }
+        }
+
+        [Fact]
+        public void BookmarksUnderTheSameFolderAreNotDoubled()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "a" : "b";
+                    f.Create(backup, F.Bookmarks, "insert into generations values(1, 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children) values(0, 0, null, 1, 'Root', 2)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(1, 1, 0, 1, 'BookmarksBar', 0, 'bar" + name + "')",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(2, 2, 0, 1, 'BookmarksMenu', 1, 'menu" + name + "')",
+                        "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(3, 0, 2, 0, 'site " + name + "', 'http://" + name + ".example/', 'u" + name + "')");
+                }
+
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.True(Merge(f, BackupDataBaseEnum.Bookmarks));
+                }
+
+                string db = Path.Combine(f.B, F.Bookmarks);
+                Assert.Equal("Root,BookmarksBar,BookmarksMenu,site b,site a", F.Column(db, "bookmarks", "title"));
+                Assert.Equal(2L, F.Scalar(db, "select parent from bookmarks where title='site a'"));
+            }
+        }
+
+        [Fact]
+        public void MissingSourceDatabaseFailsOnlyItsOwnKind()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.Voicemail, "insert into voicemail(remote_uid, date, sender) values(1, 100, '+100')");
+                f.Create(f.B, F.Voicemail);
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Notes, "insert into Z_PRIMARYKEY values(7, 'Note', 0, 1), (8, 'NoteBody', 0, 1)",
+                        "insert into ZNOTE(Z_PK, Z_ENT, ZCREATIONDATE, ZMODIFICATIONDATE, ZGUID, ZTITLE) values(1, 7, 5.0, 6.0, 'g', 'note')");
+                }
+                List<string> results = new List<string>();
+                List<BackupDataBaseEnum> started = new List<BackupDataBaseEnum>();
+                DBMergeTool tool = new DBMergeTool();
+                tool.MergeDataResultEvent += (kind, isSuccess) => results.Add(kind + ":" + isSuccess);
+                tool.MessageNotificationEvent += kind => started.Add(kind);
+
+                tool.CopyDBWhileMergeData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.VoiceMail, BackupDataBaseEnum.Contact, BackupDataBaseEnum.Note }
+                });
+
+                Assert.Equal(new[] { "VoiceMail:True", "Contact:False", "Note:True" }, results);
+                Assert.Equal(3, started.Count);
+                Assert.Equal("+100", F.Column(Path.Combine(f.B, F.Voicemail), "voicemail", "sender"));
+                // Each kind merges its own keys: the voicemail's rowid must not bring a second copy of the note.
+                Assert.Equal(2L, F.Scalar(Path.Combine(f.B, F.Notes), "select count(*) from ZNOTE"));
+            }
+        }
+    }
+}
