@@ -20,8 +20,6 @@ namespace CalrivioPodLib
         private readonly object _timerLock = new object();
         private readonly Dictionary<string, string> _connected = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Timer _timer;
-        private IntPtr _windowHandle;
-        private IPodLoadAction _loadAction = IPodLoadAction.SerialNumber;
 
         public delegate void DeviceConnectedHandler(object sender, EventArgs e);
 
@@ -58,10 +56,12 @@ namespace CalrivioPodLib
             return root != null && Directory.Exists(root);
         }
 
-        /// <summary>Keeps the window that listens; device changes are found by watching the root folder.</summary>
+        /// <summary>
+        /// Would register the window for the system's device-change messages; device folders send none, their
+        /// changes are found by StartListen's watch of the root folder.
+        /// </summary>
         public void ListenForDeviceChanges(IntPtr handle)
         {
-            _windowHandle = handle;
         }
 
         /// <summary>Starts watching the root folder for device folders that appear or disappear.</summary>
@@ -87,10 +87,9 @@ namespace CalrivioPodLib
             }
         }
 
-        /// <summary>Connects, on a worker thread, every device present now.</summary>
+        /// <summary>Connects, on a worker thread, every device present now (devices are keyed by serial number).</summary>
         public void ConnectedAllIPod(IPodLoadAction action)
         {
-            _loadAction = action;
             ThreadPool.QueueUserWorkItem(state => Scan());
         }
 

@@ -74,7 +74,7 @@ namespace CalrivioPodLib
                 {
                     FileName = info.Name,
                     FilePath = info.FullName,
-                    FileSize = DeviceFolder.FolderSize(info.FullName),
+                    FileSize = DeviceFolder.SizeText(DeviceFolder.FolderSize(info.FullName)),
                     LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc)
                 });
             }

@@ -13,25 +13,26 @@ namespace CalrivioPodLib
 
             public uint MilliSeconds { get; private set; }
 
-            public int Seconds
+            public uint Seconds
             {
-                get { return (int)(MilliSeconds / 1000); }
+                get { return MilliSeconds / 1000; }
             }
         }
 
         /// <summary>A track's file size.</summary>
         public class IPodTrackSize
         {
-            public IPodTrackSize(long byteCount)
+            public IPodTrackSize(uint byteCount)
             {
                 ByteCount = byteCount;
             }
 
-            public long ByteCount { get; private set; }
+            public uint ByteCount { get; private set; }
 
-            public double TrackSizeMB
+            /// <summary>The size in megabytes, as text with two decimals.</summary>
+            public string TrackSizeMB
             {
-                get { return ByteCount / 1024d / 1024d; }
+                get { return (ByteCount / 1024d / 1024d).ToString("F2"); }
             }
         }
     }

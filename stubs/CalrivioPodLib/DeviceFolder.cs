@@ -182,10 +182,30 @@ namespace CalrivioPodLib
                 File.Delete(full);
         }
 
-        /// <summary>A file time as the device gives it: nanoseconds since 1970 (UTC), as text.</summary>
+        /// <summary>A file time as the device gives it: nanoseconds since 1970 (UTC).</summary>
+        public static long DeviceTicks(DateTime utc)
+        {
+            return (long)(utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds * 1000000000L;
+        }
+
+        /// <summary>A file time as the device gives it, as text.</summary>
         public static string DeviceTime(DateTime utc)
         {
-            return ((long)(utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString() + "000000000";
+            return DeviceTicks(utc).ToString();
+        }
+
+        /// <summary>A size as text: bytes, KB, MB or GB with two decimals.</summary>
+        public static string SizeText(long bytes)
+        {
+            string[] units = { "B", "KB", "MB", "GB" };
+            double size = bytes;
+            int unit = 0;
+            while (size >= 1024 && unit < units.Length - 1)
+            {
+                size /= 1024;
+                unit++;
+            }
+            return unit == 0 ? bytes + " B" : size.ToString("F2") + " " + units[unit];
         }
 
         /// <summary>Bytes taken by the files under a folder.</summary>

@@ -20,7 +20,8 @@ namespace CalrivioPodLib
         private bool _mediaDamage;
         private bool _musicDirty;
 
-        public delegate void IOS5SyncFinishedHander();
+        /// <summary>The handler's result is not used.</summary>
+        public delegate int IOS5SyncFinishedHander();
 
         public delegate void ReadyTransferHandler();
 

@@ -47,9 +47,11 @@ namespace CalrivioPodLib
             _deviceInfo.Refresh();
         }
 
-        public void RefreshTotalDataAvailable()
+        /// <summary>Reads device.xml again and returns the free space.</summary>
+        public long RefreshTotalDataAvailable()
         {
             _deviceInfo.Refresh();
+            return _deviceInfo.TotalDataAvailable;
         }
 
         /// <summary>Lets go of the device: closes the open file handles of its connection.</summary>

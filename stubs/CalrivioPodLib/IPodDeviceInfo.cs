@@ -102,7 +102,11 @@ namespace CalrivioPodLib
 
         public bool BarreyCharging { get { return _description.Charging; } }
 
-        public long TotalDiskCapacity { get { return _description.Capacity; } }
+        /// <summary>device.xml's capacity, or when it gives none, the size of the disk the device folder lies on.</summary>
+        public long TotalDiskCapacity
+        {
+            get { return _description.Capacity > 0 ? _description.Capacity : HostDrive.TotalSize; }
+        }
 
         public long TotalSystemCapacity { get { return _description.SystemCapacity; } }
 
@@ -110,18 +114,28 @@ namespace CalrivioPodLib
 
         public long TotalDataCapacity
         {
-            get { return Math.Max(0, _description.Capacity - _description.SystemCapacity); }
+            get { return Math.Max(0, TotalDiskCapacity - _description.SystemCapacity); }
         }
 
-        /// <summary>Free space: device.xml's free, or the data capacity less what the folder holds.</summary>
+        /// <summary>
+        /// Free space: device.xml's free; else its capacity less what the folder holds; else (no capacity given)
+        /// the free space of the disk the device folder lies on.
+        /// </summary>
         public long TotalDataAvailable
         {
             get
             {
                 if (_description.Free > 0)
                     return _description.Free;
-                return Math.Max(0, TotalDataCapacity - DeviceFolder.FolderSize(_root));
+                if (_description.Capacity > 0)
+                    return Math.Max(0, TotalDataCapacity - DeviceFolder.FolderSize(_root));
+                return HostDrive.AvailableFreeSpace;
             }
+        }
+
+        private DriveInfo HostDrive
+        {
+            get { return new DriveInfo(Path.GetPathRoot(_root)); }
         }
 
         /// <summary>Bytes taken by the apps' folders.</summary>

@@ -61,6 +61,6 @@ namespace CalrivioPodLib
 
         public long fileSize { get; set; }
 
-        public string photoKey { get; set; }
+        public int photoKey { get; set; }
     }
 }

@@ -48,8 +48,8 @@ namespace CalrivioPodLib.CPod
                 Path = "/" + AppManager.AppsFolder + "/" + appKey,
                 Type = FileType.Directory,
                 Size = DeviceFolder.FolderSize(folder),
-                LastEdited = info.LastWriteTime,
-                BirthTime = info.CreationTime,
+                LastEdited = DeviceFolder.DeviceTicks(info.LastWriteTimeUtc),
+                BirthTime = DeviceFolder.DeviceTicks(info.CreationTimeUtc),
                 AppKey = appKey,
                 Icon = tools.GetAppIconData(appKey)
             };

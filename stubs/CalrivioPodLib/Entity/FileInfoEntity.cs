@@ -7,7 +7,8 @@ namespace CalrivioPodLib.Entity
 
         public string FilePath { get; set; }
 
-        public long FileSize { get; set; }
+        /// <summary>The size as text, e.g. "1.25 MB".</summary>
+        public string FileSize { get; set; }
 
         /// <summary>Last write time: nanoseconds since 1970 (UTC), as text.</summary>
         public string LastEditedTime { get; set; }

@@ -6,7 +6,7 @@ namespace CalrivioPodLib.Exceptions
 {
     public class BaseSymeVexLibException : Exception
     {
-        public BaseSymeVexLibException(string messageId, params object[] msgParas)
+        public BaseSymeVexLibException(string messageId, params string[] msgParas)
             : base(msgParas != null && msgParas.Length > 0 ? messageId + ": " + string.Join(", ", msgParas) : messageId)
         {
             MessageId = messageId;
@@ -15,6 +15,6 @@ namespace CalrivioPodLib.Exceptions
 
         public string MessageId { get; private set; }
 
-        public object[] MsgParas { get; private set; }
+        public string[] MsgParas { get; private set; }
     }
 }

@@ -4,7 +4,7 @@ namespace CalrivioPodLib.Exceptions
 {
     public class OperationNotAllowedException : BaseSymeVexLibException
     {
-        public OperationNotAllowedException(string messageId, params object[] msgParas)
+        public OperationNotAllowedException(string messageId, params string[] msgParas)
             : base(messageId, msgParas)
         {
         }

@@ -115,10 +115,10 @@ namespace IPhoneConnector
             if (Directory.Exists(local))
             {
                 DirectoryInfo dir = new DirectoryInfo(local);
-                return new IPhoneFileInfo { Name = dir.Name, Path = path, Type = FileType.Folder, LastEdited = dir.LastWriteTime, BirthTime = dir.CreationTime };
+                return new IPhoneFileInfo { Name = dir.Name, Path = path, Type = FileType.Folder, LastEdited = DeviceFolder.DeviceTicks(dir.LastWriteTimeUtc), BirthTime = DeviceFolder.DeviceTicks(dir.CreationTimeUtc) };
             }
             FileInfo file = new FileInfo(local);
-            return new IPhoneFileInfo { Name = file.Name, Path = path, Type = FileType.File, Size = file.Exists ? file.Length : 0, LastEdited = file.LastWriteTime, BirthTime = file.CreationTime };
+            return new IPhoneFileInfo { Name = file.Name, Path = path, Type = FileType.File, Size = file.Exists ? file.Length : 0, LastEdited = DeviceFolder.DeviceTicks(file.LastWriteTimeUtc), BirthTime = DeviceFolder.DeviceTicks(file.CreationTimeUtc) };
         }
 
         /// <summary>Copies a crash log file into a folder of this computer.</summary>

@@ -85,7 +85,7 @@ namespace IPhoneConnector
                 foreach (string dir in Directory.GetDirectories(local))
                 {
                     DirectoryInfo info = new DirectoryInfo(dir);
-                    list.Add(new IPhoneFileInfo { Name = info.Name, Path = DevicePath(dir), Type = folderType, LastEdited = info.LastWriteTime, BirthTime = info.CreationTime });
+                    list.Add(new IPhoneFileInfo { Name = info.Name, Path = DevicePath(dir), Type = folderType, LastEdited = DeviceFolder.DeviceTicks(info.LastWriteTimeUtc), BirthTime = DeviceFolder.DeviceTicks(info.CreationTimeUtc) });
                     if (onlyFirst)
                         return list;
                 }
@@ -97,7 +97,7 @@ namespace IPhoneConnector
                     FileInfo info = new FileInfo(file);
                     if (IsHidden(info))
                         continue;
-                    list.Add(new IPhoneFileInfo { Name = info.Name, Path = DevicePath(file), Type = FileType.File, Size = info.Length, LastEdited = info.LastWriteTime, BirthTime = info.CreationTime });
+                    list.Add(new IPhoneFileInfo { Name = info.Name, Path = DevicePath(file), Type = FileType.File, Size = info.Length, LastEdited = DeviceFolder.DeviceTicks(info.LastWriteTimeUtc), BirthTime = DeviceFolder.DeviceTicks(info.CreationTimeUtc) });
                     if (onlyFirst)
                         return list;
                 }

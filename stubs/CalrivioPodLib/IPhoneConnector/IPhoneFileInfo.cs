@@ -1,6 +1,4 @@
 // Stand-in for the maker's device library and the device: one item of a device folder listing.
-using System;
-
 namespace IPhoneConnector
 {
     public class IPhoneFileInfo
@@ -14,11 +12,14 @@ namespace IPhoneConnector
 
         public FileType Type { get; set; }
 
-        public DateTime LastEdited { get; set; }
+        /// <summary>Last write time: nanoseconds since 1970 (UTC).</summary>
+        public long LastEdited { get; set; }
 
-        public DateTime BirthTime { get; set; }
+        /// <summary>Creation time: nanoseconds since 1970 (UTC).</summary>
+        public long BirthTime { get; set; }
 
-        public object Icon { get; set; }
+        /// <summary>The item's icon picture (for an app), or null.</summary>
+        public byte[] Icon { get; set; }
 
         public string AppKey { get; set; }
     }

@@ -3,9 +3,9 @@ namespace IPhoneConnector
 {
     public static class ServerDataClasses
     {
-        public enum dataclass
+        public static class dataclass
         {
-            MobileApplication
+            public const int MobileApplication = 1;
         }
     }
 }

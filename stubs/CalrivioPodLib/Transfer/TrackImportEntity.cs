@@ -12,7 +12,7 @@ namespace CalrivioPodLib.Transfer
 
         public bool IsContainMediaType { get; set; }
 
-        /// <summary>The caller's own record of the file (e.g. its media library track).</summary>
-        public object Track { get; set; }
+        /// <summary>The media library's record of the file, when it comes from there.</summary>
+        public iTunesAnalyze.Entity.Track Track { get; set; }
     }
 }

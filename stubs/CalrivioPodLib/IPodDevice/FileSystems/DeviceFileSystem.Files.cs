@@ -28,7 +28,7 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             foreach (string file in Directory.GetFiles(local))
             {
                 FileInfo info = new FileInfo(file);
-                files.Add(new FileInfoEntity { FileName = info.Name, FilePath = "/" + DeviceFolder.RelativePath(_root, file), FileSize = info.Length, LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc) });
+                files.Add(new FileInfoEntity { FileName = info.Name, FilePath = "/" + DeviceFolder.RelativePath(_root, file), FileSize = DeviceFolder.SizeText(info.Length), LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc) });
             }
             return files;
         }

@@ -4,7 +4,7 @@ using BackupLibrary;
 
 namespace CalrivioPodLib.Parsers.Backup
 {
-    public class Decryption
+    public partial class Decryption
     {
         protected readonly string BackupPath;
 

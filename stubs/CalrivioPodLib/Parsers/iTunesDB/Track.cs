@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Xml.Serialization;
+using CalrivioPodLib.Entity;
 using CalrivioPodLib.Parsers.Artwork;
 
 namespace CalrivioPodLib.Parsers.iTunesDB
@@ -101,7 +102,7 @@ namespace CalrivioPodLib.Parsers.iTunesDB
         [XmlIgnore]
         public DataTypes.IPodTrackSize FileSize
         {
-            get { return new DataTypes.IPodTrackSize(Size); }
+            get { return new DataTypes.IPodTrackSize((uint)Size); }
             set { Size = value == null ? 0 : value.ByteCount; }
         }
 
@@ -148,10 +149,17 @@ namespace CalrivioPodLib.Parsers.iTunesDB
             }
         }
 
+        /// <summary>The stored pictures of the artwork as device files (one, or none).</summary>
         [XmlIgnore]
-        public List<IPodImageFormat> ArtworkList
+        public List<ArtworkEntity> ArtworkList
         {
-            get { return Artwork; }
+            get
+            {
+                List<ArtworkEntity> list = new List<ArtworkEntity>();
+                if (ArtworkFullPath != null)
+                    list.Add(new ArtworkEntity { FilePath = ArtworkFile });
+                return list;
+            }
         }
 
         /// <summary>5 when the track has artwork in the device's current form, 0 when it has none.</summary>

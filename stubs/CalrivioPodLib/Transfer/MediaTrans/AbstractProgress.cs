@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.Exceptions;
 using CalrivioPodLib.Parsers.iTunesDB;
 using CalrivioPodLib.Transfer.ResultData;
@@ -232,6 +233,59 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 IsVideo = isVideo,
                 DBMediaType = kind ?? (isVideo ? MediaType.Video : MediaType.Audio)
             };
+        }
+
+        /// <summary>The files given to an import, as tracks of the kind their category (or their own kind) gives.</summary>
+        protected static List<NewTrack> TracksFromEntities(IList<TrackImportEntity> files, Nodes node)
+        {
+            List<NewTrack> tracks = new List<NewTrack>();
+            foreach (TrackImportEntity file in files)
+            {
+                MediaType? kind = file.IsContainMediaType ? (MediaType)file.MediaTypeInt : KindOf(node);
+                tracks.Add(TrackFromFile(file.FilePath, kind, file.IsVideo));
+            }
+            return tracks;
+        }
+
+        /// <summary>The media kind files added under a category get; none for the general ones.</summary>
+        protected static MediaType? KindOf(Nodes node)
+        {
+            switch (node)
+            {
+                case Nodes.Music:
+                case Nodes.MediaMusic:
+                    return MediaType.Audio;
+                case Nodes.Movies:
+                case Nodes.MediaMovies:
+                case Nodes.MediaVideo:
+                    return MediaType.Video;
+                case Nodes.MusicVideos:
+                    return MediaType.MusicVideo;
+                case Nodes.TvShows:
+                    return MediaType.TVShow;
+                case Nodes.PodCasts:
+                case Nodes.MediaPodcast:
+                    return MediaType.Podcast;
+                case Nodes.MediaVideoPodcast:
+                    return MediaType.VideoPodcast;
+                case Nodes.Audiobook:
+                case Nodes.MediaAudioBook:
+                    return MediaType.AudioBook;
+                case Nodes.iTunesU:
+                case Nodes.MediaiTunesU:
+                    return MediaType.iTunesUType;
+                case Nodes.Ringtones:
+                case Nodes.Tones:
+                    return MediaType.Ringtone;
+                case Nodes.VoiceMemos:
+                case Nodes.MediaVoiceMemo:
+                    return MediaType.VoiceMemo;
+                case Nodes.iBooks:
+                case Nodes.MediaBooks:
+                    return MediaType.Book;
+                default:
+                    return null;
+            }
         }
 
         private static string SafeFileName(string name)

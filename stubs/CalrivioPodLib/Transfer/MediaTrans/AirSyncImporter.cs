@@ -29,57 +29,11 @@ namespace CalrivioPodLib.Transfer.MediaTrans
         protected override void DoProgress()
         {
             IPod pod = FindPod(_identifyKey);
-            List<NewTrack> tracks = new List<NewTrack>();
-            foreach (TrackImportEntity file in _files)
-            {
-                MediaType? kind = file.IsContainMediaType ? (MediaType)file.MediaTypeInt : KindOf(_node);
-                tracks.Add(TrackFromFile(file.FilePath, kind, file.IsVideo));
-            }
+            List<NewTrack> tracks = TracksFromEntities(_files, _node);
             Playlist playlist = _playlistId != 0 ? pod.Playlists.GetPlaylistById(_playlistId) : null;
             int done = ImportTracks(pod, tracks, playlist);
             pod.EndSync();
             OnComplete(MsgCompleted, done);
-        }
-
-        /// <summary>The media kind files added under a category get; none for the general ones.</summary>
-        private static MediaType? KindOf(Nodes node)
-        {
-            switch (node)
-            {
-                case Nodes.Music:
-                case Nodes.MediaMusic:
-                    return MediaType.Audio;
-                case Nodes.Movies:
-                case Nodes.MediaMovies:
-                case Nodes.MediaVideo:
-                    return MediaType.Video;
-                case Nodes.MusicVideos:
-                    return MediaType.MusicVideo;
-                case Nodes.TvShows:
-                    return MediaType.TVShow;
-                case Nodes.PodCasts:
-                case Nodes.MediaPodcast:
-                    return MediaType.Podcast;
-                case Nodes.MediaVideoPodcast:
-                    return MediaType.VideoPodcast;
-                case Nodes.Audiobook:
-                case Nodes.MediaAudioBook:
-                    return MediaType.AudioBook;
-                case Nodes.iTunesU:
-                case Nodes.MediaiTunesU:
-                    return MediaType.iTunesUType;
-                case Nodes.Ringtones:
-                case Nodes.Tones:
-                    return MediaType.Ringtone;
-                case Nodes.VoiceMemos:
-                case Nodes.MediaVoiceMemo:
-                    return MediaType.VoiceMemo;
-                case Nodes.iBooks:
-                case Nodes.MediaBooks:
-                    return MediaType.Book;
-                default:
-                    return null;
-            }
         }
     }
 }

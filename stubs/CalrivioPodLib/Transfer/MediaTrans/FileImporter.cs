@@ -1,5 +1,5 @@
 // Stand-in for the maker's device library and the device: adds prepared files to a device that takes media
-// by plain file copies: copies each file in and records it.
+// by plain file copies (prepared tracks, or files under a content category): copies each file in and records it.
 using System.Collections.Generic;
 using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.Parsers.iTunesDB;
@@ -9,6 +9,9 @@ namespace CalrivioPodLib.Transfer.MediaTrans
     public class FileImporter : AbstractProgress
     {
         private readonly IPod _pod;
+        private readonly string _identifyKey;
+        private readonly List<TrackImportEntity> _files;
+        private readonly Nodes _node;
         private readonly List<NewTrack> _tracks;
         private readonly Dictionary<string, List<NewTrack>> _playlists;
         private readonly long _playlistId;
@@ -26,30 +29,47 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             _playlistId = playlistId;
         }
 
+        /// <summary>Adds files under a content category.</summary>
+        public FileImporter(string identifyKey, List<TrackImportEntity> files, Nodes node, string convertCachePath)
+            : this(identifyKey, files, node, 0, convertCachePath)
+        {
+        }
+
+        /// <summary>Adds files under a content category, into a playlist when playlistId is not 0.</summary>
+        public FileImporter(string identifyKey, List<TrackImportEntity> files, Nodes node, long playlistId, string convertCachePath)
+        {
+            _identifyKey = identifyKey;
+            _files = files;
+            _node = node;
+            _playlistId = playlistId;
+        }
+
         protected override void DoProgress()
         {
+            IPod pod = _pod ?? FindPod(_identifyKey);
+            List<NewTrack> tracks = _files != null ? TracksFromEntities(_files, _node) : _tracks;
             int added = 0;
-            if (_tracks != null)
+            if (tracks != null)
             {
-                Playlist playlist = _playlistId != 0 ? _pod.Playlists.GetPlaylistById(_playlistId) : null;
-                added = ImportTracks(_pod, _tracks, playlist);
+                Playlist playlist = _playlistId != 0 ? pod.Playlists.GetPlaylistById(_playlistId) : null;
+                added = ImportTracks(pod, tracks, playlist);
             }
             if (_playlists != null)
             {
                 foreach (KeyValuePair<string, List<NewTrack>> pair in _playlists)
                 {
                     Playlist playlist = null;
-                    foreach (Playlist p in _pod.Playlists)
+                    foreach (Playlist p in pod.Playlists)
                     {
                         if (p.Name == pair.Key)
                             playlist = p;
                     }
                     if (playlist == null)
-                        playlist = _pod.Playlists.Add(pair.Key);
-                    added += ImportTracks(_pod, pair.Value, playlist);
+                        playlist = pod.Playlists.Add(pair.Key);
+                    added += ImportTracks(pod, pair.Value, playlist);
                 }
             }
-            _pod.EndSync();
+            pod.EndSync();
             OnComplete(MsgCompleted, added);
         }
     }
