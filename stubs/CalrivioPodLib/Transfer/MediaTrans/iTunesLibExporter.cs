@@ -23,6 +23,31 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             _libraryFolder = libraryFolder;
         }
 
+        /// <summary>Exports the tracks of the given playlists of the device.</summary>
+        public iTunesLibExporter(string identifyKey, List<Playlist> playlists, string libraryFolder)
+            : this(identifyKey, playlists, libraryFolder, false)
+        {
+        }
+
+        public iTunesLibExporter(string identifyKey, List<Playlist> playlists, string libraryFolder, bool allMedia)
+            : this(identifyKey, TracksOf(playlists), libraryFolder, allMedia)
+        {
+        }
+
+        private static List<Track> TracksOf(List<Playlist> playlists)
+        {
+            List<Track> tracks = new List<Track>();
+            foreach (Playlist playlist in playlists)
+            {
+                foreach (Track track in playlist.BindingTrackList)
+                {
+                    if (!tracks.Contains(track))
+                        tracks.Add(track);
+                }
+            }
+            return tracks;
+        }
+
         protected override void DoProgress()
         {
             int done = ExportTracks(FindPod(_identifyKey), _tracks, _libraryFolder, true);

@@ -11,8 +11,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
         private readonly List<iTunesAnalyze.Entity.Track> _tracks;
         private readonly List<iTunesAnalyze.Entity.Playlist> _playlists;
 
-        public iTunesToDevice(string identifyKey, List<iTunesAnalyze.Entity.Track> tracks, List<iTunesAnalyze.Entity.Playlist> playlists)
-            : this(identifyKey, tracks, playlists, false, null)
+        public iTunesToDevice(string identifyKey, List<iTunesAnalyze.Entity.Track> tracks, string convertCachePath)
+            : this(identifyKey, tracks, null, false, convertCachePath)
         {
         }
 
