@@ -57,6 +57,9 @@ namespace Tests.ToolsHelper
         [Fact]
         public void FreeEditionIsFreeUnregisteredAndWithoutPaidFeatures()
         {
+            // A first start: the registration ini is written anew for this edition.
+            Directory.CreateDirectory(ToolsHelperTestEnv.Root);
+            File.Delete(Path.Combine(CommonTools.GetRegisterIniFolderPath(), "ConfigReg.ini"));
             SoftwareInfo info = StartAs("Phone Trans", false);
 
             Assert.True(SoftwareInfo.IsFreeProgram());

@@ -137,7 +137,7 @@ namespace TransferUI
         {
             Uri source = null;
             Uri configSource = null;
-            Uri deviceSource = null;
+            Uri deviceSource = new Uri("/Resources/Device/DeviceViewTemplates.xaml", UriKind.Relative);
             productName = productName.ToLower().Replace(" ", "");
             if (productName == "anytrans" ||
                 productName == "anytrans-chipversion")
@@ -181,7 +181,7 @@ namespace TransferUI
                 if (deviceSource != null)
                 {
                     ResourceDictionary device = new ResourceDictionary();
-                    config.Source = deviceSource;
+                    device.Source = deviceSource;
 
                     Application.Current.Resources.MergedDictionaries.Add(device);
                 }

@@ -5,7 +5,7 @@
  * FileDomain, which starts null. MBRecord is null until a caller assigns it, and setting one
  * property never updates another.
  */
-using CalrivioPodLib.Parsers.Backup;
+using BackupLibrary;
 
 
 namespace TransferUI.BackupData

@@ -9,12 +9,9 @@ using System.Windows;
 using System.Globalization;
 using System.Windows.Media.Animation;
 using ToolsHelper;
-using ToolsHelper.Controls;
 using ToolsHelper.SysLog;
 using TransferUI.ViewModel;
-using TransferUI.Entity;
 using TransferUI.Utilities;
-using TransferUI.Interface.ViewInterface;
 
 namespace TransferUI.Converts
 {

@@ -7,7 +7,6 @@ using TransferUI.Utilities;
 using CalrivioPodLib.Parsers.iTunesDB;
 using ToolsHelper.SysLog;
 using TransferUI.ViewModel.ControlViewModel;
-using CalrivioPodLib.Parsers.iTunesDB.MHSHStruct;
 using CalrivioPodLib.CommonEnum;
 
 namespace TransferUI.DataAccess

@@ -4,7 +4,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 
 using TransferUI.ViewModel;
-using TransferUI.iOS;
 using TransferUI.Utilities;
 
 namespace TransferUI.Model

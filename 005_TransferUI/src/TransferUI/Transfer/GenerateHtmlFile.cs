@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Interops;
-using Models;
 using CalrivioPodLib;
 using CalrivioPodLib.Parsers.Information;
 using CalrivioPodLib.Parsers.Information.Model;
@@ -11,11 +9,9 @@ using System.Net;
 using TransferUI.ViewModel.ControlViewModel;
 using ToolsHelper.SysLog;
 using CalrivioPodLib.Transfer.ResultData;
-using TransferUI.MySTool;
 using TransferUI.Utilities;
 using TransferUI.ViewModel;
 using TransferUI.Model;
-using TransferUI.GenerateFiles;
 using TransferUI.ViewModel.ControlViewModel.Backup;
 
 namespace TransferUI.Transfer

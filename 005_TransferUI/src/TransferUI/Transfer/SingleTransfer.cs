@@ -7,9 +7,6 @@ using TransferUI.View.Windows;
 using System.Windows;
 using System.IO;
 using TransferUI.ViewModel.WindowViewModel;
-using ToolsHelper.CustomerMessageBox;
-using ToolsHelper.Field;
-using TransferUI.View.Help;
 using TransferUI.Utilities;
 using ToolsHelper;
 using System.Threading;
@@ -17,6 +14,8 @@ using System.Diagnostics;
 using TransferUI.ViewModel;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
+using RegisterInfo = ToolsHelper.RegisterInfo;
+
 namespace TransferUI.Transfer
 {
     /// <summary>

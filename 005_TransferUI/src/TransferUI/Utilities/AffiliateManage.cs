@@ -7,7 +7,6 @@ using System.IO;
 using Microsoft.Win32;
 using ToolsHelper.SysLog;
 using ToolsHelper.Plist;
-using symeVex.Utilities;
 using ToolsHelper.Tool;
 
 namespace TransferUI.Utilities

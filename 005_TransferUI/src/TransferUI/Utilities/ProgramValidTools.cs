@@ -645,7 +645,7 @@ namespace TransferUI.Utilities
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Verify internet isconnected:true");
                 List<string> hostList = new List<string>();
-                hostList.Add("http://203.0.113.61/");
+                hostList.Add(TransferUI.Properties.Settings.Default.TimeServer_Url);
                 hostList.Add("http://timeserver-site1.example/");
                 hostList.Add("http://timeserver.example/");
                 hostList.Add("http://cal.timeserver.example/");

@@ -24,6 +24,8 @@ namespace TransferUI.View {
     using TransferUI.ViewModel.WindowViewModel;
     using System.Windows.Shell;
     using System.Windows.Interop;
+    using RegisterInfo = ToolsHelper.RegisterInfo;
+    using Tool = ToolsHelper.Tool;
     public partial class MainWindow : Window {
         #region 定义常量
         public bool IsLoadView { get; set; }

@@ -54,13 +54,14 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             return Directory.Exists(LocalPath(path));
         }
 
-        /// <summary>Creates a folder; a failure is not thrown but left in the provider's OpertingResult (1).</summary>
-        public void CreateDirectory(string path)
+        /// <summary>Creates a folder; a failure is not thrown but left in the provider's OpertingResult (1) and returned as false.</summary>
+        public bool CreateDirectory(string path)
         {
             try
             {
                 Directory.CreateDirectory(LocalPath(path));
                 _provider.OpertingResult = 0;
+                return true;
             }
             catch (IOException)
             {
@@ -70,6 +71,7 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             {
                 _provider.OpertingResult = 1;
             }
+            return false;
         }
 
         public long GetFileLength(string path)

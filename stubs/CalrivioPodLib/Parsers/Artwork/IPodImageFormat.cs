@@ -13,10 +13,10 @@ namespace CalrivioPodLib.Parsers.Artwork
         {
             _file = file;
             using (Image image = Image.FromFile(file))
-                Width = image.Width;
+                Width = (uint)image.Width;
         }
 
-        public int Width { get; private set; }
+        public uint Width { get; private set; }
 
         public Bitmap LoadFromFile()
         {

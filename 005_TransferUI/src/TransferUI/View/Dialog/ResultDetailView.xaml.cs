@@ -23,7 +23,7 @@ namespace TransferUI.View.Dialog
         {         
             InitializeComponent();
             
-            String windowTitle = CommonTool.SetWindowTitle();
+            String windowTitle = ToolsHelperView.GetWindowTitle();
             this.lblTitle.Content = windowTitle;
             this.Title = windowTitle;
         }
@@ -35,7 +35,7 @@ namespace TransferUI.View.Dialog
         {
             InitializeComponent();
             
-            String windowTitle = CommonTool.SetWindowTitle();
+            String windowTitle = ToolsHelperView.GetWindowTitle();
             this.lblTitle.Content = windowTitle;
             this.Title = windowTitle;
             // Widths by case: an app upload gives name 120 and status 195. Otherwise Import gives

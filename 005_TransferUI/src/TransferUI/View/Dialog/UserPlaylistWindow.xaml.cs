@@ -5,8 +5,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using TransferUI.Utilities;
+using TransferUI.ViewModel.WindowViewModel;
 
-using TransferUI.ViewModel.DialogViewModel;
 
 namespace TransferUI.View.Dialog
 {
@@ -38,7 +38,7 @@ namespace TransferUI.View.Dialog
             if (selectModel != null)
             {
                 UserPlaylistModel pm = selectModel as UserPlaylistModel;
-                SelPlaylistID = pm.PlaylistId;
+                SelPlaylistID = pm.PlaylistID;
             }
               
         }

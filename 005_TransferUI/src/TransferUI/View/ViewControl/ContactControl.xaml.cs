@@ -11,7 +11,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
-using TransferUI.Restore.Data.Entity;
 using TransferUI.ViewModel;
 using TransferUI.ViewModel.ControlViewModel;
 

@@ -107,7 +107,7 @@ namespace TransferUI.View.ViewControl
                 }
             }
             StackPanel stackPanel = LogicalTreeHelper.GetParent(btn) as StackPanel;
-            if (menuItemModel.ItemType == MenuItemType.Folder)
+            if (menuItemModel.ItemType == MenuItemType.folder)
             {
                 StackPanel BtnSP = stackPanel.Children[stackPanel.Children.Count-1]as StackPanel;
                 Canvas cv = BtnSP.Children[0] as Canvas;
@@ -116,7 +116,7 @@ namespace TransferUI.View.ViewControl
             }
             if (_currentItemModel == null)
             {
-                if (menuItemModel.ItemType == MenuItemType.Folder)
+                if (menuItemModel.ItemType == MenuItemType.folder)
                 {
                     _currentItemModel = menuItemModel;
                     vm.GetFolderItemsList(menuItemModel.ItemCategory);
@@ -146,7 +146,7 @@ namespace TransferUI.View.ViewControl
             {
                 if (menuItemModel == _currentItemModel)// the same item
                 {
-                    if (menuItemModel.ItemType == MenuItemType.Folder)
+                    if (menuItemModel.ItemType == MenuItemType.folder)
                     {
                         if (_IsItemFolderExpanded)
                         {
@@ -187,7 +187,7 @@ namespace TransferUI.View.ViewControl
                 {
                     if (menuItemModel != _currentItemModel)
                     {
-                        if (menuItemModel.ItemType == MenuItemType.Folder)
+                        if (menuItemModel.ItemType == MenuItemType.folder)
                         {
                             vm.GetFolderItemsList(menuItemModel.ItemCategory);
                             menuItemModel.IndicatorTriangleVisibility = Visibility.Visible;
@@ -221,7 +221,7 @@ namespace TransferUI.View.ViewControl
             if (_IsItemFolderExpanded)
             {
                 DeviceManageViewModel vm = this.DataContext as DeviceManageViewModel;
-                if (_currentItemModel.ItemType == MenuItemType.Folder)
+                if (_currentItemModel.ItemType == MenuItemType.folder)
                 {
                     if (_IsAnimationFinished)
                     {

@@ -12,11 +12,10 @@ using System.Windows.Threading;
 using TransferUI.VirutalPanel;
 using TransferUI.Controls;
 using TransferUI.Utilities;
-using ImobiePodLib.Util;
-using ImobiePodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Util;
+using CalrivioPodLib.Parsers.iTunesDB;
 using TransferUI.DataAccess;
 using Microsoft.Win32;
-using iMobieHelper;
 
 namespace TransferUI.View.ViewControl
 {
@@ -152,7 +151,7 @@ namespace TransferUI.View.ViewControl
                     {
                         return;
                     }
-                    VWPanel = MediaTileViewListView.FindVisualChild<VirtualWrapPanel>();
+                    VWPanel = UITools.FindVisualChild<VirtualWrapPanel>(MediaTileViewListView);
                 }));
 
             if (VWPanel == null)

@@ -12,11 +12,9 @@ using TransferUI.Utilities;
 using TransferUI.Model;
 using TransferUI.VirutalPanel;
 using System.Threading;
-using TransferUI.View.CustomControls;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel;
 using TransferUI.View.Windows.PlayPhoto;
-using TransferUI.MainWindow;
 using TransferUI.Controls;
 
 namespace TransferUI.View.ViewControl

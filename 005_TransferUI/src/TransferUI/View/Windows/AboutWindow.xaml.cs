@@ -7,13 +7,8 @@ using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using TransferUI.Utilities;
-using ToolsHelper.StringHelper;
 using ToolsHelper.SysLog;
 
-using ToolsHelper.Utitlies;
-using TransferUI.Device;
-using TransferUI.Utitlies;
-using TransferUI.Enum;
 
 namespace TransferUI.View.Windows
 {

@@ -6,15 +6,7 @@ using System.Windows.Media.Effects;
 
 using TransferUI.Utilities;
 using TransferUI.ViewModel.WindowViewModel;
-using ToolsHelper.BaseCore;
-using ToolsHelper.Device;
-using ToolsHelper.ExceptionHandling;
 using ToolsHelper.SysLog;
-using ToolsHelper.Utitlies;
-using TransferUI.Device;
-using TransferUI.Enum;
-using TransferUI.Utitlies;
-using ELVALIN.General.TransferLib.Entity;
 
 namespace TransferUI.View.Windows
 {

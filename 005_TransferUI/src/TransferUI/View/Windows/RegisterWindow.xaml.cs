@@ -4,7 +4,6 @@ using System.Windows.Media.Animation;
 using TransferUI.Utilities;
 using TransferUI.ViewModel.WindowViewModel;
 using TransferUI.View.Windows.TransferControl;
-using symeVex.Device;
 using System.Windows.Controls;
 using System.Net.NetworkInformation;
 using System.Windows.Media.Effects;

@@ -18,6 +18,7 @@ using TransferUI.ViewModel.WindowViewModel;
 using TransferUI.Controls.WebBrowseControl;
 using ToolsHelper;
 using ToolsHelper.SysLog;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 
 namespace TransferUI.View.Windows
 {

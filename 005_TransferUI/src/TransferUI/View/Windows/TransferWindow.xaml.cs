@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using TransferUI.Utilities;
 using System.Windows.Media.Animation;
-using symeVex.Operation;
-using symeVex.Singleton;
 using System.ComponentModel;
 using System.Windows.Interop;
 using System.Drawing.Imaging;

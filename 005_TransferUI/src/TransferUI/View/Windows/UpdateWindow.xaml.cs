@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using ToolsHelper.RegisterInfo;
 using TransferUI.Utilities;
-using TransferUI.Resources.Languages;
 namespace TransferUI.View.Windows
 {
     /// <summary>
@@ -68,6 +67,11 @@ namespace TransferUI.View.Windows
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
+        }
+
+        private void UpdateLink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        {
+            ToolsHelperView.OpenWebPage(e.Uri != null ? e.Uri.ToString() : "");
         }
 
     }

@@ -7,7 +7,6 @@
  */
 using System;
 using CalrivioPodLib.CommonEnum;
-using TransferUI.Model.ControlModel;
 using CalrivioPodLib.Parsers.Information;
 using TransferUI.Utilities;
 namespace TransferUI.ViewModel.ControlViewModel

@@ -11,7 +11,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using TransferUI.Model.ControlModel;
 using CalrivioPodLib.Parsers.Information;
 using System.Windows.Input;
 using TransferUI.Utilities;

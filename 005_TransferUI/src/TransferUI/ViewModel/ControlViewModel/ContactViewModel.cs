@@ -25,7 +25,6 @@ using TransferUI.Model;
 using TransferUI.Transfer;
 using System.Windows.Controls;
 using CalrivioPodLib;
-using CalrivioPodLib.Parsers.Information.Engine;
 
 namespace TransferUI.ViewModel.ControlViewModel
 {

@@ -21,7 +21,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using Cedar.MTP;
 using CalrivioPodLib;
 using CalrivioPodLib.Analyzer.Music;
 using CalrivioPodLib.CPod;
@@ -29,18 +28,13 @@ using CalrivioPodLib.Parsers.iTunesDB;
 using CalrivioPodLib.Parsers.Photo;
 using CalrivioPodLib.Util;
 using IPhoneConnector;
-using iTunesWrapper;
-using ToolsHelper.Calrivio.API;
-using ToolsHelper.Calrivio.DataContract;
 using ToolsHelper.SysLog;
 using TransferUI.DataAccess;
-using TransferUI.LanguageResource;
 using TransferUI.Model;
 using TransferUI.PageManage;
 using TransferUI.Transfer;
 using TransferUI.Utilities;
 using TransferUI.View;
-using TransferUI.View.Animation;
 using TransferUI.View.ViewControl;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel.iTunesViewModel;
@@ -1122,7 +1116,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         /// <summary>
         /// Splits the menu into rows. With nine or fewer item-type entries, the first row is
         /// exactly those entries. With more, the first row starts with every folder entry, and
-        /// wantCount = 9 minus the number of folders. Then, in list order, each entry that is not
+        /// wantCount = 9 minus the number of folders. Then, in list order, each entry that is
         /// item-type and has ParentItemCategory Other goes to the first row while wantCount stays
         /// above zero, and to the second row after that. For example, with 12 items and 3 folders,
         /// wantCount is 6, so six such entries join the first row and the rest go to the second.
@@ -1160,7 +1154,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                         {
                             for (int i = 0; i < _allMenuItemsList.Count; i++)
                             {
-                                    if (_allMenuItemsList[i].ItemType != MenuItemType.item &&
+                                    if (_allMenuItemsList[i].ItemType == MenuItemType.item &&
                                         _allMenuItemsList[i].ParentItemCategory == MenuItemCategory.Other)
                                     {
                                         if (wantCount > 0)

@@ -1,6 +1,3 @@
-using symeVex.Common;
-using symeVex.TransModelView.TModelsView;
-using symeVex.Utilities;
 using System;
 using System.Windows;
 using System.Windows.Media.Imaging;

@@ -11,12 +11,10 @@ using CalrivioPodLib.Parsers.Information.Model;
 using TransferUI.Model;
 using TransferUI.Transfer;
 using TransferUI.Utilities;
-using TransferUI.View.UControls;
 using TransferUI.View.Windows;
 using System.Windows.Input;
 using CalrivioPodLib.Parsers.Information.Factory;
 using System.Windows.Controls;
-using CalrivioPodLib.Errors;
 using System.Windows.Controls.Primitives;
 using TransferUI.Properties;
 

@@ -1,4 +1,3 @@
-using TransferUI.Interface;
 
 
 namespace TransferUI.ViewModel.ControlViewModel

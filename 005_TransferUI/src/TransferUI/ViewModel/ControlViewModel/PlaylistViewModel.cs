@@ -27,7 +27,6 @@ using System.Windows.Threading;
 using TransferUI.View.Windows;
 using TransferUI.Utilities;
 using TransferUI.Model;
-using TransferUI.ViewModel.DialogViewModel;
 using TransferUI.View.Dialog;
 using TransferUI.ViewModel.WindowViewModel;
 using TransferUI.View.ViewControl;
@@ -39,7 +38,6 @@ using CalrivioPodLib.Transfer.MediaOperate;
 using CalrivioPodLib;
 using CalrivioPodLib.IPodDevice.FileSystems;
 using TransferUI.ViewModel.iTunesViewModel;
-using TransferUI.ViewModel.CommViewModel;
 
 namespace TransferUI.ViewModel.ControlViewModel
 {
@@ -1496,7 +1494,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     SingleTransfer transfer = SingleTransfer.GetInstance();
                     transfer.TransferType = OperatingType.toiTunes;
-                    if (transfer.PrepareTransferWindow())
+                    if (transfer.PrepareTransferWindow(false))
                     {
                         // The tracks are also added to an iTunes playlist only when both the
                         // playlist object and its model are given.

@@ -1,6 +1,5 @@
 using CalrivioPodLib;
 using CalrivioPodLib.Entity;
-using CalrivioPodLib.ExportTool;
 using CalrivioPodLib.Transfer.ResultData;
 using IPhoneConnector;
 using System;
@@ -18,7 +17,6 @@ using TransferUI.Model;
 using TransferUI.Transfer;
 using TransferUI.Utilities;
 using TransferUI.View;
-using TransferUI.View.CustomControl;
 using TransferUI.View.Dialog;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel.WindowViewModel;

@@ -4,6 +4,7 @@
  * from the name, the size and the file-exists flag.
  */
 using CalrivioPodLib.Parsers.Backup;
+using BackupLibrary;
 using TransferUI.Transfer;
 using TransferUI.Utilities;
 

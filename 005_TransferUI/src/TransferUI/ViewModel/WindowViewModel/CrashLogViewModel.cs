@@ -3,8 +3,6 @@ using CalrivioPodLib;
 using TransferUI.Model;
 using TransferUI.ViewModel.ControlViewModel;
 using TransferUI.View.ViewControl;
-using iTransfor;
-using TransferUI.Common;
 using System.Windows.Forms;
 
 namespace TransferUI.ViewModel.WindowViewModel

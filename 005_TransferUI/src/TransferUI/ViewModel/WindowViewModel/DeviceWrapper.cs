@@ -1,6 +1,6 @@
 using System.Windows;
 
-using ImobiePodLib;
+using CalrivioPodLib;
 using TransferUI.Utilities;
 
 namespace TransferUI.ViewModel.WindowViewModel

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using TransferUI.Model;
 using TransferUI.View.Windows;
 using TransferUI.Transfer;
-using TransferUI.View.WindowView;
 using System.Windows.Threading;
 using System.Threading;
 using System.Windows.Controls;

@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using TransferUI.View.Windows;
 using TransferUI.Utilities;
 using ToolsHelper;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 using System.Drawing;
 
 

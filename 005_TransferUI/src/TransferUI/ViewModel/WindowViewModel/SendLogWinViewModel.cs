@@ -178,7 +178,16 @@ namespace TransferUI.ViewModel.WindowViewModel
                 string bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Success_body"), "\r\n");
                 Thread anotherThread = new Thread(new ThreadStart(() =>
                 {
-                    bool result = SendMail("logfile@mail.example", subject, bodyContent, _zipPath);
+                    bool result = false;
+                    try
+                    {
+                        result = SendMail("logfile@mail.example", subject, bodyContent, _zipPath);
+                    }
+                    catch (Exception ex)
+                    {
+                        // SendMail.dll must lie beside the program; without it the mail is sent the other way below.
+                        LogMessager.WriteInfo("send mail error:" + ex.Message);
+                    }
                     if (result == false)
                     {
                         bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");

@@ -5,29 +5,14 @@ using System.Windows;
 using System.Windows.Controls;
 using CalrivioPodLib;
 using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.Models;
 using CalrivioPodLib.Parsers;
-using CalrivioPodLib.Tasks;
-using CalrivioPodLib.Transfer.Helper;
 using CalrivioPodLib.Transfer.ResultData;
 using CalrivioPodLib.Transfer;
-using CalrivioPodLib.Transfer.TaskData;
-using CalrivioPodLib.Models.Media;
-using CalrivioPodLib.Models.Playlists;
-using CalrivioPodLib.Transfer.NotifyManager;
 
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using CalrivioPodLib.Models.Backup;
-using CalrivioPodLib.Models.Restore;
-using CalrivioPodLib.Tasks.Restore;
 using ToolsHelper.Tool;
 
-using BackupExportHelper = CalrivioPodLib.Transfer.Helper.BackupExportHelper;
-using DeviceHelperClone = CalrivioPodLib.Transfer.Helper.DeviceHelperClone;
-using CalrivioPodLib.Transfer.AirPlay;
-using CalrivioPodLib.Transfer.TaskProduct;
-using CalrivioPodLib.Tasks.AirPlay;
 using ToolsHelper.SysLog;
 using TransferUI.Utilities;
 using TransferUI.Model;
@@ -36,9 +21,7 @@ using TransferUI.Transfer;
 using TransferUI.View;
 using TransferUI.View.Dialog;
 using TransferUI.View.Windows;
-using TransferUI.ViewModel.Commands;
 using TransferUI.View.Windows.TransferControl;
-using TransferUI.Transfer.Helper;
 
 namespace TransferUI.ViewModel.WindowViewModel
 {

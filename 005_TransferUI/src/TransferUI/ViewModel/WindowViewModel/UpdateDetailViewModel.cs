@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TransferUI.Model;
-using TransferUI.ViewModel.DialogViewModel;
 using TransferUI.Utilities;
 
 namespace TransferUI.ViewModel.WindowViewModel

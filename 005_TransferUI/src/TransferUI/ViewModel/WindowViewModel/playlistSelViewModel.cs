@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using iTunesAnalyze.ViewModels;
 using iTunesAnalyze.Entity;
 using System.Collections.ObjectModel;
 using System.Threading;

@@ -14,8 +14,6 @@ using ToolsHelper.SysLog;
 using TransferUI.ViewModel.ControlViewModel;
 using TransferUI.Utilities;
 using System.Drawing;
-using CreativeZBackup;
-using TransferUI.Resources.Languages;
 using TransferUI.Controls;
 using Point = System.Windows.Point;
 
@@ -33,7 +31,7 @@ namespace TransferUI.View.Windows.PlayPhoto
 
         private bool m_IsMouseLeftButtonDown;
         private Point m_PreviousMousePoint;
-        private ImobiePodLib.IPod _ipod;
+        private CalrivioPodLib.IPod _ipod;
         private int _currImgIndex = 0;
         private int LeftAngle = 0;
         private System.Drawing.Image originalImage = null;
@@ -54,7 +52,7 @@ namespace TransferUI.View.Windows.PlayPhoto
         {
             InitializeComponent();
         }
-        public PreviewView(PhotoItemViewModel photoItem, List<PhotoItemViewModel> photoItems, ImobiePodLib.IPod ipod)
+        public PreviewView(PhotoItemViewModel photoItem, List<PhotoItemViewModel> photoItems, CalrivioPodLib.IPod ipod)
         {
             _currPhoto = photoItem;
             _photoList = photoItems;

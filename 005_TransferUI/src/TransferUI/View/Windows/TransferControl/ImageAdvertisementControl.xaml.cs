@@ -1,5 +1,4 @@
 using TransferUI.Controls;
-using TransferUI.Modle;
 using TransferUI.Utilities;
 using System.Collections.Generic;
 using System.Timers;
