@@ -25,6 +25,9 @@ using System.Windows.Threading;
 using SymeVex.TreeModel;
 using ralviTo.Classes;
 using ralviTo.Classes.Entry;
+using ResManager = ralviTo.Classes.ResManager;
+using MediaType = CalrivioPodLib.Parsers.iTunesDB.MediaType;
+using Register = ralviTo.Share.Register;
 using Nodes = ralviTo.Classes.NodeType.Nodes;
 using ralviTo.Classes.ProgressMessage;
 using ralviTo.Control;
@@ -255,7 +258,7 @@ namespace ralviTo
                 AddiTunesLib();
             }
             IsNeedRegistersOrUpgrade();
-            string appName = software.ProgramBaseInfo.AppName;
+            string appName = software.ProgramBaseInfo.AppName.ToString();
             Title = software.ProductName;
             TxtWindowName.Text = software.ProductName;
             // Paid editions that are not registered open the registration window at startup,

@@ -259,10 +259,10 @@ namespace TransferUI.Transfer
             }
 
             // This bold 12-point Helvetica font is reused below for the date group headings.
-            var serviceFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 12, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
+            var serviceFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 12, iTextSharp.text.Font.BOLD, new iTextSharp.text.BaseColor(0, 0, 0));
             iTextSharp.text.Paragraph serviceParagraph = new Paragraph();
             serviceParagraph.Font = serviceFont;
-            serviceParagraph.Add(serviceName);
+            serviceParagraph.Add(new Chunk(serviceName, serviceFont));
             serviceParagraph.Alignment = Element.ALIGN_CENTER;
             iTextDocument.Add(serviceParagraph);
             // A paragraph holding a single space acts as a blank line after the header.
@@ -283,7 +283,7 @@ namespace TransferUI.Transfer
                     DateTime msgDate = pItem.GroupMsgDate.Value;
                     iTextSharp.text.Paragraph grounpDate = new Paragraph();
                     grounpDate.Font = serviceFont;
-                    grounpDate.Add(msgDate.ToString("yyyy-MM-dd HH:mm:ss")); //2010-05-07 11:18:23
+                    grounpDate.Add(new Chunk(msgDate.ToString("yyyy-MM-dd HH:mm:ss"), serviceFont)); //2010-05-07 11:18:23
                     grounpDate.Alignment = Element.ALIGN_CENTER;
                     iTextDocument.Add(grounpDate);
                     iTextDocument.Add(new Paragraph(" "));//空
@@ -295,7 +295,7 @@ namespace TransferUI.Transfer
                     if (_msgVM != null)
                         attachmentList = _msgVM.GetMessageAttachment(pItem.AttachmentList, pItem.IsRead);
                     else if (_msgBackupVM != null)
-                        attachmentList = _msgVM.GetMessageAttachment(pItem.AttachmentList, pItem.IsRead);
+                        attachmentList = _msgBackupVM.GetMessageAttachment(pItem.AttachmentList, pItem.IsRead);
                 }
 
                 // Non-text-media messages render one image per attachment. Text messages render a
@@ -481,7 +481,11 @@ namespace TransferUI.Transfer
             {
                 try
                 {
-                    msgImg = Image.GetInstance(image, ImageFormat.Png);
+                    using (MemoryStream pngStream = new MemoryStream())
+                    {
+                        image.Save(pngStream, ImageFormat.Png);
+                        msgImg = Image.GetInstance(pngStream.ToArray());
+                    }
                     // Scaling to the bitmap's pixel size makes one pixel one point. For example, a
                     // 300x80 bitmap fills 300x80 points of the roughly 555-point-wide printable A4
                     // width.

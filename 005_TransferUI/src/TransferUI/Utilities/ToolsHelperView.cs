@@ -293,6 +293,15 @@ namespace TransferUI.Utilities
             return confirmWindow.Result;
         }
 
+        /// <summary>
+        /// The page's data is kept in iCloud (iCloud sync is on for it on the device), so it is not
+        /// on the device to be read: say so, and that the sync has to be turned off first.
+        /// </summary>
+        public static void OpeniCloudWindow()
+        {
+            OpenMessageWindow(LanguageResManager.GetResourceValue("iCloud_Sync_Tips"));
+        }
+
         public static void OpenMessageWindow(string message)
         {
             MessageWindow messageWindow = new MessageWindow(message);

@@ -27,6 +27,7 @@ using TransferUI.Transfer;
 using ToolsHelper;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.Tool;
+using SysLog = ToolsHelper.SysLog;
 
 namespace TransferUI.Utilities
 {

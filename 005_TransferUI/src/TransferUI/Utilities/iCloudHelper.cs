@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel;
+using WindowViewModel = TransferUI.ViewModel.WindowViewModel;
 
 namespace TransferUI.Utilities
 {

@@ -1,6 +1,5 @@
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
-using CalrivioPodLib.FileSystem;
 using CalrivioPodLib.Transfer.MediaTrans;
 using CalrivioPodLib.Util;
 using IPhoneConnector;

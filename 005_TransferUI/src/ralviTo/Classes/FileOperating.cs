@@ -18,6 +18,7 @@ using System.Windows.Media;
 using IPhoneConnector;
 using ralviTo.Classes.GetSystemIcon;
 using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
 namespace ralviTo.Classes
 {
     public static class FileOperating

@@ -6,7 +6,6 @@
  * closes the device copy once more than a ninth of the file has arrived, so only the first part of
  * each file reaches disk.
  */
-using ralviTo.iTunes;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.IPodDevice;
 using CalrivioPodLib.IPodDevice.FileSystems;

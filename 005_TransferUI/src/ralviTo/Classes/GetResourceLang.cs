@@ -3,7 +3,6 @@
  * the same literal strings.
  */
 using System.Collections.Generic;
-using CalrivioPodLib.Resources;
 using ralviTo.Classes.ResManager;
 
 namespace ralviTo.Classes

@@ -19,7 +19,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Markup;
 using System.IO;
 using IPhoneConnector;
-using ImobiePodLib.CPod;
+using CalrivioPodLib.CPod;
 using System.Windows.Forms;
 using ralviTo.Classes.ProcedureCtrl;
 using System.Windows.Threading;

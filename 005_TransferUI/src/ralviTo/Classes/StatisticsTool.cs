@@ -25,12 +25,9 @@ using System.Diagnostics;
 using ralviTo.Classes.Entry;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper;
-using ToolsHelper.Common;
 using ToolsHelper.SysLog;
 using ralviTo.Classes.ResManager;
 using System.Windows.Documents;
-using ralviTo.Funcs.FuncMethod;
-using ralviTo.Classes.RegisterManager;
 
 namespace ralviTo.Classes
 {
@@ -243,7 +240,7 @@ namespace ralviTo.Classes
         /// </summary>
         /// <param name="ObjWindow">当前窗口</param>
         /// <param name="ParentWindow">父窗口</param>
-        public static void SetWindowOwner(Window ObjWindow, Window ParentWindow)
+        public static void SetWindowOwner(this Window ObjWindow, Window ParentWindow)
         {
             // With a null parent the window is left unowned and keeps its taskbar setting; with a
             // parent it becomes owned and is hidden from the taskbar.
@@ -400,7 +397,7 @@ namespace ralviTo.Classes
         /// <summary>
         /// 没有选中项提示
         /// </summary>
-        public static void NoSelectMessage(Window _parentWindow)
+        public static void NoSelectMessage(this Window _parentWindow)
         {
             // The ITIP042 resource text is shown in a modal MessageFrm created with true as its
             // second argument, while the error dialogs in this class pass false.
@@ -413,7 +410,7 @@ namespace ralviTo.Classes
         /// <summary>
         /// 没有选中项提示
         /// </summary>
-        public static void NoSelectMessage(Window _parentWindow,string MessageText)
+        public static void NoSelectMessage(this Window _parentWindow,string MessageText)
         {
             // Works like the overload above but shows caller-supplied text; a null parent leaves
             // the dialog unowned, but it is still shown.

@@ -14,7 +14,6 @@ using CalrivioPodLib.Parsers;
 using CalrivioPodLib.Parsers.iTunesDB;
 using System.IO;
 using ToolsHelper;
-using CalrivioPodLib.Device;
 using System.Collections;
 
 namespace ralviTo.Classes

@@ -175,7 +175,7 @@ namespace ralviTo.Dialog
             string BtnCloseText = "";
             // The Ok test is followed by a plain if rather than else if, but none of the later
             // tests match Ok, so its texts survive.
-            if (firmButton == ConfirmButton.Ok)
+            if (firmButton == ConfirmButton.OK)
             {
                 BtnOkText = "Ok";
                 BtnCloseText = "";
@@ -207,7 +207,7 @@ namespace ralviTo.Dialog
                 this.BtnOk.Height = 26;
                 // With Ok only, BtnClose gets an empty label and no size here, so only BtnOk is
                 // set to 76 by 26.
-                if (firmButton != ConfirmButton.Ok)
+                if (firmButton != ConfirmButton.OK)
                 {
                     this.BtnClose.Width = 76;
                     this.BtnClose.Height = 26;

@@ -211,6 +211,7 @@ namespace ralviTo.Dialog
 
                 case 6:
                     this.ImgClose = (MyButton) target;
+                    this.ImgClose.MouseLeftButtonUp += new MouseButtonEventHandler(this.ImgClose_MouseLeftButtonUp);
                     return;
 
                 case 7:
@@ -220,6 +221,7 @@ namespace ralviTo.Dialog
 
                 case 8:
                     this.BtnOk = (MyBorder) target;
+                    this.BtnOk.MouseLeftButtonUp += new MouseButtonEventHandler(this.BtnOk_MouseLeftButtonUp);
                     return;
             }
             this._contentLoaded = true;
@@ -231,7 +233,7 @@ namespace ralviTo.Dialog
             if (!this._contentLoaded)
             {
                 this._contentLoaded = true;
-                Application.LoadComponent(this, new Uri("/PodTrans;component/dialog/messagefrm.xaml", UriKind.Relative));
+                Application.LoadComponent(this, new Uri("/ralviTo;component/dialog/messagefrm.xaml", UriKind.Relative));
             }
         }
 

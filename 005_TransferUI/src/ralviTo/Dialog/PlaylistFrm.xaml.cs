@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ralviTo.Classes.EnginePod;
 using Ipod=CalrivioPodLib;
 using ResHelper=ralviTo.Classes.ResManager.ResourceHelper;
 

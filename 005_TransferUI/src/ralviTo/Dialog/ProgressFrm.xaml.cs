@@ -19,11 +19,12 @@ using ralviTo.Classes;
 using ralviTo.Classes.ProgressMessage;
 using System.Threading;
 using System.Windows.Threading;
-using ImobiePodLib.CommonEnum;
+using CalrivioPodLib.CommonEnum;
 using ralviTo.Pager;
 using ralviTo.Share;
 using ToolsHelper.AppLoadImg;
-using ImobiePodLib.CPod;
+using ConfirmButtonType = ToolsHelper.AppLoadImg.ConfirmButtonType;
+using CalrivioPodLib.CPod;
 
 namespace ralviTo.Dialog
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 
 using System.Windows;
-using System.Windows.Xps;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;

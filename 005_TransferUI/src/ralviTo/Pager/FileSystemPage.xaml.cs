@@ -37,7 +37,7 @@ using ralviTo.Dialog;
 using SymeVex.TreeModel;
 using Microsoft.Win32;
 using Microsoft.Windows.Controls;
-using ImobiePodLib.CPod;
+using CalrivioPodLib.CPod;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 using ContextMenu = System.Windows.Controls.ContextMenu;
@@ -600,7 +600,7 @@ namespace ralviTo.Pager
 
                 // long.Parse throws FormatException on text that is not all digits, so a malformed
                 // timestamp ends model building for the whole listing.
-                DateTime lastime = ImobiePodLib.Parsers.Helpers.GetDateTimeFromTimeStamp1970(long.Parse(lasttimestamp), Pod.DeviceInfo.TimeZoneOffsetFromUTC);
+                DateTime lastime = CalrivioPodLib.Parsers.Helpers.GetDateTimeFromTimeStamp1970(long.Parse(lasttimestamp), Pod.DeviceInfo.TimeZoneOffsetFromUTC);
 
                 FileModel.LastEdited = lastime.ToString("yyyy-MM-dd HH:mm:ss");
             }
@@ -613,7 +613,7 @@ namespace ralviTo.Pager
             {
                 birthtimestamp = birthtimestamp.Length > 10 ? birthtimestamp.Substring(0, 10) : birthtimestamp;
 
-                DateTime birthtime = ImobiePodLib.Parsers.Helpers.GetDateTimeFromTimeStamp1970(long.Parse(birthtimestamp), Pod.DeviceInfo.TimeZoneOffsetFromUTC);
+                DateTime birthtime = CalrivioPodLib.Parsers.Helpers.GetDateTimeFromTimeStamp1970(long.Parse(birthtimestamp), Pod.DeviceInfo.TimeZoneOffsetFromUTC);
 
                 FileModel.BirthTime = birthtime.ToString("yyyy-MM-dd HH:mm:ss");
             }

@@ -22,38 +22,37 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Documents;
 using System.Text;
-using System.Windows.Xps;
 using System.Windows.Media.TextFormatting;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using System.IO;
 using System.Threading;
 
-using ImobiePodLib;
-using ImobiePodLib.CPod;
-using ImobiePodLib.Parsers.iTunesDB;
-using ImobiePodLib.Parsers;
-using ImobiePodLib.Databinding;
+using CalrivioPodLib;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Parsers;
+using CalrivioPodLib.Databinding;
 
 using ralviTo.Classes;
 using ralviTo.Classes.Entry;
-using ralviTo.Classes.NodeType;
+using Nodes = ralviTo.Classes.NodeType.Nodes;
 using ralviTo.Classes.ResManager;
 using ralviTo.Classes.KeyAndMouseHook;
 using ralviTo.Windows;
 using ralviTo.Dialog;
-using ralviTo.Support;
 using ralviTo.Classes.ProgressMessage;
 using ralviTo.Classes.ProcedureCtrl;
 using System.Windows.Interop;
 using ToolsHelper.Tool;
+using Win32API = ralviTo.Classes.KeyAndMouseHook.Win32API;
 using DragDropLib;
 using ralviTo.Classes.DataGridComparer;
 using System.ComponentModel;
 using Microsoft.Windows.Controls;
-using ImobiePodLib.Parsers.Artwork;
+using CalrivioPodLib.Parsers.Artwork;
 
-using Track = ImobiePodLib.Parsers.iTunesDB.Track;
+using Track = CalrivioPodLib.Parsers.iTunesDB.Track;
 using DataGridRow = Microsoft.Windows.Controls.DataGridRow;
 using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
 using DataGridSortingEventArgs = Microsoft.Windows.Controls.DataGridSortingEventArgs;
@@ -205,7 +204,7 @@ namespace ralviTo.Pager
                 Pod.WaitForMusicDBReady();
                 InitDateBinding(Pod);
                 isLoadPage = true;
-                ImobiePodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, this.MediaTypeInfo);
+                CalrivioPodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, this.MediaTypeInfo);
                 // Shows a non-modal notice naming the device when its media is flagged as damaged;
                 // the load carries on.
                 if (Pod.iPod.MediaDamage)
@@ -216,11 +215,11 @@ namespace ralviTo.Pager
                 }
                 CloseLoadingFrm();
             }
-            else if (Infinity != null && ImobiePodLib.CPod.ReBindListValueTool.IsNeedReBindList(Pod, MediaTypeInfo))
+            else if (Infinity != null && CalrivioPodLib.CPod.ReBindListValueTool.IsNeedReBindList(Pod, MediaTypeInfo))
             {
                 ShowLoadingFrm();
                 InitDateBinding(Pod);
-                ImobiePodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, this.MediaTypeInfo);
+                CalrivioPodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, this.MediaTypeInfo);
                 CloseLoadingFrm();
             }
         }
@@ -344,7 +343,7 @@ namespace ralviTo.Pager
 
                 // The supported file patterns depend on the category and on whether the device
                 // plays video.
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
             }
             else if (FilterType == Nodes.Category_Movies.ToString())
             {
@@ -353,7 +352,7 @@ namespace ralviTo.Pager
 
                 String key = Nodes.Category_Movies.ToString();
 
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
             }
             else if (FilterType == Nodes.Category_MusicVideo.ToString())
             {
@@ -362,7 +361,7 @@ namespace ralviTo.Pager
 
                 String key = Nodes.Category_MusicVideo.ToString();
 
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
             }
             else if (FilterType == Nodes.Category_PodCasts.ToString())
             {
@@ -372,11 +371,11 @@ namespace ralviTo.Pager
                 String key = Nodes.Category_PodCasts.ToString();
                 if (Pod.DeviceInfo.IsSupportVideo)
                 {
-                    strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                    strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
                 }
                 else
                 {
-                    strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                    strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
                 }
             }
             else if (FilterType == Nodes.Category_Ringtone.ToString())
@@ -385,7 +384,7 @@ namespace ralviTo.Pager
                     NewTrackList = TrackList.FindAll(t => t.MediaType == MediaType.Ringtone);
 
                 String key = Nodes.Category_Ringtone.ToString();
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
 
             }
             else if (FilterType == Nodes.Category_TVShow.ToString())
@@ -395,7 +394,7 @@ namespace ralviTo.Pager
 
                 String key = Nodes.Category_TVShow.ToString();
 
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
             }
             else if (FilterType == Nodes.Category_Audiobook.ToString())
             {
@@ -404,7 +403,7 @@ namespace ralviTo.Pager
 
                 String key = Nodes.Category_Audiobook.ToString();
 
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
             }
             else if (FilterType == Nodes.Category_iTunesU.ToString())
             {
@@ -413,7 +412,17 @@ namespace ralviTo.Pager
 
                 String key = Nodes.Category_iTunesU.ToString();
 
-                strMediaTypes = CommonTools.GetSupportFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
+            }
+
+            else if (FilterType == Nodes.Category_AllMedia.ToString())
+            {
+                // All media of the device on one page (AllMediaPage); books and voice memos have
+                // pages of their own.
+                if (TrackList != null)
+                    NewTrackList = TrackList.FindAll(t => t.MediaType != MediaType.Book && t.MediaType != MediaType.Pdf && t.MediaType != MediaType.VoiceMemo);
+
+                strMediaTypes = CommonTools.GetSupportFilterFile(FilterType, Pod.DeviceInfo.IsSupportVideo);
             }
 
             // Example: label "Music" and pattern "*.mp3" give "Music(*.mp3)|*.mp3", the
@@ -883,7 +892,6 @@ namespace ralviTo.Pager
                 // Example: a list 200 wide gives 200 / 19 ≈ 10.53, which Convert.ToInt32 rounds to
                 // 11.
                 Int32 CharNum = Convert.ToInt32(cboGenreCore.ActualWidth / 19);
-                param.Length = CharNum;
 
                 ResourceHelper rm = ResourceHelper.getInstence();
                 String AllitemName = rm.GetKeyValues("GenreArtistAlbumListBox");
@@ -1314,7 +1322,7 @@ namespace ralviTo.Pager
             ImportProgress.ShowDialog();
 
             ReLoadBinding();
-            ImobiePodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, MediaTypeInfo);
+            CalrivioPodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, MediaTypeInfo);
         }
 
         /// <summary>
@@ -1420,7 +1428,7 @@ namespace ralviTo.Pager
                             }
                             ReLoadBinding();
                         }));
-            ImobiePodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, this.MediaTypeInfo);
+            CalrivioPodLib.CPod.ReBindListValueTool.ReCalculateReBindValue(Pod, this.MediaTypeInfo);
         }
 
         /// <summary>

@@ -15,15 +15,13 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.ComponentModel;
 using ralviTo.Classes.ResManager;
-using ralviTo.Userctrl;
 using IPhoneConnector;
-using ImobiePodLib.CPod;
-using ImobiePodLib.Parsers.Sp3;
-using ImobiePodLib.Parsers.Recordings;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.Recordings;
 using ralviTo.Classes;
 using ralviTo.Dialog;
 using ToolsHelper.Tool;
-using ImobiePodLib.Parsers;
+using CalrivioPodLib.Parsers;
 namespace ralviTo.Pager
 {
     public partial class RecordingsPage : Page

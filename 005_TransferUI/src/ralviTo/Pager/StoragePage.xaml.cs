@@ -10,19 +10,16 @@
  * to modal progress dialogs, and their callbacks update the view in place without a full reload.
  */
 using ralviTo.Classes;
-using ralviTo.Classes.ConfigService;
 using ralviTo.Classes.FileSystemModel;
 using ralviTo.Classes.KeyAndMouseHook;
 using ralviTo.Classes.ProcedureCtrl;
 using ralviTo.Classes.ProgressMessage;
 using ralviTo.Classes.ResManager;
-using ralviTo.Classes.StatisticsAllFileTool;
 using ralviTo.Dialog;
 using IPhoneConnector;
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.IPodDevice.FileSystems;
-using SymeVex.ServerProve;
 using SymeVex.TreeModel;
 using System;
 using System.Collections;
@@ -49,7 +46,6 @@ using ToolsHelper.SysLog;
 using CalrivioPodHelper;
 using DragDropLib;
 using Microsoft.Windows.Controls;
-using ralviTo.Style;
 
 namespace ralviTo.Pager
 {

@@ -12,7 +12,6 @@ using CalrivioPodLib.Databinding;
 using CalrivioPodLib.Parsers.iTunesDB;
 using ralviTo.Classes;
 using ralviTo.Classes.DataGridComparer;
-using ralviTo.Classes.GetPodStatus;
 using ralviTo.Classes.ProcedureCtrl;
 using ralviTo.Classes.ProgressMessage;
 using ralviTo.Classes.ResManager;

@@ -22,7 +22,6 @@ using System.Threading;
 using System.IO;
 using System.Windows.Threading;
 using Microsoft.Windows.Controls;
-using ralviTo.Utility;
 using ralviTo.Classes.ProgressMessage;
 using ralviTo.Classes.DataGridComparer;
 using ComboBox = System.Windows.Controls.ComboBox;
@@ -33,9 +32,8 @@ using iTunesAnalyze;
 using iTunesAnalyze.Entity;
 using iTunesAnalyze.LibraryAnalyze;
 using ralviTo.Classes.KeyAndMouseHook;
-using HotKeys;
+using CalrivioPodLib;
 using CalrivioPodLib.CPod;
-using ralviTo.Exception;
 using ralviTo.Dialog;
 using MessageBox = System.Windows.MessageBox;
 using ralviTo.Classes.ResManager;
@@ -43,7 +41,7 @@ using ralviTo.Classes;
 using System.Data;
 using ToolsHelper.SysLog;
 using DragDropLib;
-using TaskbarNotifier;
+using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
 
 namespace ralviTo.Pager
 {

@@ -7,7 +7,6 @@
  * map after the map is rebuilt for the app name.
  */
 using ralviTo.Classes;
-using ToolsHelper.SystemSetting;
 using System;
 using System.Collections.Generic;
 using System.Windows;

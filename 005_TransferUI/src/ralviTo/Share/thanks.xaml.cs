@@ -7,7 +7,6 @@
  * Facebook URL. The title strip starts a drag, and several handlers close the window.
  */
 using ralviTo.Classes;
-using ToolsHelper.SystemSetting;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -5,8 +5,8 @@
  * preview falls back to GetIos5ArtWork, but export only ever uses the Artwork list.
  */
 using ralviTo.Classes;
-using ImobiePodLib.Parsers.Artwork;
-using ImobiePodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Parsers.Artwork;
+using CalrivioPodLib.Parsers.iTunesDB;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -7,9 +7,10 @@
  * cancelling or unplugging goes through CheckThreadStop. NewExportPath is the shared record of
  * which file is partly written.
  */
-using ImobiePodLib.CPod;
-using ImobiePodLib.IPodDevice.FileSystems;
-using ImobiePodLib.Parsers.Photo;
+using CalrivioPodLib;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.IPodDevice.FileSystems;
+using CalrivioPodLib.Parsers.Photo;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

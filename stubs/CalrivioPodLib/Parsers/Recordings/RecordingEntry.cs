@@ -2,7 +2,7 @@
 // its file lies at Path, relative to the device folder.
 namespace CalrivioPodLib.Parsers.Recordings
 {
-    public class RecordingEntry
+    public partial class RecordingEntry
     {
         public int Z_PK { get; set; }
 

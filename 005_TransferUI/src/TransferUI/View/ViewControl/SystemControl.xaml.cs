@@ -169,7 +169,7 @@ namespace TransferUI.View.ViewControl
                 MainViewManager mainVM = MainViewManager.getInstence();
                 if (mainVM.MainWindowVM != null)
                     mainVM.MainWindowVM.IsFocus = false;
-                if (lv != null && this.listview.SelectedItem != null)
+                if (lv != null && lv.SelectedItem != null)
                 {
                     ViewModel.ControlViewModel.FolderItemViewModel itemvm = lv.SelectedItem as ViewModel.ControlViewModel.FolderItemViewModel;
                     if (itemvm != null && itemvm.IsFolder)

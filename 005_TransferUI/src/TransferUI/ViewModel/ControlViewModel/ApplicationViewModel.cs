@@ -26,6 +26,8 @@ using TransferUI.Utilities;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel.iTunesViewModel;
 using TransferUI.ViewModel.WindowViewModel;
+using RegisterInfo = ToolsHelper.RegisterInfo;
+using CommoniTunes = TransferUI.Utilities.CommoniTunes;
 
 namespace TransferUI.ViewModel.ControlViewModel
 {

@@ -1001,7 +1001,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         private void GenerateFile(bool all)
         {
             SingleTransfer singleT = SingleTransfer.GetInstance();
-            singleT.OnCurrentState(LanguageResManager.GetResourceValue("Export_id_2"), MenuItemCategory.iBooks);
+            singleT.OnCurrentState(LanguageResManager.GetResourceValue("Export_id_2"), MenuItemCategory.Bookmarks);
 
             if (SettingModel.GetInstance().BookmarkFormat == ".csv")
             {

@@ -22,7 +22,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using CalrivioPodLib;
-using CalrivioPodLib.Analyzer.Music;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.Parsers.iTunesDB;
 using CalrivioPodLib.Parsers.Photo;

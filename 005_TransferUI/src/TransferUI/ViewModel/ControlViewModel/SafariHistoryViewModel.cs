@@ -338,11 +338,11 @@ namespace TransferUI.ViewModel.ControlViewModel
                 var xxitem = CreatTreeViewModel(_backupFolderPath);
                 if (xxitem != null)
                 {
-                    ManifestDataManage dataManage = new ManifestDataManage(xxitem);
+                    ManifestDataManage dataManage = new ManifestDataManage(xxitem, false);
                     // First asks the manifest for the history node's database file; when that
                     // gives no existing file, it looks the file up by its domain-relative path
                     // instead.
-                    string path = dataManage.GetDatabasePathByNode(_backupFolderPath, BackupDisplayNode.SafariHistory);
+                    string path = dataManage.GetDatabasePathByNode(_backupFolderPath, BackupDisplayNode.SafariHistory, _iPod != null ? _iPod.DeviceInfo.Version : null);
                     bool isUserFile = false;
                     if(string.IsNullOrEmpty(path) || !File.Exists(path))
                     {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using CalrivioPodLib;
 using CalrivioPodLib.Parsers.Backup;
-using CalrivioPodLib.Model;
+using TransferUI.Utilities;
 using TransferUI.ViewModel.ControlViewModel.Backup;
 
 namespace TransferUI.ViewModel.WindowViewModel

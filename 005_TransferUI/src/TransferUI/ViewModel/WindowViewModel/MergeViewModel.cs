@@ -11,7 +11,6 @@ using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.Transfer.ResultData;
 using CalrivioPodLib.Parsers.Backup;
 using BackupLibrary;
-using CalrivioPodLib.Devices;
 using CalrivioPodLib.Parsers.Photo;
 using TransferUI.ViewModel.ControlViewModel;
 using TransferUI.View.Windows;

@@ -1,15 +1,11 @@
 using System.Threading;
 using System.Windows;
-using DataControler;
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.Entity;
-using TransferUI.Dialog;
 using TransferUI.Model;
 using TransferUI.Utilities;
-using TransferUI.View.UserControls;
 using TransferUI.View.Windows;
-using TransferUI.ViewModel.DeviceInformation;
 using System.Windows.Input;
 using TransferUI;
 using System;

@@ -5,6 +5,7 @@
  * and then read ProductUrl, which stays null until InitUrl has run.
  */
 using ToolsHelper;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 using System.Collections.Generic;
 
 namespace ralviTo.Classes.Entry

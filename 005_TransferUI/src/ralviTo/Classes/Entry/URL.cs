@@ -9,6 +9,7 @@
  */
 using System.Collections.Generic;
 using ToolsHelper;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 
 namespace ralviTo.Classes.Entry
 {

@@ -12,22 +12,10 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using symeVex.Common;
-using PodTrans.Classes.Model;
-using ralviTo.Classes.FlashMediaIntegration;
 using System.Windows;
 using System.Windows.Interop;
-using PodTrans.Classes.e_Handle;
-using CoreUtilities.Utilities;
-using CalrivioPodLib.CPod.Communication;
-using CalrivioPodLib.Common;
 using Microsoft.Win32;
-using PodTrans_Component.Models;
-using ralviTo.Classes.VirtualDisk;
-using PodTrans_Component.Classes.Handle;
-using Util;
 using CalrivioPodLib.CPod;
-using PodTrans_Component.Classes.Model;
 using System.Management;
 namespace ralviTo.Classes.KeyAndMouseHook
 {

@@ -7,28 +7,22 @@
  * the end of both paths.
  */
 using System;
-using ralviTo.DataEntity;
 using System.Threading;
-using ImobiePodLib.Parsers;
-using ImobiePodLib.CPod;
-using ImobiePodLib.Parsers.iTunesDB;
-using ImobiePodLib.Exceptions;
+using CalrivioPodLib.Parsers;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Exceptions;
 using TagLib;
-using ralviTo.Common.Utility;
 using ralviTo.Classes.ResManager;
-using ImobiePodLib;
+using CalrivioPodLib;
 using SymeVex.TreeModel;
 using ralviTo.Classes;
 using ralviTo.Classes.ProgressMessage;
-using ralviTo.ImgHelper;
-using ralviTo.Views;
 using DragDropLib;
 using IPhoneConnector;
 using ralviTo.Classes.ProcedureCtrl;
-using ralviTo.UIModel;
 using System.Windows;
 using ToolsHelper.RegisterInfo;
-using ToolsHelper.Classes.Common;
 
 namespace ralviTo.Classes.ProcedureCtrl
 {
@@ -66,7 +60,7 @@ namespace ralviTo.Classes.ProcedureCtrl
                     // subscribed before IOS5Sync starts.
                     if (this._iPod.DeviceInfo.IsAirSync)
                     {
-                        this._iPod.iPod.IOS5SyncFinishedEvent += new ImobiePodLib.IPod.IOS5SyncFinishedHander(Finish);
+                        this._iPod.iPod.IOS5SyncFinishedEvent += new CalrivioPodLib.IPod.IOS5SyncFinishedHander(Finish);
 
                         this._iPod.iPod.IOS5Sync(SyncCtrType.SaveChange, 0);    //ios5同步
                     }
@@ -119,7 +113,7 @@ namespace ralviTo.Classes.ProcedureCtrl
             this.CompeleteProcedure(finshMessage);
             if (this._iPod.DeviceInfo.IsAirSync)
             {
-                this._iPod.iPod.IOS5SyncFinishedEvent -= new ImobiePodLib.IPod.IOS5SyncFinishedHander(Finish);
+                this._iPod.iPod.IOS5SyncFinishedEvent -= new CalrivioPodLib.IPod.IOS5SyncFinishedHander(Finish);
             }
 
             Thread.Sleep(300);

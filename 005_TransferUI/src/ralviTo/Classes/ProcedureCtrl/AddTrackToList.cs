@@ -5,8 +5,8 @@
  */
 using System.Collections;
 using System.Collections.Generic;
-using ImobiePodLib.CPod;
-using ImobiePodLib.Parsers.iTunesDB;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.iTunesDB;
 using ralviTo.Classes.ResManager;
 
 namespace ralviTo.Classes.ProcedureCtrl

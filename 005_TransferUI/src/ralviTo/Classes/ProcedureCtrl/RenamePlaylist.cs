@@ -4,10 +4,10 @@
  * ends the sync.
  */
 using System;
-using ImobiePodLib.Parsers.iTunesDB;
-using ImobiePodLib.CPod;
-using ImobiePodLib;
-using ImobiePodLib.Exceptions;
+using CalrivioPodLib.Parsers.iTunesDB;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib;
+using CalrivioPodLib.Exceptions;
 using ralviTo.Classes.ResManager;
 using System.Windows;
 

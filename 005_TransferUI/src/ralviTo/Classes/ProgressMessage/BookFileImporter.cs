@@ -13,7 +13,6 @@ using CalrivioPodLib.IPodDevice.FileSystems;
 using CalrivioPodLib.Parsers.iTunesDB;
 using ralviTo.Classes.PageManager;
 using ralviTo.Classes.ResManager;
-using ralviTo.Classes.TagLibs;
 using ralviTo.Share;
 using System;
 using System.Collections.Generic;
@@ -24,7 +23,6 @@ using System.Text;
 using System.Windows;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib;
-using CalrivioPodLib.CDevice;
 using ralviTo.Classes.BooksPlist;
 using System.Xml;
 namespace ralviTo.Classes.ProgressMessage
@@ -103,8 +101,10 @@ namespace ralviTo.Classes.ProgressMessage
 
         /// <summary>
         /// 窗体父类
+        /// The window that opened the job, owner of the upgrade dialog. Kept as an object so the
+        /// job itself holds no WPF type; the dialogs are opened by the progress window.
         /// </summary>
-        private Window _window;
+        private object _window;
         #endregion
 
         #region 构造函数
@@ -120,7 +120,7 @@ namespace ralviTo.Classes.ProgressMessage
         /// </summary>
         /// <param name="ImportFileArray">导入文件列表</param>
         /// <param name="identify">导入IPOD标识</param>
-        public BookFileImporter(string[] ImportFileArray, string identify, Window windows)
+        public BookFileImporter(string[] ImportFileArray, string identify, object windows)
         {
             // _fileArray and ImportFiles both keep the caller's array; DoProgress reads
             // ImportFiles.
@@ -133,6 +133,17 @@ namespace ralviTo.Classes.ProgressMessage
             ImportFiles = ImportFileArray;
         }
         #endregion
+
+        /// <summary>
+        /// Opens the upgrade dialog over the window that opened the job. Kept apart from
+        /// BeforeProgress so that only this method needs the WPF windows.
+        /// </summary>
+        private void ShowUpdateProduct()
+        {
+            var down = new UpdateProduct();
+            StatisticsTool.SetWindowOwner(down, this._window as Window);
+            down.ShowDialog();
+        }
 
         #region Befor
         /// <summary>
@@ -166,32 +177,26 @@ namespace ralviTo.Classes.ProgressMessage
                 {
                     if (software.CheckSoftwareIsNotSupportiTunes())
                     {
-                        var down = new UpdateProduct();
-                        StatisticsTool.SetWindowOwner(down, this._window);
-                        down.ShowDialog();
+                        ShowUpdateProduct();
                         this.CompletedEvt(true, "");
                         return false;
                     }
                 }
-                else if (!software.IsRegister)
+                else if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                 {
-                    Information buy = null;
                     // Unregistered use is refused when successcount plus the device's earlier
                     // imports has reached software.ImportNum, or when either counter lookup gave
                     // -1; e.g. with ImportNum 20 and 18 earlier imports, successcount 2 gives 20
                     // and stops. Both branches show the Information dialog modally, but only the
-                    // first ends the task.
+                    // first ends the task. The progress window shows the dialog for the job's device
+                    // and returns when it is closed.
                     if (successcount + DeviceImportNum >= software.ImportNum || DeviceExportNum == -1 || DeviceImportNum == -1)
                     {
-                        buy = new Information(_pod);
-                        StatisticsTool.SetWindowOwner(buy, this._window);
-                        buy.ShowDialog();
+                        base.ProductLimitShowEvt(_pod, "Information");
                         this.CompletedEvt(true, "");
                         return false;
                     }
-                    buy = new Information(_pod);
-                    StatisticsTool.SetWindowOwner(buy, this._window);
-                    buy.ShowDialog();
+                    base.ProductLimitShowEvt(_pod, "Information");
                 }
 
                 // StartSync opens the device session that DoProgress closes with EndSync, or that
@@ -290,7 +295,7 @@ namespace ralviTo.Classes.ProgressMessage
 
                 // For an unregistered copy, the number added in this run is written to the
                 // device's import counter, which BeforeProgress reads on the next import.
-                if (!software.IsRegister)
+                if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                 {
                     ToolsHelper.RegisterInfo.DeviceRegInfo dev = ToolsHelper.RegisterInfo.DeviceRegInfo.getInstence();
                     dev.WriteImportNumByKey(_pod.DeviceInfo.SerialNumber, this.successcount);
@@ -651,7 +656,7 @@ namespace ralviTo.Classes.ProgressMessage
                 }
                 else
                 {
-                    if (!software.IsRegister && SuccessAnalysisCount + DeviceImportNum >= software.ImportNum)
+                    if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister && SuccessAnalysisCount + DeviceImportNum >= software.ImportNum)
                     {
 
                         base.ProductLimitShowEvt(_pod, "InformationDuplicate");
@@ -779,7 +784,7 @@ namespace ralviTo.Classes.ProgressMessage
                 }
                 else
                 {
-                    if (!software.IsRegister && SuccessAnalysisCount + DeviceImportNum >= software.ImportNum)
+                    if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister && SuccessAnalysisCount + DeviceImportNum >= software.ImportNum)
                     {
                         base.ProductLimitShowEvt(_pod, "InformationDuplicate");
                         break;

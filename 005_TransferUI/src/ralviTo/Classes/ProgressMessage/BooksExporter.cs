@@ -91,7 +91,7 @@ namespace ralviTo.Classes.ProgressMessage
                         return false;
                     }
                 }
-                else if (!software.IsRegister)
+                else if (!SoftwareInfo.IsRegister)
                 {
                     Information UseInfoWindow = null;
                     // An unregistered copy stops when earlier successes plus stored exports reach
@@ -260,7 +260,7 @@ namespace ralviTo.Classes.ProgressMessage
                                     ProductLimitShowEvt(null, "Upgrade");
                                     break;
                                 }
-                                else if (!software.IsRegister)
+                                else if (!SoftwareInfo.IsRegister)
                                 {
                                     // An unregistered copy stops once this run's successes plus
                                     // earlier exports reach the limit, for example 3 + 2 against a

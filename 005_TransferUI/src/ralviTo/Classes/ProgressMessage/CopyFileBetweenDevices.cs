@@ -125,7 +125,7 @@ namespace ralviTo.Classes.ProgressMessage
                 }
                 else
                 {
-                    if (!software.IsRegister)
+                    if (!SoftwareInfo.IsRegister)
                     {
                         // Reaching the export limit shows the source device's dialog and ends the
                         // run, and the import check then does the same with the destination's
@@ -277,7 +277,7 @@ namespace ralviTo.Classes.ProgressMessage
                         }
                         else
                         {
-                            if (!software.IsRegister)
+                            if (!SoftwareInfo.IsRegister)
                             {
                                 // justCopied counts only this run's copies; e.g. with
                                 // supportedChannel 18 and ExportNum 20, the loop stops after the
@@ -440,7 +440,7 @@ namespace ralviTo.Classes.ProgressMessage
                             // The cache is removed recursively once all copies are done.
                             Directory.Delete(MusicCacheFolder,true);
                         }
-                        if (!software.IsRegister)
+                        if (!SoftwareInfo.IsRegister)
                         {
                             // The same success count is recorded as used for the source's exports
                             // and for the destination's imports.
@@ -526,7 +526,7 @@ namespace ralviTo.Classes.ProgressMessage
         /// </summary>
         protected virtual void OnTransferCompleteEvent(int successcount, int exsitcount, int faildcount)
         {
-            if (!software.IsRegister)
+            if (!SoftwareInfo.IsRegister)
             {
                 DeviceRegInfo regInfo = DeviceRegInfo.getInstence();
                 regInfo.WriteExportNumByKey(SourcePod.DeviceInfo.SerialNumber, successcount);

@@ -49,7 +49,11 @@ namespace ralviTo.Classes.ProgressMessage {
         /// </summary>
         protected NodeType.Nodes _selectedNode;
         //当前播放列表
-        private Window _window;
+        /// <summary>
+        /// The window that opened the job, owner of the upgrade dialog. Kept as an object so the
+        /// job itself holds no WPF type; the dialogs are opened by the progress window.
+        /// </summary>
+        private object _window;
         /// <summary>
         /// Zero means no target playlist; any other value is looked up and each added track is also
         /// put into that playlist.
@@ -61,7 +65,7 @@ namespace ralviTo.Classes.ProgressMessage {
         /// </summary>
         /// <param name="identify"></param>
         /// <param name="entities"></param>
-        public FileImporter(String identify, List<TrackImportEntity> entities, Window window) {
+        public FileImporter(String identify, List<TrackImportEntity> entities, object window) {
             // This constructor leaves _selectedNode at its default value and _playlistId at zero,
             // so tracks go only to the library.
             _pod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(identify);
@@ -75,14 +79,14 @@ namespace ralviTo.Classes.ProgressMessage {
         /// <param name="identify"></param>
         /// <param name="entities"></param>
         /// <param name="selectedNode"></param>
-        public FileImporter(String identify, List<TrackImportEntity> entities, NodeType.Nodes selectedNode, Window window) {
+        public FileImporter(String identify, List<TrackImportEntity> entities, NodeType.Nodes selectedNode, object window) {
             _pod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(identify);
             this._importEntities = entities;
             this._selectedNode = selectedNode;
             this._window = window;
         }
 
-        public FileImporter(String identify, List<TrackImportEntity> entities, NodeType.Nodes selectedNode, Window window, ulong playlistId) {
+        public FileImporter(String identify, List<TrackImportEntity> entities, NodeType.Nodes selectedNode, object window, ulong playlistId) {
             _pod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(identify);
             this._importEntities = entities;
             this._window = window;
@@ -106,38 +110,33 @@ namespace ralviTo.Classes.ProgressMessage {
                 //判断传输时是否为收费版，记录当前已传输
                 DeviceExportNum = reg.CheckUsedTime(_pod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
                 DeviceImportNum = reg.CheckUsedTime(_pod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNum);
-                Share.Information information = null;
                 // Two limit rules apply. The TransferPlus build asks only
                 // CheckSoftwareIsNotSupportiTunes, while other builds compare counts when
                 // unregistered.
                 if (software.ProgramBaseInfo.AppType == ProgramType.TransferPlus) {
                     if (software.CheckSoftwareIsNotSupportiTunes()) {
                         //弹出金牌专享窗体且关闭进度条提示窗口”
-                        Share.UpdateProduct upgradeWindow = new Share.UpdateProduct();
-                        StatisticsTool.SetWindowOwner(upgradeWindow, _window);
-                        upgradeWindow.ShowDialog();
+                        ShowUpdateProduct();
                         CompletedEvt(true, "");
                         return false;
                     }
                 }
                 else {
-                    if (!software.IsRegister) {
+                    if (!SoftwareInfo.IsRegister) {
                         // Blocks when the stored import count already reaches the allowance, or
                         // when either counter came back as -1. Example: ImportNum 20,
                         // DeviceImportNum 20, successcount 0 gives 20 >= 20, so the dialog shows
                         // and the run ends. With DeviceImportNum 5 the dialog still shows, but the
                         // run continues.
+                        // The progress window shows the Information dialog for the job's device and
+                        // returns when it is closed.
                         if ((successcount + DeviceImportNum) >= software.ImportNum || DeviceExportNum == -1 || DeviceImportNum == -1) {
-                            information = new Share.Information(_pod);
-                            StatisticsTool.SetWindowOwner(information, _window);
-                            information.ShowDialog();
+                            ProductLimitShowEvt(_pod, "Information");
                             CompletedEvt(true, "");
                             return false;
                         }
                         else {
-                            information = new Share.Information(_pod);
-                            StatisticsTool.SetWindowOwner(information, _window);
-                            information.ShowDialog();
+                            ProductLimitShowEvt(_pod, "Information");
                         }
                     }
                 }
@@ -155,6 +154,16 @@ namespace ralviTo.Classes.ProgressMessage {
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// Opens the upgrade dialog over the window that opened the job. Kept apart from
+        /// BeforeProgress so that only this method needs the WPF windows.
+        /// </summary>
+        private void ShowUpdateProduct() {
+            Share.UpdateProduct upgradeWindow = new Share.UpdateProduct();
+            StatisticsTool.SetWindowOwner(upgradeWindow, _window as Window);
+            upgradeWindow.ShowDialog();
         }
 
         protected override void DoProgress() {
@@ -181,7 +190,7 @@ namespace ralviTo.Classes.ProgressMessage {
                         string m_selectedNodeString = ((Enum)_selectedNode).ToString();
                         // The node name is cut after its first underscore, so Category_Ringtone
                         // shows as "Ringtone", together with the extension list for that node.
-                        ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP018"), m_selectedNodeString.Substring(m_selectedNodeString.IndexOf('_') + 1), ToolsHelper.Tool.CommonTools.GetSupportFile((_selectedNode).ToString(), _pod.DeviceInfo.IsSupportVideo)));
+                        ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP018"), m_selectedNodeString.Substring(m_selectedNodeString.IndexOf('_') + 1), ToolsHelper.Tool.CommonTools.GetSupportFilterFile((_selectedNode).ToString(), _pod.DeviceInfo.IsSupportVideo)));
                     }
                 }
                 if (ThreadBreak == false) {
@@ -245,7 +254,7 @@ namespace ralviTo.Classes.ProgressMessage {
 
                     // Unregistered copies add this run's successful copies to the per-serial
                     // import counter that BeforeProgress and PrepareTrackData read next time.
-                    if (!software.IsRegister) {
+                    if (!SoftwareInfo.IsRegister) {
                         DeviceRegInfo reg = DeviceRegInfo.getInstence();
                         reg.WriteImportNumByKey(_pod.DeviceInfo.SerialNumber, successcount);
                     }
@@ -296,7 +305,7 @@ namespace ralviTo.Classes.ProgressMessage {
             List<Track> track = new List<Track>();
 
             //支持的文件类型
-            string[] supportfilesType = ToolsHelper.Tool.CommonTools.GetSupportFile((_selectedNode).ToString(), _pod.DeviceInfo.IsSupportVideo).Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
+            string[] supportfilesType = ToolsHelper.Tool.CommonTools.GetSupportFilterFile((_selectedNode).ToString(), _pod.DeviceInfo.IsSupportVideo).Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
 
             int processCount = 0;
             // processCount counts every entity visited, including missing and skipped ones, so the
@@ -394,7 +403,7 @@ namespace ralviTo.Classes.ProgressMessage {
                         // still queued. Example: ImportNum 20 and DeviceImportNum 17 give 3 + 17 =
                         // 20 on the third added file, so three tracks are imported and the loop
                         // stops.
-                        if (!software.IsRegister && processmaxtime + DeviceImportNum >= software.ImportNum) {
+                        if (!SoftwareInfo.IsRegister && processmaxtime + DeviceImportNum >= software.ImportNum) {
                             ProductLimitShowEvt(_pod, "InformationDuplicate");
                             break;
                         }

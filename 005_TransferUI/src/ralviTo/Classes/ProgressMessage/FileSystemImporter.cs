@@ -439,11 +439,11 @@ namespace ralviTo.Classes.ProgressMessage
             return base.WindowCloseToEndSync();
         }
         /// <summary>
-        /// Any result other than OKResult means rename rather than replace.
+        /// Any result other than OnOk means rename rather than replace.
         /// </summary>
-        private void OnGetResultEvent(ralviTo.Dialog.CustomDialogResult result)
+        private void OnGetResultEvent(ralviTo.Classes.CustomDialogResult result)
         {
-            if (result == CustomDialogResult.OKResult)
+            if (result == CustomDialogResult.OnOk)
             {
                 IsReplaceFile = true;
             }

@@ -7,9 +7,8 @@
  * while free space allows and reports the totals. The sync session and the progress handler are
  * released at the end of DoProgress, or by WindowCloseToEndSync when the window closes.
  */
-using ImobiePodLib.CPod;
-using ImobiePodLib.Parsers.iTunesDB;
-using ralviTo.Classes.ProgressMessage.ProgressMessageEventConfig;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.iTunesDB;
 using ralviTo.Share;
 using System;
 using System.Collections;
@@ -45,7 +44,11 @@ namespace ralviTo.Classes.ProgressMessage
         private Point _point { get; set; }
         protected DateTime _startTime;
         protected bool _stopFlag = false;
-       System.Windows.Window _window;
+        /// <summary>
+        /// The window that opened the job, owner of the upgrade dialog. Kept as an object so the
+        /// job itself holds no WPF type; the dialogs are opened by the progress window.
+        /// </summary>
+       object _window;
         /// <summary>
         /// 弹出窗口构造函数
         /// </summary>
@@ -53,7 +56,7 @@ namespace ralviTo.Classes.ProgressMessage
         /// <param name="ExportFolder">目标文件夹</param>
         /// <param name="ExTrackList">需要进行导出的Track集合</param>
         /// <param name="window">弹出窗口</param>
-        public StandardExporter(string identify, string ExportFolder, IList ExTrackList,System.Windows.Window window)
+        public StandardExporter(string identify, string ExportFolder, IList ExTrackList,object window)
         {
             // The device is looked up by its key; every later step checks _pod for null, so an
             // unknown key makes the run do nothing.
@@ -69,7 +72,7 @@ namespace ralviTo.Classes.ProgressMessage
         /// <param name="point">拖放位置</param>
         /// <param name="ExTrackList">需要导出的track集合</param>
         /// <param name="window">弹出窗口</param>
-        public StandardExporter(string identify,Point point ,  IList ExTrackList, System.Windows.Window window)
+        public StandardExporter(string identify,Point point ,  IList ExTrackList, object window)
         {
             this._pod = CIPodManager.getInstence().GetCIPodByKey(identify);
             this._point = point;
@@ -93,9 +96,7 @@ namespace ralviTo.Classes.ProgressMessage
                     //软件不支持连接周围环境iTunnes
                     if (software.CheckSoftwareIsNotSupportiTunes())
                     {
-                        UpdateProduct updateForm = new UpdateProduct();
-                        StatisticsTool.SetWindowOwner(updateForm, _window);
-                        updateForm.ShowDialog();
+                        ShowUpdateProduct();
                         // The run is ended here by reporting completion and returning false, so
                         // DoProgress does not start.
                         this.CompletedEvt(Convert.ToBoolean(true), "");
@@ -103,33 +104,41 @@ namespace ralviTo.Classes.ProgressMessage
                     }
                 }
                 //通过判断是否已经达到导出最大数目则弹出信息使函数不往下执行
-                else if (!software.IsRegister)
+                else if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                 {
-                    Information informationForm = null;
                         //判断是否已经达到导出上限
+                        // The progress window shows the Information dialog for the job's device
+                        // and returns when it is closed.
                         if (this.successcount + DeviceExportNum >= software.ExportNum || DeviceExportNum == -1 || DeviceImportNum == -1)
                         {
-                            informationForm = new Information(_pod);
-                            StatisticsTool.SetWindowOwner(informationForm, _window);
-                            informationForm.ShowDialog();
+                            ProductLimitShowEvt(_pod, "Information");
                             this.CompletedEvt(Convert.ToBoolean(true), "");
                             return false;
                         }
 
                         // Below the limit, an unregistered copy still shows the information
                         // dialog, and then the export goes on.
-                        informationForm = new Information(_pod);
-                        StatisticsTool.SetWindowOwner(informationForm, _window);
-                        informationForm.ShowDialog();
+                        ProductLimitShowEvt(_pod, "Information");
                     
                 }
                 // The sync session opened here is closed by EndSync in DoProgress or in
                 // WindowCloseToEndSync.
                 _pod.StartSync();
-                _pod.FileSystem.FileCopyProgress += new ImobiePodLib.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
+                _pod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
             }
             return true;
 
+        }
+
+        /// <summary>
+        /// Opens the upgrade dialog over the window that opened the job. Kept apart from
+        /// BeforeProgress so that only this method needs the WPF windows.
+        /// </summary>
+        private void ShowUpdateProduct()
+        {
+            UpdateProduct updateForm = new UpdateProduct();
+            StatisticsTool.SetWindowOwner(updateForm, _window as System.Windows.Window);
+            updateForm.ShowDialog();
         }
 
         #region  进度方法
@@ -242,7 +251,7 @@ namespace ralviTo.Classes.ProgressMessage
                                 break;
                             }
                         }
-                        else if (!software.IsRegister)
+                        else if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                         {
                             //判断是否已经达到导出上限
                             if (total + DeviceExportNum >= software.ExportNum)
@@ -311,7 +320,7 @@ namespace ralviTo.Classes.ProgressMessage
                 }
                 // For unregistered copies, this run's successcount is written against the device
                 // serial number for the next limit check.
-                if (!software.IsRegister)
+                if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                 {
                     ToolsHelper.RegisterInfo.DeviceRegInfo regInfo = ToolsHelper.RegisterInfo.DeviceRegInfo.getInstence();
                     regInfo.WriteExportNumByKey(this._pod.DeviceInfo.SerialNumber, this.successcount);
@@ -322,7 +331,7 @@ namespace ralviTo.Classes.ProgressMessage
                 CompletedEvt(Convert.ToBoolean(false), string.Format(ralviTo.Classes.ResManager.ResourceHelper.getInstence().GetMessage("ICOM008"), successcount.ToString(), this.exsitcount.ToString(), this.faildcount.ToString()));
                 // Unsubscribing with a new delegate works because delegates to the same method on
                 // the same instance compare equal.
-                _pod.FileSystem.FileCopyProgress -= new ImobiePodLib.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
+                _pod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
                 if (_pod != null)
                 {
                     _pod.EndSync();

@@ -27,6 +27,7 @@ using ToolsHelper;
 using System.Windows.Threading;
 using ToolsHelper.SysLog;
 using ToolsHelper.RegisterInfo;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 using ToolsHelper.Tool;
 namespace ralviTo.Classes.ProgressMessage
 {
@@ -144,7 +145,7 @@ namespace ralviTo.Classes.ProgressMessage
                         _item.IsSystemPlaylist = _count > 0 ? true : false;
                         // Items holds device track ids, which the playlist import matches against
                         // the descriptors in destList.
-                        _item.Items = _pl.Tracks.Select(t => t.Id).ToList();
+                        _item.Items = _pl.Tracks.Select(t => (int)t.Id).ToList();
                         _exPlaylist.Add(_item);
                     }
                 }
@@ -188,7 +189,7 @@ namespace ralviTo.Classes.ProgressMessage
                         return false;
                     }
                 }
-                else if (!software.IsRegister)
+                else if (!SoftwareInfo.IsRegister)
                 {
                     Share.Information _information = null;
                     // For an unregistered copy, the run stops when this device's past exports plus
@@ -297,7 +298,7 @@ namespace ralviTo.Classes.ProgressMessage
                 if (_singlePlaylistID != 0)
                 {
                     Playlist _playlist = null;
-                    var results = _pod.Playlists.BindingList.Where(p => p.Id == this._singlePlaylistID);
+                    var results = _pod.Playlists.BindingList.Where(p => (ulong)p.Id == this._singlePlaylistID);
                     if (results != null)
                         _playlist = results.First();
                     if (_playlist != null)
@@ -328,7 +329,7 @@ namespace ralviTo.Classes.ProgressMessage
                                     _item.IsSystemPlaylist = IsDefault;
                                     _item.PlaylistID = _playlist.Id;
                                     _item.PlaylistName = _playlist.Name;
-                                    _item.Items = _playlist.Tracks.Select(t => t.Id).ToList();
+                                    _item.Items = _playlist.Tracks.Select(t => (int)t.Id).ToList();
                                     this._exPlaylist = new List<PlaylistDiscrible>();
                                     this._exPlaylist.Add(_item);
                                 }
@@ -340,7 +341,7 @@ namespace ralviTo.Classes.ProgressMessage
                             _item.IsSystemPlaylist = IsDefault;
                             _item.PlaylistID = _playlist.Id;
                             _item.PlaylistName = _playlist.Name;
-                            _item.Items = _playlist.Tracks.Select(t => t.Id).ToList();
+                            _item.Items = _playlist.Tracks.Select(t => (int)t.Id).ToList();
                             this._exPlaylist = new List<PlaylistDiscrible>();
                             this._exPlaylist.Add(_item);
                         }
@@ -478,7 +479,7 @@ namespace ralviTo.Classes.ProgressMessage
                             _file.FilePath = _pod.FileSystem.DriveLetter + track.FilePath;
                             _file.DestFilePath = CommonTools.GetAvailablePath(sNewpath);
                             _file.IsCopy = true;
-                            _file.TrackID = track.Id;
+                            _file.TrackID = (int)track.Id;
                             _file.IsExsit = false;
                             _file.TrackName = track.Title;
                             _file.TrackAlbum = track.Album;
@@ -492,7 +493,7 @@ namespace ralviTo.Classes.ProgressMessage
                                 this.ProductLimitShowEvt(null, "Upgrade");
                                 break;
                             }
-                            else if (!software.IsRegister && fileconut + this.DeviceExportNum >= software.ExportNum)
+                            else if (!SoftwareInfo.IsRegister && fileconut + this.DeviceExportNum >= software.ExportNum)
                             {
                                 this.ProductLimitShowEvt(this._pod, "InformationDuplicate");
                                 break;
@@ -515,7 +516,7 @@ namespace ralviTo.Classes.ProgressMessage
                         // copy phase only reports them.
                         _fileitem.DestFilePath = ExsitTrack[0].Location;
                         _fileitem.IsCopy = false;
-                        _fileitem.TrackID = track.Id;
+                        _fileitem.TrackID = (int)track.Id;
                         _fileitem.IsExsit = _exist;
                         // Tracks missing from the master playlist are re-added by their existing
                         // path; tracks still present are only counted.
@@ -866,7 +867,7 @@ namespace ralviTo.Classes.ProgressMessage
         {
             if (itunesApp != null)
             {
-                if (!software.IsRegister)
+                if (!SoftwareInfo.IsRegister)
                 {
                     ToolsHelper.RegisterInfo.DeviceRegInfo _reg = ToolsHelper.RegisterInfo.DeviceRegInfo.getInstence();
                     _reg.WriteExportNumByKey(_pod.DeviceInfo.SerialNumber, SuccessCount);

@@ -42,8 +42,8 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
         private LoadingWindow _loadingWindow;
         private ICloudDownLoadWindow _iCloudDownloadWin;
 
-        private ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> _rootItems = new ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel>();
-        public ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> RootItems
+        private ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> _rootItems = new ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel>();
+        public ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> RootItems
         {
             get
             {
@@ -56,8 +56,8 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             }
         }
 
-        private ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> _displayItems = new ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel>();
-        public ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> DisplayItems
+        private ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> _displayItems = new ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel>();
+        public ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> DisplayItems
         {
             get
             {
@@ -70,8 +70,8 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             }
         }
 
-        private ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> _searchItems = new ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel>();
-        public ObservableCollection<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> SearchItems
+        private ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> _searchItems = new ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel>();
+        public ObservableCollection<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> SearchItems
         {
             get
             {
@@ -374,7 +374,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             }
         }
 
-        public void SelectionChanged(TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel model)
+        public void SelectionChanged(TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel model)
         {
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate
             {
@@ -484,7 +484,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 
         #region Tools Methods
 
-        public List<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> GetSelectedItems()
+        public List<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> GetSelectedItems()
         {
             if (DisplayItems != null && DisplayItems.Count > 0)
             {
@@ -497,7 +497,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             return null;
         }
 
-        public List<TransferUI.ViewModel.ControlViewModel.Backup.BookmarkItemViewModel> GetAllItems()
+        public List<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> GetAllItems()
         {
             if (RootItems != null && RootItems.Count > 0)
             {

@@ -4,13 +4,9 @@ using System.Threading;
 using System.Windows;
 using System.Management;
 
-using ImobiePodLib;
-using ImobieAnalyze;
-using iMobieHelper;
-using ImobiePodLib.Utilities;
+using CalrivioPodLib;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
-using TransferUI.DataAccess.Music.Manager;
 
 
 namespace TransferUI.ViewModel.ControlViewModel.Backup

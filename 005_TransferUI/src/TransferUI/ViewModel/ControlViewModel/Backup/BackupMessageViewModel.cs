@@ -15,10 +15,8 @@ using BackupAndRestoreCommon;
 using TransferUI.View.Windows;
 using TransferUI.Utilities;
 using System.Windows.Threading;
-using TransferUI.View.Controls;
 using TransferUI.Converts.IconConvert;
 using TransferUI.Transfer;
-using CalrivioManifestPub.Entity;
 using TransferUI.BackupData;
 
 namespace TransferUI.ViewModel.ControlViewModel.Backup

@@ -8,7 +8,6 @@ using System.Threading;
 using CalrivioPodLib.Parsers.Information.Backup;
 using CalrivioPodLib.Parsers.Information.Interface;
 using CalrivioPodLib.Parsers.Information.Model;
-using CalrivioPodLib.Parsers.Information.Present;
 using TransferUI.BackupData;
 using TransferUI.Model;
 using TransferUI.Transfer;

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TransferUI.BackupData;
-using TransferUI.DataManager;
-using TransferUI.DB_Trans.Generate;
 using TransferUI.Model;
 using TransferUI.Transfer;
 using TransferUI.Utilities;
@@ -15,8 +13,8 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows.Threading;
 using System.Threading;
-using TransferUI.ViewModel.Menu;
 using ToolsHelper;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 using TransferUI.View;
 using System.Windows;
 

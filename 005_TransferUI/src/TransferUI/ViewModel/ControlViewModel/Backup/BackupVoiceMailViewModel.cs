@@ -9,7 +9,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using ToolsHelper.Data;
 using ToolsHelper.SysLog;
 using TransferUI.BackupData;
 using TransferUI.Model;

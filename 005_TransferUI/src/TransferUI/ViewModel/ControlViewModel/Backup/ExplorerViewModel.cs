@@ -10,14 +10,11 @@ using System.Windows.Controls;
 using System.IO;
 using TransferUI.Transfer;
 
-using CalrivioPodLib.iPod;
-using CalrivioPodLib.Parser;
 using TransferUI.Model;
 using TransferUI.Utilities;
 using TransferUI.View.Windows;
 using TransferUI.BackupData;
 using ToolsHelper.SysLog;
-using CalrivioLib.Utils;
 using CalrivioPodLib.Transfer.ResultData;
 using CalrivioLib.Parsers.iCloud;
 

@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using CalrivioLib.Parsers.iCloud;
 using CalrivioPodLib.Parsers.Backup;
+using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
 using TransferUI.BackupData;
 
 namespace TransferUI.ViewModel.ControlViewModel.Backup
@@ -244,6 +248,140 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
         {
             get { return _manifestData; }
             set { _manifestData = value; }
+        }
+    
+        /// <summary>
+        /// 备份内各类数据节点（第3级），按树中显示的顺序
+        /// </summary>
+        private static readonly BackupDisplayNode[] BackupNodes = new BackupDisplayNode[]
+        {
+            BackupDisplayNode.Message,
+            BackupDisplayNode.Contacts,
+            BackupDisplayNode.Note,
+            BackupDisplayNode.Calendar,
+            BackupDisplayNode.CallHistory,
+            BackupDisplayNode.VoiceMail,
+            BackupDisplayNode.SafariHistory,
+            BackupDisplayNode.SafariBookmark,
+            BackupDisplayNode.Explorer
+        };
+
+        /// <summary>
+        /// 由备份文件夹生成第2级节点：读取Manifest.plist与Info.plist，并添加各类数据的子节点。
+        /// 不是备份（没有可读的Manifest.plist）时返回null。
+        /// </summary>
+        public static TreeViewItemModel CreateBackupItem(string backupPath)
+        {
+            if (string.IsNullOrEmpty(backupPath) || !Directory.Exists(backupPath))
+            {
+                return null;
+            }
+            Dictionary<string, object> manifestDic = ReadPlist(Path.Combine(backupPath, "Manifest.plist"));
+            if (manifestDic == null || !manifestDic.ContainsKey("Lockdown"))
+            {
+                return null;
+            }
+            TreeViewItemModel item = new TreeViewItemModel();
+            item.BackupFolderPath = backupPath;
+            item.Level = 2;
+            item.Node = BackupDisplayNode.BackupFunctions;
+            item.UUID = Path.GetFileName(backupPath);
+            if (manifestDic.ContainsKey("BackupKeyBag"))
+            {
+                item.IsModel4 = true;
+            }
+            if (manifestDic.ContainsKey("IsEncrypted") && manifestDic["IsEncrypted"] != null)
+            {
+                item.IsEncrypted = Convert.ToBoolean(manifestDic["IsEncrypted"]);
+            }
+            if (item.IsEncrypted)
+            {
+                if (item.IsModel4)
+                {
+                    item.Decription = new Decryption.DecriptionAbove4(backupPath);
+                }
+                else
+                {
+                    item.Decription = new Decryption.DecriptionBelow4(backupPath);
+                }
+            }
+            Dictionary<string, object> lockdown = manifestDic["Lockdown"] as Dictionary<string, object>;
+            if (lockdown != null)
+            {
+                if (lockdown.ContainsKey("DeviceName") && lockdown["DeviceName"] != null)
+                {
+                    item.DeviceName = lockdown["DeviceName"].ToString();
+                }
+                if (lockdown.ContainsKey("ProductVersion") && lockdown["ProductVersion"] != null)
+                {
+                    item.IosVersion = lockdown["ProductVersion"].ToString();
+                }
+            }
+            Dictionary<string, object> infoDic = ReadPlist(Path.Combine(backupPath, "Info.plist"));
+            if (infoDic != null)
+            {
+                if (infoDic.ContainsKey("Device Name") && infoDic["Device Name"] != null)
+                {
+                    item.DeviceName = infoDic["Device Name"].ToString();
+                }
+                if (infoDic.ContainsKey("Product Version") && infoDic["Product Version"] != null)
+                {
+                    item.IosVersion = infoDic["Product Version"].ToString();
+                }
+                if (infoDic.ContainsKey("Last Backup Date") && infoDic["Last Backup Date"] is DateTime)
+                {
+                    item.BackupDate = ((DateTime)infoDic["Last Backup Date"]).ToString("yyyy-MM-dd HH:mm:ss");
+                }
+            }
+            if (string.IsNullOrEmpty(item.BackupDate) && manifestDic.ContainsKey("Date") && manifestDic["Date"] is DateTime)
+            {
+                item.BackupDate = ((DateTime)manifestDic["Date"]).ToString("yyyy-MM-dd HH:mm:ss");
+            }
+            item.DisplayName = string.IsNullOrEmpty(item.DeviceName) ? item.UUID : item.DeviceName;
+            try
+            {
+                long size = 0;
+                foreach (FileInfo file in new DirectoryInfo(backupPath).GetFiles())
+                {
+                    size += file.Length;
+                }
+                item.BackupSize = size;
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("get backup size error:" + ex.Message);
+            }
+            foreach (BackupDisplayNode node in BackupNodes)
+            {
+                TreeViewItemModel child = new TreeViewItemModel();
+                child.Level = 3;
+                child.Node = node;
+                child.Parent = item;
+                child.BackupFolderPath = item.BackupFolderPath;
+                child.IosVersion = item.IosVersion;
+                child.UUID = item.UUID;
+                child.DisplayName = node.ToString();
+                item.Children.Add(child);
+            }
+            return item;
+        }
+
+        private static Dictionary<string, object> ReadPlist(string path)
+        {
+            if (!File.Exists(path))
+            {
+                return null;
+            }
+            try
+            {
+                return PListReadWrite.readPlist(path) as Dictionary<string, object>;
+            }
+            catch (Exception ex)
+            {
+                // 损坏的plist当作没有备份
+                LogMessager.WriteInfo(string.Format("read plist error:{0}---Message:{1}", path, ex.Message));
+                return null;
+            }
         }
     }
 }

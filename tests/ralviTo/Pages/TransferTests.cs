@@ -1,0 +1,242 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using CalrivioPodLib;
+using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.iTunesDB;
+using ralviTo.Classes.BooksPlist;
+using ralviTo.Classes.ProcedureCtrl;
+using ralviTo.Classes.ProgressMessage;
+using Tests.ToolsHelper;
+using ToolsHelper.RegisterInfo;
+using Xunit;
+using Nodes = ralviTo.Classes.NodeType.Nodes;
+
+namespace Tests.ralviTo.Pages
+{
+    /// <summary>
+    /// Two stand-in devices (iOS 4, so the media pages take FileImporter): one for the transfers,
+    /// one whose unregistered import quota is nearly used up.
+    /// </summary>
+    public class RalviToDeviceFixture : IDisposable
+    {
+        private readonly string _oldRoot;
+
+        public RalviToDeviceFixture()
+        {
+            string run = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
+            Serial = "RALVITO-" + run;
+            QuotaSerial = "RALQUOTA-" + run;
+            Root = Path.Combine(Path.GetTempPath(), "ralvito_devices_" + run);
+            foreach (string serial in new[] { Serial, QuotaSerial })
+            {
+                string deviceFolder = Path.Combine(Root, serial);
+                Directory.CreateDirectory(deviceFolder);
+                File.WriteAllText(Path.Combine(deviceFolder, "device.xml"),
+                    "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model><version>4.3.5</version>" +
+                    "<capacity>17179869184</capacity><free>8589934592</free><jailbroken>false</jailbroken></device>");
+            }
+            _oldRoot = Environment.GetEnvironmentVariable("DEVICE_STANDIN_ROOT");
+            Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", Root);
+            CIPodConnect.GetInstance().ConnectedAllIPod(IPodLoadAction.SerialNumber);
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (DateTime.Now < end && (Pod(Serial) == null || Pod(QuotaSerial) == null))
+            {
+                Thread.Sleep(50);
+            }
+        }
+
+        public string Root { get; private set; }
+        public string Serial { get; private set; }
+        public string QuotaSerial { get; private set; }
+
+        public CIPod Pod(string serial)
+        {
+            return CIPodManager.getInstence().GetCIPodByKey(serial);
+        }
+
+        public string NewFolder(string name)
+        {
+            string folder = Path.Combine(Root, "pc_" + name);
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public void Dispose()
+        {
+            CIPodManager.getInstence().DestoryCIPodByKey(Serial);
+            CIPodManager.getInstence().DestoryCIPodByKey(QuotaSerial);
+            Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", _oldRoot);
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// The transfers of ralviTo's pages, driven as the pages drive them (the progress window
+    /// subscribes, calls startProgress and waits; delete runs as a procedure), on an unregistered
+    /// paid edition.
+    /// </summary>
+    [Collection("SoftwareInfo")]
+    public class TransferTests : IClassFixture<RalviToDeviceFixture>
+    {
+        private readonly RalviToDeviceFixture _device;
+
+        public TransferTests(RalviToDeviceFixture device)
+        {
+            _device = device;
+            SoftwareInfoTests.StartAs("PodTransPro", true);
+        }
+
+        /// <summary>A playable PCM WAV file of the given number of samples.</summary>
+        private static string WriteWav(string folder, string name, int samples)
+        {
+            string file = Path.Combine(folder, name);
+            using (BinaryWriter writer = new BinaryWriter(File.Create(file)))
+            {
+                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(36 + samples * 2);
+                writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(8000);
+                writer.Write(16000);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write(Encoding.ASCII.GetBytes("data"));
+                writer.Write(samples * 2);
+                for (int i = 0; i < samples; i++)
+                {
+                    writer.Write((short)(i * 37));
+                }
+            }
+            return file;
+        }
+
+        private class Run
+        {
+            public bool Completed;
+            public bool CloseFlag;
+            public readonly List<string> Dialogs = new List<string>();
+        }
+
+        /// <summary>Subscribes as ProgressInfoFrm does, starts the job and waits for its thread.</summary>
+        private static Run Start(AbstractProgress job)
+        {
+            Run run = new Run();
+            job.Completed += (closeFlag, message) => { run.Completed = true; run.CloseFlag = closeFlag; };
+            job.ProductLimitShowEvent += (pod, window) => run.Dialogs.Add(window);
+            job.startProgress();
+            if (job.th != null)
+            {
+                Assert.True(job.th.Join(TimeSpan.FromSeconds(60)));
+            }
+            return run;
+        }
+
+        private static List<TrackImportEntity> Entities(params string[] files)
+        {
+            return files.Select(f => new TrackImportEntity { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
+        }
+
+        [Fact]
+        public void TwoFilesImportedOntoTheDeviceAreExportedBackAndOneIsDeleted()
+        {
+            string pc = _device.NewFolder("media");
+            string one = WriteWav(pc, "First Song.wav", 4000);
+            string two = WriteWav(pc, "Second Song.wav", 6000);
+            CIPod pod = _device.Pod(_device.Serial);
+
+            Run import = Start(new FileImporter(_device.Serial, Entities(one, two), Nodes.Category_Music, null));
+
+            Assert.True(import.Completed);
+            List<Track> tracks = pod.Tracks.FindAll(t => t.Title == "First Song" || t.Title == "Second Song");
+            Assert.Equal(2, tracks.Count);
+            foreach (Track track in tracks)
+            {
+                Assert.Equal(MediaType.Audio, track.MediaType);
+                Assert.True(pod.FileSystem.FileExists(Path.Combine(pod.FileSystem.DriveLetter, track.FilePath)));
+            }
+            // The unregistered copy counts the two imports against this device.
+            Assert.Equal(2, DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum));
+
+            string back = _device.NewFolder("export");
+            Run export = Start(new StandardExporter(_device.Serial, back, (IList)tracks, null));
+
+            Assert.True(export.Completed);
+            Assert.Equal(File.ReadAllBytes(one), File.ReadAllBytes(Path.Combine(back, "First Song.wav")));
+            Assert.Equal(File.ReadAllBytes(two), File.ReadAllBytes(Path.Combine(back, "Second Song.wav")));
+            Assert.Equal(2, DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ExportNum));
+
+            // Delete from the media page: a DeleteTrack procedure run as MessageFrm runs it.
+            Track gone = tracks.First(t => t.Title == "First Song");
+            string goneFile = Path.Combine(pod.FileSystem.DriveLetter, gone.FilePath);
+            ManualResetEvent done = new ManualResetEvent(false);
+            DeleteTrack delete = new DeleteTrack(new List<Track> { gone }, Nodes.Category_Music.ToString(), pod);
+            delete.CompeleteProcedureEvent += message => done.Set();
+            delete.StartProcedure();
+
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.Empty(pod.Tracks.FindAll(t => t.Title == "First Song"));
+            Assert.Single(pod.Tracks.FindAll(t => t.Title == "Second Song"));
+            Assert.False(File.Exists(goneFile));
+        }
+
+        [Fact]
+        public void ABookIsImportedWithItsEntryInTheDeviceBookList()
+        {
+            string pc = _device.NewFolder("books");
+            string pdf = Path.Combine(pc, "Field Guide.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Type /Catalog >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n");
+            CIPod pod = _device.Pod(_device.Serial);
+
+            Run import = Start(new BookFileImporter(new[] { pdf }, _device.Serial, null));
+
+            Assert.True(import.Completed);
+            Track book = pod.Tracks.FindAll(t => t.MediaType == MediaType.Pdf).Single();
+            Assert.Equal("Field Guide", book.Title);
+            string plistCopy = Path.Combine(pc, "Books.plist");
+            Assert.True(BookPlistReadWrite.getInstence().CopyPlistFromDevice(pod, plistCopy, Path.Combine(pod.FileSystem.DriveLetter, "Books/Books.plist")));
+            List<object> entries = (List<object>)BookPlistReadWrite.getInstence().ReadPlist(plistCopy)["Books"];
+            Dictionary<string, object> entry = entries.Cast<Dictionary<string, object>>().Single(e => (string)e["Name"] == "Field Guide");
+            Assert.Equal(book.DBId.ToString("X"), entry["Persistent ID"]);
+            Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(pod.FileSystem.DriveLetter, "Books", (string)entry["Path"])));
+        }
+
+        [Fact]
+        public void AnUnregisteredImportStopsAtTheDeviceQuota()
+        {
+            SoftwareInfo info = SoftwareInfo.getInstence();
+            DeviceRegInfo reg = DeviceRegInfo.getInstence();
+            reg.GetDeviceRegInfoByKey(_device.QuotaSerial, true);
+            reg.WriteImportNumByKey(_device.QuotaSerial, info.ImportNum - 1 - reg.CheckUsedTime(_device.QuotaSerial, RegKeyEnum.ImportNum));
+            string pc = _device.NewFolder("quota");
+            string one = WriteWav(pc, "Quota One.wav", 3000);
+            string two = WriteWav(pc, "Quota Two.wav", 5000);
+            CIPod pod = _device.Pod(_device.QuotaSerial);
+
+            Run last = Start(new FileImporter(_device.QuotaSerial, Entities(one, two), Nodes.Category_Music, null));
+
+            // One import was left: the first file goes on, the run stops before the second.
+            Assert.Contains("InformationDuplicate", last.Dialogs);
+            Assert.Equal(1, pod.Tracks.FindAll(t => t.Title.StartsWith("Quota")).Count);
+            Assert.Equal(info.ImportNum, reg.CheckUsedTime(_device.QuotaSerial, RegKeyEnum.ImportNum));
+
+            Run refused = Start(new FileImporter(_device.QuotaSerial, Entities(two), Nodes.Category_Music, null));
+
+            Assert.Contains("Information", refused.Dialogs);
+            Assert.True(refused.Completed && refused.CloseFlag);
+            Assert.Equal(1, pod.Tracks.FindAll(t => t.Title.StartsWith("Quota")).Count);
+        }
+    }
+}
