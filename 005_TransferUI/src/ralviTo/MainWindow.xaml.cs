@@ -266,7 +266,7 @@ namespace ralviTo
             // are monitored at all.
             if (software.ProgramBaseInfo.AppType != ProgramType.Free)
             {
-                if (!software.IsRegister)
+                if (!SoftwareInfo.IsRegister)
                 {
                     DialogregisterFrm();
                 }
@@ -324,7 +324,7 @@ namespace ralviTo
         {
             if (software.IsNeedRegister)
             {
-                if (!software.IsRegister)
+                if (!SoftwareInfo.IsRegister)
                 {
                     ResourceBtn.Visibility = Visibility.Visible;
                     ToolRegisterBtn.Width = new GridLength(57);

@@ -1073,7 +1073,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     InitProgressValue(0, _restorePhotos);
                 }
                 Thread.Sleep(1000);
-                _iProgress = new AirSync(iPod, SyncCtrType.CLONE, CommonEnum.Nodes.photos, true);
+                _iProgress = new AirSync(iPod, SyncCtrType.CLONE, CalrivioPodLib.CommonEnum.Nodes.photos, true);
                 _iProgress.SyncCigErrorMsgEvent+=iProgress_SyncCigErrorMsgEvent;
                 _iProgress.FileProgressMessageEvent += iProgress_FileProgressMessageEvent;
                 _iProgress.FileErrorMessageEvent += iProgress_FileErrorMessageEvent; 

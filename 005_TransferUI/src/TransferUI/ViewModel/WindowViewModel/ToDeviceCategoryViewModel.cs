@@ -4,22 +4,15 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-using calriVio;
 using CalrivioPodLib;
 
 using TransferUI.Model;
 using System;
 using TransferUI.Utilities;
-using TransferUI.Clone;
-using TransferUI.Merge;
-using TransferUI.Control;
-using TransferUI.View.ContentView;
-using TransferUI.Control.Parser;
 using CalrivioPodLib.Parsers.Information.Factory;
 using CalrivioPodLib.Parsers.Information.Interface;
 
 using CalrivioPodLib.CPod;
-using TransferUI.itunes.sidebar;
 
 namespace TransferUI.ViewModel.WindowViewModel
 {
