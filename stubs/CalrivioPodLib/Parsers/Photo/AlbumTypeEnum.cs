@@ -1,4 +1,5 @@
 // Stand-in for the maker's device library and the device: the kinds of photo album a device holds.
+// Callers name one kind under several names: the second names are aliases of the first.
 namespace CalrivioPodLib.Parsers.Photo
 {
     public enum AlbumTypeEnum
@@ -6,12 +7,12 @@ namespace CalrivioPodLib.Parsers.Photo
         CameraRoll,
         PhotoStream,
         PhotoLibrary,
-        UserAlbum,
         MyAlbum,
         PhotoShare,
-        SharedStreams,
-        PhotoBursts,
         Bursts,
-        PotoBursts
+        UserAlbum = MyAlbum,
+        SharedStreams = PhotoShare,
+        PhotoBursts = Bursts,
+        PotoBursts = Bursts
     }
 }

@@ -20,12 +20,12 @@ namespace CalrivioPodLib.Parsers.Photo
 
         public int MyAlbumCount
         {
-            get { return PhotoAlbumList.Count(a => a.AlbumType == AlbumTypeEnum.MyAlbum || a.AlbumType == AlbumTypeEnum.UserAlbum); }
+            get { return PhotoAlbumList.Count(a => a.AlbumType == AlbumTypeEnum.MyAlbum); }
         }
 
         public int ShareAlbumCount
         {
-            get { return PhotoAlbumList.Count(a => a.AlbumType == AlbumTypeEnum.PhotoShare || a.AlbumType == AlbumTypeEnum.SharedStreams); }
+            get { return PhotoAlbumList.Count(a => a.AlbumType == AlbumTypeEnum.PhotoShare); }
         }
 
         internal IPod Device { get { return _ipod; } }
@@ -42,8 +42,7 @@ namespace CalrivioPodLib.Parsers.Photo
         /// <summary>The burst albums: a burst's photos are one album with a PhotoBurstsID.</summary>
         public List<NewPhotoAlbum> GetPhotoBurstsAlbums()
         {
-            return PhotoAlbumList.FindAll(a => a.AlbumType == AlbumTypeEnum.PhotoBursts || a.AlbumType == AlbumTypeEnum.Bursts
-                || a.AlbumType == AlbumTypeEnum.PotoBursts || !string.IsNullOrEmpty(a.PhotoBurstsID));
+            return PhotoAlbumList.FindAll(a => a.AlbumType == AlbumTypeEnum.Bursts || !string.IsNullOrEmpty(a.PhotoBurstsID));
         }
 
         public List<NewPhoto> GetPhotoInfoByAlbum(NewPhotoAlbum album)

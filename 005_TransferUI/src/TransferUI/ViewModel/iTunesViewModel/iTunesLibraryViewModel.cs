@@ -24,6 +24,7 @@ using ToolsHelper.SysLog;
 using TransferUI.Model;
 using TransferUI.Transfer;
 using TransferUI.Utilities;
+using TransferUI.View.Userctl;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel.ControlViewModel;
 using TransferUI.ViewModel.WindowViewModel;
