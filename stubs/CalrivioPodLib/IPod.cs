@@ -19,7 +19,7 @@ namespace CalrivioPodLib
             _deviceRoot = Path.GetFullPath(deviceRoot);
             _deviceInfo = new IPodDeviceInfo(_deviceRoot);
             _iPhone = new IPhone(_deviceRoot);
-            _fileSystem = new DeviceFileSystem(_deviceRoot, _iPhone);
+            _fileSystem = new DeviceFileSystem(_iPhone);
         }
 
         /// <summary>The device folder (the root of the device's file system).</summary>

@@ -68,10 +68,16 @@ namespace CalrivioPodLib.Applications
             return new AppRootPath { RootPath = "/" + AppsFolder + "/" + appKey };
         }
 
-        /// <summary>True when the device holds the app's folder.</summary>
+        /// <summary>
+        /// When the device holds the app's folder, makes it the root of the file calls that follow (until
+        /// IPhone.CloseAppConnection) and returns true.
+        /// </summary>
         public bool OpenAppConnection(string appKey)
         {
-            return Directory.Exists(AppFolder(appKey));
+            if (!Directory.Exists(AppFolder(appKey)))
+                return false;
+            _ipod.iPhoneObject.FileRoot = AppFolder(appKey);
+            return true;
         }
 
         /// <summary>Zips the app (SIMBA: without its documents) into ApplicationArchives/&lt;app id&gt;.zip of the device.</summary>

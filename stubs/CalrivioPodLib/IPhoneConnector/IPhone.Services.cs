@@ -56,9 +56,10 @@ namespace IPhoneConnector
             CloseConnection(connection);
         }
 
-        /// <summary>Closes every open app folder.</summary>
+        /// <summary>Closes every open app folder; the file calls go to the device root again.</summary>
         public void CloseAppConnection()
         {
+            FileRoot = _root;
             string apps = Path.Combine(_root, "Applications");
             lock (_connections)
             {

@@ -1,5 +1,6 @@
 // Stand-in for the maker's device library and the device: the device's file connection, over the device folder.
-// Device paths ("/DCIM/100APPLE/IMG_0001.JPG") are taken relative to the device folder.
+// Device paths ("/DCIM/100APPLE/IMG_0001.JPG") are taken relative to the device folder (relative to an app's
+// folder Applications/<app id>/ from AppManager.OpenAppConnection to CloseAppConnection).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,20 +16,24 @@ namespace IPhoneConnector
         internal IPhone(string deviceRoot)
         {
             _root = deviceRoot;
+            FileRoot = deviceRoot;
         }
 
         internal string DeviceRoot { get { return _root; } }
 
+        /// <summary>The root of the file calls: the device folder, or an app's folder while AppManager.OpenAppConnection holds it open.</summary>
+        internal string FileRoot { get; set; }
+
         /// <summary>Full path in the device folder of a device path.</summary>
         internal string LocalPath(string devicePath)
         {
-            return DeviceFolder.FullPath(_root, devicePath);
+            return DeviceFolder.FullPath(FileRoot, devicePath);
         }
 
         /// <summary>Device path ('/'-separated, from the root) of a full path in the device folder.</summary>
         internal string DevicePath(string localPath)
         {
-            return "/" + DeviceFolder.RelativePath(_root, localPath);
+            return "/" + DeviceFolder.RelativePath(FileRoot, localPath);
         }
 
         internal void Opened(IPhoneFile file)
@@ -52,8 +57,11 @@ namespace IPhoneConnector
                 file.Close();
         }
 
+        /// <summary>Whether a device path names a file or folder; an empty path names none ("/" is the root).</summary>
         public bool ItemExists(string path)
         {
+            if (string.IsNullOrEmpty(path))
+                return false;
             string local = LocalPath(path);
             return File.Exists(local) || Directory.Exists(local);
         }

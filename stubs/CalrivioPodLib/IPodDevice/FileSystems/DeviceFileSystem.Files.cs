@@ -28,7 +28,7 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             foreach (string file in Directory.GetFiles(local))
             {
                 FileInfo info = new FileInfo(file);
-                files.Add(new FileInfoEntity { FileName = info.Name, FilePath = "/" + DeviceFolder.RelativePath(_root, file), FileSize = DeviceFolder.SizeText(info.Length), LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc) });
+                files.Add(new FileInfoEntity { FileName = info.Name, FilePath = "/" + DeviceFolder.RelativePath(Root, file), FileSize = DeviceFolder.SizeText(info.Length), LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc) });
             }
             return files;
         }
@@ -43,7 +43,7 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             foreach (string dir in Directory.GetDirectories(local))
             {
                 DirectoryInfo info = new DirectoryInfo(dir);
-                folders.Add(new FileInfoEntity { FileName = info.Name, FilePath = "/" + DeviceFolder.RelativePath(_root, dir), LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc) });
+                folders.Add(new FileInfoEntity { FileName = info.Name, FilePath = "/" + DeviceFolder.RelativePath(Root, dir), LastEditedTime = DeviceFolder.DeviceTime(info.LastWriteTimeUtc) });
             }
             return folders;
         }

@@ -10,21 +10,25 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
     {
         private const int CopyBufferSize = 256 * 1024;
 
-        private readonly string _root;
         private readonly IPhone _provider;
 
-        internal DeviceFileSystem(string deviceRoot, IPhone provider)
+        internal DeviceFileSystem(IPhone provider)
         {
-            _root = deviceRoot;
             _provider = provider;
+        }
+
+        /// <summary>The device folder, or the app folder the provider has open (IPhone.FileRoot).</summary>
+        private string Root
+        {
+            get { return _provider.FileRoot; }
         }
 
         public event FileCopyProgressHandler FileCopyProgress;
 
-        /// <summary>The device folder, ending with a separator.</summary>
+        /// <summary>The device folder (or open app folder), ending with a separator.</summary>
         public string DriveLetter
         {
-            get { return _root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
+            get { return Root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
         }
 
         /// <summary>The media folder, relative to the device root.</summary>
@@ -41,7 +45,7 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
 
         internal string LocalPath(string path)
         {
-            return DeviceFolder.FullPath(_root, path);
+            return DeviceFolder.FullPath(Root, path);
         }
 
         public bool FileExists(string path)

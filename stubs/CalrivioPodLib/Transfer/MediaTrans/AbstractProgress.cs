@@ -7,6 +7,7 @@ using System.Threading;
 using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.Exceptions;
 using CalrivioPodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Parsers.Photo;
 using CalrivioPodLib.Transfer.ResultData;
 
 namespace CalrivioPodLib.Transfer.MediaTrans
@@ -145,6 +146,66 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 OnItemDone(MsgTransferring, name);
             }
             pod.SaveChanges();
+            return added;
+        }
+
+        /// <summary>
+        /// Adds prepared files: the photos (all files under the photo category, or files of the photo kind) by
+        /// ImportPhotos, the rest by ImportTracks. Returns the number of files added.
+        /// </summary>
+        protected int ImportFiles(IPod pod, List<NewTrack> tracks, Playlist playlist, Nodes node)
+        {
+            List<NewTrack> photos = tracks.FindAll(t => node == Nodes.photos || t.DBMediaType == MediaType.photo);
+            List<NewTrack> media = tracks.FindAll(t => !photos.Contains(t));
+            int added = photos.Count > 0 ? ImportPhotos(pod, photos) : 0;
+            return media.Count > 0 || photos.Count == 0 ? added + ImportTracks(pod, media, playlist) : added;
+        }
+
+        /// <summary>
+        /// Copies photos onto a device under Photos/&lt;album&gt; and records them in that album: a photo's own album,
+        /// else the album PhotoOperateInfo.AlbumKey names (-1000: a new album), else PhotoOperateInfo.AlbumName;
+        /// then the files of each album in PhotoOperateInfo.AlbumDictionary (which is emptied). Returns the number added.
+        /// </summary>
+        protected int ImportPhotos(IPod pod, IList<NewTrack> photos)
+        {
+            ResultDataManager results = ResultDataManager.getInstence();
+            PhotoOperateInfo info = PhotoOperateInfo.getInstence();
+            PhotoStore store = new PhotoStore(pod.DeviceRoot);
+            NewPhotoAlbum chosen = info.AlbumKey == -1000 ? null : store.Albums.Find(a => a.Key == info.AlbumKey);
+            string albumName = chosen != null ? chosen.Title : info.AlbumName;
+            List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
+            foreach (NewTrack photo in photos)
+                files.Add(new KeyValuePair<string, string>(string.IsNullOrEmpty(photo.Album) ? albumName : photo.Album, photo.FilePath));
+            foreach (KeyValuePair<string, string[]> album in info.AlbumDictionary)
+            {
+                foreach (string file in album.Value)
+                    files.Add(new KeyValuePair<string, string>(album.Key, file));
+            }
+            info.AlbumDictionary.Clear();
+            OnFileCount(files.Count);
+            int added = 0;
+            foreach (KeyValuePair<string, string> file in files)
+            {
+                if (IsCanceled)
+                    break;
+                string name = Path.GetFileName(file.Value);
+                OnFileName(name);
+                OnMessage(MsgTransferring, name);
+                try
+                {
+                    NewPhoto photo = store.AddPhoto(file.Value, "Photos/" + file.Key, file.Key, AlbumTypeEnum.MyAlbum);
+                    OnTransferType(MediaType.photo.ToString());
+                    OnTrackCreated(photo);
+                    added++;
+                }
+                catch (IOException)
+                {
+                    results.AddFailedToCollection(name);
+                    OnError(MsgFailed, name);
+                }
+                OnItemDone(MsgTransferring, name);
+            }
+            store.Save();
             return added;
         }
 

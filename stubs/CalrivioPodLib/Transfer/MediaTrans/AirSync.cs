@@ -1,9 +1,10 @@
 // Stand-in for the maker's device library and the device: a sync pass of a device that takes media through
 // its sync service. Adding copies the prepared files in and records them; the other passes (stop, after a
-// clone or a merge) write the device's records and read them back.
+// clone or a merge) add the photos of a clone or merge, write the device's records and read them back.
 using System.Collections.Generic;
 using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.Parsers.iTunesDB;
+using CalrivioPodLib.Parsers.Photo;
 
 namespace CalrivioPodLib.Transfer.MediaTrans
 {
@@ -59,7 +60,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 if (_tracks != null)
                 {
                     Playlist playlist = _playlistId != 0 ? _pod.Playlists.GetPlaylistById(_playlistId) : null;
-                    added = ImportTracks(_pod, _tracks, playlist);
+                    added = ImportFiles(_pod, _tracks, playlist, _node);
                 }
                 if (_playlists != null)
                 {
@@ -79,7 +80,10 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             }
             else
             {
-                // The device's records are written, then read back as the device now holds them.
+                // The photos of a clone or merge (PhotoOperateInfo.AlbumDictionary) are added; the device's
+                // records are written, then read back as the device now holds them.
+                if (PhotoOperateInfo.getInstence().AlbumDictionary.Count > 0)
+                    added = ImportPhotos(_pod, new List<NewTrack>());
                 _pod.EndSync();
                 _pod.RefreshMusic();
             }

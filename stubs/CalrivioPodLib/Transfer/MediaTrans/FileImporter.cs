@@ -1,5 +1,6 @@
 // Stand-in for the maker's device library and the device: adds prepared files to a device that takes media
-// by plain file copies (prepared tracks, or files under a content category): copies each file in and records it.
+// by plain file copies (prepared tracks, or files under a content category): copies each file in and records it
+// (photos in the photo records, AbstractProgress.ImportPhotos).
 using System.Collections.Generic;
 using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.Parsers.iTunesDB;
@@ -25,6 +26,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
         public FileImporter(IPod pod, SyncCtrType action, Nodes node, List<NewTrack> tracks, long playlistId)
         {
             _pod = pod;
+            _node = node;
             _tracks = tracks;
             _playlistId = playlistId;
         }
@@ -52,7 +54,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             if (tracks != null)
             {
                 Playlist playlist = _playlistId != 0 ? pod.Playlists.GetPlaylistById(_playlistId) : null;
-                added = ImportTracks(pod, tracks, playlist);
+                added = ImportFiles(pod, tracks, playlist, _node);
             }
             if (_playlists != null)
             {
