@@ -9,6 +9,10 @@ using CalrivioPodLib;
 using CalrivioPodLib.Applications;
 using CalrivioPodLib.ConfigerPlists;
 using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.Information;
+using CalrivioPodLib.Parsers.Information.Factory;
+using CalrivioPodLib.Parsers.Information.Interface;
+using CalrivioPodLib.Parsers.Information.Model;
 using CalrivioPodLib.Parsers.iTunesDB;
 using CalrivioPodLib.Transfer;
 using CalrivioPodLib.Transfer.MediaTrans;
@@ -34,6 +38,9 @@ namespace TransferUI.ViewModel.WindowViewModel
         private DataBaseViewModel _baseVMObject = null;
         private List<Playlist> _playlists = null;
         private List<AbstractProgress> _progressList = new List<AbstractProgress>();
+        private List<ContactEntity> _contacts = new List<ContactEntity>();
+        private List<Note> _notes = new List<Note>();
+        private List<Bookmark> _bookmarks = new List<Bookmark>();
         private AbstractProgress iProgress;
         private bool _isStop = false;
         private int _currCount = 0;
@@ -154,6 +161,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     StartTransferAnimation(0);
                     this.ProgressText = String.Format("{0}/{1}", this._currCount, this._totalCount);
                 }));
+                TransferRecords();
                 StartNextProgress();
             });
             thread.Name = "ToDeviceThread";
@@ -190,6 +198,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                 {
                     ReadyCloneToDeviceEvnet(_currCount, _totalCount);
                 }
+                TransferRecords();
                 StartNextProgress();
             });
             thread.Name = "CloneToDeviceThread";
@@ -218,6 +227,9 @@ namespace TransferUI.ViewModel.WindowViewModel
         private void PrepareProgress()
         {
             _progressList.Clear();
+            _contacts.Clear();
+            _notes.Clear();
+            _bookmarks.Clear();
             _currCount = 0;
             _totalCount = 0;
             ProgramValidTools.getInstance().IsExceedLimit = false;
@@ -254,6 +266,10 @@ namespace TransferUI.ViewModel.WindowViewModel
             ringtones = CheckFreeItems(ringtones);
             photos = CheckFreeItems(photos);
             apps = CheckFreeItems(apps);
+            _contacts = CheckFreeItems(_contacts);
+            _notes = CheckFreeItems(_notes);
+            _bookmarks = CheckFreeItems(_bookmarks);
+            playlists = CheckFreePlaylists(playlists);
 
             Dictionary<MultipleTransType, TransInfo> transDatas = new Dictionary<MultipleTransType, TransInfo>();
             if (tracks.Count > 0)
@@ -286,13 +302,11 @@ namespace TransferUI.ViewModel.WindowViewModel
                 _progressList.Add(new FileImporter(targetPod, SyncCtrType.Add, CalrivioPodLib.CommonEnum.Nodes.photos, photos, 0));
             }
 
-            _totalCount = tracks.Count + books.Count + ringtones.Count + apps.Count + photos.Count;
+            _totalCount = tracks.Count + books.Count + ringtones.Count + apps.Count + photos.Count
+                + _contacts.Count + _notes.Count + _bookmarks.Count;
             foreach (Playlist playlist in playlists)
             {
-                if (playlist.BindingTrackList != null)
-                {
-                    _totalCount += playlist.BindingTrackList.Count;
-                }
+                _totalCount += playlist.BindingTrackList.Count;
             }
             this.TotalCount = _totalCount;
             ResultDataManager.getInstence().TotalCount = _totalCount;
@@ -300,7 +314,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         }
 
         /// <summary>
-        /// 单个分类：取所在视图选中的数据（没有选中时取全部）
+        /// 单个分类：取所在视图选中的数据
         /// </summary>
         private void CollectSelectedDatas(List<Track> tracks, List<Track> books, List<Track> ringtones,
             List<ApplicationEntry> apps, List<Playlist> playlists, List<NewTrack> photos)
@@ -312,8 +326,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             else if (_baseVMObject is MediaViewModel)
             {
                 MediaViewModel mediaVM = _baseVMObject as MediaViewModel;
-                List<Track> selectTracks = mediaVM.CollectSelectTrackDatas() ?? mediaVM.CollectTrackDatas();
-                SortTracks(selectTracks, tracks, books, ringtones);
+                SortTracks(mediaVM.CollectSelectTrackDatas(), tracks, books, ringtones);
             }
             else if (_baseVMObject is PhotoAlbumViewModel)
             {
@@ -344,6 +357,35 @@ namespace TransferUI.ViewModel.WindowViewModel
                     }
                 }
             }
+            else if (_baseVMObject is ContactViewModel)
+            {
+                List<ContactEntity> contacts = (_baseVMObject as ContactViewModel).CollectSelectContactDatas(QueryTargetContacts());
+                if (contacts != null)
+                {
+                    _contacts.AddRange(contacts);
+                }
+            }
+            else if (_baseVMObject is NoteViewModel)
+            {
+                foreach (NoteItemViewModel noteItem in (_baseVMObject as NoteViewModel).GetSelectedItems())
+                {
+                    Note note = new Note();
+                    note.Subject = noteItem.NoteTitle;
+                    note.Content = noteItem.NoteContent;
+                    note.DateCreated = noteItem.CreateDateTime;
+                    _notes.Add(note);
+                }
+            }
+            else if (_baseVMObject is BookmarkViewModel)
+            {
+                foreach (BookmarkItemViewModel bookmarkItem in (_baseVMObject as BookmarkViewModel).GetSelectedItems())
+                {
+                    if (bookmarkItem.bookmark != null)
+                    {
+                        _bookmarks.Add(bookmarkItem.bookmark);
+                    }
+                }
+            }
             else
             {
                 LogMessager.WriteInfo("To device not support view model:" + _baseVMObject.GetType().Name);
@@ -359,7 +401,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             List<MediaType> mediaTypes = new List<MediaType>();
             foreach (MenuItemModel item in _menuItems)
             {
-                if (item == null || (!IsCloneTransfer && !item.IsSelected))
+                if (item == null)
                 {
                     continue;
                 }
@@ -405,10 +447,49 @@ namespace TransferUI.ViewModel.WindowViewModel
                     case MenuItemCategory.Playlists:
                         foreach (Playlist playlist in sourcePod.Playlists)
                         {
-                            if (!playlist.IsMaster && !playlist.IsPurchases && !playlist.IsSmartPlaylist)
+                            if (playlist.IsMaster)
+                            {
+                                //克隆/合并时音乐随播放列表一起传输
+                                if (IsCloneTransfer)
+                                {
+                                    mediaTypes.Add(MediaType.Audio);
+                                }
+                            }
+                            else if (!playlist.IsPurchases && !playlist.IsSmartPlaylist)
                             {
                                 playlists.Add(playlist);
                             }
+                        }
+                        break;
+                    case MenuItemCategory.Contacts:
+                        IServiceContact sourceContact = InformationFactory.CreateServiceContact();
+                        if (sourceContact != null)
+                        {
+                            sourceContact.devicePod = sourcePod;
+                            List<ContactEntity> targetContacts = QueryTargetContacts();
+                            foreach (ContactEntity contactItem in sourceContact.QueryContacts())
+                            {
+                                if (!targetContacts.Exists(c => c.FirstName == contactItem.FirstName && c.LastName == contactItem.LastName))
+                                {
+                                    _contacts.Add(contactItem);
+                                }
+                            }
+                        }
+                        break;
+                    case MenuItemCategory.Notes:
+                        IServiceNote sourceNote = InformationFactory.CreateServiceNote();
+                        if (sourceNote != null)
+                        {
+                            sourceNote.devicePod = sourcePod;
+                            _notes.AddRange(sourceNote.QueryNotes());
+                        }
+                        break;
+                    case MenuItemCategory.Bookmarks:
+                        IServiceBookmark sourceBookmark = InformationFactory.CreateServiceBookmark();
+                        if (sourceBookmark != null)
+                        {
+                            sourceBookmark.devicePod = sourcePod;
+                            _bookmarks.AddRange(sourceBookmark.QueryBookmarks());
                         }
                         break;
                     case MenuItemCategory.Apps:
@@ -485,9 +566,120 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             return items;
         }
+
+        /// <summary>
+        /// 未注册时只传输歌曲数在剩余免费条目内的播放列表
+        /// </summary>
+        private List<Playlist> CheckFreePlaylists(List<Playlist> playlists)
+        {
+            if (!SoftwareInfo.IsRegister && !SoftwareInfo.IsFreeProgram())
+            {
+                ProgramValidTools validTools = ProgramValidTools.getInstance();
+                List<Playlist> freePlaylists = new List<Playlist>();
+                foreach (Playlist playlist in playlists)
+                {
+                    int trackCount = playlist.BindingTrackList.Count;
+                    if (_totalCount + trackCount > validTools.FreeItems)
+                    {
+                        validTools.IsExceedLimit = true;
+                        continue;
+                    }
+                    _totalCount += trackCount;
+                    freePlaylists.Add(playlist);
+                }
+                return freePlaylists;
+            }
+            return playlists;
+        }
+
+        /// <summary>
+        /// 目标设备上已有的联系人
+        /// </summary>
+        private List<ContactEntity> QueryTargetContacts()
+        {
+            List<ContactEntity> targetContacts = new List<ContactEntity>();
+            IServiceContact serviceContact = InformationFactory.CreateServiceContact();
+            if (serviceContact != null)
+            {
+                serviceContact.devicePod = targetPod;
+                targetContacts.AddRange(serviceContact.QueryContacts());
+            }
+            return targetContacts;
+        }
         #endregion
 
         #region >>>传输<<<
+        /// <summary>
+        /// 传输联系人、备忘录、书签到目标设备
+        /// </summary>
+        private void TransferRecords()
+        {
+            ResultDataManager resultManager = ResultDataManager.getInstence();
+            if (_contacts.Count > 0 && !_isStop)
+            {
+                IServiceContact serviceContact = InformationFactory.CreateServiceContact();
+                serviceContact.devicePod = targetPod;
+                TransferRecordItems(MenuItemCategory.Contacts, _contacts,
+                    c => string.Join(" ", new string[] { c.FirstName, c.LastName }.Where(n => !string.IsNullOrEmpty(n))),
+                    items => serviceContact.InsertContacts(items));
+            }
+            if (_notes.Count > 0 && !_isStop)
+            {
+                IServiceNote serviceNote = InformationFactory.CreateServiceNote();
+                serviceNote.devicePod = targetPod;
+                TransferRecordItems(MenuItemCategory.Notes, _notes, n => n.Subject, items => serviceNote.InsertNotes(items));
+            }
+            if (_bookmarks.Count > 0 && !_isStop)
+            {
+                IServiceBookmark serviceBookmark = InformationFactory.CreateServiceBookmark();
+                serviceBookmark.devicePod = targetPod;
+                TransferRecordItems(MenuItemCategory.Bookmarks, _bookmarks, b => b.Name, items => serviceBookmark.InsertBookmarks(items));
+            }
+        }
+
+        /// <summary>
+        /// 写入一类记录，写入失败时记入失败列表
+        /// </summary>
+        private void TransferRecordItems<T>(MenuItemCategory category, List<T> items, Func<T, string> getName, Action<List<T>> insert)
+        {
+            if (!IsCloneTransfer)
+            {
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    if (this.TransferTemplete == null)
+                    {
+                        this.TransferTemplete = new TransferControl();
+                    }
+                    this.TransferTemplete.SetAnimationImage(category);
+                }));
+            }
+            bool isSuccess = true;
+            try
+            {
+                insert(items);
+            }
+            catch (Exception ex)
+            {
+                isSuccess = false;
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+            }
+            foreach (T item in items)
+            {
+                string name = getName(item);
+                iProgress_ProgressFileNameEvent(name);
+                if (isSuccess)
+                {
+                    this.IsRefreshData = true;
+                    iProgress_TrackCreateCompletedEvent(item);
+                }
+                else
+                {
+                    ResultDataManager.getInstence().AddFailedToCollection(name);
+                }
+                iProgress_FileTotalProgressMessageEvent(AbstractProgress.MsgTransferring, name);
+            }
+        }
+
         /// <summary>
         /// 开始队列中的下一个传输，队列为空时传输完成
         /// </summary>
