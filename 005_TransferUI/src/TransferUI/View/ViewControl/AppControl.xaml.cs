@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
+using TransferUI.ViewModel;
 using TransferUI.ViewModel.ControlViewModel;
 using TransferUI.Controls;
 using TransferUI.Utilities;

@@ -1,5 +1,5 @@
 using System.Windows;
-using System.Windows.Media.Imaging;
+using System.Windows.Media;
 using BackupAndRestoreCommon;
 
 namespace TransferUI.ViewModel.ControlViewModel
@@ -11,7 +11,7 @@ namespace TransferUI.ViewModel.ControlViewModel
     public class AttachmentViewModel : ViewModelBase
     {
         private AttachmentType _attType;
-        private BitmapSource _attachmentSource;
+        private ImageSource _attachmentSource;
         private string _duration;
         private string _fileName;
         private string _filePath;
@@ -29,7 +29,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             }
         }
 
-        public BitmapSource AttachmentSource
+        public ImageSource AttachmentSource
         {
             get { return _attachmentSource; }
             set
