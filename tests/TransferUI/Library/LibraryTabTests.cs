@@ -14,7 +14,7 @@ namespace Tests.TransferUI.Library
     [Collection("iTunesAnalyze.Environment")]
     public class LibraryTabTests
     {
-        private static string Track(int id, string name, string location)
+        internal static string Track(int id, string name, string location)
         {
             return "<key>" + id + "</key><dict><key>Track ID</key><integer>" + id + "</integer><key>Name</key><string>" + name
                 + "</string><key>Kind</key><string>MPEG audio file</string><key>Size</key><integer>3</integer>"
@@ -30,6 +30,18 @@ namespace Tests.TransferUI.Library
                 + "</array></dict>\n";
         }
 
+        /// <summary>Writes the library file and its XML export under music/iTunes and makes music the music folder.</summary>
+        internal static void WriteLibrary(string music, string tracks, string playlists)
+        {
+            Directory.CreateDirectory(Path.Combine(music, "iTunes"));
+            File.WriteAllBytes(Path.Combine(music, @"iTunes\iTunes Library.itl"), new byte[0]);
+            string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\"><dict><key>Tracks</key><dict>\n"
+                + tracks + "</dict>\n<key>Playlists</key><array>\n" + playlists + "</array></dict></plist>";
+            File.WriteAllText(Path.Combine(music, @"iTunes\iTunes Library.xml"), xml, Encoding.UTF8);
+            Environment.SetEnvironmentVariable("XDG_MUSIC_DIR", music);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(music, "no-config"));
+        }
+
         [Fact]
         public void LoadsTracksAndPlaylistsWithoutTheMasterList()
         {
@@ -38,24 +50,16 @@ namespace Tests.TransferUI.Library
             string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             try
             {
-                string libraryDir = Path.Combine(music, "iTunes");
-                string media = Path.Combine(libraryDir, "iTunes Media");
+                string media = Path.Combine(music, @"iTunes\iTunes Media");
                 Directory.CreateDirectory(media);
-                File.WriteAllBytes(Path.Combine(music, @"iTunes\iTunes Library.itl"), new byte[0]);
                 string one = Path.Combine(media, "One.mp3");
                 string two = Path.Combine(media, "Two.mp3");
                 File.WriteAllText(one, "one");
                 File.WriteAllText(two, "two");
-                string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\"><dict><key>Tracks</key><dict>\n"
-                    + Track(1, "One", one) + Track(2, "Two", two)
-                    + "</dict>\n<key>Playlists</key><array>\n"
-                    + Playlist("Library", 10, "<key>Master</key><true/>", 1, 2)
+                WriteLibrary(music, Track(1, "One", one) + Track(2, "Two", two),
+                    Playlist("Library", 10, "<key>Master</key><true/>", 1, 2)
                     + Playlist("Music", 11, "<key>Distinguished Kind</key><integer>4</integer>", 1, 2)
-                    + Playlist("Mine", 12, "", 2)
-                    + "</array></dict></plist>";
-                File.WriteAllText(Path.Combine(music, @"iTunes\iTunes Library.xml"), xml, Encoding.UTF8);
-                Environment.SetEnvironmentVariable("XDG_MUSIC_DIR", music);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(music, "no-config"));
+                    + Playlist("Mine", 12, "", 2));
 
                 CommoniTunes common = CommoniTunes.getInstence();
                 common.LoadiTunesLib(true);

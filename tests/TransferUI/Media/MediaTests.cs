@@ -87,7 +87,7 @@ namespace Tests.TransferUI.Media
         }
 
         /// <summary>A playable PCM WAV file of the given number of samples.</summary>
-        private static string WriteWav(string folder, string name, int samples)
+        internal static string WriteWav(string folder, string name, int samples)
         {
             string file = Path.Combine(folder, name);
             using (BinaryWriter writer = new BinaryWriter(File.Create(file)))

@@ -5,10 +5,14 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using CalrivioPodLib;
+using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.CPod;
+using CalrivioPodLib.Parsers.iTunesDB;
 using CalrivioPodLib.Parsers.Photo;
 using CalrivioPodLib.Transfer.MediaOperate;
+using CalrivioPodLib.Transfer.MediaTrans;
 using ToolsHelper.Tool;
+using TransferUI.Transfer.PrepareData;
 using Xunit;
 
 namespace Tests.TransferUI.Photos
@@ -100,7 +104,7 @@ namespace Tests.TransferUI.Photos
 
     /// <summary>
     /// The device calls the photo pages make (PhotoViewModel, PhotoAlbumViewModel): listing by album, the
-    /// export copy, taking photos out of an album and the export error path.
+    /// export copy, a new album with a photo imported into it, taking photos out of an album and the export error path.
     /// </summary>
     [Collection("DeviceStandIn")]
     public class PhotoTests : IClassFixture<PhotoDeviceFixture>
@@ -192,6 +196,40 @@ namespace Tests.TransferUI.Photos
             Assert.False(File.Exists(cake.FilePath));
             PhotoManager reloaded = LoadPhotos();
             Assert.Equal(new List<string> { "candles.jpg" }, Names(reloaded, reloaded.PhotoAlbumList.Single(a => a.Title == "Party")));
+        }
+
+        [Fact]
+        public void PhotoImportedIntoANewAlbum_IsListedThereUntilDeleted()
+        {
+            IPod pod = _device.Pod;
+            string picture = Path.Combine(_device.Root, "sunset.jpg");
+            File.WriteAllBytes(picture, new byte[] { 1, 2, 3, 4 });
+            // As PhotoAlbumViewModel imports into an album just added (AddPhotoAlbumCommand: key -1000).
+            PhotoOperateInfo operateInfo = PhotoOperateInfo.getInstence();
+            operateInfo.AlbumKey = -1000;
+            operateInfo.AlbumName = "Holiday";
+            PrepareImport prepare = PrepareImport.getInstence();
+            prepare.OnDispose();
+            prepare.InitPrepareData(pod, Nodes.photos);
+            prepare.PrepareImportTracks(new[] { picture });
+            ManualResetEvent done = new ManualResetEvent(false);
+            FileImporter importer = new FileImporter(pod, SyncCtrType.Add, Nodes.photos, prepare.PrepareTracks, 0);
+            importer.FileProgressCompleteEvent += (messID, parms) => done.Set();
+            importer.startProgress();
+            Assert.True(done.WaitOne(20000));
+
+            PhotoManager photoManager = LoadPhotos();
+            NewPhotoAlbum holiday = photoManager.PhotoAlbumList.Single(a => a.Title == "Holiday");
+            NewPhoto sunset = photoManager.GetPhotoInfoByAlbum(holiday).Single();
+            Assert.Equal("sunset.jpg", sunset.FileName);
+
+            ManualResetEvent deleted = new ManualResetEvent(false);
+            AbstractProcedure procedure = new DeletePhotos(pod, photoManager, holiday.Key, new List<int> { sunset.Key });
+            procedure.ProcedureCompeleteEvent += (messID, parms) => deleted.Set();
+            procedure.StartProcedure();
+            Assert.True(deleted.WaitOne(20000));
+            PhotoManager reloaded = LoadPhotos();
+            Assert.Empty(reloaded.PhotoAlbumList.Where(a => a.Title == "Holiday").SelectMany(a => reloaded.GetPhotoInfoByAlbum(a)));
         }
     }
 }

@@ -11,7 +11,7 @@ using TransferUI.Model;
 namespace TransferUI.Transfer.PrepareData
 {
     /// <summary>
-    /// Sorts the files chosen for a device before they are copied: files the device plays go to
+    /// Sorts the files chosen for a device before they are copied: files the device plays (pictures too, in the photo category) go to
     /// PrepareTracks (with their tags), files that must be converted first to ConvertTracks, app
     /// packages to TransApps; a file that can't be read or doesn't fit the category is reported and left out.
     /// One instance, shared by the import window and its converter pass.
@@ -35,6 +35,7 @@ namespace TransferUI.Transfer.PrepareData
         private static readonly string[] AudioExtensions = { ".mp3", ".m4a", ".aac", ".wav", ".aif", ".aiff", ".m4b", ".m4r", ".m4p" };
         private static readonly string[] VideoExtensions = { ".mp4", ".m4v", ".mov" };
         private static readonly string[] BookExtensions = { ".epub", ".pdf" };
+        private static readonly string[] PhotoExtensions = { ".png", ".jpg", ".gif", ".jpeg", ".bmp", ".tiff" };
         private static readonly string[] AudioConvertExtensions = { ".wma", ".flac", ".ogg", ".ape", ".amr" };
         private static readonly string[] VideoConvertExtensions = { ".avi", ".wmv", ".mkv", ".flv", ".mpg", ".mpeg", ".3gp", ".rm", ".rmvb", ".asf", ".vob" };
         private const string AppExtension = ".ipa";
@@ -224,6 +225,12 @@ namespace TransferUI.Transfer.PrepareData
             bool isBook = Array.IndexOf(BookExtensions, ext) >= 0;
             bool isAudio = Array.IndexOf(AudioExtensions, ext) >= 0;
             bool isVideo = Array.IndexOf(VideoExtensions, ext) >= 0;
+            if (_node == Nodes.photos && Array.IndexOf(PhotoExtensions, ext) >= 0)
+            {
+                track.Title = Path.GetFileNameWithoutExtension(track.FilePath);
+                track.DBMediaType = MediaType.photo;
+                return ReadFileSize(track) ? StateType.Success : StateType.Failed;
+            }
             if (isBook)
             {
                 if (_node != Nodes.MediaBooks && _node != Nodes.AllFile && _node != Nodes.Default)
