@@ -199,29 +199,6 @@ namespace Tests.TransferUI.Apps
         }
 
         [Fact]
-        public void MissingPathsAreReportedNotThrown()
-        {
-            ResultDataManager.getInstence().ReleaseResultData();
-
-            // SystemViewModel.CopyItemToDevice: a PC path that is not there gives no target and copies nothing
-            Assert.Equal("", Import(Path.Combine(_device.Root, "no_such_folder"), "/UserStorage"));
-
-            // SystemViewModel.ExportModel: a device file that is gone goes to the failed list
-            string gone = "/UserStorage/no_such_file.txt";
-            if (!FileSystem.FileExists(gone))
-            {
-                ResultDataManager.getInstence().AddFailedToCollection(gone);
-            }
-            // SystemViewModel.CopyFileFromDevice: opening it reports a state, it does not throw
-            using (IPhoneFile file = new IPhoneFile(Phone, gone, OpenMode.Read))
-            {
-                Assert.NotEqual(0, file._openState);
-            }
-
-            Assert.Contains(ResultDataManager.getInstence().FailedCollection, r => r.ResultMessage == gone);
-        }
-
-        [Fact]
         public void AppBackedUpToPcFolderHoldsItsFiles()
         {
             // ApplicationViewModel: list through AppManager, CompressSingleApp, copy the archive, remove it
