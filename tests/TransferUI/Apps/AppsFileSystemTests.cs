@@ -8,12 +8,12 @@ using CalrivioPodLib;
 using CalrivioPodLib.Applications;
 using CalrivioPodLib.CommonEnum;
 using CalrivioPodLib.CPod;
-using CalrivioPodLib.Entity;
-using CalrivioPodLib.IPodDevice.FileSystems;
-using CalrivioPodLib.Transfer.ResultData;
+using CalrivioPodLib.Parsers.Application;
 using IPhoneConnector;
 using ToolsHelper.Tool;
 using TransferUI.Model;
+using TransferUI.Transfer.PrepareData;
+using TransferUI.Utilities;
 using Xunit;
 
 namespace Tests.TransferUI.Apps
@@ -84,8 +84,10 @@ namespace Tests.TransferUI.Apps
     }
 
     /// <summary>
-    /// The jobs of the file system, app and settings pages through the calls their view models make
-    /// (SystemViewModel: IPhone / IPhoneFile / DeviceFileSystem; ApplicationViewModel: AppManager; SettingViewModel: SettingModel).
+    /// The jobs of the apps and settings pages through the code their view models call: the app list and archive
+    /// (AppManager) with the backup's file name (ApplicationViewModel), PrepareImport and the install
+    /// (ImportViewModel), SettingModel (SettingViewModel). The file system, app documents and crash logs pages have
+    /// no TransferUI code below SystemViewModel, which cannot load without WPF.
     /// </summary>
     [Collection("DeviceStandIn")]
     public class AppsFileSystemTests : IClassFixture<AppsDeviceFixture>
@@ -97,128 +99,37 @@ namespace Tests.TransferUI.Apps
             _device = device;
         }
 
-        private DeviceFileSystem FileSystem
-        {
-            get { return _device.Pod.FileSystem; }
-        }
-
-        private IPhone Phone
-        {
-            get { return (IPhone)FileSystem.GetProvider(); }
-        }
-
-        // SystemViewModel.CopyItemToDevice: files through IPhoneFile (Write), folders through IPhone.CreateDirectory.
-        private string Import(string localPath, string deviceFolder)
-        {
-            string target = (deviceFolder.TrimEnd('/') + "/" + Path.GetFileName(localPath));
-            if (File.Exists(localPath))
-            {
-                using (IPhoneFile file = new IPhoneFile(Phone, target, OpenMode.Write))
-                {
-                    byte[] bytes = File.ReadAllBytes(localPath);
-                    file.Write(bytes, 0, bytes.Length);
-                }
-            }
-            else if (Directory.Exists(localPath))
-            {
-                Phone.CreateDirectory(target);
-                foreach (string entry in Directory.GetFiles(localPath).Concat(Directory.GetDirectories(localPath)))
-                {
-                    Import(entry, target);
-                }
-            }
-            else
-            {
-                return "";
-            }
-            return target;
-        }
-
-        // SystemViewModel.ExportModel: GetAllFolders / GetAllFiles, files read through IPhoneFile.
-        private void Export(string devicePath, string localFolder)
-        {
-            string folder = Path.Combine(localFolder, DirectoryNameValidater.CorrectFileName(Path.GetFileName(devicePath)));
-            Directory.CreateDirectory(folder);
-            foreach (FileInfoEntity file in FileSystem.GetAllFiles(devicePath))
-            {
-                using (IPhoneFile source = new IPhoneFile(Phone, file.FilePath, OpenMode.Read))
-                using (FileStream dest = File.Create(Path.Combine(folder, file.FileName)))
-                {
-                    Assert.Equal(0, source._openState);
-                    source.CopyTo(dest);
-                }
-            }
-            foreach (FileInfoEntity sub in FileSystem.GetAllFolders(devicePath))
-            {
-                Export(sub.FilePath, folder);
-            }
-        }
-
-        private static Dictionary<string, string> Snapshot(string folder)
-        {
-            return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-                .ToDictionary(f => f.Substring(folder.Length).Replace('\\', '/'), File.ReadAllText);
-        }
-
         [Fact]
-        public void FolderTreeImportedToUserStorageExportsBackTheSameFiles()
+        public void AppBackedUpToPcAndDeletedIsInstalledBackFromThatFile()
         {
-            string pc = _device.NewFolder("tree_src");
-            string tree = Path.Combine(pc, "Projects");
-            Directory.CreateDirectory(Path.Combine(tree, "docs", "deep"));
-            File.WriteAllText(Path.Combine(tree, "readme.txt"), "top");
-            File.WriteAllText(Path.Combine(tree, "docs", "a.txt"), "alpha");
-            File.WriteAllText(Path.Combine(tree, "docs", "deep", "b.bin"), "beta");
-
-            string target = Import(tree, "/UserStorage");
-
-            Assert.True(Phone.ItemExists(target));
-            Assert.True(File.Exists(Path.Combine(_device.DeviceFolder, "UserStorage", "Projects", "docs", "deep", "b.bin")));
-            string back = _device.NewFolder("tree_back");
-            Export(target, back);
-            Assert.Equal(Snapshot(tree), Snapshot(Path.Combine(back, "Projects")));
-        }
-
-        [Fact]
-        public void RenameThenDeleteChangeTheDeviceFolder()
-        {
-            string pc = _device.NewFolder("rename_src");
-            File.WriteAllText(Path.Combine(pc, "old.txt"), "x");
-            string target = Import(Path.Combine(pc, "old.txt"), "/UserStorage");
-
-            // SystemViewModel.Rename / CreateFolderData / Delete
-            Assert.True(FileSystem.Rename(target, "/UserStorage/new.txt"));
-            Assert.False(Phone.ItemExists(target));
-            Assert.True(Phone.ItemExists("/UserStorage/new.txt"));
-            Assert.True(FileSystem.CreateDirectory("/UserStorage/Made"));
-            FileSystem.DeleteItem("/UserStorage/new.txt");
-            FileSystem.DeleteItem("/UserStorage/Made");
-            Assert.False(FileSystem.FileExists("/UserStorage/new.txt"));
-            Assert.False(FileSystem.DirectoryExists("/UserStorage/Made"));
-            Assert.False(File.Exists(Path.Combine(_device.DeviceFolder, "UserStorage", "new.txt")));
-        }
-
-        [Fact]
-        public void AppBackedUpToPcFolderHoldsItsFiles()
-        {
-            // ApplicationViewModel: list through AppManager, CompressSingleApp, copy the archive, remove it
-            AppManager appManager = new AppManager(_device.Pod);
+            IPod pod = _device.Pod;
+            AppManager appManager = pod.AppObject;
             ApplicationEntry app = appManager.LoadDeviceApps(false).Single(a => a.AppKey == AppsDeviceFixture.AppKey);
+
+            // ApplicationViewModel.DoTransfer (full archive), then OnDeleteApplication
             appManager.CompressSingleApp(app, ArchiveTypeEnum.Full);
-            string archive = "/ApplicationArchives/" + app.AppKey + ".zip";
-            Assert.True(FileSystem.FileExists(archive));
-
             string pc = _device.NewFolder("app_backup");
-            string dest = Path.Combine(pc, DirectoryNameValidater.CorrectFileName(app.AppName + "-" + app.Version + "-full") + ".ipa");
-            FileSystem.CopyFileFromDevice(archive, dest);
+            string ipa = Path.Combine(pc, DirectoryNameValidater.CorrectFileName(app.AppName + "-" + app.Version + "-full") + ".ipa");
+            pod.FileSystem.CopyFileFromDevice("/ApplicationArchives/" + app.AppKey + ".zip", ipa);
             appManager.RemoveAppArchive(app.AppKey);
+            Assert.DoesNotContain(":", Path.GetFileName(ipa));
+            appManager.RemoveApplication(app.AppKey, app.AppName, false);
+            Assert.DoesNotContain(appManager.ParseAppList(), a => a.AppKey == app.AppKey);
 
-            Assert.False(FileSystem.FileExists(archive));
-            // a zip keeps its entry names in plain text
-            string content = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(dest));
-            Assert.StartsWith("PK", content);
-            Assert.Contains("Documents/note1.txt", content.Replace('\\', '/'));
-            Assert.DoesNotContain(":", Path.GetFileName(dest));
+            // The .ipa chosen on the apps page goes through ImportViewModel's PrepareImport
+            // (the page's filter, ToolsHelperView.GetMediaFilter, needs the edition started: not here)
+            PrepareImport prepare = PrepareImport.getInstence();
+            prepare.OnDispose();
+            prepare.InitPrepareData(pod, ToolsHelperView.ConvertNodesEnumByName(MenuItemCategory.Apps));
+            prepare.PrepareImportTracks(new[] { ipa });
+            List<AppModel> apps = new List<AppModel>(prepare.TransApps);
+            Assert.Equal(new[] { ipa }, apps.Select(a => a.FilePath).ToArray());
+
+            // ImportViewModel.TransferApps
+            ArchiveTypeEnum type = SettingModel.GetInstance().IsExportAppOnlyToOtherDevice ? ArchiveTypeEnum.Plain : ArchiveTypeEnum.Encryption;
+            Assert.True(appManager.InstallApplication(type, apps[0], true));
+            Assert.Equal("Notes: Pro", appManager.ParseAppList().Single(a => a.AppKey == app.AppKey).AppName);
+            Assert.Equal("first note", File.ReadAllText(Path.Combine(_device.DeviceFolder, "Applications", app.AppKey, "Documents", "note1.txt")));
         }
 
         [Fact]
@@ -227,24 +138,29 @@ namespace Tests.TransferUI.Apps
             SettingModel setting = SettingModel.GetInstance();
             bool oldFlag = setting.IsExportAppOnlyToPC;
             string oldFormat = setting.ContactFormat;
+            string oldPhotos = setting.BackupPhotoDefaultFolder;
             try
             {
                 // SettingViewModel.SaveSettingMethod, then ShowSettingData on the next open
                 setting.IsExportAppOnlyToPC = !oldFlag;
                 setting.ContactFormat = ".vcf";
+                setting.BackupPhotoDefaultFolder = _device.Root;
                 setting.SaveSettings();
                 setting.IsExportAppOnlyToPC = oldFlag;
                 setting.ContactFormat = ".csv";
+                setting.BackupPhotoDefaultFolder = "";
 
                 setting.GetUserSettings();
 
                 Assert.Equal(!oldFlag, setting.IsExportAppOnlyToPC);
                 Assert.Equal(".vcf", setting.ContactFormat);
+                Assert.Equal(_device.Root, setting.BackupPhotoDefaultFolder);
             }
             finally
             {
                 setting.IsExportAppOnlyToPC = oldFlag;
                 setting.ContactFormat = oldFormat;
+                setting.BackupPhotoDefaultFolder = oldPhotos;
                 setting.SaveSettings();
             }
         }
