@@ -1,7 +1,7 @@
 /*
  * Dialog that lists empty playlists for multi-select and keeps the view model's
  * SelectedEmpytPlayLists equal to the list view's selection. Selection changes and the header
- * check box rebuild that list, and the delete button asks for confirmation through MessageView.
+ * check box rebuild that list, and the delete button asks for confirmation through ConfirmWindow.
  * When the window closes, the selection is left in place only if deletion was confirmed, because
  * cancel and the close button empty it first. The title bar is custom, so dragging the header
  * moves the window, and the drop shadow shows whether the window is active.
@@ -13,7 +13,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TransferUI.Utilities;
 using TransferUI.ViewModel;
-using TransferUI.View.Dialog;
+using TransferUI.ViewModel.ControlViewModel;
+using TransferUI.View.Windows;
 using CalrivioPodLib.CommonEnum;
 
 namespace TransferUI.View
@@ -32,7 +33,7 @@ namespace TransferUI.View
 
             // The same title fills the header label and Title. With WindowStyle None, only the
             // label shows it inside the window.
-            String windowTitle = CommonTool.SetWindowTitle();
+            String windowTitle = ToolsHelperView.GetWindowTitle();
             this.lblTitle.Content = windowTitle;
             this.Title = windowTitle;
         }
@@ -80,9 +81,9 @@ namespace TransferUI.View
                 emptyPlaylistVM.SelectedEmpytPlayLists.Clear();
                 foreach (var item in EmptyListView.SelectedItems)
                 {
-                    // Items must be PlayListDetailViewModel objects; any other item type makes
+                    // Items must be PlaylistCollection objects; any other item type makes
                     // this cast throw.
-                    PlayListDetailViewModel selectEmptyItem = (PlayListDetailViewModel)item;
+                    PlaylistCollection selectEmptyItem = (PlaylistCollection)item;
                     emptyPlaylistVM.SelectedEmpytPlayLists.Add(selectEmptyItem);
                 }
             }));
@@ -163,16 +164,14 @@ namespace TransferUI.View
         private void DeleteBtn_Click(object sender, RoutedEventArgs e)
         {
             EmptyPlaylistViewModel emptyPlaylistVM = this.DataContext as EmptyPlaylistViewModel;
-            MessageViewModel messageVM = new MessageViewModel(LanguageResManager.GetResourceValue("PlayList_Confirm_delete_palyList"), ButtonType.OkCancel);
-            MessageView messageView = new Dialog.MessageView();
-            messageView.DataContext = messageVM;
+            ConfirmWindow messageView = new ConfirmWindow(ButtonType.OkCancel, LanguageResManager.GetResourceValue("PlayList_Confirm_delete_palyList"));
             messageView.Owner = this;
             messageView.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            // ShowDialog blocks until the message box closes, and the box's view model then holds
-            // the choice in DiaResult.
+            // ShowDialog blocks until the message box closes, and the box then holds the choice
+            // in Result.
             messageView.ShowDialog();
             //确定
-            if (messageVM.DiaResult.Value)
+            if (messageView.Result)
             {
                 // On OK the selection stays in the view model, so it can still be read after this
                 // window closes.

@@ -107,7 +107,7 @@ namespace TransferUI.ViewModel
     //临时存储应用数据
     public class AppTempEntity
     {
-        public ApplicationDetailViewModel AppDetailItem { get; set; }
+        public ControlViewModel.ApplicationItemViewModel AppDetailItem { get; set; }
         public String AppStoreID { get; set; }
         public String Copyright { get; set; }
         public String PurchaseDate { get; set; }

@@ -357,7 +357,7 @@ namespace TransferUI.ViewModel
         {
             if (!string.IsNullOrEmpty(downloadurl))
             {
-                CommonTool.OpenURL_shellMethod(downloadurl);
+                ToolsHelperView.OpenWebPage(downloadurl);
             }
         }
         private void GetHelpForConnect()
@@ -367,7 +367,7 @@ namespace TransferUI.ViewModel
             string helpConnectUrl = LanguageResManager.GetResourceValue("Pod_Connect_Help_Url");
             if (!string.IsNullOrEmpty(helpConnectUrl))
             {
-                CommonTool.OpenURL_shellMethod(helpConnectUrl);
+                ToolsHelperView.OpenWebPage(helpConnectUrl);
             }
         }
         #endregion

@@ -121,7 +121,7 @@ namespace TransferUI.ViewModel
         /// The window this model closes on OK or Cancel; it may be null, in which case only the
         /// result fields change.
         /// </summary>
-        private ToDeviceWindow _toDeviceWindow;
+        private System.Windows.Window _toDeviceWindow;
         /// <summary>
         /// Becomes true only after OK picks a device; Cancel sets it false.
         /// </summary>
@@ -181,7 +181,7 @@ namespace TransferUI.ViewModel
         /// <summary>
         /// initialization of ToDeviceSelectViewModel.
         /// </summary>
-        public ToDeviceSelectViewModel( List<string> DevicesIdentityList,ToDeviceWindow todevicewindow)
+        public ToDeviceSelectViewModel( List<string> DevicesIdentityList,System.Windows.Window todevicewindow)
         {
             this._toDeviceWindow = todevicewindow;
             // The property is always null at this point, so a fresh collection is created before
@@ -209,8 +209,8 @@ namespace TransferUI.ViewModel
                         deviceitem = new ToDeviceSelectDetailViewModel();
                         deviceitem.DeviceIdentity = item;
                         // The label joins the device name, a localized free-space caption and
-                        // TotalDataAvailable formatted by CommonTool.GetFileSizeString.
-                        deviceitem.DeviceName = ipod.DeviceInfo.DeviceName + LanguageResManager.GetResourceValue("Message_ToDevice_FreeSpace")+Utilities.CommonTool.GetFileSizeString(ipod.DeviceInfo.TotalDataAvailable,2,true);
+                        // TotalDataAvailable formatted by ToolsHelperView.GetFileSizeString.
+                        deviceitem.DeviceName = ipod.DeviceInfo.DeviceName + LanguageResManager.GetResourceValue("Message_ToDevice_FreeSpace")+Utilities.ToolsHelperView.GetFileSizeString(ipod.DeviceInfo.TotalDataAvailable,2,true);
                         // Both phone device types get the phone icon, Tablet gets the tablet icon,
                         // and every other type falls back to the player icon.
                         if ((ipod.DeviceInfo.DeviceType == DeviceTypeEnum.Phone_NorFlash)

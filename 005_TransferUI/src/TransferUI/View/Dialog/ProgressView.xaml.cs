@@ -21,7 +21,7 @@ namespace TransferUI.View.Dialog
         public ProgressView()
         {         
             InitializeComponent();
-            String windowTitle = CommonTool.SetWindowTitle();
+            String windowTitle = ToolsHelperView.GetWindowTitle();
             this.lblTitle.Content = windowTitle;
             this.Title = windowTitle;
         }

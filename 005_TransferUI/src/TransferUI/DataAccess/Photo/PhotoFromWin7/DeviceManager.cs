@@ -6,9 +6,9 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
 {
     public static class DeviceManager
     {
-        private static PortableDeviceApiLib.PortableDeviceCollection _deviceCollection = new PortableDeviceCollection();
+        private static PortableDeviceCollection _deviceCollection = new PortableDeviceCollection();
 
-        public static PortableDeviceApiLib.PortableDeviceCollection DeviceCollection
+        public static PortableDeviceCollection DeviceCollection
         {
             get { return _deviceCollection; }
             set { _deviceCollection = value; }
@@ -32,7 +32,7 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
             }
         }
 
-        private static void GetProDeviceContent(PortableDeviceApiLib.PortableDevice device)
+        private static void GetProDeviceContent(PortableDevice device)
         {
             if (device.Connect())
             {
@@ -64,27 +64,27 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
             }
         }
 
-        private static void TraversalFolderContents(PortableDeviceApiLib.PortableDeviceFolder folder, List<PortableDeviceApiLib.PortableDeviceFile> deviceFilesList)
+        private static void TraversalFolderContents(PortableDeviceFolder folder, List<PortableDeviceFile> deviceFilesList)
         {
-            foreach (PortableDeviceApiLib.PortableDeviceObject pdoFileOrFolder in folder.Files)
+            foreach (PortableDeviceObject pdoFileOrFolder in folder.Files)
             {
-                if (pdoFileOrFolder is PortableDeviceApiLib.PortableDeviceFile)
+                if (pdoFileOrFolder is PortableDeviceFile)
                 {
-                    deviceFilesList.Add((PortableDeviceApiLib.PortableDeviceFile)pdoFileOrFolder);
+                    deviceFilesList.Add((PortableDeviceFile)pdoFileOrFolder);
                 }
-                else if (pdoFileOrFolder is PortableDeviceApiLib.PortableDeviceFolder)
+                else if (pdoFileOrFolder is PortableDeviceFolder)
                 {
-                    TraversalFolderContents((PortableDeviceApiLib.PortableDeviceFolder)pdoFileOrFolder, deviceFilesList);
+                    TraversalFolderContents((PortableDeviceFolder)pdoFileOrFolder, deviceFilesList);
                 }
             }
         }
 
         private static List<PortableDeviceFile> GetDeviceFiles(PortableDeviceObject portableDeviceObject)
         {
-            List<PortableDeviceApiLib.PortableDeviceFile> filesList = new List<PortableDeviceApiLib.PortableDeviceFile>();
-            if (portableDeviceObject is PortableDeviceApiLib.PortableDeviceFolder)
+            List<PortableDeviceFile> filesList = new List<PortableDeviceFile>();
+            if (portableDeviceObject is PortableDeviceFolder)
             {
-                TraversalFolderContents((PortableDeviceApiLib.PortableDeviceFolder)portableDeviceObject, filesList);
+                TraversalFolderContents((PortableDeviceFolder)portableDeviceObject, filesList);
             }
             return filesList;
         }
@@ -172,7 +172,7 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
             return isExistDev;
         }
 
-        private static PortableDeviceApiLib.PortableDevice _portableDevice = null;
+        private static PortableDevice _portableDevice = null;
 
         private static List<PortableDeviceFile> FilterDeleteFiles(List<PortableDeviceFile> DeviceFileList, List<string> DeleteFileList)
         {

@@ -4,10 +4,8 @@ using System.Management;
 using System.Linq;
 
 using WIA;
-using ImobiePodLib;
-using ImobiePodLib.Utilities;
+using CalrivioPodLib;
 using ToolsHelper.SysLog;
-using iMobieHelper;
 using ToolsHelper.Tool;
 
 namespace TransferUI.DataAccess.Photo.PhotoFromXP
