@@ -20,6 +20,9 @@ namespace iTunesLib
 
         private static readonly string[] AudioExtensions = { ".mp3", ".m4a", ".m4p", ".aac", ".wav", ".aif", ".aiff" };
 
+        /// <summary>Distinguished kind of the apps playlist: the one the program looks apps up by (ServerDataClasses.dataclass.MobileApplication).</summary>
+        private const int AppsKind = 1;
+
         private readonly string _root;
         private XDocument _doc;
         private bool _closed;
@@ -126,7 +129,7 @@ namespace iTunesLib
 
         /// <summary>
         /// Adds a file: copies it into the media folder (unless it is there already), records it as a track,
-        /// puts it in the master playlist (and Music for audio) and in the given playlist.
+        /// puts it in the master playlist (and Music for audio, Applications for an app) and in the given playlist.
         /// </summary>
         public XElement AddFile(string filePath, XElement playlist)
         {
@@ -168,6 +171,10 @@ namespace iTunesLib
                 {
                     AddItem(music, id);
                 }
+                if (extension == ".ipa")
+                {
+                    AddItem(Playlists.FirstOrDefault(p => GetInt(p, "Distinguished Kind") == AppsKind) ?? AppsPlaylist(), id);
+                }
             }
             AddItem(playlist, GetInt(track, "Track ID"));
             Save();
@@ -185,6 +192,13 @@ namespace iTunesLib
             Value(RootDict, "Playlists").Add(playlist);
             Save();
             return playlist;
+        }
+
+        private XElement AppsPlaylist()
+        {
+            XElement apps = CreatePlaylist("Applications");
+            SetValue(apps, "Distinguished Kind", "integer", AppsKind.ToString(CultureInfo.InvariantCulture));
+            return apps;
         }
 
         private void AddItem(XElement playlist, int trackId)

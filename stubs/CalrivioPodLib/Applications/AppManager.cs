@@ -1,6 +1,7 @@
 // Stand-in for the maker's device library and the device: the apps of a device. Records/apps.xml lists them,
 // Applications/<app id>/ holds each app's files; an app archive is a zip of that folder with the app's
-// record as app.xml, written to ApplicationArchives/<app id>.zip of the device.
+// record as app.xml and its iTunesMetadata.plist (bundle id, name, version), written to
+// ApplicationArchives/<app id>.zip of the device.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml.Serialization;
 using CalrivioPodLib.Parsers.Application;
+using CalrivioPodLib.Parsers.Backup;
 using IPhoneConnector;
 
 namespace CalrivioPodLib.Applications
@@ -17,6 +19,7 @@ namespace CalrivioPodLib.Applications
         public const string AppsFolder = "Applications";
         public const string ArchiveFolder = "ApplicationArchives";
         private const string RecordEntry = "app.xml";
+        private const string MetadataEntry = "iTunesMetadata.plist";
 
         public delegate bool AppCofirmMessageHandle(string messID, params object[] parms);
 
@@ -95,6 +98,8 @@ namespace CalrivioPodLib.Applications
             {
                 using (Stream stream = zip.CreateEntry(RecordEntry).Open())
                     new XmlSerializer(typeof(ApplicationEntry)).Serialize(stream, app);
+                using (StreamWriter writer = new StreamWriter(zip.CreateEntry(MetadataEntry).Open()))
+                    writer.Write(PlistText.Write(new Dictionary<string, object> { { "softwareVersionBundleId", app.AppKey }, { "itemName", app.AppName }, { "bundleShortVersionString", app.Version } }));
                 for (int i = 0; i < files.Count; i++)
                 {
                     zip.CreateEntryFromFile(files[i], DeviceFolder.RelativePath(folder, files[i]));
@@ -136,7 +141,7 @@ namespace CalrivioPodLib.Applications
                         && !AppCofirmMessageEvent("MSG_App_Exist_Replace", app.AppName))
                         return false;
                     string folder = AppFolder(app.AppKey);
-                    List<ZipArchiveEntry> entries = zip.Entries.Where(e => e.FullName != RecordEntry && !string.IsNullOrEmpty(e.Name)).ToList();
+                    List<ZipArchiveEntry> entries = zip.Entries.Where(e => e.FullName != RecordEntry && e.FullName != MetadataEntry && !string.IsNullOrEmpty(e.Name)).ToList();
                     for (int i = 0; i < entries.Count; i++)
                     {
                         string target = DeviceFolder.FullPath(folder, entries[i].FullName);

@@ -122,15 +122,14 @@ namespace IPhoneConnector
             return new IPhoneFileInfo { Name = file.Name, Path = path, Type = FileType.File, Size = file.Exists ? file.Length : 0, LastEdited = DeviceFolder.DeviceTicks(file.LastWriteTimeUtc), BirthTime = DeviceFolder.DeviceTicks(file.CreationTimeUtc) };
         }
 
-        /// <summary>Copies a crash log file into a folder of this computer.</summary>
-        public void CopyFileFromDeviceByACFhandler(string path, string localFolder, IntPtr connection)
+        /// <summary>Copies a crash log file to a file of this computer (localPath names the copy).</summary>
+        public void CopyFileFromDeviceByACFhandler(string path, string localPath, IntPtr connection)
         {
             string root = ConnectionFolder(connection);
             if (root == null)
                 return;
             string source = DeviceFolder.FullPath(root, path);
-            Directory.CreateDirectory(localFolder);
-            File.Copy(source, Path.Combine(localFolder, Path.GetFileName(source)), true);
+            File.Copy(source, localPath, true);
         }
 
         /// <summary>
