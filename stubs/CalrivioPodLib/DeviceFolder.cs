@@ -2,7 +2,8 @@
 //
 // Folder layout (every part of this stand-in keeps to it):
 //   $DEVICE_STANDIN_ROOT/            one subfolder per connected device (no devices when the variable is unset)
-//     <device>/                      the device's file system root (FileSystem.DriveLetter, IPhone paths are relative to it)
+//     <device>/                      the device's file system root (IPhone paths and device paths are relative to it;
+//                                    FileSystem.DriveLetter is "/" on an iOS device, this folder on a disk-mode one)
 //       device.xml                   <device><name/><serial/><model/><version/><capacity/><free/>…</device> (DeviceDescription)
 //       CrashReporter/               crash logs of the device
 //       Records/<kind>.xml           the device's records of one kind, a List<T> written by XmlSerializer

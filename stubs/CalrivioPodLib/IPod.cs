@@ -19,7 +19,7 @@ namespace CalrivioPodLib
             _deviceRoot = Path.GetFullPath(deviceRoot);
             _deviceInfo = new IPodDeviceInfo(_deviceRoot);
             _iPhone = new IPhone(_deviceRoot);
-            _fileSystem = new DeviceFileSystem(_iPhone);
+            _fileSystem = new DeviceFileSystem(_iPhone, _deviceInfo.IsIosDevice);
         }
 
         /// <summary>The device folder (the root of the device's file system).</summary>
@@ -35,7 +35,7 @@ namespace CalrivioPodLib
         /// <summary>The whole device seen by a jailbroken connection: the same folder.</summary>
         public DeviceFileSystem JailbreakFileSystem { get { return _fileSystem; } }
 
-        /// <summary>The device folder, ending with a separator, so relative device paths can be appended.</summary>
+        /// <summary>The file system's root ("/" on an iOS device, the device folder on a disk-mode one), so relative device paths can be appended.</summary>
         public string DriveLetter { get { return _fileSystem.DriveLetter; } }
 
         public IPhone iPhoneObject { get { return _iPhone; } }

@@ -180,7 +180,7 @@ namespace Tests.ralviTo.Pages
 
             // Delete from the media page: a DeleteTrack procedure run as MessageFrm runs it.
             Track gone = tracks.First(t => t.Title == "First Song");
-            string goneFile = Path.Combine(pod.FileSystem.DriveLetter, gone.FilePath);
+            string goneFile = Path.Combine(_device.Root, _device.Serial, gone.FilePath);
             ManualResetEvent done = new ManualResetEvent(false);
             DeleteTrack delete = new DeleteTrack(new List<Track> { gone }, Nodes.Category_Music.ToString(), pod);
             delete.CompeleteProcedureEvent += message => done.Set();
@@ -210,7 +210,7 @@ namespace Tests.ralviTo.Pages
             List<object> entries = (List<object>)BookPlistReadWrite.getInstence().ReadPlist(plistCopy)["Books"];
             Dictionary<string, object> entry = entries.Cast<Dictionary<string, object>>().Single(e => (string)e["Name"] == "Field Guide");
             Assert.Equal(book.DBId.ToString("X"), entry["Persistent ID"]);
-            Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(pod.FileSystem.DriveLetter, "Books", (string)entry["Path"])));
+            Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(_device.Root, _device.Serial, "Books", (string)entry["Path"])));
         }
 
         [Fact]

@@ -53,11 +53,10 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             return new FileStream(LocalPath(path), FileMode.Open, access, FileShare.Read);
         }
 
-        /// <summary>Copies a file of another device (sourcePath under sourceDrive) to targetPath of this device.</summary>
+        /// <summary>Copies a file of another device (sourcePath, read through sourcePhone) to targetPath of this device.</summary>
         public void CopyFileDeviceBetween(string sourcePath, string targetPath, string sourceDrive, string targetDrive, IPhone sourcePhone)
         {
-            string source = DeviceFolder.FullPath(sourceDrive.TrimEnd(Path.DirectorySeparatorChar), sourcePath);
-            CopyWithProgress(source, LocalPath(targetPath));
+            CopyWithProgress(sourcePhone.LocalPath(sourcePath), LocalPath(targetPath));
         }
 
         /// <summary>Stops the copy that is running and closes its files.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the maker's device library and the device: the device's file system, which is the device folder.
-// Paths may be full paths in the folder (DriveLetter + relative path) or device paths relative to it.
+// Paths may be full paths in the folder or device paths relative to it (DriveLetter + relative path).
 using System;
 using System.IO;
 using IPhoneConnector;
@@ -11,10 +11,12 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
         private const int CopyBufferSize = 256 * 1024;
 
         private readonly IPhone _provider;
+        private readonly bool _isIos;
 
-        internal DeviceFileSystem(IPhone provider)
+        internal DeviceFileSystem(IPhone provider, bool isIos)
         {
             _provider = provider;
+            _isIos = isIos;
         }
 
         /// <summary>The device folder, or the app folder the provider has open (IPhone.FileRoot).</summary>
@@ -25,10 +27,13 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
 
         public event FileCopyProgressHandler FileCopyProgress;
 
-        /// <summary>The device folder (or open app folder), ending with a separator.</summary>
+        /// <summary>
+        /// The root that device paths are appended to: "/" on an iOS device (the device, or the open app folder),
+        /// the device folder ending with a separator on a disk-mode device (the drive it is mounted as).
+        /// </summary>
         public string DriveLetter
         {
-            get { return Root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
+            get { return _isIos ? "/" : Root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
         }
 
         /// <summary>The media folder, relative to the device root.</summary>
