@@ -24,14 +24,13 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
 
         private bool _isConnected;
         private readonly PortableDeviceClass _device;
+        private readonly string _deviceId;
 
         public PortableDevice(string deviceId)
         {
             this._device = new PortableDeviceClass();
-            this.DeviceId = deviceId;
+            this._deviceId = deviceId;
         }
-
-        public string DeviceId { get; private set; }
 
         public string SerialNumber { get; private set; }
 
@@ -50,7 +49,7 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
             }
             try
             {
-                this._device.Open(this.DeviceId, null);
+                this._device.Open(this._deviceId, null);
                 this._isConnected = true;
             }
             catch (COMException ex)
