@@ -38,13 +38,9 @@ namespace CalrivioPodLib
         public const string KindPhotos = "photos";
         public const string KindAlbums = "albums";
         public const string KindContacts = "contacts";
-        public const string KindMessages = "messages";
         public const string KindNotes = "notes";
-        public const string KindCalendars = "calendars";
         public const string KindBookmarks = "bookmarks";
-        public const string KindHistory = "history";
         public const string KindVoicemails = "voicemails";
-        public const string KindCalls = "calls";
         public const string KindApps = "apps";
         public const string KindBooks = "books";
         public const string KindRecordings = "recordings";

@@ -173,15 +173,6 @@ namespace TransferUI.HugeDataVirtualLization
             LoadPage(pageIndex);
         }
 
-        protected void EmptyCache()
-        {
-            lock (_pages)
-            {
-                _pages.Clear();
-                _pageTouchTimes.Clear();
-            }
-        }
-
         protected virtual void LoadCount()
         {
             Count = FetchCount();
