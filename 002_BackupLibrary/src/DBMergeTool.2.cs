@@ -240,8 +240,8 @@ namespace BackupLibrary
                         }
 
                         // For each source child, every target child with an equal URL is checked.
-                        // Only the first hit is kept, because of the ContainsKey test. Children
-                        // with NULL URLs on both sides match each other.
+                        // Only the first hit is kept, because of the ContainsKey test. A child
+                        // without a URL (a folder) matches nothing.
                         using (var reader1 = sourceCmd.ExecuteReader())
                         {
                             while (reader1.Read())
@@ -249,7 +249,7 @@ namespace BackupLibrary
                                 string tempUrl = reader1["url"].ToString();
                                 foreach (var item2 in oldParent)
                                 {
-                                    if (item2.Value == tempUrl && !counterList.ContainsKey(Convert.ToInt32(reader1["id"])))
+                                    if (tempUrl != "" && item2.Value == tempUrl && !counterList.ContainsKey(Convert.ToInt32(reader1["id"])))
                                     {
                                         counterList.Add(Convert.ToInt32(reader1["id"]), item2.Key);
                                     }
@@ -440,14 +440,12 @@ namespace BackupLibrary
                         }
                     }
 
-                    // Writes each counter value into num_children of its target folder. With
-                    // {1:12, 2:12, 3:15}, folder 12 is written 1 and then 2, and folder 15 is
-                    // written 3, because the counter runs across all folders.
+                    // Writes into num_children of each target folder that received rows the
+                    // number of rows it now holds.
                     foreach (var item1 in compireNewParentResult)
                     {
-                        targetCmd.CommandText = "update bookmarks set num_children=@num_children where id=@id";
+                        targetCmd.CommandText = "update bookmarks set num_children=(select count(*) from bookmarks where parent=@id) where id=@id";
                         targetCmd.Parameters.AddWithValue("@id", item1.Value);
-                        targetCmd.Parameters.AddWithValue("@num_children", item1.Key);
                         targetCmd.ExecuteNonQuery();
                     }
                 }

@@ -460,10 +460,10 @@ namespace BackupLibrary
                 while (reader.Read())
                 {
                     // Every link of the item is copied. The owner becomes the new item rowid, and
-                    // category_id is written as read from the source row.
+                    // category_id the rowid that category has in the target.
                     targetCmd.CommandText = @"insert into CategoryLink( owner_id, category_id) values( @owner_id, @category_id )";
                     targetCmd.Parameters.AddWithValue("@owner_id", newItemID);
-                    targetCmd.Parameters.AddWithValue("@category_id", reader["category_id"]);
+                    targetCmd.Parameters.AddWithValue("@category_id", sourceTargetCategoryIDs[Convert.ToInt32(reader["category_id"])]);
                     targetCmd.ExecuteNonQuery();
                 }
             }

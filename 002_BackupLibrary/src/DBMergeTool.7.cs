@@ -315,8 +315,8 @@ namespace BackupLibrary
         private static void MergeABThumbnailImage(SQLiteCommand sourceCmd, SQLiteCommand targetCmd, Dictionary<int, int> contactIDDict)
         {
             List<int> targetContactIDlist = new List<int>();
-            sourceCmd.CommandText = "SELECT record_id FROM ABFullSizeImage";
-            using (SQLiteDataReader rdr = sourceCmd.ExecuteReader())
+            targetCmd.CommandText = "SELECT record_id FROM ABThumbnailImage";
+            using (SQLiteDataReader rdr = targetCmd.ExecuteReader())
             {
                 while (rdr.Read())
                 {
@@ -369,8 +369,8 @@ namespace BackupLibrary
         private static void MergeABFullSizeImageTable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd, Dictionary<int, int> contactIDDict)
         {
             List<int> targetContactIDlist = new List<int>();
-            sourceCmd.CommandText = "SELECT record_id FROM ABFullSizeImage";
-            using (SQLiteDataReader rdr = sourceCmd.ExecuteReader())
+            targetCmd.CommandText = "SELECT record_id FROM ABFullSizeImage";
+            using (SQLiteDataReader rdr = targetCmd.ExecuteReader())
             {
                 while (rdr.Read())
                 {

@@ -80,8 +80,9 @@ namespace Tests.BackupLibrary
                     "insert into ABPersonFullTextSearch_content(docid, c0First, c15Phone) values(1, 'Ann', '5551234')",
                     // iOS 9 triggers call functions only the device has; the merge must lift them and put them back.
                     "create trigger person_changed after insert on ABPerson begin select ab_person_changed(new.ROWID); end");
-                f.Create(f.A, F.AddressBookImages);
-                f.Create(f.B, F.AddressBookImages);
+                // Pictures of both people in A; Ann already has hers in B, so only Bob's are added.
+                f.Create(f.A, F.AddressBookImages, "insert into ABThumbnailImage(record_id, data) values(1, x'01'), (2, x'02')", "insert into ABFullSizeImage(record_id, data) values(1, x'01'), (2, x'02')");
+                f.Create(f.B, F.AddressBookImages, "insert into ABThumbnailImage(record_id, data) values(1, x'09')", "insert into ABFullSizeImage(record_id, data) values(1, x'09')");
 
                 for (int i = 0; i < 2; i++)
                 {
@@ -92,6 +93,8 @@ namespace Tests.BackupLibrary
                     Assert.Equal(2L, F.Scalar(db, "select label from ABMultiValue where value='555-9999' and record_id=2"));
                     Assert.Equal("9999", F.Column(db, "ABPhoneLastFour", "value"));
                     Assert.Equal(1L, F.Scalar(db, "select count(*) from sqlite_master where type='trigger' and name='person_changed'"));
+                    Assert.Equal("1,2", F.Column(Path.Combine(f.B, F.AddressBookImages), "ABThumbnailImage", "record_id"));
+                    Assert.Equal("1,2", F.Column(Path.Combine(f.B, F.AddressBookImages), "ABFullSizeImage", "record_id"));
                 }
             }
         }
@@ -153,7 +156,7 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
-        public void CalendarEventsKeepOneCalendarAndStore()
+        public void CalendarEventsKeepOneCalendarStoreAndCategory()
         {
             using (F f = new F())
             {
@@ -165,6 +168,9 @@ namespace Tests.BackupLibrary
                         "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', 0, 4, 'cal" + name + "')",
                         "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('event " + name + "', 10.0, 20.0, 1, 'ev" + name + "', 2)");
                 }
+                // A's event is in Home, which is the second category in A and the first in B.
+                F.Exec(Path.Combine(f.A, F.Calendar), "insert into Category(name, entity_type) values('Work', 2), ('Home', 2)", "insert into CategoryLink(owner_id, category_id) values(1, 2)");
+                F.Exec(Path.Combine(f.B, F.Calendar), "insert into Category(name, entity_type) values('Home', 2)");
 
                 for (int i = 0; i < 2; i++)
                 {
@@ -176,6 +182,7 @@ namespace Tests.BackupLibrary
                 Assert.Equal("1,1,1", F.Column(db, "CalendarItem", "calendar_id"));
                 Assert.Equal(1L, F.Scalar(db, "select count(*) from Calendar"));
                 Assert.Equal(1L, F.Scalar(db, "select count(*) from Store"));
+                Assert.Equal("Home,Home", F.Scalar(db, "select group_concat(name) from CategoryLink l join Category c on c.ROWID=l.category_id"));
             }
         }
 
@@ -216,6 +223,29 @@ namespace Tests.BackupLibrary
                 string db = Path.Combine(f.B, F.Bookmarks);
                 Assert.Equal("Root,BookmarksBar,BookmarksMenu,site b,site a", F.Column(db, "bookmarks", "title"));
                 Assert.Equal(2L, F.Scalar(db, "select parent from bookmarks where title='site a'"));
+            }
+        }
+
+        [Fact]
+        public void BookmarkFolderNewToTheTargetKeepsItsChildren()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "a" : "b";
+                    f.Create(backup, F.Bookmarks, "insert into generations values(1, 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children) values(0, 0, null, 1, 'Root', 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(1, 1, 0, 1, 'BookmarksMenu', 1, 'menu" + name + "')",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(2, 0, 1, 1, '" + (name == "a" ? "Work" : "News") + "', 0, 'f" + name + "')");
+                }
+                F.Exec(Path.Combine(f.A, F.Bookmarks), "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(3, 0, 2, 0, 'site a', 'http://a.example/', 'ua')");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Bookmarks));
+
+                string db = Path.Combine(f.B, F.Bookmarks);
+                Assert.Equal("Work", F.Scalar(db, "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site a'"));
+                Assert.Equal(2L, F.Scalar(db, "select num_children from bookmarks where title='BookmarksMenu'"));
             }
         }
 
