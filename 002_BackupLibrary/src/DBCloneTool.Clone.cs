@@ -100,7 +100,8 @@ namespace BackupLibrary
             }
 
             string sourceConnStr = "Data Source=" + Path.Combine(sourceBackupPath, sourceDBName) + ";Version=3;";
-            string targetConnStr = "Data Source=" + Path.Combine(targetBackupPath, targetDBName) + ";Version=3;";
+            // Foreign keys off, as the device's provider has them: each table is cleared and filled on its own.
+            string targetConnStr = "Data Source=" + Path.Combine(targetBackupPath, targetDBName) + ";Version=3;Foreign Keys=False;";
             LogMessager.WriteInfo("----Step----:Clone " + backupDatabaseType + " start, min ios version:" + minIOSVersion);
             using (SQLiteConnection conn = new SQLiteConnection(sourceConnStr))
             {
@@ -321,8 +322,10 @@ namespace BackupLibrary
                         targetCmd.Parameters.AddWithValue("@ZISBOOKKEEPINGENTRY", reader["ZISBOOKKEEPINGENTRY"]);
                         targetCmd.Parameters.AddWithValue("@ZBODY", reader["ZBODY"]);
                         targetCmd.Parameters.AddWithValue("@ZSTORE", zstore ?? reader["ZSTORE"]);
-                        targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", reader["ZCREATIONDATE"]);
-                        targetCmd.Parameters.AddWithValue("@ZMODIFICATIONDATE", reader["ZMODIFICATIONDATE"]);
+                        // The dates are seconds in TIMESTAMP columns: read as stored, not as the provider's DateTime.
+                        int dates = reader.GetOrdinal("ZCREATIONDATE");
+                        targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", reader.IsDBNull(dates) ? DBNull.Value : (object)reader.GetDouble(dates));
+                        targetCmd.Parameters.AddWithValue("@ZMODIFICATIONDATE", reader.IsDBNull(dates + 1) ? DBNull.Value : (object)reader.GetDouble(dates + 1));
                         targetCmd.Parameters.AddWithValue("@ZGUID", reader["ZGUID"]);
                         targetCmd.Parameters.AddWithValue("@ZSERVERID", reader["ZSERVERID"]);
                         targetCmd.Parameters.AddWithValue("@ZSUMMARY", reader["ZSUMMARY"]);

@@ -319,7 +319,7 @@ namespace BackupLibrary
                                 targetCmd.Parameters.AddWithValue("@ZDURATION", reader["ZDURATION"]);
                                 if (targetMainVersion == "9")
                                 {
-                                    targetCmd.Parameters.AddWithValue("@ZADDRESS", Encoding.Default.GetBytes(reader["ZADDRESS"].ToString()));
+                                    targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"] as byte[] ?? Encoding.Default.GetBytes(reader["ZADDRESS"].ToString()));
                                 }
                                 else
                                 {

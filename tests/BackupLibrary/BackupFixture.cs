@@ -62,7 +62,9 @@ namespace Tests.BackupLibrary
             { Sms, new[] {
                 "chat: guid, style, state, account_id, properties, chat_identifier, service_name, room_name, account_login, is_archived, last_addressed_handle, display_name, group_id",
                 "handle: id, country, service, uncanonicalized_id",
-                "-chat_handle_join: chat_id, handle_id", "-chat_message_join: chat_id, message_id", "-message_attachment_join: message_id, attachment_id",
+                "-chat_handle_join: chat_id REFERENCES chat ON DELETE CASCADE, handle_id REFERENCES handle ON DELETE CASCADE",
+                "-chat_message_join: chat_id REFERENCES chat ON DELETE CASCADE, message_id REFERENCES message ON DELETE CASCADE",
+                "-message_attachment_join: message_id REFERENCES message ON DELETE CASCADE, attachment_id REFERENCES attachment ON DELETE CASCADE",
                 "message: guid, text, replace, service_center, handle_id, subject, country, attributedBody, version, type, service, account, account_guid, error, date, date_read, date_delivered, is_delivered, is_finished, is_emote, is_from_me, is_empty, is_delayed, is_auto_reply, is_prepared, is_read, is_system_message, is_sent, has_dd_results, is_service_message, is_forward, was_downgraded, is_archive, cache_has_attachments, cache_roomnames, was_data_detected, was_deduplicated, is_audio_message, is_played, date_played, item_type, other_handle, group_title, group_action_type, share_status, share_direction, is_expirable, expire_state, message_action_type, message_source",
                 "attachment: guid, created_date, start_date, filename, uti, mime_type, transfer_state, is_outgoing, user_info, transfer_name, total_bytes" } },
             { AddressBook, new[] {

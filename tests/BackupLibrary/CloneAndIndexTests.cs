@@ -28,6 +28,8 @@ namespace Tests.BackupLibrary
                         "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 500.0, 3, x'2B31', 'call " + name + "')");
                 }
                 BackupFixture.Exec(Path.Combine(f.B, F.Notes), "delete from ZNOTE where Z_PK=2", "delete from ZNOTEBODY where Z_PK=2");
+                // The device declares its note dates TIMESTAMP and keeps seconds in them.
+                BackupFixture.Exec(Path.Combine(f.A, F.Notes), "alter table ZNOTE drop column ZCREATIONDATE", "alter table ZNOTE add column ZCREATIONDATE TIMESTAMP", "update ZNOTE set ZCREATIONDATE=5.5 where Z_PK=1");
                 BackupFixture.Exec(Path.Combine(f.A, F.NewCalls), "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 600.0, 4, x'2B32', 'call A2')");
                 List<string> results = new List<string>();
                 DBCloneTool tool = new DBCloneTool { sourceDeviceName = "A", targetDeviceName = "B" };
@@ -43,9 +45,36 @@ namespace Tests.BackupLibrary
                 string notes = Path.Combine(f.B, F.Notes);
                 Assert.Equal("A1,A2", F.Column(notes, "ZNOTE", "ZTITLE"));
                 Assert.Equal("body A1,body A2", F.Column(notes, "ZNOTEBODY", "ZCONTENT"));
+                Assert.Equal(5.5, F.Scalar(notes, "select ZCREATIONDATE + 0 from ZNOTE where Z_PK=1"));
                 Assert.Equal(12L, F.Scalar(notes, "select ZCOUNTER from ZNEXTID"));
                 Assert.Equal("call A,call A2", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
+                Assert.Equal("+1,+2", F.Scalar(Path.Combine(f.B, F.NewCalls), "select group_concat(cast(ZADDRESS as text)) from ZCALLRECORD"));
                 Assert.Equal(new FileInfo(notes).Length, mbdb.ReadMBDB(f.B).Single(r => r.key == F.Notes).FileLength);
+            }
+        }
+
+        [Fact]
+        public void CloneOfMessagesKeepsTheirLinks()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "A" : "B";
+                    f.Create(backup, F.Sms, "insert into chat(guid, chat_identifier) values('c', '+100')", "insert into handle(id) values('+100')",
+                        "insert into message(guid, text, handle_id) values('m1', '" + name + "1', 1), ('m2', '" + name + "2', 1)", "insert into attachment(guid, filename) values('a', 'none')",
+                        "insert into chat_handle_join values(1, 1)", "insert into chat_message_join values(1, 1), (1, 2)", "insert into message_attachment_join values(2, 1)");
+                }
+
+                new DBCloneTool().CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Sms }
+                });
+
+                string db = Path.Combine(f.B, F.Sms);
+                Assert.Equal("A1,A2", F.Column(db, "message", "text"));
+                Assert.Equal("1,1,2,2", F.Scalar(db, "select (select count(*) from chat_handle_join) || ',' || (select group_concat(message_id) from chat_message_join) || ',' || (select message_id from message_attachment_join)"));
             }
         }
 
