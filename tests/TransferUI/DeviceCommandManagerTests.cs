@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
+using Tests.ToolsHelper;
+using ToolsHelper.RegisterInfo;
 using TransferUI.Model;
 using TransferUI.PageManage;
 using Xunit;
@@ -81,11 +83,16 @@ namespace Tests.TransferUI
             _devices = devices;
         }
 
-        private List<DeviceCommand> Menu(string serial, bool isFreeProgram)
+        private List<DeviceCommand> Menu(string serial)
         {
-            IPod ipod = _devices.Get(serial);
+            return Menu(_devices, serial);
+        }
+
+        internal static List<DeviceCommand> Menu(DeviceFamilyFixture devices, string serial)
+        {
+            IPod ipod = devices.Get(serial);
             Assert.NotNull(ipod);
-            return new DeviceCommandManager().GetDeviceCommands(ipod, isFreeProgram);
+            return new DeviceCommandManager().GetDeviceCommands(ipod);
         }
 
         private static List<MenuItemCategory> Categories(List<DeviceCommand> menu)
@@ -93,7 +100,7 @@ namespace Tests.TransferUI
             return menu.Select(c => c.Category).ToList();
         }
 
-        private static string Names(IEnumerable<DeviceCommand> commands)
+        internal static string Names(IEnumerable<DeviceCommand> commands)
         {
             return string.Join(",", commands.Select(c => c.Category.ToString()));
         }
@@ -101,11 +108,11 @@ namespace Tests.TransferUI
         [Fact]
         public void IPhoneMenu_HoldsEveryPageInItsFolders()
         {
-            List<DeviceCommand> menu = Menu("DCM-IPHONE", false);
+            List<DeviceCommand> menu = Menu("DCM-IPHONE");
 
-            Assert.Equal("Audio,Videos,Photos,FileSystemFolder,Tools", Names(menu.Where(c => c.ItemType == MenuItemType.folder)));
+            Assert.Equal("Audio,Videos,Photos,FileSystemFolder,Tools,Safari", Names(menu.Where(c => c.ItemType == MenuItemType.folder)));
             Assert.Equal("Music,Playlists,RingTones,AudioBooks,Podcasts,iTunesU,VoiceMemos", Names(menu.Where(c => c.ParentCategory == MenuItemCategory.Audio)));
-            Assert.Equal("Apps,iBooks,Contacts,Message,Notes,Calendar,Bookmarks,SafariHistory,VoiceMail,Backups,iCloud",
+            Assert.Equal("Apps,iBooks,Contacts,Message,Notes,Calendar,VoiceMail,Backups,iCloud",
                 Names(menu.Where(c => c.ItemType == MenuItemType.item && c.ParentCategory == MenuItemCategory.Other)));
             // Every entry sits in a folder of the same menu or in the rows, and no page is listed twice.
             List<MenuItemCategory> folders = menu.Where(c => c.ItemType == MenuItemType.folder).Select(c => c.Category).ToList();
@@ -119,7 +126,7 @@ namespace Tests.TransferUI
         [InlineData("DCM-TOUCH")]
         public void OtherIosDevices_HaveNoRingtonesOrVoicemail(string serial)
         {
-            List<MenuItemCategory> categories = Categories(Menu(serial, false));
+            List<MenuItemCategory> categories = Categories(Menu(serial));
 
             Assert.Contains(MenuItemCategory.CameraRoll, categories);
             Assert.Contains(MenuItemCategory.Contacts, categories);
@@ -130,7 +137,7 @@ namespace Tests.TransferUI
         [Fact]
         public void JailbrokenDevice_OffersItsWholeFileSystem()
         {
-            List<DeviceCommand> menu = Menu("DCM-IPHONE-JB", false);
+            List<DeviceCommand> menu = Menu("DCM-IPHONE-JB");
 
             DeviceCommand jailbreak = menu.Single(c => c.Category == MenuItemCategory.JailbreakSystem);
             Assert.Equal(MenuItemCategory.FileSystemFolder, jailbreak.ParentCategory);
@@ -142,24 +149,31 @@ namespace Tests.TransferUI
         [InlineData("DCM-SHUFFLE", "Music,Playlists,AudioBooks,UserStorage")]
         public void Players_GetAFlatListOfTheirMediaKinds(string serial, string expected)
         {
-            List<DeviceCommand> menu = Menu(serial, false);
+            List<DeviceCommand> menu = Menu(serial);
 
             Assert.Equal(expected, Names(menu));
             Assert.All(menu, c => Assert.Equal(MenuItemType.item, c.ItemType));
             Assert.All(menu, c => Assert.Equal(MenuItemCategory.Other, c.ParentCategory));
         }
 
-        [Theory]
-        [InlineData("DCM-IPHONE-JB")]
-        [InlineData("DCM-CLASSIC")]
-        public void FreeProgram_HidesFileSystemAndTools(string serial)
+        [Fact]
+        public void Loader_FindsTheSafariEntryItEnablesWithTheBookmarksPage()
         {
-            List<DeviceCommand> full = Menu(serial, false);
-            List<DeviceCommand> free = Menu(serial, true);
+            foreach (string serial in new[] { "DCM-IPHONE", "DCM-IPAD", "DCM-TOUCH", "DCM-CLASSIC" })
+            {
+                List<DeviceCommand> menu = Menu(serial);
 
-            List<MenuItemCategory> paidOnly = new List<MenuItemCategory> { MenuItemCategory.FileSystemFolder, MenuItemCategory.System, MenuItemCategory.JailbreakSystem, MenuItemCategory.UserStorage, MenuItemCategory.Tools, MenuItemCategory.Reboot, MenuItemCategory.ShutDown, MenuItemCategory.CrashLogs };
-            Assert.Equal(Names(full.Where(c => !paidOnly.Contains(c.Category))), Names(free));
-            Assert.Contains(MenuItemCategory.UserStorage, Categories(full));
+                // DeviceManageViewModel's loader builds the bookmarks page when the menu holds
+                // Bookmarks, then enables the Safari entry it finds there without a null check.
+                if (menu.Find(m => m.Category == MenuItemCategory.Bookmarks) != null)
+                {
+                    DeviceCommand safari = menu.Find(m => m.Category == MenuItemCategory.Safari);
+                    Assert.True(safari != null, serial + " has bookmarks but no Safari entry");
+                    // The page switch opens no page for Safari: it is the folder of the browser pages.
+                    Assert.Equal(MenuItemType.folder, safari.ItemType);
+                    Assert.Equal("Bookmarks,SafariHistory", Names(menu.Where(c => c.ParentCategory == MenuItemCategory.Safari)));
+                }
+            }
         }
 
         [Fact]
@@ -169,11 +183,40 @@ namespace Tests.TransferUI
 
             foreach (string serial in new[] { "DCM-IPHONE-JB", "DCM-IPAD", "DCM-CLASSIC" })
             {
-                foreach (DeviceCommand command in Menu(serial, false))
+                foreach (DeviceCommand command in Menu(serial))
                 {
                     Assert.True(english.ContainsKey(command.ResourceName), command.Category + " has no text");
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The device menu under each edition: SoftwareInfo's state is static, so this runs with the
+    /// other edition tests.
+    /// </summary>
+    [Collection("SoftwareInfo")]
+    public class DeviceMenuEditionTests : IClassFixture<DeviceFamilyFixture>
+    {
+        private readonly DeviceFamilyFixture _devices;
+
+        public DeviceMenuEditionTests(DeviceFamilyFixture devices)
+        {
+            _devices = devices;
+        }
+
+        [Theory]
+        [InlineData("DCM-IPHONE-JB")]
+        [InlineData("DCM-CLASSIC")]
+        public void FreeAndPaidEditions_GetTheSameMenu(string serial)
+        {
+            SoftwareInfoTests.StartAs("PodTrans", false);
+            Assert.True(SoftwareInfo.IsFreeProgram());
+            string free = DeviceCommandManagerTests.Names(DeviceCommandManagerTests.Menu(_devices, serial));
+            SoftwareInfoTests.StartAs("PodTransPro", true);
+            string paid = DeviceCommandManagerTests.Names(DeviceCommandManagerTests.Menu(_devices, serial));
+
+            Assert.Equal(paid, free);
         }
     }
 }

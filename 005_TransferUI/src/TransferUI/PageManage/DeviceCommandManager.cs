@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CalrivioPodLib;
-using ToolsHelper.RegisterInfo;
 using TransferUI.Model;
 using TransferUI.Utilities;
 
@@ -8,10 +7,10 @@ namespace TransferUI.PageManage
 {
     /// <summary>
     /// Builds the menu of categories a connected device offers on its device page. iOS devices get
-    /// the Audio, Videos, Photos, file system and tools folders with their entries and the
+    /// the Audio, Videos, Photos, file system, tools and Safari folders with their entries and the
     /// information entries beside them; the other players get a flat list of their media kinds.
     /// What a device cannot hold (video, ringtones, podcasts, books, voicemail, a jailbroken file
-    /// system) is left out, and the free program leaves out the file system and the tools.
+    /// system) is left out. The menu is the same for every edition.
     /// </summary>
     public class DeviceCommandManager
     {
@@ -36,7 +35,7 @@ namespace TransferUI.PageManage
             {
                 return menuItems;
             }
-            foreach (DeviceCommand command in GetDeviceCommands(ipod, SoftwareInfo.IsFreeProgram()))
+            foreach (DeviceCommand command in GetDeviceCommands(ipod))
             {
                 MenuItemModel item = new MenuItemModel();
                 item.SerialNo = ipod.DeviceInfo.SerialNumber;
@@ -56,7 +55,7 @@ namespace TransferUI.PageManage
         /// <summary>
         /// The commands of the device's menu, folders before the entries they hold.
         /// </summary>
-        public List<DeviceCommand> GetDeviceCommands(IPod ipod, bool isFreeProgram)
+        public List<DeviceCommand> GetDeviceCommands(IPod ipod)
         {
             List<DeviceCommand> commands = new List<DeviceCommand>();
             IPodDeviceInfo info = ipod.DeviceInfo;
@@ -98,21 +97,18 @@ namespace TransferUI.PageManage
                 AddItem(commands, MenuItemCategory.Panoramas, MenuItemCategory.Photos, "MenuItem_id_49");
                 AddItem(commands, MenuItemCategory.SlowMovie, MenuItemCategory.Photos, "MenuItem_id_50");
 
-                if (!isFreeProgram)
+                AddFolder(commands, MenuItemCategory.FileSystemFolder, "MenuItem_id_38");
+                AddItem(commands, MenuItemCategory.System, MenuItemCategory.FileSystemFolder, "MenuItem_id_39");
+                if (ipod.IsJailbreaked)
                 {
-                    AddFolder(commands, MenuItemCategory.FileSystemFolder, "MenuItem_id_38");
-                    AddItem(commands, MenuItemCategory.System, MenuItemCategory.FileSystemFolder, "MenuItem_id_39");
-                    if (ipod.IsJailbreaked)
-                    {
-                        AddItem(commands, MenuItemCategory.JailbreakSystem, MenuItemCategory.FileSystemFolder, "MenuItem_id_40");
-                    }
-                    AddItem(commands, MenuItemCategory.UserStorage, MenuItemCategory.FileSystemFolder, "MenuItem_id_41");
-
-                    AddFolder(commands, MenuItemCategory.Tools, "MenuItem_id_42");
-                    AddItem(commands, MenuItemCategory.Reboot, MenuItemCategory.Tools, "MenuItem_id_43");
-                    AddItem(commands, MenuItemCategory.ShutDown, MenuItemCategory.Tools, "MenuItem_id_44");
-                    AddItem(commands, MenuItemCategory.CrashLogs, MenuItemCategory.Tools, "MenuItem_id_45");
+                    AddItem(commands, MenuItemCategory.JailbreakSystem, MenuItemCategory.FileSystemFolder, "MenuItem_id_40");
                 }
+                AddItem(commands, MenuItemCategory.UserStorage, MenuItemCategory.FileSystemFolder, "MenuItem_id_41");
+
+                AddFolder(commands, MenuItemCategory.Tools, "MenuItem_id_42");
+                AddItem(commands, MenuItemCategory.Reboot, MenuItemCategory.Tools, "MenuItem_id_43");
+                AddItem(commands, MenuItemCategory.ShutDown, MenuItemCategory.Tools, "MenuItem_id_44");
+                AddItem(commands, MenuItemCategory.CrashLogs, MenuItemCategory.Tools, "MenuItem_id_45");
 
                 AddItem(commands, MenuItemCategory.Apps, MenuItemCategory.Other, "MenuItem_id_14");
                 if (info.IsSupportIBook)
@@ -123,8 +119,10 @@ namespace TransferUI.PageManage
                 AddItem(commands, MenuItemCategory.Message, MenuItemCategory.Other, "MenuItem_id_19");
                 AddItem(commands, MenuItemCategory.Notes, MenuItemCategory.Other, "MenuItem_id_17");
                 AddItem(commands, MenuItemCategory.Calendar, MenuItemCategory.Other, "MenuItem_id_22");
-                AddItem(commands, MenuItemCategory.Bookmarks, MenuItemCategory.Other, "MenuItem_id_21");
-                AddItem(commands, MenuItemCategory.SafariHistory, MenuItemCategory.Other, "MenuItem_id_37");
+                // The loader enables the Safari folder once the bookmarks page is built.
+                AddFolder(commands, MenuItemCategory.Safari, "MenuItem_id_23");
+                AddItem(commands, MenuItemCategory.Bookmarks, MenuItemCategory.Safari, "MenuItem_id_21");
+                AddItem(commands, MenuItemCategory.SafariHistory, MenuItemCategory.Safari, "MenuItem_id_37");
                 if (info.Family == IPodFamily.iPhone)
                 {
                     AddItem(commands, MenuItemCategory.VoiceMail, MenuItemCategory.Other, "MenuItem_id_27");
@@ -149,10 +147,7 @@ namespace TransferUI.PageManage
                 {
                     AddVideoItems(commands, MenuItemCategory.Other);
                 }
-                if (!isFreeProgram)
-                {
-                    AddItem(commands, MenuItemCategory.UserStorage, MenuItemCategory.Other, "MenuItem_id_41");
-                }
+                AddItem(commands, MenuItemCategory.UserStorage, MenuItemCategory.Other, "MenuItem_id_41");
             }
             return commands;
         }
