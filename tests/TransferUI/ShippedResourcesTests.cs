@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -48,6 +49,48 @@ namespace Tests.TransferUI
                     Assert.Equal("127.0.0.1", uri.Host);
                 }
             }
+        }
+
+        /// <summary>
+        /// Code built into the program that nothing runs: NoConnectViewModel (nothing creates it),
+        /// ToDeviceSelectViewModel (only the left-out LeftMenuDetailViewModel creates it), and the
+        /// app export of ExplorerViewModel (the backup page makes it for files only).
+        /// </summary>
+        private static readonly string[] UnreachedFiles = { "NoConnectViewModel.cs", "ToDeviceSelectViewModel.cs" };
+        private static readonly string[] UnreachedKeys = { "Export_id_1", "MenuItem_id_32" };
+
+        [Fact]
+        public void EnglishTexts_HoldEveryKeyTheBuiltCodeLooksUp()
+        {
+            Dictionary<string, string> english = ReadDictionary("Language", "English", "en-US.Resource.xaml");
+            // App merges the edition's image and config dictionaries beside the language.
+            HashSet<string> editionKeys = new HashSet<string>(Directory.GetFiles(Path.Combine(ProjectFolder, "Resources"), "*.xaml", SearchOption.AllDirectories)
+                .SelectMany(f => ReadDictionary(f.Substring(ProjectFolder.Length + 1)).Keys));
+            string project = File.ReadAllText(Path.Combine(ProjectFolder, "TransferUI.csproj"));
+            HashSet<string> leftOut = new HashSet<string>(Regex.Matches(project, "<Compile Remove=\"([^\"]+)\"").Cast<Match>()
+                .Select(m => Path.GetFullPath(Path.Combine(ProjectFolder, m.Groups[1].Value.Replace('\\', Path.DirectorySeparatorChar)))));
+
+            List<string> missing = new List<string>();
+            foreach (string file in Directory.GetFiles(ProjectFolder, "*.cs", SearchOption.AllDirectories))
+            {
+                string relative = file.Substring(ProjectFolder.Length);
+                if (leftOut.Contains(Path.GetFullPath(file)) || UnreachedFiles.Contains(Path.GetFileName(file))
+                    || relative.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar)
+                    || relative.Contains(Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar))
+                {
+                    continue;
+                }
+                foreach (Match call in Regex.Matches(File.ReadAllText(file), "GetResourceValue\\(\"([^\"]+)\"\\)"))
+                {
+                    string key = call.Groups[1].Value;
+                    if (!english.ContainsKey(key) && !editionKeys.Contains(key) && !UnreachedKeys.Contains(key))
+                    {
+                        missing.Add(Path.GetFileName(file) + ": " + key);
+                    }
+                }
+            }
+
+            Assert.Empty(missing);
         }
     }
 }
