@@ -10,6 +10,7 @@ using CalrivioPodLib.CPod;
 using CalrivioPodLib.Parsers.iTunesDB;
 using CalrivioPodLib.Transfer.MediaOperate;
 using CalrivioPodLib.Transfer.MediaTrans;
+using ToolsHelper.Plist;
 using ToolsHelper.Tool;
 using TransferUI.DataAccess;
 using TransferUI.Transfer.PrepareData;
@@ -112,12 +113,30 @@ namespace Tests.TransferUI.Media
             return file;
         }
 
-        private static Dictionary<string, StateType> Prepare(IPod pod, string[] files)
+        /// <summary>A two-second MP4 holding only its file type and movie header boxes.</summary>
+        private static string WriteMp4(string folder, string name)
+        {
+            Func<string, byte[], byte[]> box = (type, body) =>
+            {
+                int length = body.Length + 8;
+                return new[] { (byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length }
+                    .Concat(Encoding.ASCII.GetBytes(type)).Concat(body).ToArray();
+            };
+            byte[] movieHeader = new byte[100];
+            movieHeader[14] = 0x03; movieHeader[15] = 0xE8; // time scale 1000
+            movieHeader[18] = 0x07; movieHeader[19] = 0xD0; // duration 2000
+            byte[] fileType = Encoding.ASCII.GetBytes("isom").Concat(new byte[] { 0, 0, 2, 0 }).Concat(Encoding.ASCII.GetBytes("isommp41")).ToArray();
+            string file = Path.Combine(folder, name);
+            File.WriteAllBytes(file, box("ftyp", fileType).Concat(box("moov", box("mvhd", movieHeader))).ToArray());
+            return file;
+        }
+
+        private static Dictionary<string, StateType> Prepare(IPod pod, string[] files, Nodes node = Nodes.MediaMusic)
         {
             Dictionary<string, StateType> states = new Dictionary<string, StateType>();
             PrepareImport prepare = PrepareImport.getInstence();
             prepare.OnDispose();
-            prepare.InitPrepareData(pod, Nodes.MediaMusic);
+            prepare.InitPrepareData(pod, node);
             prepare.TrackPrepareCompleteEvent += (prepareObject, state) => states[((NewTrack)prepareObject).FilePath] = state;
             prepare.PrepareImportTracks(files);
             return states;
@@ -219,6 +238,48 @@ namespace Tests.TransferUI.Media
 
             Assert.Equal(MediaType.Book, pod.Tracks.Find(t => t.Title == "novel").MediaType);
             Assert.Equal(MediaType.PdfBook, pod.Tracks.Find(t => t.Title == "manual").MediaType);
+        }
+
+        /// <summary>
+        /// TrackRepository.GetTrackListByMediaType lists the TV-show page by kind 1024 and the lecture pages by
+        /// 0x200000-0x200002 (and DeviceManageViewModel counts them so).
+        /// </summary>
+        [Fact]
+        public void TvShowAndLectureFiles_GetTheKindsTheirPagesList()
+        {
+            IPod pod = _device.Pod;
+            Assert.NotNull(pod);
+            string folder = _device.NewFolder("pc_tv");
+            string episode = WriteMp4(folder, "episode.mp4");
+            string lecture = WriteWav(folder, "lecture.wav", 500);
+
+            Assert.Equal(StateType.Success, Prepare(pod, new[] { episode }, Nodes.MediaVideoPodcast)[episode]);
+            Import(pod, new List<NewTrack>(PrepareImport.getInstence().PrepareTracks));
+            Assert.Equal(StateType.Success, Prepare(pod, new[] { lecture }, Nodes.MediaiTunesU)[lecture]);
+            Import(pod, new List<NewTrack>(PrepareImport.getInstence().PrepareTracks));
+
+            Assert.Equal(1024, (int)pod.Tracks.Find(t => t.Title == "episode").MediaType);
+            Assert.Equal(0x200001, (int)pod.Tracks.Find(t => t.Title == "lecture").MediaType);
+        }
+
+        /// <summary>The ringtone page lists what the device's Ringtones.plist names (MediaViewModel.ReadRingtonePlist).</summary>
+        [Fact]
+        public void AddedRingtone_IsListedInTheDevicesRingtonePlist()
+        {
+            IPod pod = _device.Pod;
+            Assert.NotNull(pod);
+            string tone = WriteWav(_device.NewFolder("pc_tones"), "chime.wav", 300);
+            Prepare(pod, new[] { tone }, Nodes.MediaMovies);
+            Import(pod, new List<NewTrack>(PrepareImport.getInstence().PrepareTracks));
+
+            Assert.True(pod.FileSystem.FileExists("/iTunes_Control/iTunes/Ringtones.plist"));
+            string pcCopy = Path.Combine(_device.NewFolder("ringtone_temp"), "Ringtones.plist");
+            pod.FileSystem.CopyFileFromDevice("/iTunes_Control/iTunes/Ringtones.plist", pcCopy);
+            Dictionary<string, object> plist = (Dictionary<string, object>)PListReadWrite.readPlist(pcCopy);
+            Dictionary<string, object> ringtones = (Dictionary<string, object>)plist["Ringtones"];
+            string fileName = Assert.Single(ringtones.Keys);
+            Assert.Equal("chime", ((Dictionary<string, object>)ringtones[fileName])["Name"]);
+            Assert.True(pod.FileSystem.FileExists(pod.DriveLetter + "/iTunes_Control/Ringtones/" + fileName));
         }
 
         [Fact]

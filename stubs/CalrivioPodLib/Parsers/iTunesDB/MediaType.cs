@@ -36,6 +36,10 @@ namespace CalrivioPodLib.Parsers.iTunesDB
         iTunesUVideoType = 0x10002,
         ITunesUVideo = iTunesUVideoType,
         iTunesUVideo = iTunesUVideoType,
+        // The kinds TransferUI's TV-show and lecture pages list (TrackRepository) and its import gives such files.
+        DeviceTVShow = 0x400,
+        DeviceITunesUAudio = 0x200001,
+        DeviceITunesUVideo = 0x200002,
         VoiceMemo = 0x100000,
         Voice = VoiceMemo,
         Book = 0x400000,

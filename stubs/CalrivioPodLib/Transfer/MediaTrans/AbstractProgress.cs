@@ -102,7 +102,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
 
         /// <summary>
         /// Copies files onto a device and records them, one by one, into the given playlist when there is one,
-        /// reporting each file; the results go to ResultDataManager. Returns the number of files added.
+        /// reporting each file; the results go to ResultDataManager. When ringtones were added, the device's
+        /// list of ringtones is written again. Returns the number of files added.
         /// </summary>
         protected int ImportTracks(IPod pod, IList<NewTrack> tracks, Playlist playlist)
         {
@@ -111,6 +112,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             pod.StartSync();
             long total = 0;
             int added = 0;
+            bool ringtoneAdded = false;
             foreach (NewTrack newTrack in tracks)
             {
                 if (IsCanceled)
@@ -126,6 +128,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                         playlist.AddTrack(track);
                     OnTransferType(track.MediaType.ToString());
                     OnTrackCreated(track);
+                    ringtoneAdded |= track.MediaType == MediaType.Ringtone;
                     added++;
                 }
                 catch (TrackAlreadyExistsException)
@@ -146,7 +149,17 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 OnItemDone(MsgTransferring, name);
             }
             pod.SaveChanges();
+            if (ringtoneAdded)
+                WriteRingtonePlist(pod);
             return added;
+        }
+
+        /// <summary>Writes every ringtone of the device to iTunes_Control/iTunes/Ringtones.plist, the list the device reads them from.</summary>
+        private static void WriteRingtonePlist(IPod pod)
+        {
+            string plist = DeviceFolder.FullPath(pod.DeviceRoot, "iTunes_Control/iTunes/Ringtones.plist");
+            Directory.CreateDirectory(Path.GetDirectoryName(plist));
+            Plist.RingtongPlist.WriteRingtongPlist(plist, pod.Tracks.FindAll(t => t.MediaType == MediaType.Ringtone));
         }
 
         /// <summary>

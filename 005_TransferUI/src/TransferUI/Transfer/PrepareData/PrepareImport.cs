@@ -301,7 +301,10 @@ namespace TransferUI.Transfer.PrepareData
             return true;
         }
 
-        /// <summary>The media kind a file gets in the category it is added to.</summary>
+        /// <summary>
+        /// The media kind a file gets in the category it is added to: the kind TrackRepository lists that
+        /// category's page by (TV shows 1024, lectures 0x200001/0x200002).
+        /// </summary>
         private MediaType GetNodeMediaType(bool isVideo)
         {
             switch (_node)
@@ -309,13 +312,13 @@ namespace TransferUI.Transfer.PrepareData
                 case Nodes.MediaVideo:
                     return MediaType.Movie;
                 case Nodes.MediaVideoPodcast:
-                    return MediaType.TVShow;
+                    return MediaType.DeviceTVShow;
                 case Nodes.MediaMovies:
                     return MediaType.Ringtone;
                 case Nodes.MediaPodcast:
                     return isVideo ? MediaType.VideoPodcast : MediaType.Podcast;
                 case Nodes.MediaiTunesU:
-                    return isVideo ? MediaType.ITunesUVideo : MediaType.ITunesUAudio;
+                    return isVideo ? MediaType.DeviceITunesUVideo : MediaType.DeviceITunesUAudio;
                 case Nodes.MediaAudioBook:
                     return MediaType.AudioBook;
                 case Nodes.MediaVoiceMemo:
