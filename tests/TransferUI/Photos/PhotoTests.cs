@@ -125,6 +125,20 @@ namespace Tests.TransferUI.Photos
             return photoManager;
         }
 
+        /// <summary>Adds pictures to the device as ImportViewModel does for a photo page, into the album PhotoOperateInfo names.</summary>
+        private void ImportPhotos(params string[] pictures)
+        {
+            PrepareImport prepare = PrepareImport.getInstence();
+            prepare.OnDispose();
+            prepare.InitPrepareData(_device.Pod, Nodes.photos);
+            prepare.PrepareImportTracks(pictures);
+            ManualResetEvent done = new ManualResetEvent(false);
+            FileImporter importer = new FileImporter(_device.Pod, SyncCtrType.Add, Nodes.photos, prepare.PrepareTracks, 0);
+            importer.FileProgressCompleteEvent += (messID, parms) => done.Set();
+            importer.startProgress();
+            Assert.True(done.WaitOne(20000));
+        }
+
         private static List<string> Names(PhotoManager photoManager, NewPhotoAlbum album)
         {
             return photoManager.GetPhotoInfoByAlbum(album).Select(p => p.FileName).OrderBy(n => n).ToList();
@@ -208,15 +222,7 @@ namespace Tests.TransferUI.Photos
             PhotoOperateInfo operateInfo = PhotoOperateInfo.getInstence();
             operateInfo.AlbumKey = -1000;
             operateInfo.AlbumName = "Holiday";
-            PrepareImport prepare = PrepareImport.getInstence();
-            prepare.OnDispose();
-            prepare.InitPrepareData(pod, Nodes.photos);
-            prepare.PrepareImportTracks(new[] { picture });
-            ManualResetEvent done = new ManualResetEvent(false);
-            FileImporter importer = new FileImporter(pod, SyncCtrType.Add, Nodes.photos, prepare.PrepareTracks, 0);
-            importer.FileProgressCompleteEvent += (messID, parms) => done.Set();
-            importer.startProgress();
-            Assert.True(done.WaitOne(20000));
+            ImportPhotos(picture);
 
             PhotoManager photoManager = LoadPhotos();
             NewPhotoAlbum holiday = photoManager.PhotoAlbumList.Single(a => a.Title == "Holiday");
@@ -230,6 +236,31 @@ namespace Tests.TransferUI.Photos
             Assert.True(deleted.WaitOne(20000));
             PhotoManager reloaded = LoadPhotos();
             Assert.Empty(reloaded.PhotoAlbumList.Where(a => a.Title == "Holiday").SelectMany(a => reloaded.GetPhotoInfoByAlbum(a)));
+        }
+
+        /// <summary>
+        /// The Photo Library page (PhotoViewModel.AddCommandMethod) adds into a new album named after the page
+        /// when the device has no photo-library album, and lists the photo-library albums only.
+        /// </summary>
+        [Fact]
+        public void PhotosAddedOnThePhotoLibraryPage_AreListedThere()
+        {
+            string folder = Path.Combine(_device.Root, "library_pictures");
+            Directory.CreateDirectory(folder);
+            string first = Path.Combine(folder, "lake.jpg");
+            string second = Path.Combine(folder, "hills.jpg");
+            File.WriteAllBytes(first, new byte[] { 5, 6, 7 });
+            File.WriteAllBytes(second, new byte[] { 8, 9 });
+            Assert.Empty(LoadPhotos().PhotoAlbumList.Where(a => a.AlbumType == AlbumTypeEnum.PhotoLibrary));
+            PhotoOperateInfo operateInfo = PhotoOperateInfo.getInstence();
+            operateInfo.AlbumKey = -1000;
+            operateInfo.AlbumName = "Photo Library";
+            operateInfo.AlbumType = AlbumTypeEnum.PhotoLibrary;
+            ImportPhotos(first, second);
+
+            PhotoManager photoManager = LoadPhotos();
+            NewPhotoAlbum library = photoManager.PhotoAlbumList.Single(a => a.AlbumType == AlbumTypeEnum.PhotoLibrary);
+            Assert.Equal(new List<string> { "hills.jpg", "lake.jpg" }, Names(photoManager, library));
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's device library and the device: where the next photos copied to the device go.
-// The photo import reads it: AlbumKey/AlbumName name the album files are added to, AlbumDictionary maps an
+// The photo import reads it: AlbumKey/AlbumName name the album files are added to (AlbumType: the kind of album
+// made when that album does not exist yet, MyAlbum unless the page adding sets another), AlbumDictionary maps an
 // album name to the files to add to that album (a backup's photo folders, by clone and merge); the import
 // records each file with PhotoStore.AddPhoto.
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ namespace CalrivioPodLib.Parsers.Photo
         private PhotoOperateInfo()
         {
             AlbumKey = -1;
+            AlbumType = AlbumTypeEnum.MyAlbum;
             AlbumDictionary = new Dictionary<string, string[]>();
         }
 
@@ -24,6 +26,8 @@ namespace CalrivioPodLib.Parsers.Photo
         public int AlbumKey { get; set; }
 
         public string AlbumName { get; set; }
+
+        public AlbumTypeEnum AlbumType { get; set; }
 
         public Dictionary<string, string[]> AlbumDictionary { get; private set; }
     }

@@ -176,7 +176,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
 
         /// <summary>
         /// Copies photos onto a device under Photos/&lt;album&gt; and records them in that album: a photo's own album,
-        /// else the album PhotoOperateInfo.AlbumKey names (-1000: a new album), else PhotoOperateInfo.AlbumName;
+        /// else the album PhotoOperateInfo.AlbumKey names (-1000: a new album), else PhotoOperateInfo.AlbumName
+        /// (made of the kind PhotoOperateInfo.AlbumType gives, which goes back to MyAlbum);
         /// then the files of each album in PhotoOperateInfo.AlbumDictionary (which is emptied). Returns the number added.
         /// </summary>
         protected int ImportPhotos(IPod pod, IList<NewTrack> photos)
@@ -186,6 +187,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             PhotoStore store = new PhotoStore(pod.DeviceRoot);
             NewPhotoAlbum chosen = info.AlbumKey == -1000 ? null : store.Albums.Find(a => a.Key == info.AlbumKey);
             string albumName = chosen != null ? chosen.Title : info.AlbumName;
+            AlbumTypeEnum albumType = info.AlbumType;
+            info.AlbumType = AlbumTypeEnum.MyAlbum;
             List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
             foreach (NewTrack photo in photos)
                 files.Add(new KeyValuePair<string, string>(string.IsNullOrEmpty(photo.Album) ? albumName : photo.Album, photo.FilePath));
@@ -206,7 +209,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 OnMessage(MsgTransferring, name);
                 try
                 {
-                    NewPhoto photo = store.AddPhoto(file.Value, "Photos/" + file.Key, file.Key, AlbumTypeEnum.MyAlbum);
+                    NewPhoto photo = store.AddPhoto(file.Value, "Photos/" + file.Key, file.Key, file.Key == albumName ? albumType : AlbumTypeEnum.MyAlbum);
                     OnTransferType(MediaType.photo.ToString());
                     OnTrackCreated(photo);
                     added++;

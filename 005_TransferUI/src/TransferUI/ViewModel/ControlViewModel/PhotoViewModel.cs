@@ -433,6 +433,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 PhotoOperateInfo operateInfo = PhotoOperateInfo.getInstence();
                 operateInfo.AlbumKey = album == null ? -1000 : album.Key;
                 operateInfo.AlbumName = album == null ? menuItemModel.MenuItemName : album.Title;
+                operateInfo.AlbumType = AlbumTypeEnum.PhotoLibrary;
 
                 var importVM = new ImportViewModel(filePaths, menuItemModel.ItemCategory, _ipod);
                 TransferWindow window = new TransferWindow();
