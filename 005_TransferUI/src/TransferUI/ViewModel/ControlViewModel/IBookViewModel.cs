@@ -44,6 +44,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         public IBookViewModel(IPod ipod, MenuItemModel menuItem)
         {
+            IsSearchVisiable = Visibility.Collapsed;
             _ipod = ipod;
             this.menuItemModel = menuItem;
             ItemName = menuItem.MenuItemName;
@@ -277,12 +278,34 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         public override void ExportAllToPc()
         {
-            ExportBooksToPC(new List<Track>(_books));
+            ExportAll(OperatingType.toPC);
         }
 
         public override void ExportAllToItunes()
         {
-            ExportBooksToiTunes(new List<Track>(_books));
+            ExportAll(OperatingType.toiTunes);
+        }
+
+        /// <summary>
+        /// Exports every book inside the transfer the device page's export all runs (its window, count and
+        /// end are the page's), as the media pages do; a stopped transfer skips them.
+        /// </summary>
+        private void ExportAll(OperatingType type)
+        {
+            if (_books.Count == 0)
+            {
+                return;
+            }
+            SingleTransfer transferBg = SingleTransfer.GetInstance();
+            if (transferBg.IsBreak)
+            {
+                foreach (Track book in _books)
+                {
+                    ResultDataManager.getInstence().AddSkipToCollection(book.Title);
+                }
+                return;
+            }
+            CopyBooks(transferBg, new List<Track>(_books), type);
         }
 
         public override void ExportSelectedItemsToPC()
@@ -333,34 +356,56 @@ namespace TransferUI.ViewModel.ControlViewModel
                 }
                 transferBg.PrepareData(books.Count);
                 transferBg.PrepareDataComplted();
-                transferBg.OnCurrentState(string.Format(LanguageResManager.GetResourceValue("Common_id_17"), menuItemModel.MenuItemName), MenuItemCategory.iBooks);
-
-                AbstractProgress exporter;
-                if (isToiTunes)
-                {
-                    exporter = new ExportiBookToiTunes(_ipod.DeviceInfo.SerialNumber, books, GetiTunesTempFolder());
-                }
-                else
-                {
-                    string exportPath = IsDragExport && !string.IsNullOrEmpty(DragExportFolderPath) ? DragExportFolderPath : transferBg.GetExportPath(MenuItemCategory.iBooks);
-                    exporter = new BooksExporter(_ipod.DeviceInfo.SerialNumber, books, exportPath);
-                }
-                ManualResetEvent done = new ManualResetEvent(false);
-                exporter.FileTotalProgressMessageEvent += (messID, parms) => transferBg.OneItemCompleted(parms != null && parms.Length > 0 ? Convert.ToString(parms[0]) : "");
-                exporter.FileProgressCompleteEvent += (messID, parms) => done.Set();
-                exporter.startProgress();
-                done.WaitOne();
-                if (isToiTunes)
-                {
-                    AddBooksToiTunes();
-                }
-                LogMessager.WriteInfo("--------------Export books completed!-------------------------");
+                CopyBooks(transferBg, books, type);
                 transferBg.TransferCompleted(isToiTunes || IsDragExport);
                 IsDragExport = false;
                 DragExportFolderPath = string.Empty;
             });
             exportThread.Start();
             transferBg.ShowTransferWindow();
+        }
+
+        /// <summary>
+        /// Copies the books out within a running transfer, counting each in it: to the export folder, or
+        /// through an emptied temp folder into the media library. It stops once the transfer is stopped
+        /// or has counted all it may.
+        /// </summary>
+        private void CopyBooks(SingleTransfer transferBg, List<Track> books, OperatingType type)
+        {
+            bool isToiTunes = type == OperatingType.toiTunes;
+            transferBg.OnCurrentState(string.Format(LanguageResManager.GetResourceValue("Common_id_17"), menuItemModel.MenuItemName), MenuItemCategory.iBooks);
+
+            AbstractProgress exporter;
+            if (isToiTunes)
+            {
+                if (Directory.Exists(GetiTunesTempFolder()))
+                {
+                    Directory.Delete(GetiTunesTempFolder(), true);
+                }
+                exporter = new ExportiBookToiTunes(_ipod.DeviceInfo.SerialNumber, books, GetiTunesTempFolder());
+            }
+            else
+            {
+                string exportPath = IsDragExport && !string.IsNullOrEmpty(DragExportFolderPath) ? DragExportFolderPath : transferBg.GetExportPath(MenuItemCategory.iBooks);
+                exporter = new BooksExporter(_ipod.DeviceInfo.SerialNumber, books, exportPath);
+            }
+            ManualResetEvent done = new ManualResetEvent(false);
+            exporter.FileTotalProgressMessageEvent += (messID, parms) =>
+            {
+                transferBg.OneItemCompleted(parms != null && parms.Length > 0 ? Convert.ToString(parms[0]) : "");
+                if (transferBg.IsBreak || transferBg.CurrentItems == transferBg.TotalItems)
+                {
+                    exporter.CancelTransfer();
+                }
+            };
+            exporter.FileProgressCompleteEvent += (messID, parms) => done.Set();
+            exporter.startProgress();
+            done.WaitOne();
+            if (isToiTunes)
+            {
+                AddBooksToiTunes();
+            }
+            LogMessager.WriteInfo("--------------Export books completed!-------------------------");
         }
 
         private string GetiTunesTempFolder()

@@ -37,6 +37,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         public VoiceMemosViewModel(IPod ipod, MenuItemModel menuItem)
         {
+            IsSearchVisiable = Visibility.Collapsed;
             _ipod = ipod;
             this.menuItemModel = menuItem;
             ItemName = menuItem.MenuItemName;
@@ -120,12 +121,34 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         public override void ExportAllToPc()
         {
-            RunExport(new List<RecordingEntry>(_records), OperatingType.toPC);
+            ExportAll(OperatingType.toPC);
         }
 
         public override void ExportAllToItunes()
         {
-            RunExport(new List<RecordingEntry>(_records), OperatingType.toiTunes);
+            ExportAll(OperatingType.toiTunes);
+        }
+
+        /// <summary>
+        /// Exports every voice memo inside the transfer the device page's export all runs (its window, count
+        /// and end are the page's), as the media pages do; a stopped transfer skips them.
+        /// </summary>
+        private void ExportAll(OperatingType type)
+        {
+            if (_records.Count == 0)
+            {
+                return;
+            }
+            SingleTransfer transferBg = SingleTransfer.GetInstance();
+            if (transferBg.IsBreak)
+            {
+                foreach (RecordingEntry record in _records)
+                {
+                    ResultDataManager.getInstence().AddSkipToCollection(Path.GetFileName(record.Path));
+                }
+                return;
+            }
+            CopyRecords(transferBg, new List<RecordingEntry>(_records), type);
         }
 
         public override void ExportSelectedItemsToPC()
@@ -166,41 +189,63 @@ namespace TransferUI.ViewModel.ControlViewModel
                 }
                 transferBg.PrepareData(records.Count);
                 transferBg.PrepareDataComplted();
-                transferBg.OnCurrentState(string.Format(LanguageResManager.GetResourceValue("Common_id_17"), menuItemModel.MenuItemName), MenuItemCategory.VoiceMemos);
-
-                string exportPath;
-                if (isToiTunes)
-                {
-                    exportPath = Path.Combine(ToolsHelper.Tool.CommonTools.GetProgramTempPath(_ipod.DeviceInfo.SerialNumber), "VoiceMemosToiTunes");
-                }
-                else
-                {
-                    exportPath = IsDragExport && !string.IsNullOrEmpty(DragExportFolderPath) ? DragExportFolderPath : transferBg.GetExportPath(MenuItemCategory.VoiceMemos);
-                }
-                AbstractProgress exporter = new RecordingExporter(_ipod.DeviceInfo.SerialNumber, records, exportPath);
-                ManualResetEvent done = new ManualResetEvent(false);
-                exporter.FileTotalProgressMessageEvent += (messID, parms) => transferBg.OneItemCompleted(parms != null && parms.Length > 0 ? Convert.ToString(parms[0]) : "");
-                exporter.FileProgressCompleteEvent += (messID, parms) => done.Set();
-                exporter.startProgress();
-                done.WaitOne();
-                if (isToiTunes)
-                {
-                    iTunesAnalyze.iTunesLibCom.TrackCOM iTunesManager = new iTunesAnalyze.iTunesLibCom.TrackCOM();
-                    foreach (string file in Directory.GetFiles(exportPath))
-                    {
-                        if (!iTunesManager.AddFileToiTunesLib(file, iTunesAnalyze.iTunesLibCom.AddFileEnum.Music))
-                        {
-                            ResultDataManager.getInstence().AddFailedToCollection(Path.GetFileName(file));
-                        }
-                    }
-                }
-                LogMessager.WriteInfo("--------------Export voice memos completed!-------------------------");
+                CopyRecords(transferBg, records, type);
                 transferBg.TransferCompleted(isToiTunes || IsDragExport);
                 IsDragExport = false;
                 DragExportFolderPath = string.Empty;
             });
             exportThread.Start();
             transferBg.ShowTransferWindow();
+        }
+
+        /// <summary>
+        /// Copies the voice memos out within a running transfer, counting each in it: to the export folder,
+        /// or through an emptied temp folder into the media library. It stops once the transfer is stopped
+        /// or has counted all it may.
+        /// </summary>
+        private void CopyRecords(SingleTransfer transferBg, List<RecordingEntry> records, OperatingType type)
+        {
+            bool isToiTunes = type == OperatingType.toiTunes;
+            transferBg.OnCurrentState(string.Format(LanguageResManager.GetResourceValue("Common_id_17"), menuItemModel.MenuItemName), MenuItemCategory.VoiceMemos);
+
+            string exportPath;
+            if (isToiTunes)
+            {
+                exportPath = Path.Combine(ToolsHelper.Tool.CommonTools.GetProgramTempPath(_ipod.DeviceInfo.SerialNumber), "VoiceMemosToiTunes");
+                if (Directory.Exists(exportPath))
+                {
+                    Directory.Delete(exportPath, true);
+                }
+            }
+            else
+            {
+                exportPath = IsDragExport && !string.IsNullOrEmpty(DragExportFolderPath) ? DragExportFolderPath : transferBg.GetExportPath(MenuItemCategory.VoiceMemos);
+            }
+            AbstractProgress exporter = new RecordingExporter(_ipod.DeviceInfo.SerialNumber, records, exportPath);
+            ManualResetEvent done = new ManualResetEvent(false);
+            exporter.FileTotalProgressMessageEvent += (messID, parms) =>
+            {
+                transferBg.OneItemCompleted(parms != null && parms.Length > 0 ? Convert.ToString(parms[0]) : "");
+                if (transferBg.IsBreak || transferBg.CurrentItems == transferBg.TotalItems)
+                {
+                    exporter.CancelTransfer();
+                }
+            };
+            exporter.FileProgressCompleteEvent += (messID, parms) => done.Set();
+            exporter.startProgress();
+            done.WaitOne();
+            if (isToiTunes)
+            {
+                iTunesAnalyze.iTunesLibCom.TrackCOM iTunesManager = new iTunesAnalyze.iTunesLibCom.TrackCOM();
+                foreach (string file in Directory.GetFiles(exportPath))
+                {
+                    if (!iTunesManager.AddFileToiTunesLib(file, iTunesAnalyze.iTunesLibCom.AddFileEnum.Music))
+                    {
+                        ResultDataManager.getInstence().AddFailedToCollection(Path.GetFileName(file));
+                    }
+                }
+            }
+            LogMessager.WriteInfo("--------------Export voice memos completed!-------------------------");
         }
 
         public void LeafContentMenuItemSwitchMethod(string para)
