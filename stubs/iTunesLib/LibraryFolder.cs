@@ -2,6 +2,7 @@
 // MEDIA_APP_STANDIN_ROOT names. The folder holds the library's XML export ("iTunes Library.xml", a property
 // list of tracks and playlists), the media files under "iTunes Media", and an empty "iTunes Library.itl"
 // where the real app keeps its own database, which is not rebuilt. Every change is written to the XML at once.
+// As the one running app, a folder's library is loaded once and shared by every app object until it quits.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,11 +24,32 @@ namespace iTunesLib
         /// <summary>Distinguished kind of the apps playlist: the one the program looks apps up by (ServerDataClasses.dataclass.MobileApplication).</summary>
         private const int AppsKind = 1;
 
+        private static readonly Dictionary<string, LibraryFolder> Running = new Dictionary<string, LibraryFolder>(StringComparer.OrdinalIgnoreCase);
+
         private readonly string _root;
         private XDocument _doc;
         private bool _closed;
 
-        public LibraryFolder(string root)
+        /// <summary>Tracks by the file they were copied in from, so a file added again is not copied again.</summary>
+        private readonly Dictionary<string, XElement> _copiedFrom = new Dictionary<string, XElement>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The library of a folder, loaded when no app object has it open.</summary>
+        public static LibraryFolder Open(string root)
+        {
+            string fullRoot = Path.GetFullPath(root);
+            lock (Running)
+            {
+                LibraryFolder library;
+                if (!Running.TryGetValue(fullRoot, out library))
+                {
+                    library = new LibraryFolder(fullRoot);
+                    Running[fullRoot] = library;
+                }
+                return library;
+            }
+        }
+
+        private LibraryFolder(string root)
         {
             _root = Path.GetFullPath(root);
             Directory.CreateDirectory(_root);
@@ -86,6 +108,10 @@ namespace iTunesLib
         public void Close()
         {
             _closed = true;
+            lock (Running)
+            {
+                Running.Remove(_root);
+            }
         }
 
         public void Save()
@@ -128,7 +154,7 @@ namespace iTunesLib
         }
 
         /// <summary>
-        /// Adds a file: copies it into the media folder (unless it is there already), records it as a track,
+        /// Adds a file: copies it into the media folder (unless it is there or was copied in already), records it as a track,
         /// puts it in the master playlist (and Music for audio, Applications for an app) and in the given playlist.
         /// </summary>
         public XElement AddFile(string filePath, XElement playlist)
@@ -139,6 +165,10 @@ namespace iTunesLib
             }
             string fullPath = Path.GetFullPath(filePath);
             XElement track = TracksDict.Elements("dict").FirstOrDefault(t => string.Equals(ToLocalPath(GetString(t, "Location")), fullPath, StringComparison.OrdinalIgnoreCase));
+            if (track == null)
+            {
+                _copiedFrom.TryGetValue(fullPath, out track);
+            }
             if (track == null)
             {
                 string destPath = fullPath;
@@ -153,9 +183,10 @@ namespace iTunesLib
                     }
                     File.Copy(fullPath, destPath);
                 }
+                track = new XElement("dict");
+                _copiedFrom[fullPath] = track;
                 int id = NextId();
                 string extension = Path.GetExtension(destPath).ToLowerInvariant();
-                track = new XElement("dict");
                 SetValue(track, "Track ID", "integer", id.ToString(CultureInfo.InvariantCulture));
                 SetValue(track, "Name", "string", Path.GetFileNameWithoutExtension(destPath));
                 SetValue(track, "Kind", "string", KindOf(extension));

@@ -25,7 +25,7 @@ namespace iTunesLib
             {
                 throw new COMException("The media app is not available: " + RootVariable + " is not set.", unchecked((int)0x80040154));
             }
-            _library = new LibraryFolder(root);
+            _library = LibraryFolder.Open(root);
         }
 
         public IITLibraryPlaylist LibraryPlaylist
