@@ -102,7 +102,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
 
         /// <summary>
         /// Copies files onto a device and records them, one by one, into the given playlist when there is one,
-        /// reporting each file; the results go to ResultDataManager. Returns the number of files added.
+        /// reporting each file; the results go to ResultDataManager. When ringtones were added, the device's
+        /// list of ringtones is written again. Returns the number of files added.
         /// </summary>
         protected int ImportTracks(IPod pod, IList<NewTrack> tracks, Playlist playlist)
         {
@@ -111,6 +112,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             pod.StartSync();
             long total = 0;
             int added = 0;
+            bool ringtoneAdded = false;
             foreach (NewTrack newTrack in tracks)
             {
                 if (IsCanceled)
@@ -126,6 +128,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                         playlist.AddTrack(track);
                     OnTransferType(track.MediaType.ToString());
                     OnTrackCreated(track);
+                    ringtoneAdded |= track.MediaType == MediaType.Ringtone;
                     added++;
                 }
                 catch (TrackAlreadyExistsException)
@@ -146,7 +149,17 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 OnItemDone(MsgTransferring, name);
             }
             pod.SaveChanges();
+            if (ringtoneAdded)
+                WriteRingtonePlist(pod);
             return added;
+        }
+
+        /// <summary>Writes every ringtone of the device to iTunes_Control/iTunes/Ringtones.plist, the list the device reads them from.</summary>
+        private static void WriteRingtonePlist(IPod pod)
+        {
+            string plist = DeviceFolder.FullPath(pod.DeviceRoot, "iTunes_Control/iTunes/Ringtones.plist");
+            Directory.CreateDirectory(Path.GetDirectoryName(plist));
+            Plist.RingtongPlist.WriteRingtongPlist(plist, pod.Tracks.FindAll(t => t.MediaType == MediaType.Ringtone));
         }
 
         /// <summary>
@@ -163,7 +176,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
 
         /// <summary>
         /// Copies photos onto a device under Photos/&lt;album&gt; and records them in that album: a photo's own album,
-        /// else the album PhotoOperateInfo.AlbumKey names (-1000: a new album), else PhotoOperateInfo.AlbumName;
+        /// else the album PhotoOperateInfo.AlbumKey names (-1000: a new album), else PhotoOperateInfo.AlbumName
+        /// (made of the kind PhotoOperateInfo.AlbumType gives, which goes back to MyAlbum);
         /// then the files of each album in PhotoOperateInfo.AlbumDictionary (which is emptied). Returns the number added.
         /// </summary>
         protected int ImportPhotos(IPod pod, IList<NewTrack> photos)
@@ -173,6 +187,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             PhotoStore store = new PhotoStore(pod.DeviceRoot);
             NewPhotoAlbum chosen = info.AlbumKey == -1000 ? null : store.Albums.Find(a => a.Key == info.AlbumKey);
             string albumName = chosen != null ? chosen.Title : info.AlbumName;
+            AlbumTypeEnum albumType = info.AlbumType;
+            info.AlbumType = AlbumTypeEnum.MyAlbum;
             List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
             foreach (NewTrack photo in photos)
                 files.Add(new KeyValuePair<string, string>(string.IsNullOrEmpty(photo.Album) ? albumName : photo.Album, photo.FilePath));
@@ -193,7 +209,7 @@ namespace CalrivioPodLib.Transfer.MediaTrans
                 OnMessage(MsgTransferring, name);
                 try
                 {
-                    NewPhoto photo = store.AddPhoto(file.Value, "Photos/" + file.Key, file.Key, AlbumTypeEnum.MyAlbum);
+                    NewPhoto photo = store.AddPhoto(file.Value, "Photos/" + file.Key, file.Key, file.Key == albumName ? albumType : AlbumTypeEnum.MyAlbum);
                     OnTransferType(MediaType.photo.ToString());
                     OnTrackCreated(photo);
                     added++;
