@@ -20,9 +20,10 @@ namespace CalrivioPodLib
             }
         }
 
+        /// <summary>A phone or tablet on the cable connects as such; every iPod, the iPod touch too, as an iPod.</summary>
         public ConnetTypeEnum PodConnectType
         {
-            get { return ConnetTypeEnum.ipod; }
+            get { return DeviceInfo.Family == IPodFamily.iPhone || DeviceInfo.Family == IPodFamily.iPad ? ConnetTypeEnum.iphone : ConnetTypeEnum.ipod; }
         }
 
         /// <summary>Readies the sync service for IOS5Sync: reads the media records when not read yet.</summary>

@@ -11,7 +11,7 @@ namespace Tests.ralviTo
 {
     /// <summary>
     /// The category nodes ralviTo's main window hangs under a device, for a stand-in device of
-    /// each family.
+    /// each family and the editions' features.
     /// </summary>
     [Collection("SoftwareInfo")]
     public class NodeTypeTests : IClassFixture<DeviceFamilyFixture>
@@ -24,13 +24,16 @@ namespace Tests.ralviTo
         }
 
         [Theory]
-        [InlineData("DCM-IPHONE", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,Ringtone,VoiceMemos")]
-        [InlineData("DCM-IPAD", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,VoiceMemos")]
-        [InlineData("DCM-CLASSIC", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,Audiobook")]
-        [InlineData("DCM-SHUFFLE", "AllMedia,Music,Audiobook")]
-        public void DeviceGetsTheCategoriesOfItsFamily(string serial, string categories)
+        [InlineData("PhoneTrans", "DCM-IPHONE", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,Ringtone,VoiceMemos,FileSystem,Applications,Storage")]
+        [InlineData("PhoneTrans", "DCM-IPAD", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,VoiceMemos,FileSystem,Applications,Storage")]
+        [InlineData("PhoneTrans", "DCM-CLASSIC", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,Audiobook")]
+        [InlineData("PhoneTrans", "DCM-SHUFFLE", "AllMedia,Music,Audiobook")]
+        // An edition without apps, and an iPod touch, which connects as an iPod, get no Applications node.
+        [InlineData("PodTransPro", "DCM-IPHONE", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,Ringtone,VoiceMemos,FileSystem,Storage")]
+        [InlineData("AnyTrans", "DCM-TOUCH", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,VoiceMemos,FileSystem,Storage")]
+        public void DeviceGetsTheCategoriesOfItsFamilyAndEdition(string edition, string serial, string categories)
         {
-            SoftwareInfoTests.StartAs("PhoneTrans", false);
+            SoftwareInfoTests.StartAs(edition, edition.EndsWith("Pro"));
             CIPod pod = CIPodManager.getInstence().GetCIPodByKey(serial);
             Assert.NotNull(pod);
 

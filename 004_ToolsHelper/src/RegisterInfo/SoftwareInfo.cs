@@ -852,6 +852,8 @@ namespace ToolsHelper.RegisterInfo
                 _isSupportConverter = true;
                 _isSupportMedia = true;
                 _isSupportApp = true;
+                _isSupportFileSystem = true;
+                _isSupportStorage = true;
                 _iTunesSupportMaxVersion = "12.9.9.0";
                 _iTunesSupportMinVersion = "9.0.0.0";
                 _iosSupportMaxVersion = "9.9.9.0";
@@ -871,6 +873,8 @@ namespace ToolsHelper.RegisterInfo
                 _isSupportConverter = true;
                 _isSupportMedia = true;
                 _isSupportApp = false;
+                _isSupportFileSystem = true;
+                _isSupportStorage = true;
                 _iTunesSupportMaxVersion = "12.9.9.0";
                 _iTunesSupportMinVersion = "9.0.0.0";
                 _iosSupportMaxVersion = "9.9.9.0";
@@ -887,6 +891,8 @@ namespace ToolsHelper.RegisterInfo
                 _isSupportAth = true;
                 _isSupportMedia = true;
                 _isSupportApp = true;
+                _isSupportFileSystem = true;
+                _isSupportStorage = true;
                 _iTunesSupportMaxVersion = "12.9.9.0";
                 _iTunesSupportMinVersion = "9.0.0.0";
                 _iosSupportMaxVersion = "9.9.9.0";
