@@ -157,6 +157,9 @@ namespace Tests.ralviTo.Pages
             string two = WriteWav(pc, "Second Song.wav", 6000);
             CIPod pod = _device.Pod(_device.Serial);
 
+            // Other tests import onto the same device too.
+            int imported = DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum);
+
             Run import = Start(new FileImporter(_device.Serial, Entities(one, two), Nodes.Category_Music, null));
 
             Assert.True(import.Completed);
@@ -168,7 +171,7 @@ namespace Tests.ralviTo.Pages
                 Assert.True(pod.FileSystem.FileExists(Path.Combine(pod.FileSystem.DriveLetter, track.FilePath)));
             }
             // The unregistered copy counts the two imports against this device.
-            Assert.Equal(2, DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum));
+            Assert.Equal(imported + 2, DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum));
 
             string back = _device.NewFolder("export");
             Run export = Start(new StandardExporter(_device.Serial, back, (IList)tracks, null));
@@ -190,6 +193,20 @@ namespace Tests.ralviTo.Pages
             Assert.Empty(pod.Tracks.FindAll(t => t.Title == "First Song"));
             Assert.Single(pod.Tracks.FindAll(t => t.Title == "Second Song"));
             Assert.False(File.Exists(goneFile));
+        }
+
+        [Fact]
+        public void AFileImportedOnTheAudiobookPageIsListedThere()
+        {
+            string pc = _device.NewFolder("audiobook");
+            string story = WriteWav(pc, "Long Story.wav", 4000);
+            CIPod pod = _device.Pod(_device.Serial);
+
+            // The media page hands its files on without a media type, so the page's node decides.
+            Run import = Start(new FileImporter(_device.Serial, Entities(story), Nodes.Category_Audiobook, null));
+
+            Assert.True(import.Completed);
+            Assert.Equal(MediaType.Audiobook, pod.Tracks.FindAll(t => t.Title == "Long Story").Single().MediaType);
         }
 
         [Fact]

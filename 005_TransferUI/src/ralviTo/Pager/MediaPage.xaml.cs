@@ -1293,8 +1293,8 @@ namespace ralviTo.Pager
         }
 
         /// <summary>
-        /// Every file goes in as a non-video Music entry; the target category comes from
-        /// EnumConvert.GetCategoryKey(MediaTypeInfo). IsAirSync devices use AirSyncFileImporter,
+        /// Every file goes in as a non-video entry without a media type, so the target category,
+        /// EnumConvert.GetCategoryKey(MediaTypeInfo), decides it. IsAirSync devices use AirSyncFileImporter,
         /// others FileImporter. The progress window is modal, so the lists reload and
         /// ReCalculateReBindValue runs only after it closes.
         /// </summary>
@@ -1305,7 +1305,7 @@ namespace ralviTo.Pager
             List<TrackImportEntity> impList = new List<TrackImportEntity>();
             foreach (String fn in FileNames)
             {
-                impList.Add(new TrackImportEntity { FilePath = fn, IsVideo = false, MediaTypeInt = (Int32)MediaType.Music });
+                impList.Add(new TrackImportEntity { FilePath = fn, IsVideo = false, MediaTypeInt = 0 });
             }
 
             if (Pod.DeviceInfo.IsAirSync)
@@ -1845,7 +1845,7 @@ namespace ralviTo.Pager
             List<TrackImportEntity> filePathLists = null;
             if (files != null && files.Length > 0)
             {
-                filePathLists = files.Select(f => new TrackImportEntity { FilePath = f, IsVideo = false, MediaTypeInt = (Int32)MediaType.Music }).ToList();
+                filePathLists = files.Select(f => new TrackImportEntity { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
                 if (Pod.DeviceInfo.IsAirSync)
                 {
                     operater = new AirSyncFileImporter(Infinity.ToString(), filePathLists, EnumConvert.GetCategoryKey(mediaTypeInfo), ParentWindow);
