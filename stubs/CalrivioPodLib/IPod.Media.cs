@@ -19,6 +19,7 @@ namespace CalrivioPodLib
         private PurchaseList _purchase;
         private bool _mediaDamage;
         private bool _musicDirty;
+        private readonly ManualResetEvent _syncSessionEnded = new ManualResetEvent(true);
 
         /// <summary>The handler's result is not used.</summary>
         public delegate int IOS5SyncFinishedHander();
@@ -198,11 +199,12 @@ namespace CalrivioPodLib
             }
         }
 
-        /// <summary>Ends a sync session, saving what was changed in it.</summary>
+        /// <summary>Ends a sync session, saving what was changed in it; a sync pass of the session then reports its end.</summary>
         public void EndSync()
         {
             if (_musicDirty)
                 SaveChanges();
+            _syncSessionEnded.Set();
         }
 
         public void SavePlayCountsAndSyncFile()
@@ -250,11 +252,13 @@ namespace CalrivioPodLib
 
         /// <summary>
         /// A sync pass of a sync-service device: copies the files of added tracks that are not on the device yet
-        /// (reporting each file and its progress), saves the records and reports the end. Runs on a worker thread.
+        /// (reporting each file and its progress) and saves the records, on a worker thread. As a device does, it
+        /// reports its end only after the call has returned and the caller has ended its sync session (EndSync).
         /// </summary>
         public void IOS5Sync(SyncCtrType action, int flags)
         {
             IOS5SyncCancel = false;
+            _syncSessionEnded.Reset();
             ThreadPool.QueueUserWorkItem(state => RunSync(action));
         }
 
@@ -275,6 +279,7 @@ namespace CalrivioPodLib
                 if (popup != null)
                     popup(ex.MessageId, ex.Message);
             }
+            _syncSessionEnded.WaitOne();
             IOS5SyncFinishedHander finished = IOS5SyncFinishedEvent;
             if (finished != null)
                 finished();

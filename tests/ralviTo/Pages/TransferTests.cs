@@ -19,8 +19,9 @@ using Nodes = ralviTo.Classes.NodeType.Nodes;
 namespace Tests.ralviTo.Pages
 {
     /// <summary>
-    /// Two stand-in devices (iOS 4, so the media pages take FileImporter): one for the transfers,
-    /// one whose unregistered import quota is nearly used up.
+    /// Two stand-in devices on iOS 4, so the media pages take FileImporter (one for the transfers,
+    /// one whose unregistered import quota is nearly used up), and one on iOS 9, which syncs
+    /// through the sync service.
     /// </summary>
     public class RalviToDeviceFixture : IDisposable
     {
@@ -31,20 +32,22 @@ namespace Tests.ralviTo.Pages
             string run = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
             Serial = "RALVITO-" + run;
             QuotaSerial = "RALQUOTA-" + run;
+            Ios9Serial = "RALIOS9-" + run;
             Root = Path.Combine(Path.GetTempPath(), "ralvito_devices_" + run);
-            foreach (string serial in new[] { Serial, QuotaSerial })
+            foreach (string serial in new[] { Serial, QuotaSerial, Ios9Serial })
             {
                 string deviceFolder = Path.Combine(Root, serial);
                 Directory.CreateDirectory(deviceFolder);
                 File.WriteAllText(Path.Combine(deviceFolder, "device.xml"),
-                    "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model><version>4.3.5</version>" +
+                    "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model><version>" +
+                    (serial == Ios9Serial ? "9.3.2" : "4.3.5") + "</version>" +
                     "<capacity>17179869184</capacity><free>8589934592</free><jailbroken>false</jailbroken></device>");
             }
             _oldRoot = Environment.GetEnvironmentVariable("DEVICE_STANDIN_ROOT");
             Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", Root);
             CIPodConnect.GetInstance().ConnectedAllIPod(IPodLoadAction.SerialNumber);
             DateTime end = DateTime.Now.AddSeconds(20);
-            while (DateTime.Now < end && (Pod(Serial) == null || Pod(QuotaSerial) == null))
+            while (DateTime.Now < end && (Pod(Serial) == null || Pod(QuotaSerial) == null || Pod(Ios9Serial) == null))
             {
                 Thread.Sleep(50);
             }
@@ -53,6 +56,7 @@ namespace Tests.ralviTo.Pages
         public string Root { get; private set; }
         public string Serial { get; private set; }
         public string QuotaSerial { get; private set; }
+        public string Ios9Serial { get; private set; }
 
         public CIPod Pod(string serial)
         {
@@ -70,6 +74,7 @@ namespace Tests.ralviTo.Pages
         {
             CIPodManager.getInstence().DestoryCIPodByKey(Serial);
             CIPodManager.getInstence().DestoryCIPodByKey(QuotaSerial);
+            CIPodManager.getInstence().DestoryCIPodByKey(Ios9Serial);
             Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", _oldRoot);
             try
             {
@@ -207,6 +212,28 @@ namespace Tests.ralviTo.Pages
 
             Assert.True(import.Completed);
             Assert.Equal(MediaType.Audiobook, pod.Tracks.FindAll(t => t.Title == "Long Story").Single().MediaType);
+        }
+
+        [Fact]
+        public void ADeleteOnAnIos9DeviceCompletesAfterItsSync()
+        {
+            string pc = _device.NewFolder("ios9");
+            string song = WriteWav(pc, "Nine Song.wav", 3000);
+            CIPod pod = _device.Pod(_device.Ios9Serial);
+            ManualResetEvent imported = new ManualResetEvent(false);
+            AirSyncFileImporter import = new AirSyncFileImporter(_device.Ios9Serial, Entities(song), Nodes.Category_Music, null);
+            import.Completed += (closeFlag, message) => imported.Set();
+            import.startProgress();
+            Assert.True(imported.WaitOne(TimeSpan.FromSeconds(30)));
+            Track track = pod.Tracks.FindAll(t => t.Title == "Nine Song").Single();
+
+            ManualResetEvent done = new ManualResetEvent(false);
+            DeleteTrack delete = new DeleteTrack(new List<Track> { track }, Nodes.Category_Music.ToString(), pod);
+            delete.CompeleteProcedureEvent += message => done.Set();
+            delete.StartProcedure();
+
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.Empty(pod.Tracks.FindAll(t => t.Title == "Nine Song"));
         }
 
         [Fact]
