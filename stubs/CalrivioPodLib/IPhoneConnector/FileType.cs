@@ -1,10 +1,11 @@
-// Stand-in for the maker's device library and the device: kinds of device file system items.
+// Stand-in for the maker's device library and the device: kinds of device file system items (Folder and Directory
+// are two names of one kind).
 namespace IPhoneConnector
 {
     public enum FileType
     {
         File,
         Folder,
-        Directory
+        Directory = Folder
     }
 }

@@ -8,9 +8,11 @@ using System.Threading;
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.Parsers.iTunesDB;
+using IPhoneConnector;
 using ralviTo.Classes.BooksPlist;
 using ralviTo.Classes.ProcedureCtrl;
 using ralviTo.Classes.ProgressMessage;
+using SymeVex.TreeModel;
 using Tests.ToolsHelper;
 using ToolsHelper.RegisterInfo;
 using Xunit;
@@ -234,6 +236,26 @@ namespace Tests.ralviTo.Pages
 
             Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
             Assert.Empty(pod.Tracks.FindAll(t => t.Title == "Nine Song"));
+        }
+
+        [Fact]
+        public void AFolderOfTheFileSystemExportsAsAFolder()
+        {
+            string docs = Path.Combine(_device.Root, _device.Serial, "Docs");
+            Directory.CreateDirectory(Path.Combine(docs, "Notes"));
+            File.WriteAllText(Path.Combine(docs, "readme.txt"), "top");
+            File.WriteAllText(Path.Combine(docs, "Notes", "day.txt"), "inner");
+            IPhone phone = (IPhone)_device.Pod(_device.Serial).FileSystem.GetProvider();
+            // The file system page exports a listed item as a folder when its type is Directory.
+            IPhoneFileInfo listed = phone.GetItemsInDirectory("/", DirectoryItems.All).Single(i => i.Name == "Docs");
+            PropertyNodeItem item = new PropertyNodeItem { Path = listed.Path, Name = listed.Name, IsFolder = listed.Type == FileType.Directory };
+            string back = _device.NewFolder("folders");
+
+            Run export = Start(new FileSystemExporter(_device.Serial, back, new List<PropertyNodeItem> { item }, false));
+
+            Assert.True(export.Completed);
+            Assert.Equal("top", File.ReadAllText(Path.Combine(back, "Docs", "readme.txt")));
+            Assert.Equal("inner", File.ReadAllText(Path.Combine(back, "Docs", "Notes", "day.txt")));
         }
 
         [Fact]
