@@ -280,6 +280,29 @@ namespace Tests.ralviTo.Pages
         }
 
         [Fact]
+        public void ADeletedBookLeavesTheDeviceBookList()
+        {
+            string pc = _device.NewFolder("bookdelete");
+            string pdf = Path.Combine(pc, "Old Manual.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Type /Catalog >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n");
+            CIPod pod = _device.Pod(_device.Serial);
+            Assert.True(Start(new BookFileImporter(new[] { pdf }, _device.Serial, null)).Completed);
+            Track book = pod.Tracks.FindAll(t => t.Title == "Old Manual").Single();
+
+            // Delete from the books page: a DeleteTrack procedure of the books category.
+            ManualResetEvent done = new ManualResetEvent(false);
+            DeleteTrack delete = new DeleteTrack(new List<Track> { book }, Nodes.Category_iBooks.ToString(), pod);
+            delete.CompeleteProcedureEvent += message => done.Set();
+            delete.StartProcedure();
+
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            string plistCopy = Path.Combine(pc, "Books.plist");
+            Assert.True(BookPlistReadWrite.getInstence().CopyPlistFromDevice(pod, plistCopy, Path.Combine(pod.FileSystem.DriveLetter, "Books/Books.plist")));
+            List<object> entries = (List<object>)BookPlistReadWrite.getInstence().ReadPlist(plistCopy)["Books"];
+            Assert.DoesNotContain(entries.Cast<Dictionary<string, object>>(), e => (string)e["Name"] == "Old Manual");
+        }
+
+        [Fact]
         public void AnUnregisteredImportStopsAtTheDeviceQuota()
         {
             SoftwareInfo info = SoftwareInfo.getInstence();
