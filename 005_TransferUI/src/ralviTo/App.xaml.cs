@@ -30,6 +30,9 @@ namespace ralviTo
         {
             //软件AppName
             SoftwareInfo.ProgramAppName = AppDomain.CurrentDomain.FriendlyName.Split('.')[0];
+            // The Pro editions (PhoneTransPro, PodTransPro) are the Pro builds, which need registering;
+            // InitSoftwareFunc reads this on the first getInstence.
+            SoftwareInfo.IsProProduct = SoftwareInfo.ProgramAppName.Trim().EndsWith("Pro", StringComparison.OrdinalIgnoreCase);
             //语言
             object culture = new CultureInfo("en-US");
             // The culture is stored under "Lang" for later lookup and also set as this thread's UI
