@@ -1,7 +1,10 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Resources;
 using CalrivioPodLib.CPod;
 using ralviTo.Classes;
+using ralviTo.Classes.ResManager;
 using SymeVex.TreeModel;
 using Tests.ToolsHelper;
 using Tests.TransferUI;
@@ -49,6 +52,32 @@ namespace Tests.ralviTo
                 Assert.Matches("^/Resource/Image/Tree/[a-z_]+\\.png$", n.Icon);
             });
             Assert.Equal("Music", nodes.Single(n => n.KeyName == "Category_Music").DisplayName);
+        }
+
+        [Theory]
+        [InlineData("DCM-IPHONE")]
+        [InlineData("DCM-IPAD")]
+        [InlineData("DCM-TOUCH")]
+        [InlineData("DCM-CLASSIC")]
+        [InlineData("DCM-NANO")]
+        [InlineData("DCM-SHUFFLE")]
+        public void TheDeviceInfoPageFindsTheImageOfTheDeviceFamily(string serial)
+        {
+            CIPod pod = CIPodManager.getInstence().GetCIPodByKey(serial);
+
+            // DeviceInfoPage looks the image up by the family's name and loads ../Resource{path}.
+            string path = ResourceHelper.getInstence().GetIconKeyValues(pod.DeviceInfo.Family.ToString());
+
+            Assert.NotNull(path);
+            List<string> shipped = new List<string>();
+            using (ResourceReader reader = new ResourceReader(typeof(NodeType).Assembly.GetManifestResourceStream("ralviTo.g.resources")))
+            {
+                foreach (DictionaryEntry entry in reader)
+                {
+                    shipped.Add((string)entry.Key);
+                }
+            }
+            Assert.Contains(("resource" + path).ToLowerInvariant(), shipped);
         }
     }
 }
