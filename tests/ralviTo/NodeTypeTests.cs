@@ -1,7 +1,10 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Resources;
 using CalrivioPodLib.CPod;
 using ralviTo.Classes;
+using ralviTo.Classes.ResManager;
 using SymeVex.TreeModel;
 using Tests.ToolsHelper;
 using Tests.TransferUI;
@@ -11,7 +14,7 @@ namespace Tests.ralviTo
 {
     /// <summary>
     /// The category nodes ralviTo's main window hangs under a device, for a stand-in device of
-    /// each family.
+    /// each family and the editions' features.
     /// </summary>
     [Collection("SoftwareInfo")]
     public class NodeTypeTests : IClassFixture<DeviceFamilyFixture>
@@ -24,13 +27,16 @@ namespace Tests.ralviTo
         }
 
         [Theory]
-        [InlineData("DCM-IPHONE", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,Ringtone,VoiceMemos")]
-        [InlineData("DCM-IPAD", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,VoiceMemos")]
-        [InlineData("DCM-CLASSIC", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,Audiobook")]
-        [InlineData("DCM-SHUFFLE", "AllMedia,Music,Audiobook")]
-        public void DeviceGetsTheCategoriesOfItsFamily(string serial, string categories)
+        [InlineData("PhoneTrans", "DCM-IPHONE", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,Ringtone,VoiceMemos,FileSystem,Applications,Storage")]
+        [InlineData("PhoneTrans", "DCM-IPAD", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,VoiceMemos,FileSystem,Applications,Storage")]
+        [InlineData("PhoneTrans", "DCM-CLASSIC", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,Audiobook")]
+        [InlineData("PhoneTrans", "DCM-SHUFFLE", "AllMedia,Music,Audiobook")]
+        // An edition without apps, and an iPod touch, which connects as an iPod, get no Applications node.
+        [InlineData("PodTransPro", "DCM-IPHONE", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,Ringtone,VoiceMemos,FileSystem,Storage")]
+        [InlineData("AnyTrans", "DCM-TOUCH", "AllMedia,Music,Movies,TVShow,MusicVideo,PodCasts,iTunesU,iBooks,Audiobook,VoiceMemos,FileSystem,Storage")]
+        public void DeviceGetsTheCategoriesOfItsFamilyAndEdition(string edition, string serial, string categories)
         {
-            SoftwareInfoTests.StartAs("PhoneTrans", false);
+            SoftwareInfoTests.StartAs(edition, edition.EndsWith("Pro"));
             CIPod pod = CIPodManager.getInstence().GetCIPodByKey(serial);
             Assert.NotNull(pod);
 
@@ -46,6 +52,32 @@ namespace Tests.ralviTo
                 Assert.Matches("^/Resource/Image/Tree/[a-z_]+\\.png$", n.Icon);
             });
             Assert.Equal("Music", nodes.Single(n => n.KeyName == "Category_Music").DisplayName);
+        }
+
+        [Theory]
+        [InlineData("DCM-IPHONE")]
+        [InlineData("DCM-IPAD")]
+        [InlineData("DCM-TOUCH")]
+        [InlineData("DCM-CLASSIC")]
+        [InlineData("DCM-NANO")]
+        [InlineData("DCM-SHUFFLE")]
+        public void TheDeviceInfoPageFindsTheImageOfTheDeviceFamily(string serial)
+        {
+            CIPod pod = CIPodManager.getInstence().GetCIPodByKey(serial);
+
+            // DeviceInfoPage looks the image up by the family's name and loads ../Resource{path}.
+            string path = ResourceHelper.getInstence().GetIconKeyValues(pod.DeviceInfo.Family.ToString());
+
+            Assert.NotNull(path);
+            List<string> shipped = new List<string>();
+            using (ResourceReader reader = new ResourceReader(typeof(NodeType).Assembly.GetManifestResourceStream("ralviTo.g.resources")))
+            {
+                foreach (DictionaryEntry entry in reader)
+                {
+                    shipped.Add((string)entry.Key);
+                }
+            }
+            Assert.Contains(("resource" + path).ToLowerInvariant(), shipped);
         }
     }
 }

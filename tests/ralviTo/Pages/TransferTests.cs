@@ -8,9 +8,11 @@ using System.Threading;
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.Parsers.iTunesDB;
+using IPhoneConnector;
 using ralviTo.Classes.BooksPlist;
 using ralviTo.Classes.ProcedureCtrl;
 using ralviTo.Classes.ProgressMessage;
+using SymeVex.TreeModel;
 using Tests.ToolsHelper;
 using ToolsHelper.RegisterInfo;
 using Xunit;
@@ -19,8 +21,9 @@ using Nodes = ralviTo.Classes.NodeType.Nodes;
 namespace Tests.ralviTo.Pages
 {
     /// <summary>
-    /// Two stand-in devices (iOS 4, so the media pages take FileImporter): one for the transfers,
-    /// one whose unregistered import quota is nearly used up.
+    /// Two stand-in devices on iOS 4, so the media pages take FileImporter (one for the transfers,
+    /// one whose unregistered import quota is nearly used up), and one on iOS 9, which syncs
+    /// through the sync service.
     /// </summary>
     public class RalviToDeviceFixture : IDisposable
     {
@@ -31,20 +34,22 @@ namespace Tests.ralviTo.Pages
             string run = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
             Serial = "RALVITO-" + run;
             QuotaSerial = "RALQUOTA-" + run;
+            Ios9Serial = "RALIOS9-" + run;
             Root = Path.Combine(Path.GetTempPath(), "ralvito_devices_" + run);
-            foreach (string serial in new[] { Serial, QuotaSerial })
+            foreach (string serial in new[] { Serial, QuotaSerial, Ios9Serial })
             {
                 string deviceFolder = Path.Combine(Root, serial);
                 Directory.CreateDirectory(deviceFolder);
                 File.WriteAllText(Path.Combine(deviceFolder, "device.xml"),
-                    "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model><version>4.3.5</version>" +
+                    "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model><version>" +
+                    (serial == Ios9Serial ? "9.3.2" : "4.3.5") + "</version>" +
                     "<capacity>17179869184</capacity><free>8589934592</free><jailbroken>false</jailbroken></device>");
             }
             _oldRoot = Environment.GetEnvironmentVariable("DEVICE_STANDIN_ROOT");
             Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", Root);
             CIPodConnect.GetInstance().ConnectedAllIPod(IPodLoadAction.SerialNumber);
             DateTime end = DateTime.Now.AddSeconds(20);
-            while (DateTime.Now < end && (Pod(Serial) == null || Pod(QuotaSerial) == null))
+            while (DateTime.Now < end && (Pod(Serial) == null || Pod(QuotaSerial) == null || Pod(Ios9Serial) == null))
             {
                 Thread.Sleep(50);
             }
@@ -53,6 +58,7 @@ namespace Tests.ralviTo.Pages
         public string Root { get; private set; }
         public string Serial { get; private set; }
         public string QuotaSerial { get; private set; }
+        public string Ios9Serial { get; private set; }
 
         public CIPod Pod(string serial)
         {
@@ -70,6 +76,7 @@ namespace Tests.ralviTo.Pages
         {
             CIPodManager.getInstence().DestoryCIPodByKey(Serial);
             CIPodManager.getInstence().DestoryCIPodByKey(QuotaSerial);
+            CIPodManager.getInstence().DestoryCIPodByKey(Ios9Serial);
             Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", _oldRoot);
             try
             {
@@ -157,6 +164,9 @@ namespace Tests.ralviTo.Pages
             string two = WriteWav(pc, "Second Song.wav", 6000);
             CIPod pod = _device.Pod(_device.Serial);
 
+            // Other tests import onto the same device too.
+            int imported = DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum);
+
             Run import = Start(new FileImporter(_device.Serial, Entities(one, two), Nodes.Category_Music, null));
 
             Assert.True(import.Completed);
@@ -168,7 +178,7 @@ namespace Tests.ralviTo.Pages
                 Assert.True(pod.FileSystem.FileExists(Path.Combine(pod.FileSystem.DriveLetter, track.FilePath)));
             }
             // The unregistered copy counts the two imports against this device.
-            Assert.Equal(2, DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum));
+            Assert.Equal(imported + 2, DeviceRegInfo.getInstence().CheckUsedTime(_device.Serial, RegKeyEnum.ImportNum));
 
             string back = _device.NewFolder("export");
             Run export = Start(new StandardExporter(_device.Serial, back, (IList)tracks, null));
@@ -193,6 +203,62 @@ namespace Tests.ralviTo.Pages
         }
 
         [Fact]
+        public void AFileImportedOnTheAudiobookPageIsListedThere()
+        {
+            string pc = _device.NewFolder("audiobook");
+            string story = WriteWav(pc, "Long Story.wav", 4000);
+            CIPod pod = _device.Pod(_device.Serial);
+
+            // The media page hands its files on without a media type, so the page's node decides.
+            Run import = Start(new FileImporter(_device.Serial, Entities(story), Nodes.Category_Audiobook, null));
+
+            Assert.True(import.Completed);
+            Assert.Equal(MediaType.Audiobook, pod.Tracks.FindAll(t => t.Title == "Long Story").Single().MediaType);
+        }
+
+        [Fact]
+        public void ADeleteOnAnIos9DeviceCompletesAfterItsSync()
+        {
+            string pc = _device.NewFolder("ios9");
+            string song = WriteWav(pc, "Nine Song.wav", 3000);
+            CIPod pod = _device.Pod(_device.Ios9Serial);
+            ManualResetEvent imported = new ManualResetEvent(false);
+            AirSyncFileImporter import = new AirSyncFileImporter(_device.Ios9Serial, Entities(song), Nodes.Category_Music, null);
+            import.Completed += (closeFlag, message) => imported.Set();
+            import.startProgress();
+            Assert.True(imported.WaitOne(TimeSpan.FromSeconds(30)));
+            Track track = pod.Tracks.FindAll(t => t.Title == "Nine Song").Single();
+
+            ManualResetEvent done = new ManualResetEvent(false);
+            DeleteTrack delete = new DeleteTrack(new List<Track> { track }, Nodes.Category_Music.ToString(), pod);
+            delete.CompeleteProcedureEvent += message => done.Set();
+            delete.StartProcedure();
+
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.Empty(pod.Tracks.FindAll(t => t.Title == "Nine Song"));
+        }
+
+        [Fact]
+        public void AFolderOfTheFileSystemExportsAsAFolder()
+        {
+            string docs = Path.Combine(_device.Root, _device.Serial, "Docs");
+            Directory.CreateDirectory(Path.Combine(docs, "Notes"));
+            File.WriteAllText(Path.Combine(docs, "readme.txt"), "top");
+            File.WriteAllText(Path.Combine(docs, "Notes", "day.txt"), "inner");
+            IPhone phone = (IPhone)_device.Pod(_device.Serial).FileSystem.GetProvider();
+            // The file system page exports a listed item as a folder when its type is Directory.
+            IPhoneFileInfo listed = phone.GetItemsInDirectory("/", DirectoryItems.All).Single(i => i.Name == "Docs");
+            PropertyNodeItem item = new PropertyNodeItem { Path = listed.Path, Name = listed.Name, IsFolder = listed.Type == FileType.Directory };
+            string back = _device.NewFolder("folders");
+
+            Run export = Start(new FileSystemExporter(_device.Serial, back, new List<PropertyNodeItem> { item }, false));
+
+            Assert.True(export.Completed);
+            Assert.Equal("top", File.ReadAllText(Path.Combine(back, "Docs", "readme.txt")));
+            Assert.Equal("inner", File.ReadAllText(Path.Combine(back, "Docs", "Notes", "day.txt")));
+        }
+
+        [Fact]
         public void ABookIsImportedWithItsEntryInTheDeviceBookList()
         {
             string pc = _device.NewFolder("books");
@@ -211,6 +277,29 @@ namespace Tests.ralviTo.Pages
             Dictionary<string, object> entry = entries.Cast<Dictionary<string, object>>().Single(e => (string)e["Name"] == "Field Guide");
             Assert.Equal(book.DBId.ToString("X"), entry["Persistent ID"]);
             Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(_device.Root, _device.Serial, "Books", (string)entry["Path"])));
+        }
+
+        [Fact]
+        public void ADeletedBookLeavesTheDeviceBookList()
+        {
+            string pc = _device.NewFolder("bookdelete");
+            string pdf = Path.Combine(pc, "Old Manual.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Type /Catalog >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n");
+            CIPod pod = _device.Pod(_device.Serial);
+            Assert.True(Start(new BookFileImporter(new[] { pdf }, _device.Serial, null)).Completed);
+            Track book = pod.Tracks.FindAll(t => t.Title == "Old Manual").Single();
+
+            // Delete from the books page: a DeleteTrack procedure of the books category.
+            ManualResetEvent done = new ManualResetEvent(false);
+            DeleteTrack delete = new DeleteTrack(new List<Track> { book }, Nodes.Category_iBooks.ToString(), pod);
+            delete.CompeleteProcedureEvent += message => done.Set();
+            delete.StartProcedure();
+
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            string plistCopy = Path.Combine(pc, "Books.plist");
+            Assert.True(BookPlistReadWrite.getInstence().CopyPlistFromDevice(pod, plistCopy, Path.Combine(pod.FileSystem.DriveLetter, "Books/Books.plist")));
+            List<object> entries = (List<object>)BookPlistReadWrite.getInstence().ReadPlist(plistCopy)["Books"];
+            Assert.DoesNotContain(entries.Cast<Dictionary<string, object>>(), e => (string)e["Name"] == "Old Manual");
         }
 
         [Fact]
