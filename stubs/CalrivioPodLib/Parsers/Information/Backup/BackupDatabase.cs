@@ -49,7 +49,7 @@ namespace CalrivioPodLib.Parsers.Information.Backup
 
         public static double Real(SQLiteDataReader reader, int column)
         {
-            return reader.IsDBNull(column) ? 0 : Convert.ToDouble(reader.GetValue(column));
+            return reader.IsDBNull(column) ? 0 : reader.GetDouble(column);
         }
     }
 }
