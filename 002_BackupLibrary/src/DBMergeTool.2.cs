@@ -565,14 +565,11 @@ namespace BackupLibrary
                                 // therefore never triggers a repoint.
                                 if (r.Key != 0)
                                 {
-                                    // Moves every target row whose parent equals the old source
-                                    // folder id to the folder's new id, including any row that was
-                                    // already in the target with that parent value. Example:
-                                    // source folder 5 copied as 40 gives "parent=40 where
-                                    // parent=5".
-                                    targetCmd.CommandText = "update bookmarks set parent=@newID where parent=@id";
+                                    // Moves the copied row into its folder's new id. Example:
+                                    // source folder 5 copied as 40 gives "parent=40" on the row.
+                                    targetCmd.CommandText = "update bookmarks set parent=@newID where id=@id";
                                     targetCmd.Parameters.AddWithValue("@newID", r.Value);
-                                    targetCmd.Parameters.AddWithValue("@id", r.Key);
+                                    targetCmd.Parameters.AddWithValue("@id", s.Key);
                                     targetCmd.ExecuteNonQuery();
                                 }
                             }

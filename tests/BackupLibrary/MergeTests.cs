@@ -240,11 +240,13 @@ namespace Tests.BackupLibrary
                         "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(2, 0, 1, 1, '" + (name == "a" ? "Work" : "News") + "', 0, 'f" + name + "')");
                 }
                 F.Exec(Path.Combine(f.A, F.Bookmarks), "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(3, 0, 2, 0, 'site a', 'http://a.example/', 'ua')");
+                F.Exec(Path.Combine(f.B, F.Bookmarks), "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(3, 0, 2, 0, 'site b', 'http://b.example/', 'ub')");
 
                 Assert.True(Merge(f, BackupDataBaseEnum.Bookmarks));
 
                 string db = Path.Combine(f.B, F.Bookmarks);
                 Assert.Equal("Work", F.Scalar(db, "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site a'"));
+                Assert.Equal("News", F.Scalar(db, "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site b'"));
                 Assert.Equal(2L, F.Scalar(db, "select num_children from bookmarks where title='BookmarksMenu'"));
             }
         }
