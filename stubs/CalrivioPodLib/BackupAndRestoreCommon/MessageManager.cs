@@ -58,8 +58,18 @@ namespace BackupAndRestoreCommon
         {
             if (string.IsNullOrEmpty(_smsPath) || !File.Exists(_smsPath))
                 return -1;
-            Dictionary<string, string[]> names = ReadContactNames();
-            List<SMSChatModel> chats = BackupDatabase.HasTable(_smsPath, "chat_message_join") ? ReadChats() : ReadOldMessages();
+            Dictionary<string, string[]> names;
+            List<SMSChatModel> chats;
+            try
+            {
+                names = ReadContactNames();
+                chats = BackupDatabase.HasTable(_smsPath, "chat_message_join") ? ReadChats() : ReadOldMessages();
+            }
+            catch (SQLiteException)
+            {
+                // A damaged database (not a database, or without the message tables) cannot be read.
+                return -1;
+            }
             int done = 0;
             foreach (SMSChatModel chat in chats)
             {
@@ -95,7 +105,7 @@ namespace BackupAndRestoreCommon
                 connection.Open();
                 foreach (SMSChatModel chat in chats)
                 {
-                    using (SQLiteCommand command = new SQLiteCommand("SELECT m.ROWID, m.text, m.date, m.is_from_me, m.service FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID WHERE j.chat_id = @chat ORDER BY m.date", connection))
+                    using (SQLiteCommand command = new SQLiteCommand("SELECT m.ROWID, m.text, m.date, m.is_from_me FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID WHERE j.chat_id = @chat ORDER BY m.date", connection))
                     {
                         command.Parameters.AddWithValue("@chat", long.Parse(chat.ChatId));
                         using (SQLiteDataReader r = command.ExecuteReader())
@@ -108,7 +118,6 @@ namespace BackupAndRestoreCommon
                                     date /= 1000000000L;
                                 bool fromMe = BackupDatabase.Number(r, 3) == 1;
                                 MessageModel message = NewMessage(BackupDatabase.Text(r, 1), date, new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc), fromMe);
-                                message.IsTextMedia = BackupDatabase.Text(r, 4) == "iMessage";
                                 List<AttachmentModel> list;
                                 if (attachments.TryGetValue(BackupDatabase.Text(r, 0), out list))
                                 {
@@ -150,6 +159,8 @@ namespace BackupAndRestoreCommon
         {
             MessageModel message = new MessageModel();
             message.MsgText = text ?? "";
+            // A message of attachments only holds just their placeholders (U+FFFC) as its text.
+            message.IsTextMedia = message.MsgText.Trim('\uFFFC').Length > 0;
             message.MsgDate = date;
             message.IsSent = fromMe;
             message.IsRead = !fromMe;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BackupAndRestoreCommon;
 using BackupLibrary;
 using CalrivioPodLib.Parsers.Information;
 using CalrivioPodLib.Parsers.Information.Backup;
@@ -17,7 +18,8 @@ namespace Tests.TransferUI.Backup
     /// <summary>
     /// Backups as the backup page reads them: a backup folder is listed as a tree node, its manifest
     /// indexes the stored database of each kind and the backup readers read it; two backups are
-    /// merged as MergeViewModel merges them; a damaged backup is not listed and indexes nothing.
+    /// merged as MergeViewModel merges them; a damaged backup is not listed and indexes nothing, and a
+    /// damaged message database is not read.
     /// (ManifestDataManage.GetDatabasePath, which copies the file out, may open the password window
     /// and so does not load without WPF: the tests read the stored file the manifest names.)
     /// </summary>
@@ -89,6 +91,34 @@ namespace Tests.TransferUI.Backup
         }
 
         [Fact]
+        public void BackupMessagesKeepTheirTextInBothDatabaseForms()
+        {
+            using (F f = new F())
+            {
+                WriteBackupPlists(f.A, "A", "9.3.2");
+                WriteBackupPlists(f.B, "B", "4.3");
+                f.Create(f.A, F.Sms, "insert into chat(chat_identifier, service_name) values('555-0100', 'SMS')",
+                    "insert into message(text, date, is_from_me, service) values('hello', 500000000, 0, 'SMS'), ('\uFFFC', 500000100, 1, 'SMS')",
+                    "insert into chat_message_join values(1, 1), (1, 2)");
+                F.Exec(Path.Combine(f.B, F.Sms), "create table message(address, text, date, flags)", "insert into message values('555-0100', 'old hello', 1300000000, 2)");
+                f.AddToManifest(f.B, F.Sms);
+                List<MessageModel> messages = new List<MessageModel>();
+                foreach (string folder in new[] { f.A, f.B })
+                {
+                    // As BackupMessageViewModel.OnRefreshEvent reads the chosen backup's conversations
+                    TreeViewItemModel backup = TreeViewItemModel.CreateBackupItem(folder);
+                    MessageManager manager = new MessageManager(StoredFile(backup, BackupDisplayNode.Message, "HomeDomain", "Library/SMS/sms.db"), "", backup.BackupFolderPath);
+                    Assert.Equal(0, manager.GetDeviceMessageInfo(false));
+                    messages.AddRange(manager.SMSContactList.Single().MessageList);
+                }
+
+                // The exports and the page write a message's text only when IsTextMedia is set.
+                Assert.Equal(new[] { "hello", "\uFFFC", "old hello" }, messages.Select(m => m.MsgText));
+                Assert.Equal(new[] { true, false, true }, messages.Select(m => m.IsTextMedia));
+            }
+        }
+
+        [Fact]
         public void MergeAddsTheSourceBackupsNotesToTheTarget()
         {
             using (F f = new F())
@@ -137,6 +167,9 @@ namespace Tests.TransferUI.Backup
 
                 Assert.Empty(manage.ReadManifestDataBase());
                 Assert.Empty(manage.GetAppDomainMBFile("HomeDomain"));
+                // A damaged message database answers -1 (MessageViewModel.ReadMessages then shows an empty list).
+                File.WriteAllText(Path.Combine(f.A, F.Sms), "not a database");
+                Assert.Equal(-1, new MessageManager(Path.Combine(f.A, F.Sms), "", f.A).GetDeviceMessageInfo(false));
                 File.WriteAllText(Path.Combine(f.B, "Manifest.plist"), "<plist><dict><key>Lockdown");
                 Assert.Null(TreeViewItemModel.CreateBackupItem(f.B));
             }

@@ -19,7 +19,7 @@ namespace CalrivioPodLib.Parsers.Information
 
         public bool IsSent { get; set; }
 
-        /// <summary>True for an iMessage (text or media sent through the messaging service).</summary>
+        /// <summary>True when the message has text (beside the placeholders of its attachments); false for attachments only.</summary>
         public bool IsTextMedia { get; set; }
 
         public bool IsAttachments { get; set; }
