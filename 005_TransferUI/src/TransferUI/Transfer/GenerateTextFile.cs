@@ -62,13 +62,9 @@ namespace TransferUI.Transfer
                         foreach (string str in item.ContentList)
                         {
                             writer.WriteLine(str);
-                            singleT.OneItemCompleted(str);
-                            if (singleT.CurrentItems == singleT.TotalItems)
-                            {
-                                break;
-                            }
                             continue;
                         }
+                        singleT.OneItemCompleted(item.ItemName);
                         continue;
                     }
                     writer.Close();
@@ -168,7 +164,7 @@ namespace TransferUI.Transfer
                     }
                     else
                     {
-                        contentList.AddRange(singelNoteInfo);
+                        contentList = new List<string>(singelNoteInfo);
                         generateItemList.Add(new generateItem(selectedNoteItem.NoteTitle, contentList));
                     }
                 }
@@ -265,7 +261,7 @@ namespace TransferUI.Transfer
                     }
                     else
                     {
-                        contentList.AddRange(singelCalendarInfo);
+                        contentList = new List<string>(singelCalendarInfo);
                         generateItemList.Add(new generateItem(selectCalentarItem.Summary, contentList));
                     }
                 }
@@ -333,6 +329,7 @@ namespace TransferUI.Transfer
                     string callName = callList.Key;
                     if (GetSavePath(callName))
                     {
+                        contentList = new List<string>();
                         contentList.Add(callName);
                         contentList.Add("-------------------------------------------------------------------------------------------------------------------");
                         contentList.Add("Number\t        Type\t        Call Time\t        Duration");//-------------------Header------------------//
@@ -427,7 +424,7 @@ namespace TransferUI.Transfer
                         List<string> singelMessageInfo = GetSingelMessageInfo(contact);
                         if (singelMessageInfo != null)
                         {
-                            contentList.AddRange(singelMessageInfo);
+                            contentList = new List<string>(singelMessageInfo);
                             generateItemList.Add(new generateItem(contact.PhoneNumber, contentList));
                         }
                         else
@@ -535,8 +532,8 @@ namespace TransferUI.Transfer
 
         private bool GetSavePath(string name)
         {
-            SavePath = singleT.GetGenarateFilePath(SaveFolder, name, ".txt");
-            if (string.IsNullOrEmpty(SavePath))
+            string path = singleT.GetGenarateFilePath(SaveFolder, name, ".txt");
+            if (string.IsNullOrEmpty(path))
             {
                 return false;
             }
