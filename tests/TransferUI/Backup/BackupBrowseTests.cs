@@ -68,7 +68,7 @@ namespace Tests.TransferUI.Backup
                 WriteBackupPlists(f.A, "Ann's phone", "7.1");
                 f.Create(f.A, F.Notes, "insert into ZNOTE(Z_PK, ZTITLE, ZCREATIONDATE) values(1, 'Shopping', 1)",
                     "insert into ZNOTEBODY(ZOWNER, ZCONTENT) values(1, 'milk')");
-                f.Create(f.A, F.AddressBook, "insert into ABPerson(First, Last) values('Ann', 'Lee')",
+                f.Create(f.A, F.AddressBook, "insert into ABPerson(First, Last, Organization) values('Ann', 'Lee', 'Acme')",
                     "insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 3, 0, 1, '555-1234')");
                 f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags) values('555-1234', 1500000000, 65, 1)");
 
@@ -87,6 +87,9 @@ namespace Tests.TransferUI.Backup
                 ContactEntity contact = new Backup_Contact { databasePath = StoredFile(backup, BackupDisplayNode.Contacts, "HomeDomain", "Library/AddressBook/AddressBook.sqlitedb") }.QueryContacts().Single();
                 Assert.Equal("Ann", contact.FirstName);
                 Assert.Equal("555-1234", contact.PhoneNumberList.Single().Value);
+                // The vCard export writes "ORG:" with the company and the department of a contact that has a company.
+                Assert.Equal("Acme", contact.CompanyName);
+                Assert.Equal("", contact.Department);
             }
         }
 

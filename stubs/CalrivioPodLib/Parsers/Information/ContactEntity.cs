@@ -18,7 +18,15 @@ namespace CalrivioPodLib.Parsers.Information
             FirstName = "";
             MiddleName = "";
             LastName = "";
+            FirstNameYomi = "";
+            LastNameYomi = "";
+            Title = "";
+            Suffix = "";
+            Nickname = "";
             CompanyName = "";
+            Department = "";
+            JobTitle = "";
+            Notes = "";
         }
 
         public string Key { get; set; }
