@@ -7,8 +7,10 @@ using System.Xml.Serialization;
 using CalrivioPodLib;
 using CalrivioPodLib.Applications;
 using CalrivioPodLib.CommonEnum;
+using CalrivioPodLib.ConfigerPlists;
 using CalrivioPodLib.CPod;
 using CalrivioPodLib.Parsers.Application;
+using CalrivioPodLib.Transfer.MultipleTypeTrans;
 using IPhoneConnector;
 using ToolsHelper.Tool;
 using TransferUI.Model;
@@ -67,6 +69,21 @@ namespace Tests.TransferUI.Apps
             string folder = Path.Combine(Root, name);
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>Lays out and connects one more device folder (with no app).</summary>
+        public IPod AddDevice(string serial)
+        {
+            string folder = NewFolder(serial);
+            File.WriteAllText(Path.Combine(folder, "device.xml"), "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model>" +
+                "<version>9.3.2</version><capacity>17179869184</capacity><free>8589934592</free></device>");
+            CIPodConnect.GetInstance().ConnectedAllIPod(IPodLoadAction.SerialNumber);
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (DateTime.Now < end && CIPodManager.getInstence().GetCIPodByKey(serial) == null)
+            {
+                Thread.Sleep(50);
+            }
+            return CIPodManager.getInstence().GetCIPodByKey(serial);
         }
 
         public void Dispose()
@@ -130,6 +147,28 @@ namespace Tests.TransferUI.Apps
             Assert.True(appManager.InstallApplication(type, apps[0], true));
             Assert.Equal("Notes: Pro", appManager.ParseAppList().Single(a => a.AppKey == app.AppKey).AppName);
             Assert.Equal("first note", File.ReadAllText(Path.Combine(_device.DeviceFolder, "Applications", app.AppKey, "Documents", "note1.txt")));
+        }
+
+        [Fact]
+        public void AppCopiedToAnotherDeviceIsCountedAsMadeThere()
+        {
+            IPod target = _device.AddDevice("APPS-TARGET");
+            ApplicationEntry app = _device.Pod.AppObject.LoadDeviceApps(false).Single(a => a.AppKey == AppsDeviceFixture.AppKey);
+            // As ToDeviceViewModel queues the apps chosen for another device; its TrackCreateCompletedEvent
+            // handler takes one free item of the trial for each item made on the target.
+            Dictionary<MultipleTransType, TransInfo> items = new Dictionary<MultipleTransType, TransInfo>();
+            items.Add(MultipleTransType.APPLICATIONS, new TransInfo { Applist = new List<ApplicationEntry> { app }, AppArchiveType = new AppConfigPlist(target).AppExportToDeviceType });
+            MultipelProgress progress = new MultipelProgress(AppsDeviceFixture.Serial, target.DeviceInfo.SerialNumber, items);
+            List<object> created = new List<object>();
+            ManualResetEvent completed = new ManualResetEvent(false);
+            progress.TrackCreateCompletedEvent += track => created.Add(track);
+            progress.FileProgressCompleteEvent += (messID, parms) => completed.Set();
+
+            progress.startProgress();
+
+            Assert.True(completed.WaitOne(20000));
+            Assert.Same(app, created.Single());
+            Assert.Contains(target.AppObject.ParseAppList(), a => a.AppKey == app.AppKey);
         }
 
         [Fact]

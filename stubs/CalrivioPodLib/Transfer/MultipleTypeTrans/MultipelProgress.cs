@@ -48,7 +48,11 @@ namespace CalrivioPodLib.Transfer.MultipleTypeTrans
                             if (File.Exists(archive))
                                 File.Delete(archive);
                             if (ok)
+                            {
                                 done++;
+                                // The caller counts each item made on the target (the trial's free items).
+                                OnTrackCreated(app);
+                            }
                             Done(ok, app.AppName);
                         }
                     }
