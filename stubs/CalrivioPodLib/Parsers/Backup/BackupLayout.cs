@@ -3,7 +3,7 @@
 // Manifest.mbdb (written with 002_BackupLibrary's mbdb) and each device file under the name SHA1("<domain>-<path>").
 // Device files map to domains this way: Applications/<app id>/<path> is AppDomain-<app id> <path>,
 // DCIM/<path> is CameraRollDomain Media/DCIM/<path>, Library/SMS/Attachments/<path> is MediaDomain,
-// anything else is HomeDomain <path>; the device folder's device.xml and Records/ are the device's own and not backed up.
+// anything else is HomeDomain <path> (the stand-in's Records/<kind>.xml too); the device folder's device.xml is its own and not backed up.
 using System;
 using System.Collections.Generic;
 using System.IO;

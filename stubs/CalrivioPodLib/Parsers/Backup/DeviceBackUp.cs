@@ -1,12 +1,19 @@
 // Stand-in for the maker's device library and the device: backs a device folder up into its backup folder
 // (layout in BackupLayout.cs) or restores a device folder from a backup folder, on a worker thread,
-// reporting progress, error and completion through the events.
+// reporting progress, error and completion through the events. The device pages read contacts, notes,
+// bookmarks and voicemails from Records/<kind>.xml, while merge and clone change the backup's databases:
+// a restore that changes one of those databases writes its records to Records/<kind>.xml again.
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BackupLibrary;
 using CalrivioPodLib.Applications;
+using CalrivioPodLib.Parsers.Information.Backup;
+using CalrivioPodLib.Parsers.Information.Interface;
+using CalrivioPodLib.Parsers.Information.Model;
 
 namespace CalrivioPodLib.Parsers.Backup
 {
@@ -24,6 +31,15 @@ namespace CalrivioPodLib.Parsers.Backup
         public event ProgressErrorHandler ProgressErrorEvent;
 
         public event ProgressCompleteHandler ProgressCompleteEvent;
+
+        /// <summary>The device databases whose records the pages read from Records/&lt;kind&gt;.xml, by device path.</summary>
+        private static readonly Dictionary<string, string> RecordDatabases = new Dictionary<string, string>
+        {
+            { "Library/AddressBook/AddressBook.sqlitedb", DeviceFolder.KindContacts },
+            { "Library/Notes/notes.sqlite", DeviceFolder.KindNotes },
+            { "Library/Safari/Bookmarks.db", DeviceFolder.KindBookmarks },
+            { "Library/Voicemail/voicemail.db", DeviceFolder.KindVoicemails }
+        };
 
         private readonly string _deviceId;
         private readonly PipeType _pipeType;
@@ -101,6 +117,7 @@ namespace CalrivioPodLib.Parsers.Backup
             }
             List<MBFileRecord> records = mbdb.ReadMBDB(folder);
             List<ApplicationEntry> backupApps = null;
+            List<string> changedDatabases = new List<string>();
             for (int i = 0; i < records.Count; i++)
             {
                 if (_cancel)
@@ -121,9 +138,22 @@ namespace CalrivioPodLib.Parsers.Backup
                         continue;
                 }
                 string target = DeviceFolder.FullPath(deviceRoot, devicePath);
+                if (RecordDatabases.ContainsKey(devicePath) && !(File.Exists(target) && File.ReadAllBytes(source).SequenceEqual(File.ReadAllBytes(target))))
+                    changedDatabases.Add(devicePath);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(source, target, true);
                 Progress(i + 1, records.Count);
+            }
+            foreach (string devicePath in changedDatabases)
+            {
+                try
+                {
+                    WriteRecords(deviceRoot, devicePath);
+                }
+                catch (SQLiteException)
+                {
+                    // A database the readers cannot read leaves the records the backup held.
+                }
             }
             if (_appKeys != null && backupApps != null)
             {
@@ -139,6 +169,44 @@ namespace CalrivioPodLib.Parsers.Backup
             }
             Progress(1, 1);
             return true;
+        }
+
+        /// <summary>Writes the records of a restored database to the device's Records/&lt;kind&gt;.xml.</summary>
+        private static void WriteRecords(string deviceRoot, string devicePath)
+        {
+            string database = DeviceFolder.FullPath(deviceRoot, devicePath);
+            string kind = RecordDatabases[devicePath];
+            if (kind == DeviceFolder.KindContacts)
+            {
+                DeviceFolder.SaveRecords(deviceRoot, kind, new Backup_Contact { databasePath = database }.QueryContacts());
+            }
+            else if (kind == DeviceFolder.KindNotes)
+            {
+                List<Note> notes = new Backup_Note { databasePath = database }.QueryNotes();
+                DateTime since2001 = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                foreach (Note note in notes)
+                {
+                    note.DateCreated = since2001.AddSeconds(note.CreatedDate).ToLocalTime();
+                    note.DateModified = since2001.AddSeconds(note.ModifiedDate).ToLocalTime();
+                }
+                DeviceFolder.SaveRecords(deviceRoot, kind, notes);
+            }
+            else if (kind == DeviceFolder.KindBookmarks)
+            {
+                // Row 0 is the root folder: what it holds is at the top of the device's bookmarks.
+                List<Bookmark> bookmarks = new Backup_Bookmark { databasePath = database }.QueryBookmarks();
+                bookmarks.RemoveAll(b => b.ID == 0);
+                foreach (Bookmark bookmark in bookmarks)
+                    bookmark.ParentKeys.Remove("0");
+                DeviceFolder.SaveRecords(deviceRoot, kind, bookmarks);
+            }
+            else
+            {
+                List<VoiceMail> voiceMails = new Backup_VoiceMail { databasePath = database }.QueryVoicemail();
+                foreach (VoiceMail voiceMail in voiceMails)
+                    voiceMail.FilePath = "Library/Voicemail/" + voiceMail.FileName;
+                DeviceFolder.SaveRecords(deviceRoot, kind, voiceMails);
+            }
         }
 
         private bool IsSelectedApp(string domain)
