@@ -1,6 +1,7 @@
 // Stand-in for the maker's device library and the device: the connection monitor. Each subfolder of
 // DEVICE_STANDIN_ROOT that holds a device.xml is a connected device; a subfolder that appears is a device
-// plugged in, one that disappears a device unplugged. Events fire on a worker thread.
+// plugged in, one that disappears a device unplugged; a device shut down stays away until its folder is taken
+// out and put back. Events fire on a worker thread.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,7 @@ namespace CalrivioPodLib
         private readonly object _scanLock = new object();
         private readonly object _timerLock = new object();
         private readonly Dictionary<string, string> _connected = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> _shutDown = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private Timer _timer;
 
         public delegate void DeviceConnectedHandler(object sender, EventArgs e);
@@ -107,16 +109,11 @@ namespace CalrivioPodLib
                         gone.Add(folder);
                 }
                 foreach (string folder in gone)
-                {
-                    string serial = _connected[folder];
-                    _connected.Remove(folder);
-                    DeviceDisconnectedHandlder handler = OnIPodDisconnected;
-                    if (handler != null)
-                        handler(serial, EventArgs.Empty);
-                }
+                    Disconnect(folder);
+                _shutDown.RemoveWhere(folder => !folders.Contains(folder));
                 foreach (string folder in folders)
                 {
-                    if (!_connected.ContainsKey(folder))
+                    if (!_connected.ContainsKey(folder) && !_shutDown.Contains(folder))
                         Connect(folder);
                 }
             }
@@ -124,6 +121,36 @@ namespace CalrivioPodLib
             {
                 Monitor.Exit(_scanLock);
             }
+        }
+
+        /// <summary>
+        /// Restarts (the device goes away and comes back) or shuts down (it goes away) the device of a folder,
+        /// on a worker thread.
+        /// </summary>
+        internal void Restart(string folder, bool restart)
+        {
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                lock (_scanLock)
+                {
+                    if (!_connected.ContainsKey(folder))
+                        return;
+                    Disconnect(folder);
+                    if (restart)
+                        Connect(folder);
+                    else
+                        _shutDown.Add(folder);
+                }
+            });
+        }
+
+        private void Disconnect(string folder)
+        {
+            string serial = _connected[folder];
+            _connected.Remove(folder);
+            DeviceDisconnectedHandlder handler = OnIPodDisconnected;
+            if (handler != null)
+                handler(serial, EventArgs.Empty);
         }
 
         private void Connect(string folder)

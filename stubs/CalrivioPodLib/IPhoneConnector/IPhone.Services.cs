@@ -1,5 +1,5 @@
 // Stand-in for the maker's device library and the device: the device's services over its folder: crash logs
-// (CrashReporter/), app folders (Applications/<app id>/), the device's own settings (device.xml).
+// (CrashReporter/), app folders (Applications/<app id>/), the device's own settings (device.xml), restart and shut-down.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -133,11 +133,12 @@ namespace IPhoneConnector
         }
 
         /// <summary>
-        /// Readies a restart (or, with false, a shut-down) of the device; a device folder keeps running, so
-        /// there is nothing to ready.
+        /// Restarts the device (it is disconnected and connected again) or, with false, shuts it down (it is
+        /// disconnected until its folder is taken out and put back).
         /// </summary>
         public void InitRestartDeviceSpringBoard(bool restart)
         {
+            CIPodConnect.GetInstance().Restart(_root, restart);
         }
 
         /// <summary>Ends the restart connection opened by InitRestartDeviceSpringBoard; nothing is held open for it.</summary>

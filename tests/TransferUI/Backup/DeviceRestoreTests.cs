@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using BackupLibrary;
 using CalrivioPodLib;
+using CalrivioPodLib.CPod;
 using CalrivioPodLib.Parsers.Backup;
 using CalrivioPodLib.Parsers.Information.Factory;
 using CalrivioPodLib.Parsers.Information.Interface;
@@ -19,8 +20,8 @@ namespace Tests.TransferUI.Backup
 {
     /// <summary>
     /// A device backed up, its backup merged with another and restored, as MergeViewModel does it, then read
-    /// as the device's pages read it. The backups go to the run's own app data folder, which is why these
-    /// tests run on their own.
+    /// as the device's pages read it; a device restarted (as after a media restore) and shut down. The backups
+    /// go to the run's own app data folder and the devices are watched, which is why these tests run on their own.
     /// </summary>
     [Collection("SoftwareInfo")]
     public class DeviceRestoreTests : IClassFixture<AppsDeviceFixture>
@@ -78,6 +79,41 @@ namespace Tests.TransferUI.Backup
 
                 // NoteViewModel lists the device's notes.
                 Assert.Equal(new[] { "from A", "on the device" }, notes.QueryNotes().Select(n => n.Subject).OrderBy(s => s));
+            }
+        }
+
+        [Fact]
+        public void RestartedDeviceComesBackAndShutDownDeviceStaysAway()
+        {
+            IPod pod = _device.AddDevice("RESTART-1");
+            List<string> events = new List<string>();
+            CIPodConnect.DeviceDisconnectedHandlder gone = (sender, e) => { lock (events) events.Add("off " + sender); };
+            CIPodConnect.IPodCreatedFinishedEventHander back = serial => { lock (events) events.Add("on " + serial); };
+            // Only the devices of this test come and go while it runs (the fixture's own stays).
+            CIPodConnect.GetInstance().OnIPodDisconnected += gone;
+            CIPodConnect.GetInstance().OnIPodCreatedFinished += back;
+            try
+            {
+                // DeviceManageViewModel.RebootDevice
+                pod.iPhoneObject.InitRestartDeviceSpringBoard(true);
+                pod.iPhoneObject.CloseRestartDeviceconnect();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count == 2; }, 20000));
+                IPod restarted = CIPodManager.getInstence().GetCIPodByKey("RESTART-1");
+                Assert.NotSame(pod, restarted);
+
+                // DeviceManageViewModel.ShutDownDevice; a device plugged in later is found, the one shut down is not.
+                restarted.iPhoneObject.InitRestartDeviceSpringBoard(false);
+                restarted.iPhoneObject.CloseRestartDeviceconnect();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count == 3; }, 20000));
+                Assert.NotNull(_device.AddDevice("RESTART-2"));
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count == 4; }, 20000));
+                lock (events)
+                    Assert.Equal(new[] { "off RESTART-1", "on RESTART-1", "off RESTART-1", "on RESTART-2" }, events);
+            }
+            finally
+            {
+                CIPodConnect.GetInstance().OnIPodDisconnected -= gone;
+                CIPodConnect.GetInstance().OnIPodCreatedFinished -= back;
             }
         }
     }
