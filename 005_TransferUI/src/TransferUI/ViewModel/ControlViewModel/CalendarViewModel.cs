@@ -208,6 +208,20 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         #region Export
 
+        public ICommand ExportCommand
+        {
+            get
+            {
+                return new RelayCommand((param) =>
+                {
+                    this.ExportSelectedItemsToPC();
+                }, (param) =>
+                {
+                    return HasSelectedItem();
+                });
+            }
+        }
+
         public override int GetExportCount()
         {
             return DataItems.Count;

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using BackupAndRestoreCommon;
@@ -448,6 +449,20 @@ namespace TransferUI.ViewModel.ControlViewModel
         public List<SMSContactViewModel> GetAllItems()
         {
             return ContactList.ToList();
+        }
+
+        public ICommand ExportCommand
+        {
+            get
+            {
+                return new RelayCommand((param) =>
+                {
+                    this.ExportSelectedItemsToPC();
+                }, (param) =>
+                {
+                    return ContactList.Any(c => c.IsSelected);
+                });
+            }
         }
 
         public override int GetExportCount()
