@@ -709,7 +709,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             get
             {
-                return new RelayCommand((param) => this.ChooseExportFolder());
+                return new RelayCommand((param) => this.ChooseBackupPhotosFolder());
             }
             set
             {
@@ -738,6 +738,15 @@ namespace TransferUI.ViewModel.WindowViewModel
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Choose Export Folder Path:"+path);
                 CustomerChosedTargetFolder = path;
+            }
+        }
+
+        private void ChooseBackupPhotosFolder()
+        {
+            var path = ToolsHelperView.folderDialog();
+            if (!string.IsNullOrEmpty(path))
+            {
+                BackupPhotoLibraryFolder = path;
             }
         }
        
