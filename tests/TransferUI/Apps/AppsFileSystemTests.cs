@@ -27,6 +27,7 @@ namespace Tests.TransferUI.Apps
         public const string AppKey = "com.example.notes";
 
         private readonly string _oldRoot;
+        private readonly List<string> _added = new List<string>();
 
         public AppsDeviceFixture()
         {
@@ -75,6 +76,7 @@ namespace Tests.TransferUI.Apps
         public IPod AddDevice(string serial)
         {
             string folder = NewFolder(serial);
+            _added.Add(serial);
             File.WriteAllText(Path.Combine(folder, "device.xml"), "<device><name>" + serial + "</name><serial>" + serial + "</serial><model>iPhone</model>" +
                 "<version>9.3.2</version><capacity>17179869184</capacity><free>8589934592</free></device>");
             CIPodConnect.GetInstance().ConnectedAllIPod(IPodLoadAction.SerialNumber);
@@ -89,6 +91,7 @@ namespace Tests.TransferUI.Apps
         public void Dispose()
         {
             CIPodManager.getInstence().DestoryCIPodByKey(Serial);
+            _added.ForEach(CIPodManager.getInstence().DestoryCIPodByKey);
             Environment.SetEnvironmentVariable("DEVICE_STANDIN_ROOT", _oldRoot);
             try
             {
