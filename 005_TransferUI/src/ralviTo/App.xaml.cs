@@ -30,7 +30,7 @@ namespace ralviTo
         {
             //软件AppName
             SoftwareInfo.ProgramAppName = AppDomain.CurrentDomain.FriendlyName.Split('.')[0];
-            // The Pro editions (PhoneTransPro, PodTransPro) are the Pro builds, which need registering;
+            // The editions whose name ends in Pro are the Pro builds, which need registering;
             // InitSoftwareFunc reads this on the first getInstence.
             SoftwareInfo.IsProProduct = SoftwareInfo.ProgramAppName.Trim().EndsWith("Pro", StringComparison.OrdinalIgnoreCase);
             //语言
