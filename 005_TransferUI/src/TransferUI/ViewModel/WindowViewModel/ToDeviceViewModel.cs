@@ -416,6 +416,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                         break;
                     case MenuItemCategory.TVShows:
                         mediaTypes.Add(MediaType.TVShow);
+                        mediaTypes.Add(MediaType.DeviceTVShow);
                         break;
                     case MenuItemCategory.MusicVideos:
                         mediaTypes.Add(MediaType.MusicVideo);
@@ -429,6 +430,8 @@ namespace TransferUI.ViewModel.WindowViewModel
                         mediaTypes.Add(MediaType.iTunesUType);
                         mediaTypes.Add(MediaType.iTunesUAudioType);
                         mediaTypes.Add(MediaType.iTunesUVideoType);
+                        mediaTypes.Add(MediaType.DeviceITunesUAudio);
+                        mediaTypes.Add(MediaType.DeviceITunesUVideo);
                         break;
                     case MenuItemCategory.AudioBooks:
                         mediaTypes.Add(MediaType.AudioBook);
