@@ -51,6 +51,7 @@ namespace CalrivioPodLib
                 if (id != null && bookIds.Exists(b => string.Equals(b, id.ToString(), StringComparison.OrdinalIgnoreCase)))
                     books.RemoveAt(i);
             }
+            file.Delete();
             BinaryPropertyListWriter.Write(file, list);
         }
     }

@@ -269,8 +269,7 @@ namespace Tests.ralviTo.Pages
             Run import = Start(new BookFileImporter(new[] { pdf }, _device.Serial, null));
 
             Assert.True(import.Completed);
-            Track book = pod.Tracks.FindAll(t => t.MediaType == MediaType.Pdf).Single();
-            Assert.Equal("Field Guide", book.Title);
+            Track book = pod.Tracks.FindAll(t => t.MediaType == MediaType.Pdf && t.Title == "Field Guide").Single();
             string plistCopy = Path.Combine(pc, "Books.plist");
             Assert.True(BookPlistReadWrite.getInstence().CopyPlistFromDevice(pod, plistCopy, Path.Combine(pod.FileSystem.DriveLetter, "Books/Books.plist")));
             List<object> entries = (List<object>)BookPlistReadWrite.getInstence().ReadPlist(plistCopy)["Books"];
@@ -283,11 +282,12 @@ namespace Tests.ralviTo.Pages
         public void ADeletedBookLeavesTheDeviceBookList()
         {
             string pc = _device.NewFolder("bookdelete");
-            string pdf = Path.Combine(pc, "Old Manual.pdf");
-            File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Type /Catalog >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n");
+            string[] pdfs = { Path.Combine(pc, "Old Manual.pdf"), Path.Combine(pc, "Trail Map.pdf") };
+            foreach (string pdf in pdfs)
+                File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Type /Catalog >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n");
             CIPod pod = _device.Pod(_device.Serial);
-            Assert.True(Start(new BookFileImporter(new[] { pdf }, _device.Serial, null)).Completed);
-            Track book = pod.Tracks.FindAll(t => t.Title == "Old Manual").Single();
+            Assert.True(Start(new BookFileImporter(pdfs, _device.Serial, null)).Completed);
+            Track book = pod.Tracks.FindAll(t => t.Title == "Trail Map").Single();
 
             // Delete from the books page: a DeleteTrack procedure of the books category.
             ManualResetEvent done = new ManualResetEvent(false);
@@ -299,7 +299,8 @@ namespace Tests.ralviTo.Pages
             string plistCopy = Path.Combine(pc, "Books.plist");
             Assert.True(BookPlistReadWrite.getInstence().CopyPlistFromDevice(pod, plistCopy, Path.Combine(pod.FileSystem.DriveLetter, "Books/Books.plist")));
             List<object> entries = (List<object>)BookPlistReadWrite.getInstence().ReadPlist(plistCopy)["Books"];
-            Assert.DoesNotContain(entries.Cast<Dictionary<string, object>>(), e => (string)e["Name"] == "Old Manual");
+            // The shortened list still reads, and of the two books it names the one left.
+            Assert.Equal(new[] { "Old Manual" }, entries.Cast<Dictionary<string, object>>().Select(e => (string)e["Name"]).Where(n => n == "Old Manual" || n == "Trail Map"));
         }
 
         [Fact]
