@@ -313,7 +313,7 @@ namespace DriverInstall
                 return;
             }
 
-            System.ServiceProcess.ServiceController _serviceController = new System.ServiceProcess.ServiceController(_serviceName);
+            using (System.ServiceProcess.ServiceController _serviceController = new System.ServiceProcess.ServiceController(_serviceName))
             if (_serviceController != null)
             {
                 try
@@ -401,6 +401,10 @@ namespace DriverInstall
                     && _serviceController.Status != System.ServiceProcess.ServiceControllerStatus.StartPending)
                 {
                     _serviceController.Start();
+                    check = true;
+                }
+                else
+                {
                     check = true;
                 }
             }
