@@ -104,13 +104,14 @@ namespace DriverInstall.Utilities
         {
             bool resultb = false;
             CommonTools.KillProc("7z");
+            bool outFileExistedBefore = File.Exists(strOutFilePath);
 
             String args = String.Format(" a {0} \"{1}\" \"{2}\" -r", format, strOutFilePath, strInDirectoryPath);
             if (!RunProcess(args))
             {
-                // A failed run still counts as success if a file exists at the output path, even
-                // one left from an earlier run.
-                if (File.Exists(strOutFilePath))
+                // A failed run still counts as success if this run created a file at the output
+                // path; a file left from an earlier run does not count.
+                if (!outFileExistedBefore && File.Exists(strOutFilePath))
                 {
                     resultb = true;
                 }
@@ -155,9 +156,10 @@ namespace DriverInstall.Utilities
                 proc.BeginOutputReadLine();
                 proc.BeginErrorReadLine();
                 proc.WaitForExit();
+                int exitCode = proc.ExitCode;
                 proc.Close();
-                // True means only that the process started and exited; its exit code is not read.
-                result = true;
+                // True means the process started and exited with code zero.
+                result = (exitCode == 0);
             }
             catch
             {
