@@ -583,7 +583,14 @@ namespace DriverInstall.ViewModel
             CommonTools.ClearDirectoryContent(XMLCachPath, false);
             if (downloadXML.DownlodToPC(LocalXMLPath, LanguageResManager.GetResourceValue("Url_Xml_imobile")) && File.Exists(LocalXMLPath))
             {
-                ParseWebXml(LocalXMLPath,true);
+                try
+                {
+                    ParseWebXml(LocalXMLPath,true);
+                }
+                catch
+                {
+                    ADList = null;
+                }
                 DownloadADImage();
             }
         }
@@ -842,7 +849,7 @@ namespace DriverInstall.ViewModel
                 double value = Convert.ToDouble(rate) / Convert.ToDouble(1048576 * 1024);
                 return value.ToString("0.00") + " " + LanguageResManager.GetResourceValue("Capacity_Gbs");
             }
-            if (rate >= 1028576)
+            if (rate >= 1048576)
             {
                 double value = Convert.ToDouble(rate) / Convert.ToDouble(1048576);
                 return value.ToString("0.00") + " " + LanguageResManager.GetResourceValue("Capacity_Mbs");
