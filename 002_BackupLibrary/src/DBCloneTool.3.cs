@@ -46,10 +46,11 @@ namespace BackupLibrary
             try
             {
                 targetCmd.CommandText = sb3.ToString();
-                rel = targetCmd.ExecuteNonQuery();
+                targetCmd.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
+                rel = -3;
                 ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
             }
 
@@ -58,7 +59,7 @@ namespace BackupLibrary
             try
             {
                 targetCmd.CommandText = sb4.ToString();
-                rel = targetCmd.ExecuteNonQuery();
+                targetCmd.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -85,7 +86,7 @@ namespace BackupLibrary
                     ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                 }
             }
-            if (rel != -2)
+            if (rel != -1 && rel != -2)
             {
                 StringBuilder sb6 = new StringBuilder();
                 sb6.Append("CREATE TRIGGER before_delete_attachment_files BEFORE DELETE ON attachment BEGIN");
@@ -117,7 +118,7 @@ namespace BackupLibrary
                     ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                 }
             }
-            if (rel != -4)
+            if (rel != -3 && rel != -4)
             {
                 try
                 {
@@ -309,6 +310,7 @@ namespace BackupLibrary
                             catch (Exception ex)
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteInfo(ex.ToString());
+                                throw;
                             }
                         }
                     }
@@ -317,6 +319,7 @@ namespace BackupLibrary
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("----error----:Clone accounts error:" + e.StackTrace.ToString()+e.Message);
                     trans.Rollback();
+                    throw;
                 }
 
                 trans.Commit();

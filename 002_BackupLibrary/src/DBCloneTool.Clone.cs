@@ -142,7 +142,15 @@ namespace BackupLibrary
 
             if (backupDatabaseType == BackupDataBaseEnum.Notes)
             {
-                CloneAccounts3DB(sourceBackupPath, targetBackupPath, minIOSVersion);
+                try
+                {
+                    CloneAccounts3DB(sourceBackupPath, targetBackupPath, minIOSVersion);
+                }
+                catch (Exception ex)
+                {
+                    isSuccess = false;
+                    LogMessager.WriteInfo("-----Error-----:Clone accounts3 ex:" + ex.StackTrace + ex.Message);
+                }
             }
             return isSuccess;
         }
