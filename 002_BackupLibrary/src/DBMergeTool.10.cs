@@ -93,6 +93,11 @@ namespace BackupLibrary
                                     catch (IOException x)
                                     {
                                         LogMessager.WriteInfo("copy message attachment fail:" + x.StackTrace.ToString() + x.Message);
+                                        successfulFiles.Remove(fileSource.key);
+                                        if (attTarget == null)
+                                        {
+                                            mbFileTargetRecs.Remove(fileSource);
+                                        }
                                     }
 
                       
@@ -237,28 +242,29 @@ namespace BackupLibrary
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message));
                 }
             }
-            if (rel >= 0)
+            if (rel >= 0 || rel == -1)
             {
                 StringBuilder sbSql3 = new StringBuilder();
                 sbSql3.Append("DROP TRIGGER before_delete_on_attachment;");
                 try
                 {
                     targetCmd.CommandText = sbSql3.ToString();
-                    rel = targetCmd.ExecuteNonQuery();
+                    targetCmd.ExecuteNonQuery();
                 }
                 catch (Exception e)
                 {
+                    rel = -3;
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message));
                 }
             }
-            if (rel >= 0)
+            if (rel >= 0 || rel == -1)
             {
                 StringBuilder sbSql4 = new StringBuilder();
                 sbSql4.Append("DROP TRIGGER after_delete_on_attachment;");
                 try
                 {
                     targetCmd.CommandText = sbSql4.ToString();
-                    rel = targetCmd.ExecuteNonQuery();
+                    targetCmd.ExecuteNonQuery();
                 }
                 catch (Exception e)
                 {
@@ -449,7 +455,7 @@ namespace BackupLibrary
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message));
                 }
             }
-            if (rel != -2)
+            if (rel != -1 && rel != -2)
             {
                 StringBuilder sbSql2 = new StringBuilder();
                 sbSql2.Append("CREATE TRIGGER before_delete_attachment_files BEFORE DELETE ON attachment BEGIN   SELECT before_delete_attachment_path(old.ROWID, old.guid); END;");
@@ -479,7 +485,7 @@ namespace BackupLibrary
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message));
                 }
             }
-            if (rel != -4)
+            if (rel != -3 && rel != -4)
             {
                 StringBuilder sbSql4 = new StringBuilder();
                 sbSql4.Append(@"CREATE TRIGGER after_delete_on_attachment AFTER DELETE ON attachment BEGIN   SELECT delete_attachment_path(OLD.filename); END;");
