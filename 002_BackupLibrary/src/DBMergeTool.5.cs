@@ -157,10 +157,9 @@ namespace BackupLibrary
                         }
                         targetCmd.ExecuteNonQuery();
 
-                        // The new rowid is read back by title and supported_entity_types rather
-                        // than from the insert itself. ExecuteScalar returns the first matching
-                        // row.
-                        targetCmd.CommandText = "select rowid from calendar where title=@title and supported_entity_types=@supported_entity_types";
+                        // The new rowid is read back as the last rowid inserted on this
+                        // connection.
+                        targetCmd.CommandText = "select last_insert_rowid()";
                         targetCmd.Parameters.AddWithValue("@title", sourceReader["title"]);
                         targetCmd.Parameters.AddWithValue("@supported_entity_types",sourceReader["supported_entity_types"]);
                         object newRowID = targetCmd.ExecuteScalar();
@@ -340,6 +339,7 @@ namespace BackupLibrary
                                     // the transaction is rolled back.
                                     ToolsHelper.SysLog.LogMessager.WriteInfo("----Error----:Merge insert note error:" + ex.StackTrace.ToString() + ex.Message);
                                     trans.Rollback();
+                                    return;
                                 }
                             }
                             trans.Commit();
@@ -406,12 +406,12 @@ namespace BackupLibrary
 
         /// <summary>
         /// Copies source note item into the target and returns its new target key, or -1 when the
-        /// source has no such note or the copy cannot be found again by ZGUID. The note always goes
+        /// source has no such note or the new key cannot be read back. The note always goes
         /// into the target's local notes store and takes the target's Note entity number.
         /// </summary>
         private static int InsertZNOTERecords(int item, SQLiteCommand sourceCmd,SQLiteCommand targetCmd, string minIOSVersion)
         {
-            // -1 stays when no source row is read or when the ZGUID lookup returns null.
+            // -1 stays when no source row is read or when the key lookup returns null.
             int targetNoteId = -1;
             //iOS 7,8,9
             string sqlIos7 = @"SELECT  Z_ENT, Z_OPT, ZCONTAINSCJK, ZCONTENTTYPE, ZDELETEDFLAG, ZEXTERNALFLAGS, ZEXTERNALSEQUENCENUMBER, ZEXTERNALSERVERINTID, ZINTEGERID, ZISBOOKKEEPINGENTRY, ZBODY, ZSTORE, ZCREATIONDATE, ZMODIFICATIONDATE, ZAUTHOR, ZGUID, ZSERVERID, ZSUMMARY, ZTITLE FROM ZNOTE where Z_PK=@Z_PK;";
@@ -487,7 +487,7 @@ namespace BackupLibrary
                     // ZMODIFICATIONDATE at 13.
                     if (minIOSVersion == "7" || minIOSVersion == "8" || minIOSVersion == "9")
                     {
-                        double zcreateDate = sourceReader.GetDouble(12);
+                        double zcreateDate = sourceReader.IsDBNull(12) ? 0 : sourceReader.GetDouble(12);
                         // A date of zero or below is stored as NULL. For example, 4.5E8 is copied
                         // as it is, while 0 becomes DBNull.
                         if (zcreateDate > 0)
@@ -499,7 +499,7 @@ namespace BackupLibrary
 
                             targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", DBNull.Value);
                         }
-                        double zmodifyDate = sourceReader.GetDouble(13);
+                        double zmodifyDate = sourceReader.IsDBNull(13) ? 0 : sourceReader.GetDouble(13);
                         if (zmodifyDate > 0)
                         {
                             targetCmd.Parameters.AddWithValue("@ZMODIFICATIONDATE", zmodifyDate);
@@ -513,7 +513,7 @@ namespace BackupLibrary
                     {
                         // Without ZEXTERNALSEQUENCENUMBER the dates move down one place, to 11 and
                         // 12.
-                        double zcreateDate = sourceReader.GetDouble(11);
+                        double zcreateDate = sourceReader.IsDBNull(11) ? 0 : sourceReader.GetDouble(11);
                         if (zcreateDate > 0)
                         {
                             targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", zcreateDate);
@@ -524,7 +524,7 @@ namespace BackupLibrary
                         }
                         // The same rule applies here: a modification date greater than 0 is kept,
                         // and 0 or below becomes NULL.
-                        double zmodifyDate = sourceReader.GetDouble(12);
+                        double zmodifyDate = sourceReader.IsDBNull(12) ? 0 : sourceReader.GetDouble(12);
                         if (zmodifyDate > 0)
                         {
                             targetCmd.Parameters.AddWithValue("@ZMODIFICATIONDATE", zmodifyDate);
@@ -540,9 +540,9 @@ namespace BackupLibrary
                     targetCmd.Parameters.AddWithValue("@ZSUMMARY", sourceReader["ZSUMMARY"]);
                     targetCmd.Parameters.AddWithValue("@ZTITLE", sourceReader["ZTITLE"]);
                     targetCmd.ExecuteNonQuery();
-                    // The new note key is found by ZGUID copied from the source. ExecuteScalar
-                    // takes the first target note with that GUID.
-                    targetCmd.CommandText = "select rowid from znote where zguid=@zguid";
+                    // The new note key is read back as the last rowid inserted on this
+                    // connection.
+                    targetCmd.CommandText = "select last_insert_rowid()";
                     targetCmd.Parameters.AddWithValue("@zguid", sourceReader["zguid"]);
                     object newrowid = targetCmd.ExecuteScalar();
                     if (newrowid != null)

@@ -187,6 +187,25 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CalendarNewToTheTargetKeepsItsEvents()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "A" : "B";
+                    f.Create(backup, F.Calendar, "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', " + (name == "A" ? 0 : 1) + ", 4, 'cal" + name + "')",
+                        "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('event " + name + "', 10.0, 20.0, 1, 'ev" + name + "', 2)");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+
+                Assert.Equal("calA", F.Scalar(Path.Combine(f.B, F.Calendar), "select c.UUID from CalendarItem i join Calendar c on c.ROWID=i.calendar_id where i.summary='event A'"));
+            }
+        }
+
+        [Fact]
         public void Voicemail()
         {
             using (F f = new F())
