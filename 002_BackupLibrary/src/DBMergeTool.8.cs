@@ -21,13 +21,14 @@ namespace BackupLibrary
         {
             Dictionary<int, int> sourceHandleMappingTargetHandleRowID = new Dictionary<int, int>();
             int targetHanldeRowId = 0;
-            sourceCmd.CommandText = @"select rowid,id, country, service, uncanonicalized_id from handle,chat_handle_join where handle.rowid= chat_handle_join.handle_id and chat_id = @ROWID";
+            sourceCmd.CommandText = @"select handle.rowid as rowid,id, country, service, uncanonicalized_id from handle,chat_handle_join where handle.rowid= chat_handle_join.handle_id and chat_id = @ROWID";
             sourceCmd.Parameters.AddWithValue("@ROWID", sourceChatId);
             using (SQLiteDataReader sourceReader2 = sourceCmd.ExecuteReader())
             {
                 while (sourceReader2.Read())
                 {
                     int sourceHandleRowID = Convert.ToInt32(sourceReader2["rowid"]);
+                    targetHanldeRowId = 0;
                     var handleIdentify = sourceReader2["id"].ToString();
                     var serviceIdentify = sourceReader2["service"].ToString();
                     targetCmd.CommandText = @"select rowid from handle where id=@id and service=@service";
@@ -354,7 +355,7 @@ namespace BackupLibrary
                                     catch (Exception ex)
                                     {
 
-                                        Console.WriteLine("----------------------------error-----------------  merge    message   error:", ex.StackTrace.ToString() + ex.Message);
+                                        Console.WriteLine("----------------------------error-----------------  merge    message   error:{0}", ex.StackTrace.ToString() + ex.Message);
                                     }
                                 }
                             }

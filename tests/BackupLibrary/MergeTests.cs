@@ -64,6 +64,23 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void GroupChatHandleNewToTheTargetIsAdded()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.Sms,
+                    "insert into chat(guid, chat_identifier, service_name) values('c1', 'group', 'SMS')",
+                    "insert into handle(id, service) values('+100', 'SMS'), ('+200', 'SMS')", "insert into chat_handle_join values(1, 1), (1, 2)",
+                    "insert into message(guid, text, handle_id, date) values('m2', 'from 200', 2, 1)", "insert into chat_message_join values(1, 1)");
+                f.Create(f.B, F.Sms, "insert into handle(id, service) values('+100', 'SMS')");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Message));
+
+                Assert.Equal("+200", F.Scalar(Path.Combine(f.B, F.Sms), "select h.id from message m join handle h on h.rowid=m.handle_id where m.text='from 200'"));
+            }
+        }
+
+        [Fact]
         public void ContactsJoinThePersonOfTheSameName()
         {
             using (F f = new F())
