@@ -120,8 +120,8 @@ namespace BackupLibrary
 
                         // Only a cache_has_attachments value of 1 queues the message, and DBNull
                         // counts as 0. The queued value is the source rowid, which is used later
-                        // both to find attachments in the source and to address the target row
-                        // that gets updated.
+                        // both to find attachments in the source and to look up the guid that
+                        // addresses the target row that gets updated.
                         int hasAttachment = Convert.ToInt32(messageReader["cache_has_attachments"] == DBNull.Value ? 0 : messageReader["cache_has_attachments"]);
                         if (hasAttachment == 1)
                         {
@@ -184,8 +184,8 @@ namespace BackupLibrary
                     {
                         newestMessage = Convert.ToInt32(reader["rowid"]);
                         int flags = Convert.ToInt32(reader["flags"]);
-                        // unread_count is copied from the read column of the message row.
-                        unreadCount = Convert.ToInt32(reader["read"]);
+                        // unread_count is 1 when the message row is unread and 0 when it is read.
+                        unreadCount = Convert.ToInt32(reader["read"]) == 0 ? 1 : 0;
 
                         if (reader["text"] != DBNull.Value)
                         {
@@ -251,8 +251,8 @@ namespace BackupLibrary
 
         /// <summary>
         /// For each queued source message, builds a BinaryFormatter-serialized dictionary listing
-        /// its attachment guids and stores it in madrid_attachmentInfo of the target row that has
-        /// the same rowid.
+        /// its attachment guids and stores it in madrid_attachmentInfo of the target row whose
+        /// madrid_guid matches the source message guid.
         /// </summary>
         private static void UpdateIOS5MessageAttachmentInfo(SQLiteCommand sourceCmd, SQLiteCommand targetCmd, List<int> attachmentItems)
         {
@@ -279,6 +279,9 @@ namespace BackupLibrary
                     }
                 }
 
+                sourceCmd.CommandText = "select guid from message where rowid=@message_id;";
+                object messageGuid = sourceCmd.ExecuteScalar();
+
                 // Entries are added as header, each guid, a separator after every guid except the
                 // last, then "f". For guids A and B that gives header, A, spac-A, B, f. A single
                 // guid gets no separator, and no guids leaves only header and f. A duplicate guid
@@ -298,15 +301,15 @@ namespace BackupLibrary
                 {
                     IFormatter formatter1 = new BinaryFormatter();
                     formatter1.Serialize(stream1, dic);
-                    bytes = stream1.GetBuffer();
+                    bytes = stream1.ToArray();
                 }
 
                 if (bytes != null)
                 {
-                    // The update addresses the target row by the source message rowid.
-                    targetCmd.CommandText = "update message set madrid_attachmentInfo=@attachBytes where rowid=@rowid;";
+                    // The update addresses the target row by the source message guid.
+                    targetCmd.CommandText = "update message set madrid_attachmentInfo=@attachBytes where madrid_guid=@madrid_guid;";
                     targetCmd.Parameters.AddWithValue("@attachBytes", bytes);
-                    targetCmd.Parameters.AddWithValue("@rowid", rowID);
+                    targetCmd.Parameters.AddWithValue("@madrid_guid", messageGuid);
                     targetCmd.ExecuteNonQuery();
                 }
             }
@@ -361,8 +364,8 @@ namespace BackupLibrary
                         targetCmd.Parameters.AddWithValue("@uti_type", reader["uti"]);
                         targetCmd.Parameters.AddWithValue("@mime_type", reader["mime_type"]);
                         targetCmd.Parameters.AddWithValue("@transfer_state", reader["transfer_state"]);
-                        // is_incoming is filled with the source is_outgoing value exactly as read.
-                        targetCmd.Parameters.AddWithValue("@is_incoming", reader["is_outgoing"]);
+                        // is_incoming is the inverse of the source is_outgoing value; DBNull passes through.
+                        targetCmd.Parameters.AddWithValue("@is_incoming", reader["is_outgoing"] == DBNull.Value ? reader["is_outgoing"] : (object)(1 - Convert.ToInt32(reader["is_outgoing"])));
                         targetCmd.Parameters.AddWithValue("@message_id", -1);
                         targetCmd.ExecuteNonQuery();
                     }
