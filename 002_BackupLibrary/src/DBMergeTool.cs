@@ -66,7 +66,7 @@ namespace BackupLibrary
             foreach (var type in mergeBaseModel.SelectedBackupDBs)
             {
                 // If MergeDBRecords throws, for example while opening a connection, the exception
-                // is only logged and MergeDataResultEvent is not raised for that kind; the loop
+                // is logged and MergeDataResultEvent is raised with false for that kind; the loop
                 // then moves on to the next kind.
                 try
                 {
@@ -91,6 +91,10 @@ namespace BackupLibrary
                     // The stack trace is written before the message, matching the other error logs
                     // in this class.
                     ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("MergeDBRecordsMethod Ocured Errow!{0}，{1}",ex.StackTrace.ToString(),ex.Message ));
+                    if (MergeDataResultEvent != null)
+                    {
+                        MergeDataResultEvent(type, false);
+                    }
                 }
             }
 
@@ -218,8 +222,8 @@ namespace BackupLibrary
                     {
                         #region insert
                         // Each case catches its own exception and sets isSuccess to false. The
-                        // transaction below is then committed anyway, so rows a helper wrote
-                        // before it failed are kept.
+                        // transaction below is then rolled back, so rows a helper wrote
+                        // before it failed are discarded.
                         switch (backupDatabaseType)
                         {
                             #region SMS
@@ -345,7 +349,14 @@ namespace BackupLibrary
                         }
                         #endregion
                         //提交事务
-                        transaction.Commit();
+                        if (isSuccess)
+                        {
+                            transaction.Commit();
+                        }
+                        else
+                        {
+                            transaction.Rollback();
+                        }
                     }//using
                 }//using
             }//using
@@ -353,8 +364,8 @@ namespace BackupLibrary
             // index entry is updated.
             UpdateTargetBackupItemMBDBFile(targetBackupPath, backupItemRelativePath);
 
-            // A failure inside the bookmark helper is caught and logged there, so it never reaches
-            // the catch above and the result stays true.
+            // A failure inside the bookmark helper is logged there and rethrown, so the catch
+            // above sets the result to false.
             return isSuccess;
         }
 
@@ -390,9 +401,10 @@ namespace BackupLibrary
                         }
                         catch (Exception ex)
                         {
-                            // Exceptions are swallowed here, so MergeDBRecords does not learn that
+                            // Exceptions are logged and rethrown here, so MergeDBRecords learns that
                             // the bookmark step failed.
                             ToolsHelper.SysLog.LogMessager.WriteInfo("----error----:Merge bookmark error:" + ex.StackTrace.ToString() + ex.Message);
+                            throw;
                         }
                     }//sourceCmd
                 }
