@@ -37,9 +37,9 @@ namespace BackupLibrary
             }
             else
             {
-                // Reached only when the majors tie; a one-part string such as 12 throws here.
-                Version souceVer = new Version(sourceVersion);
-                Version targetVer = new Version(targetVersion);
+                // Reached only when the majors tie; a one-part string such as 12 is read as 12.0.
+                Version souceVer = new Version(sourceVersion.Contains(".") ? sourceVersion : sourceVersion + ".0");
+                Version targetVer = new Version(targetVersion.Contains(".") ? targetVersion : targetVersion + ".0");
                 if (souceVer.Minor == targetVer.Minor)
                 {
                     result = true; //isn't support sync backup
