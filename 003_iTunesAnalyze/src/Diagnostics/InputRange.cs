@@ -131,7 +131,7 @@ namespace iTunesAnalyze.Diagnostics
             this.Origin = origin;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(string.Format("{0:D8}：{1}({2:D})",Origin,Type,Length));
