@@ -42,5 +42,33 @@ namespace Tests.iTunesAnalyze
                 File.Delete(ipa);
             }
         }
+
+        /// <summary>
+        /// An app read from the library keeps the size the library gives it when its location is set.
+        /// </summary>
+        [Fact]
+        public void IpaLocationKeepsTheLibrarySize()
+        {
+            string ipa = Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N") + ".ipa");
+            try
+            {
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.AddEntry("iTunesMetadata.plist", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\"><dict>"
+                        + "<key>itemName</key><string>Notes Pro</string></dict></plist>");
+                    zip.Save(ipa);
+                }
+
+                Track track = new Track();
+                track.Size = 5242880;
+                track.Location = ipa;
+
+                Assert.Equal(5242880, track.Size);
+            }
+            finally
+            {
+                File.Delete(ipa);
+            }
+        }
     }
 }

@@ -410,18 +410,19 @@ namespace iTunesAnalyze.Entity
                     {
                         //任何人修改下面的值的定义 xml属性配置都将不能读取。
                         FileInfo fi = null;
+                        long metadataLength = 0;
                         try
                         {
                             fi = new FileInfo(retFileName);
-                            Size = (int)(fi.Length);
+                            metadataLength = fi.Length;
                         }
                         catch (Exception ex)
                         {
-                            Size = 0;
+                            metadataLength = 0;
                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                         }
 
-                        if (Size > 0)
+                        if (metadataLength > 0)
                         {
                             Dictionary<string, object> playListDict = null;
 
@@ -494,6 +495,17 @@ namespace iTunesAnalyze.Entity
                 else
                 {
                     LogMessager.WriteInfo("Un Make Zip Single File iTunesMetadata.plist Is Error.");
+                }
+                try
+                {
+                    if (tempPath.Contains(uuid) && Directory.Exists(tempPath))
+                    {
+                        Directory.Delete(tempPath, true);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                 }
             }
         }
