@@ -10,7 +10,7 @@ namespace iTunesAnalyze.LibraryAnalyze
     public class Util
     {
 
-        private static Regex ID_PATTERN = new Regex("[a-zA-Z0-9]+");
+        private static Regex ID_PATTERN = new Regex("^[a-zA-Z0-9]+\\z");
 
 
         public static void assertEquals(string expected, string actual)
@@ -71,8 +71,8 @@ namespace iTunesAnalyze.LibraryAnalyze
         {
             try
             {
-                string path = Path.Combine("file", "localhost");
-                path = Path.Combine(path, '/' + p.Replace('\\', '/'));
+                string path = "file://localhost";
+                path = path + '/' + p.Replace('\\', '/');
 
                 return path;
             }
@@ -100,7 +100,7 @@ namespace iTunesAnalyze.LibraryAnalyze
                 }
                 catch (Exception ex)
                 {
-                    result = 0;
+                    throw;
                 }
             }
             else
@@ -111,7 +111,7 @@ namespace iTunesAnalyze.LibraryAnalyze
                 }
                 catch (Exception ex)
                 {
-                    result = 0;
+                    throw;
                 }
             }
             return result;
@@ -145,6 +145,10 @@ namespace iTunesAnalyze.LibraryAnalyze
             unsafe
             {
                 byte[] data = reader.ReadBytes(4).Reverse().ToArray<byte>();
+                if (data.Length < 4)
+                {
+                    throw new EndOfStreamException();
+                }
                 fixed (byte* ptr = data)
                 {
                     result = *(int*)ptr;
@@ -172,6 +176,10 @@ namespace iTunesAnalyze.LibraryAnalyze
             unsafe
             {
                 byte[] data = reader.ReadBytes(2).Reverse().ToArray<byte>();      //得到的数组需倒叙
+                if (data.Length < 2)
+                {
+                    throw new EndOfStreamException();
+                }
                 fixed (byte* ptr = data)
                 {
                     result = *(short*)ptr;
