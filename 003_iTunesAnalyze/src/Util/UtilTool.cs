@@ -299,7 +299,7 @@ namespace iTunesAnalyze.Util
             {
                 //取得系统的用户目录C:\Users\Administrator\
                 string userFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                iTunesMediaFolder = Path.Combine(userFolder, @"iTunes\iTunes Media");
+                iTunesMediaFolder = Path.Combine(userFolder, @"Music\iTunes\iTunes Media");
                 ToolsHelper.SysLog.LogMessager.WriteDebug(string.Format("{0} from Environment.SpecialFolder.UserProfile", userFolder));
                 if (!Directory.Exists(iTunesMediaFolder))
                 {
@@ -353,9 +353,15 @@ namespace iTunesAnalyze.Util
             Path = Path.Remove(0, 1) + "\\";
             if (root != null)
             {
+                Microsoft.Win32.RegistryKey baseKey = root;
                 while (Path.IndexOf("\\") != -1)
                 {
+                    Microsoft.Win32.RegistryKey parentKey = root;
                     root = root.OpenSubKey(Path.Substring(0, Path.IndexOf("\\")));
+                    if (parentKey != baseKey)
+                    {
+                        parentKey.Close();
+                    }
                     Path = Path.Remove(0, Path.IndexOf("\\") + 1);
                 }
             }
