@@ -201,7 +201,10 @@ namespace ToolsHelper.RegisterInfo
                 // For example C:\Program Files\Common Files\Apple\Mobile Device Support\ becomes
                 // C:\Program Files (x86)\Common Files\Apple\Mobile Device Support\, and ATH.exe is
                 // appended to that.
-                iTunesPath32 = iTunesPath32.Replace("Program Files", "Program Files (x86)");
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CommonProgramFiles(x86)")) && !iTunesPath32.Contains("Program Files (x86)"))
+                {
+                    iTunesPath32 = iTunesPath32.Replace("Program Files", "Program Files (x86)");
+                }
                 ATH_Path = Path.Combine(iTunesPath32, "ATH.exe");
             }
             else
