@@ -76,7 +76,7 @@ namespace ToolsHelper.Tool
         {
             try
             {
-                Process[] Prs = Process.GetProcessesByName("ATH.exe");
+                Process[] Prs = Process.GetProcessesByName("ATH");
                 if (Prs == null || Prs.Count() <= 0)
                 {
                     return;
@@ -155,6 +155,7 @@ namespace ToolsHelper.Tool
             {
                 RegistryKey rootKeyOfMusicPath = CommonTools.OpenRegistryPath(Registry.CurrentUser, "\\software\\microsoft\\windows\\currentversion\\explorer\\shell folders");
                 string mypath = rootKeyOfMusicPath.GetValue("Personal").ToString();
+                rootKeyOfMusicPath.Close();
                 if (!string.IsNullOrEmpty(mypath))
                 {
                     string tryMusicPath = mypath.Replace("Documents", "Music");
@@ -181,6 +182,7 @@ namespace ToolsHelper.Tool
                 {
                     RegistryKey rootKeyOfProgress = CommonTools.OpenRegistryPath(Registry.ClassesRoot, "\\applications\\iTunes.exe\\shell\\open\\command");
                     path = (string)rootKeyOfProgress.GetValue("");
+                    rootKeyOfProgress.Close();
                 }
                 catch (Exception ex)
                 {
@@ -236,9 +238,15 @@ namespace ToolsHelper.Tool
                 LogMessager.WriteInfo("Open registry failed!");
                 return root;
             }
+            RegistryKey start = root;
             while (s.IndexOf("\\") != -1)
             {
-                root = root.OpenSubKey(s.Substring(0, s.IndexOf("\\")));
+                RegistryKey next = root.OpenSubKey(s.Substring(0, s.IndexOf("\\")));
+                if (root != start)
+                {
+                    root.Close();
+                }
+                root = next;
                 s = s.Remove(0, s.IndexOf("\\") + 1);
             }
             return root;
@@ -605,7 +613,7 @@ namespace ToolsHelper.Tool
                     }
                     else if (vs.Minor == 10)
                     {
-                        if (os.Version.Revision.ToString() == "2222A ")
+                        if (vs.Build == 2222)
                         {
                             systemOSEnum = SystemOSEnum.Win98_2;
                         }
@@ -722,12 +730,14 @@ namespace ToolsHelper.Tool
                 catch (Exception ex)
                 {
                     LogMessager.WriteDebug(string.Format("call searcher.Get() exception, resion is {0}", ex.Message));
+                    searchServices.Dispose();
                     return sPathName;
                 }
                 LogMessager.WriteInfo("Searcher Get - ManagementObjectCollection Count:" + collectionServices.Count);
                 if (collectionServices != null && collectionServices.Count > 0)
                 {
                     foreach (ManagementObject service in collectionServices)
+                    using (service)
                     {
                         LogMessager.WriteInfo("Is to traverse the collection-searchObject");
                         try
@@ -785,6 +795,8 @@ namespace ToolsHelper.Tool
                     }
                 }
 
+                collectionServices.Dispose();
+                searchServices.Dispose();
             }
             return sPathName;
         }
@@ -1320,7 +1332,15 @@ namespace ToolsHelper.Tool
         {
             FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read);
             System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] md5Data = md5.ComputeHash(fileStream);//md5 string
+            byte[] md5Data;
+            try
+            {
+                md5Data = md5.ComputeHash(fileStream);//md5 string
+            }
+            finally
+            {
+                fileStream.Close();
+            }
             md5.Clear();
 
             string destString = "";
