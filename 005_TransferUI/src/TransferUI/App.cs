@@ -36,6 +36,7 @@ namespace TransferUI
             {
                 LogMessager.WriteInfo("Program");
                 Shutdown();
+                return;
             }
 
             DynamicLoadProgramResource(productName);
@@ -79,7 +80,7 @@ namespace TransferUI
                     langCulture = "de-DE";
                 }
             }
-            else
+            else if (isAffiliate != "true")
             {
                 try
                 {
