@@ -30,14 +30,23 @@ namespace TransferUI.AttachBehavior.DragDrop
 		{
 			var command = e.NewValue as ICommand;
 			var element = d as UIElement;
-			if (command != null && element != null)
+			if (element != null)
 			{
-				// The handler keeps this command; a later change adds another handler beside it
-				// rather than replacing it.
-				element.Drop += (sender, args) =>
+				// A single handler per element reads the current command when the drop happens.
+				element.Drop -= OnDrop;
+				if (command != null)
 				{
-					command.Execute(args.Data);
-				};
+					element.Drop += OnDrop;
+				}
+			}
+		}
+
+		private static void OnDrop(object sender, DragEventArgs args)
+		{
+			var command = GetDropCommand((DependencyObject)sender);
+			if (command != null)
+			{
+				command.Execute(args.Data);
 			}
 		}
 	}
