@@ -188,6 +188,7 @@ namespace TransferUI.BackupData
                         model.FilePath = item.Path;
                         model.DisplayFilePath = model.FilePath;
                         model.FileDomain = item.Domain;
+                        model.MBRecord = item;
 
                         // Fills in the stored path, file name, size and time from the file on disk
                         // before the entry is grouped.
@@ -532,6 +533,7 @@ namespace TransferUI.BackupData
             // Searches the loaded entries by path suffix. This can trigger a full manifest read
             // when the parent node has no dictionary cached.
             ManifestDataModel model = GetMatchedManifest(path);
+            bool written = false;
             if (model != null)
             {
                 try
@@ -541,7 +543,7 @@ namespace TransferUI.BackupData
                     // the parent node; otherwise they live on the node itself.
                     if (fromBackupSystem)
                     {
-                        backupModel = treeViewModel.Parent;
+                        backupModel = treeViewModel != null ? treeViewModel.Parent : null;
                     }
                     else
                     {
@@ -568,13 +570,14 @@ namespace TransferUI.BackupData
                             }));
                         }
                         // When the dialog did not succeed, nothing is written to the temp path,
-                        // but that path is still returned below.
+                        // and null is returned below.
                         if (backupModel.HasDecripted)
                         {
                             if (backupModel.Decription != null)
                             {
                                 // Writes the decrypted copy straight to the temp path.
                                 backupModel.Decription.DecryptSingleFile(model.MBRecord, model.FileBackUpPath, tempFilePath);
+                                written = File.Exists(tempFilePath);
                             }
                         }
                     }
@@ -585,6 +588,7 @@ namespace TransferUI.BackupData
                         if (!string.IsNullOrEmpty(model.FileBackUpPath) && File.Exists(model.FileBackUpPath))
                         {
                             File.Copy(model.FileBackUpPath, tempFilePath, true);
+                            written = true;
                         }
                     }
                 }
@@ -596,6 +600,7 @@ namespace TransferUI.BackupData
                     return null;
                 }
                 GC.Collect();
+                if (!written) return null;
                 return tempFilePath;
             }
             return null;
@@ -611,9 +616,9 @@ namespace TransferUI.BackupData
             {
                 if (MbFileList.Count == 0)
                 {
-                    MbFileList = mbdb.ReadMBDB(_manifestPath);
+                    MbFileList = mbdb.ReadMBDB(backupDir);
                 }
-                if (MbFileList.Count > 0)
+                if (MbFileList != null && MbFileList.Count > 0)
                 {
                     // The domain comparison is exact and case-sensitive.
                     var mbFileLis = MbFileList.Where(mbfile => mbfile.Domain == domain);
@@ -696,6 +701,10 @@ namespace TransferUI.BackupData
             // The cache folder is the account folder from GetTempOfiCloud, then the node's UUID,
             // then its snapshot ID, and the file itself is named by the entry key.
             string dbCacheFolder = GetTempOfiCloud();
+            if (string.IsNullOrEmpty(dbCacheFolder))
+            {
+                return null;
+            }
             dbCacheFolder = Path.Combine(dbCacheFolder, treeViewModel.UUID);
             dbCacheFolder = Path.Combine(dbCacheFolder, treeViewModel.SnapshotID.ToString());
             if (string.IsNullOrEmpty(dbCacheFolder))
