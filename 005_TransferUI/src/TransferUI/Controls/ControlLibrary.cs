@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Resources;
 
 namespace TransferUI.Controls
 {
@@ -124,7 +125,11 @@ namespace TransferUI.Controls
             {
                 if (e.NewValue != null)
                 {
-                    Application.GetResourceStream(new Uri("pack://application:,,," + (String)e.NewValue));
+                    StreamResourceInfo info = Application.GetResourceStream(new Uri("pack://application:,,," + (String)e.NewValue));
+                    if (info != null)
+                    {
+                        info.Stream.Dispose();
+                    }
                 }
             }
             catch (Exception)
@@ -284,13 +289,25 @@ namespace TransferUI.Controls
 
         private static void ImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue != null && e.NewValue.ToString() != "")
+            try
             {
-                Application.GetResourceStream(new Uri("pack://application:,,," + (String)e.NewValue));
+                StreamResourceInfo info;
+                if (e.NewValue != null && e.NewValue.ToString() != "")
+                {
+                    info = Application.GetResourceStream(new Uri("pack://application:,,," + (String)e.NewValue));
+                }
+                else
+                {
+                    info = Application.GetResourceStream(new Uri("pack://application:,,," + (String)e.OldValue));
+                }
+                if (info != null)
+                {
+                    info.Stream.Dispose();
+                }
             }
-            else
+            catch (Exception)
             {
-                Application.GetResourceStream(new Uri("pack://application:,,," + (String)e.OldValue));
+
             }
         }
         public Visibility BorderVisibility
