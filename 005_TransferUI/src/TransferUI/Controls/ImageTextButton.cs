@@ -84,6 +84,8 @@ namespace TransferUI.Controls
             {
                 Uri relSourceFileName = new Uri("pack://application:,,," + e.NewValue);
                 var resourceStream = Application.GetResourceStream(relSourceFileName);
+                if (resourceStream != null && resourceStream.Stream != null)
+                    resourceStream.Stream.Dispose();
 
 
             }
