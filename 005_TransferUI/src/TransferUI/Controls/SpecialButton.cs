@@ -128,10 +128,12 @@ namespace TransferUI.Controls
         private static void ImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue != null && e.NewValue.ToString()!="") {
-                Application.GetResourceStream(new System.Uri("pack://application:,,," + e.NewValue));
+                var info = Application.GetResourceStream(new System.Uri("pack://application:,,," + e.NewValue));
+                if (info != null) info.Stream.Dispose();
             }
-            else {
-                Application.GetResourceStream(new System.Uri("pack://application:,,," + e.OldValue));
+            else if (e.OldValue != null && e.OldValue.ToString() != "") {
+                var info = Application.GetResourceStream(new System.Uri("pack://application:,,," + e.OldValue));
+                if (info != null) info.Stream.Dispose();
             }
         }
 
