@@ -87,11 +87,13 @@ namespace TransferUI.Controls
         {
             if (e.NewValue != null && e.NewValue.ToString() != "")
             {
-                Application.GetResourceStream(new System.Uri("pack://application:,,," + ((String)e.NewValue)));
+                var info = Application.GetResourceStream(new System.Uri("pack://application:,,," + ((String)e.NewValue)));
+                if (info != null && info.Stream != null) info.Stream.Dispose();
             }
-            else
+            else if (e.OldValue != null && e.OldValue.ToString() != "")
             {
-                Application.GetResourceStream(new System.Uri("pack://application:,,," + ((String)e.OldValue)));
+                var info = Application.GetResourceStream(new System.Uri("pack://application:,,," + ((String)e.OldValue)));
+                if (info != null && info.Stream != null) info.Stream.Dispose();
             }
         }
     }
