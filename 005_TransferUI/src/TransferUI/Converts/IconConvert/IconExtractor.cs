@@ -65,6 +65,12 @@ namespace TransferUI.Converts.IconConvert
         [DllImport("shell32", EntryPoint = "SHGetFileInfo")]
         private static extern int SHGetFileInfo(string pszPath, uint dwFileAttributes, out SHFILEINFO psfi, uint cbFileInfo, uint flags);
 
+        [DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Gets a System.Windows.Media.ImageSource containing the small icon of the specified file or folder
         /// </summary>
@@ -101,6 +107,10 @@ namespace TransferUI.Converts.IconConvert
                 {
                     return null;
                 }
+                finally
+                {
+                    DestroyIcon(shfi.hIcon);
+                }
             }
             return null;
         }
@@ -134,13 +144,28 @@ namespace TransferUI.Converts.IconConvert
                 {
                     System.Drawing.Icon myIcon = System.Drawing.Icon.FromHandle(shfi.hIcon);
 
-                    System.Drawing.Image image = System.Drawing.Image.FromHbitmap(myIcon.ToBitmap().GetHbitmap());
+                    using (System.Drawing.Bitmap iconBitmap = myIcon.ToBitmap())
+                    {
+                        IntPtr hBitmap = iconBitmap.GetHbitmap();
+                        try
+                        {
+                            System.Drawing.Image image = System.Drawing.Image.FromHbitmap(hBitmap);
 
-                    return image;
+                            return image;
+                        }
+                        finally
+                        {
+                            DeleteObject(hBitmap);
+                        }
+                    }
                 }
                 catch
                 {
                     return null;
+                }
+                finally
+                {
+                    DestroyIcon(shfi.hIcon);
                 }
             }
             return null;
