@@ -47,12 +47,13 @@ namespace TransferUI.DataAccess.Photo.PhotoFromXP
             try
             {
                 // If this call throws, for example because the DLL cannot be loaded, registerRes
-                // is still 0 when it is logged and returned.
+                // is still 0 when it is logged, and the exception is passed on to the caller.
                 registerRes = DllRegisterServer();
             }
             catch
             {
                 LogMessager.WriteInfo("DllRegister Server:" + registerRes); 
+                throw;
             }
             return registerRes;
         }
