@@ -60,6 +60,10 @@ namespace TransferUI.DataAccess
                 var purList = ipod.Purchase.PurchasesTracks;
                 if(purList != null && purList.Count() > 0)
                 {
+                    if (_sourceTracks == null)
+                    {
+                        _sourceTracks = new List<Track>();
+                    }
                     _sourceTracks.AddRange(purList);
                 }
             }
