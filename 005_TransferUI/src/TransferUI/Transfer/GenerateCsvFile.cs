@@ -86,7 +86,7 @@ namespace TransferUI.Transfer
             catch (IOException ex)
             {
                 LogMessager.WriteInfo("generate file error:" + ex.Message.ToString());
-                return;
+                ResultDataManager.getInstence().AddFailedToCollection(fileSavePath);
             }
         }
 
@@ -632,7 +632,6 @@ namespace TransferUI.Transfer
                 {
                     sb.Append(CovertSpecialChar(valueList));
                 }
-                sb.Append("\n");
             }
             return sb.ToString();
         }
