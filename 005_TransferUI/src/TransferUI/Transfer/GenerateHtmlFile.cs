@@ -419,7 +419,6 @@ namespace TransferUI.Transfer
                             this.builderList.Clear();
                         }
                         else { LogMessager.WriteInfo("Get Save File Path Is Failed - Call Histroy."); }
-                        singleT.OneItemCompleted(fileNameKey);
                         if (singleT.CurrentItems == singleT.TotalItems) { break; }
                     }
                     LogMessager.WriteInfo("Step:generate html call history over");
@@ -539,6 +538,7 @@ namespace TransferUI.Transfer
                         tempPath = Path.Combine(tempPath, "message");
                         break;
                     case MenuItemCategory.Bookmarks:
+                    case MenuItemCategory.SafariHistory:
                         tempPath = Path.Combine(tempPath, "bookmark");
                         break;
                     default:
@@ -741,7 +741,6 @@ namespace TransferUI.Transfer
                     {
                         singleT.OnprogressMessage(fu.Name);
                         CreateBookmark(fu);
-                        singleT.OneItemCompleted(fu.Name);
                         if (singleT.CurrentItems == singleT.TotalItems) { break; }
                     }
                 }
@@ -1026,7 +1025,7 @@ namespace TransferUI.Transfer
                                     {
                                         if (messageModel.MsgText[messageModel.MsgText.Length - 1] == '￼')
                                         {
-                                            if (attList != null && attList.Count > 0)
+                                            if (attList != null && attList.Count > attindex)
                                             {
                                                 CreateAttachemntHtml(attList[attList.Count - 1],isread);
                                             }
