@@ -882,6 +882,7 @@ namespace TransferUI.Transfer
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Create File Path is Error. Exception:"+ e.Message);
             }
 
+            fileName = newFileName;
             int i = 1;
             while (File.Exists(filePath))
             {
