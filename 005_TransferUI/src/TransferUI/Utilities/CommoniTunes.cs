@@ -190,7 +190,7 @@ namespace TransferUI.Utilities
                         var appTrack = this._library.Tracks
                             .Find(isAppTrack);
 
-                        if (appTrack.AppKey == appkey)
+                        if (appTrack != null && appTrack.AppKey == appkey)
                         {
                             return true; 
                         }
