@@ -182,8 +182,15 @@ namespace TransferUI.Utilities.DragManager
 
                 // This centres the badge on the cursor: with the 56 by 56 size, a cursor at (500,
                 // 300) puts the window at Left 472, Top 272.
-                this._dragdropWindow.Left = (double)p.X - this._dragWinWidth / 2;
-                this._dragdropWindow.Top = (double)p.Y - this._dragWinHeigth / 2;
+                Point pos = new Point(p.X, p.Y);
+                PresentationSource source = PresentationSource.FromVisual(this._listview);
+                if (source != null && source.CompositionTarget != null)
+                {
+                    pos = source.CompositionTarget.TransformFromDevice.Transform(pos);
+                }
+
+                this._dragdropWindow.Left = pos.X - this._dragWinWidth / 2;
+                this._dragdropWindow.Top = pos.Y - this._dragWinHeigth / 2;
             }
         }
 
