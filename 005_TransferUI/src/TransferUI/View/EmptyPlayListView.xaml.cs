@@ -151,6 +151,12 @@ namespace TransferUI.View
                 {
                     this.EmptyListView.SelectedItems.Clear();
                 }
+                // SelectAll raises no event when every row is already selected, so rebuild here too.
+                emptyPlaylistVM.SelectedEmpytPlayLists.Clear();
+                foreach (var item in this.EmptyListView.SelectedItems)
+                {
+                    emptyPlaylistVM.SelectedEmpytPlayLists.Add((PlaylistCollection)item);
+                }
             }));
         }
 
