@@ -100,7 +100,7 @@ namespace TransferUI.View {
                 #region com
                 Process[] plist = Process.GetProcesses();
                 foreach (Process p in plist) {
-                    if (p.ProcessName.ToString().ToLower() == "anytrans.exe") {
+                    if (p.ProcessName.ToString().ToLower() == "anytrans") {
                         p.Kill();
                     }
                 }
@@ -435,9 +435,16 @@ namespace TransferUI.View {
         private void KilliTunesHepler() {
             try {
                 Thread killThread = new Thread(new ThreadStart(() => {
-                    Process[] ps = Process.GetProcessesByName("iTunesHelper");
-                    foreach (Process item in ps) {
-                        item.Kill();
+                    try {
+                        Process[] ps = Process.GetProcessesByName("iTunesHelper");
+                        foreach (Process item in ps) {
+                            item.Kill();
+                        }
+                    }
+                    catch (Exception threadEx) {
+                        LogMessager.Write(
+                            string.Format("StackTrace:{0}---Message:{1}",
+                            threadEx.StackTrace, threadEx.Message), LogMessager.LogMessageType.Error);
                     }
                 }));
                 killThread.Start();
@@ -604,11 +611,11 @@ namespace TransferUI.View {
                     if (mainVM.CurrDeviceVM != null && mainVM.CurrDeviceVM.iPod != null) {
                         sendLogWin.Tag = mainVM.CurrDeviceVM.iPod.DeviceInfo.SerialNumber;
                     }
-                    IntPtr winHandler = new WindowInteropHelper(sendLogWin).Handle;
-                    SendLogWinViewModel sendLogWinVM = new SendLogWinViewModel(winHandler);
-                    sendLogWin.DataContext = sendLogWinVM;
                     sendLogWin.Owner = this;
                     sendLogWin.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+                    IntPtr winHandler = new WindowInteropHelper(sendLogWin).EnsureHandle();
+                    SendLogWinViewModel sendLogWinVM = new SendLogWinViewModel(winHandler);
+                    sendLogWin.DataContext = sendLogWinVM;
                     sendLogWin.ShowDialog();
                 }));
         }
