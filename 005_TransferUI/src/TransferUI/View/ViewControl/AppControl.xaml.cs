@@ -303,6 +303,13 @@ namespace TransferUI.View.ViewControl
                 Border NameBorder = sender as Border;
                 ApplicationItemViewModel appItemVM = NameBorder.DataContext as ApplicationItemViewModel;
 
+                ApplicationViewModel appVM = this.DataContext as ApplicationViewModel;
+                if (appVM != null && new Version(appVM._ipod.DeviceInfo.Version) >= new Version("8.3"))
+                {
+                    ToolsHelperView.OpenConfirmWindow(string.Format(LanguageResManager.GetResourceValue("application_id_7"), productName), ButtonType.Ok);
+                    return;
+                }
+
                 OpenAppDocument(appItemVM);
             }
         }
