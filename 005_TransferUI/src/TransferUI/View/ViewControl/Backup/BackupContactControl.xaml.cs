@@ -44,6 +44,14 @@ namespace TransferUI.View.ViewControl.Backup
 		public BackupContactControl()
 		{
 			this.InitializeComponent();
+			this.Unloaded += (s, e) =>
+			{
+				var vm = this.DataContext as BackupContactViewModel;
+				if (vm != null)
+				{
+					vm.LoadContactsEvent -= new BackupContactViewModel.LoadContactsHandler(this.contactVM_LoadContactsEvent);
+				}
+			};
 		}
 		
 		/// <summary>
@@ -273,9 +281,8 @@ namespace TransferUI.View.ViewControl.Backup
 					}
 				}
 				
-				// Uses the same switch as the size handler but with a threshold of 30. For
-				// example, 25 contacts keep the plain background here but not after a resize.
-				if (vm.Contacts.Count < 30)
+				// Uses the same switch and threshold as the size handler.
+				if (vm.Contacts.Count < 18)
 				{
 					this.listBg.Visibility = Visibility.Visible;
 					this.ContactListView.AlternationCount = 0;
@@ -300,6 +307,7 @@ namespace TransferUI.View.ViewControl.Backup
 			
 			if (vm != null)
 			{
+				vm.LoadContactsEvent -= new BackupContactViewModel.LoadContactsHandler(this.contactVM_LoadContactsEvent);
 				vm.LoadContactsEvent += new BackupContactViewModel.LoadContactsHandler(this.contactVM_LoadContactsEvent);
 			}
 		}
