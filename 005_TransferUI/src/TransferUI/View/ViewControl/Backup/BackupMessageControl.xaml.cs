@@ -42,7 +42,7 @@ namespace TransferUI.View.ViewControl.Backup
                 foreach (var item in contactView.Items)
                 {
                     var one = item as SMSContactViewModel;
-                    one.IsSelected = true;
+                    one.IsSelected = ((CheckBox)sender).IsChecked == true;
                 }
             }
             _allChecked = false;
