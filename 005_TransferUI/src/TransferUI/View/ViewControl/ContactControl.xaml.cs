@@ -398,8 +398,8 @@ namespace TransferUI.View.ViewControl
                 }
                 if (tag == "EmailAddresses")
                 {
-                    ContactKeyValueViewModel contactKeyValueViewModel = new ContactKeyValueViewModel(PHONE_NUMBER_ENTITY_NAME);
-                    contactKeyValueViewModel.Key = Convert.ToString((contactViewModel.SelectedContact.PhoneNumbers.Count - 1));
+                    ContactKeyValueViewModel contactKeyValueViewModel = new ContactKeyValueViewModel(EMAIL_ADDRESS_ENTITY_NAME);
+                    contactKeyValueViewModel.Key = Convert.ToString((contactViewModel.SelectedContact.EmailAddresses.Count - 1));
                     contactKeyValueViewModel.ContactKey = contactViewModel.SelectedContact.Key;
                     contactKeyValueViewModel.ShowType = TransferUI.Utilities.LanguageResManager.GetResourceValue("contact_id_5");
                     contactKeyValueViewModel.Type = this.contactEditResourceBag["contact_id_5"];
@@ -408,8 +408,8 @@ namespace TransferUI.View.ViewControl
                 }
                 if (tag == "Urls")
                 {
-                    ContactKeyValueViewModel contactKeyValueViewModel = new ContactKeyValueViewModel(PHONE_NUMBER_ENTITY_NAME);
-                    contactKeyValueViewModel.Key = Convert.ToString((contactViewModel.SelectedContact.PhoneNumbers.Count - 1));
+                    ContactKeyValueViewModel contactKeyValueViewModel = new ContactKeyValueViewModel(URL_ENTITY_NAME);
+                    contactKeyValueViewModel.Key = Convert.ToString((contactViewModel.SelectedContact.Urls.Count - 1));
                     contactKeyValueViewModel.ContactKey = contactViewModel.SelectedContact.Key;
                     contactKeyValueViewModel.ShowType = TransferUI.Utilities.LanguageResManager.GetResourceValue("contact_id_5");
                     contactKeyValueViewModel.Type = this.contactEditResourceBag["contact_id_5"];
@@ -418,8 +418,8 @@ namespace TransferUI.View.ViewControl
                 }
                 if (tag == "RelatedNames")
                 {
-                    ContactKeyValueViewModel contactKeyValueViewModel = new ContactKeyValueViewModel(PHONE_NUMBER_ENTITY_NAME);
-                    contactKeyValueViewModel.Key = Convert.ToString((contactViewModel.SelectedContact.PhoneNumbers.Count - 1));
+                    ContactKeyValueViewModel contactKeyValueViewModel = new ContactKeyValueViewModel(RELATED_NAME_ENTITY_NAME);
+                    contactKeyValueViewModel.Key = Convert.ToString((contactViewModel.SelectedContact.RelatedNames.Count - 1));
                     contactKeyValueViewModel.ContactKey = contactViewModel.SelectedContact.Key;
                     contactKeyValueViewModel.ShowType = TransferUI.Utilities.LanguageResManager.GetResourceValue("contact_id_17");
                     contactKeyValueViewModel.Type = this.contactEditResourceBag["contact_id_17"];
@@ -577,7 +577,7 @@ namespace TransferUI.View.ViewControl
                     ContactIMViewModel m = _IMMenuTextBox.DataContext as ContactIMViewModel;
                     string temp = m.Service;
                     m.Service = item.Header.ToString();
-                    string userName = null;
+                    string userName = m.User;
                     if (!string.IsNullOrEmpty(temp))
                     {
                         if (m.User.Contains(temp))
