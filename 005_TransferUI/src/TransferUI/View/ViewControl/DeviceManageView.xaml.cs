@@ -66,14 +66,14 @@ namespace TransferUI.View.ViewControl
             _TriangleSlideUpAnimation.Duration = TimeSpan.FromSeconds(0.2);
 
             _triangleFadeOutAnimation = new DoubleAnimation();
-            _triangleFadeOutAnimation.From = 100;
+            _triangleFadeOutAnimation.From = 1;
             _triangleFadeOutAnimation.To = 0;
             _triangleFadeOutAnimation.Duration = TimeSpan.FromSeconds(0.2);
             _triangleFadeOutAnimation.FillBehavior = FillBehavior.Stop;
 
             _triangleFadeInAnimation = new DoubleAnimation();
             _triangleFadeInAnimation.From = 0;
-            _triangleFadeInAnimation.To = 100;
+            _triangleFadeInAnimation.To = 1;
             _triangleFadeInAnimation.FillBehavior = FillBehavior.Stop;
             _triangleFadeInAnimation.Duration = TimeSpan.FromSeconds(0.2);
             _triangleFadeOutAnimation.FillBehavior = FillBehavior.Stop;
@@ -293,6 +293,10 @@ namespace TransferUI.View.ViewControl
                 for (int i = 0; i < oversize; i++) //Adjust the eleemnts count of rsec line
                 {
                     int lastSrornParam1Index = lastLine - 1 - i;
+                    if (lastSrornParam1Index <= 3)//Back up must be 4 item,so we don't move item from DeviceMenuItemsFirstLineList
+                    {
+                        break;
+                    }
                     MenuItemModel lastSrornParam1 = vm.DeviceMenuItemsFirstLineList[lastSrornParam1Index];
                     if (lastSrornParam1 != null)
                     {
