@@ -61,11 +61,17 @@ namespace TransferUI.View.ViewControl {
         private static void ImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
             if (e.NewValue != null && e.NewValue.ToString() != "") {
                 var resourceUri = "pack://application:,,," + e.NewValue;
-                Application.GetResourceStream(new Uri(resourceUri));
+                var resourceInfo = Application.GetResourceStream(new Uri(resourceUri));
+                if (resourceInfo != null) {
+                    resourceInfo.Stream.Dispose();
+                }
             }
             else {
                 var resourceUri = "pack://application:,,," + e.OldValue;
-                Application.GetResourceStream(new Uri(resourceUri));
+                var resourceInfo = Application.GetResourceStream(new Uri(resourceUri));
+                if (resourceInfo != null) {
+                    resourceInfo.Stream.Dispose();
+                }
             }
         }
     }
