@@ -48,6 +48,8 @@ namespace TransferUI.View.ViewControl
                 photoListView_ScrollChanged(null,null);
                 isScrollChanged = false;
             }
+            if (pdm == null)
+                return;
             if (pdm.ItemCategory == MenuItemCategory.Panoramas)
             {
                 photoListView.Style = (Style)TryFindResource("panoramasTileView");
@@ -131,7 +133,8 @@ namespace TransferUI.View.ViewControl
                                 panelPhotoVM.Add(targetPiecePhotoViewModel);
                             }
                         }));
-                        LoadPhotoThumbnail(pdvm, panelPhotoVM,false);
+                        lock (gridViewPhotoList)
+                            LoadPhotoThumbnail(pdvm, panelPhotoVM,false);
                     }));
                 thread.Start();
             }
@@ -161,7 +164,8 @@ namespace TransferUI.View.ViewControl
                                 panelPhotoVM.Add(targetPiecePhotoViewModel);
                             }
                         }));
-                        LoadPhotoThumbnail(pdvm, panelPhotoVM,true);
+                        lock (photoList)
+                            LoadPhotoThumbnail(pdvm, panelPhotoVM,true);
                     }));
                 thread.Start();
             }
@@ -294,32 +298,8 @@ namespace TransferUI.View.ViewControl
             CheckBox cb = sender as CheckBox;
             PhotoItemViewModel piv = cb.DataContext as PhotoItemViewModel;
 
-            string content = string.Empty;
-            if (cb.IsChecked == true && piv != null)
-            {
-                foreach (PhotoItemViewModel piV in pvm.PhotosInAlbum)
-                {
-                    DateTime time = Convert.ToDateTime(piV.CreateDate);
-                    content = time.ToString("yyyy-MM-dd");
-                    if (content == Convert.ToDateTime(piv.CreateDate).ToString("yyyy-MM-dd") && piv != piV)
-                    {
-                        piV.IsGroupContent = Visibility.Visible;
-                    }
-                }
-
-            }
-            else
-            {
-                foreach (PhotoItemViewModel piV in pvm.PhotosInAlbum)
-                {
-                    DateTime time = Convert.ToDateTime(piV.CreateDate);
-                    content = time.ToString("yyyy-MM-dd");
-                    if (content == Convert.ToDateTime(piv.CreateDate).ToString("yyyy-MM-dd") && piv != piV)
-                    {
-                        piV.IsGroupContent = Visibility.Collapsed;
-                    }
-                }
-            }
+            // IsChecked is bound to IsExpanded; the view model also copes with a date that does not parse.
+            pvm.ExpandedCommandMethod(piv);
         }
         private void allChecked_Click(object sender, RoutedEventArgs e)
         {
@@ -330,8 +310,14 @@ namespace TransferUI.View.ViewControl
             {
                 foreach (PhotoItemViewModel piv in pvm.PhotosInAlbum)
                 {
-                    DateTime time = Convert.ToDateTime(piv.CreateDate);
-                    content = time.ToString("yyyy-MM-dd");
+                    try
+                    {
+                        content = Convert.ToDateTime(piv.CreateDate).ToString("yyyy-MM-dd");
+                    }
+                    catch (Exception)
+                    {
+                        content = piv.CreateDate;
+                    }
                     if (content == cb.Content.ToString())
                     {
                         piv.IsSelected = true;
