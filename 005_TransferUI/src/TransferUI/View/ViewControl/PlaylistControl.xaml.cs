@@ -337,6 +337,8 @@ namespace TransferUI.View.ViewControl
             {
                 var thread = new System.Threading.Thread(delegate()
                 {
+                    lock (this.tempTrackModelList)
+                    {
                     List<TrackModel> panelTrackVM = new List<TrackModel>();
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                    {
@@ -384,6 +386,7 @@ namespace TransferUI.View.ViewControl
                     for (int i = 0; i < this.tempTrackModelList.Count; i++)
                     {
                         playlistVM.GetMediaItemArtWork(this.tempTrackModelList[i]);
+                    }
                     }
                 });
                 thread.Start();
