@@ -22,6 +22,16 @@ namespace TransferUI.View.ViewControl
         public SafariHistoryControl()
         {
             InitializeComponent();
+            this.Unloaded += UserControl_Unloaded;
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            SafariHistoryViewModel viewModel = this.DataContext as SafariHistoryViewModel;
+            if (viewModel != null)
+            {
+                viewModel.RefreshCompletedEvent -= new SafariHistoryViewModel.RefreshCompletedHandle(RefreshCompleted);
+            }
         }
 
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -66,6 +76,7 @@ namespace TransferUI.View.ViewControl
             if (viewModel != null)
             {
                 viewModel.switchButton = leafRadioBtn;
+                viewModel.RefreshCompletedEvent -= new SafariHistoryViewModel.RefreshCompletedHandle(RefreshCompleted);
                 viewModel.RefreshCompletedEvent += new SafariHistoryViewModel.RefreshCompletedHandle(RefreshCompleted);
             }
         }
