@@ -86,7 +86,7 @@ namespace TransferUI.View.ViewControl
             itunesLibraryVM.LoadingFinishedEvent += new iTunesLibraryViewModel.LoadingFinishedHandler(itunesLibraryVM_LoadingFinishedEvent);
             if (_triggerRotateAnimationCount == 0)
             {
-                LoadingImge.BeginStoryboard(_rotateStoryBoard);
+                LoadingImge.BeginStoryboard(_rotateStoryBoard, HandoffBehavior.SnapshotAndReplace, true);
                 _triggerRotateAnimationCount++;
             }
         }
@@ -102,7 +102,7 @@ namespace TransferUI.View.ViewControl
                 {
                     if (_triggerRotateAnimationCount == 0)
                     {
-                        LoadingImge.BeginStoryboard(_rotateStoryBoard);
+                        LoadingImge.BeginStoryboard(_rotateStoryBoard, HandoffBehavior.SnapshotAndReplace, true);
                         _triggerRotateAnimationCount++;
                     }
                 }));
@@ -113,6 +113,11 @@ namespace TransferUI.View.ViewControl
         {
             var vm = this.DataContext as iTunesLibraryViewModel;
             vm.LoadingFinishedEvent -= itunesLibraryVM_LoadingFinishedEvent;
+            this.Dispatcher.Invoke((Action)(() =>
+            {
+                _rotateStoryBoard.Stop(LoadingImge);
+                _triggerRotateAnimationCount = 0;
+            }));
         }
 
         private void CheckiTunesLibraryStatus()
