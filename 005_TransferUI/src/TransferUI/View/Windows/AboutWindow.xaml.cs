@@ -139,7 +139,7 @@ namespace TransferUI.View.Windows
         /// <param name="e"></param>
         private void Window_Deactivated(object sender, EventArgs e)
         {
-            mainBorder.Effect = (Effect)ToolsHelperView.CreateDropShadowEffect(true);
+            mainBorder.Effect = (Effect)ToolsHelperView.CreateDropShadowEffect(false);
         }
 
         /// <summary>
@@ -264,6 +264,10 @@ namespace TransferUI.View.Windows
                 if (string.IsNullOrEmpty(contactUsUrl))//没配置
                 {
                     contactUsUrl = LanguageResManager.GetResourceValue("ContactUs_url");
+                }
+                if (!string.IsNullOrEmpty(contactUsUrl))
+                {
+                    ToolsHelperView.OpenWebPage(contactUsUrl);
                 }
             }
         }
