@@ -152,16 +152,13 @@ namespace TransferUI.View.Windows {
 
         private void GetDeviceArtwork(TrackModel trackModel) {
             var _track = trackModel.TrackItem;
-            MediaType mediaType = (MediaType)_track.MediaType;
 
-            if (mediaType != MediaType.Audia && mediaType != MediaType.Video) {
-                if (this._ipod.DeviceInfo.IsIosDevice) {
-                    _track.GetIosMediaAlbumArtwork(this._ipod, ArtworkFormat.KCGColorSpaceRGB565);
-                    trackModel.ArtworkByte = _track.ArtworkByteData;
-                } else {
-                    _track.GetPodMediaAlbumArtwork(ArtworkFormat.KCGColorSpaceRGB565);
-                    trackModel.ArtworkBitmap = _track.ArtworkBitmap;
-                }
+            if (this._ipod.DeviceInfo.IsIosDevice) {
+                _track.GetIosMediaAlbumArtwork(this._ipod, ArtworkFormat.KCGColorSpaceRGB565);
+                trackModel.ArtworkByte = _track.ArtworkByteData;
+            } else {
+                _track.GetPodMediaAlbumArtwork(ArtworkFormat.KCGColorSpaceRGB565);
+                trackModel.ArtworkBitmap = _track.ArtworkBitmap;
             }
         }
 
@@ -281,7 +278,9 @@ namespace TransferUI.View.Windows {
                             }
                             String _tips = LanguageResManager.GetResourceValue("Common_id_30");
                             ToolsHelperView.OpenMessageWindow(_tips);
-                        } catch { }
+                        } catch (Exception ex) {
+                            ToolsHelperView.OpenMessageWindow(ex.Message);
+                        }
                     }
                 }
             } else {
@@ -296,7 +295,9 @@ namespace TransferUI.View.Windows {
 
                             String _tips = LanguageResManager.GetResourceValue("Common_id_30");
                             ToolsHelperView.OpenMessageWindow(_tips);
-                        } catch { }
+                        } catch (Exception ex) {
+                            ToolsHelperView.OpenMessageWindow(ex.Message);
+                        }
                     }
                 }
             }
