@@ -88,11 +88,11 @@ namespace TransferUI.View.Windows
             string temp = CommonTools.GetProgramTempPath(uniqueID);
             String ipodName = DirectoryNameValidater.CorrectFileName(ipodObj.DeviceInfo.DeviceName) + "_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
 
-            if (File.Exists(ipodName))
+            if (File.Exists(Path.Combine(temp, ipodName)))
             {
                 try
                 {
-                    File.Delete(ipodName);
+                    File.Delete(Path.Combine(temp, ipodName));
                 }
                 catch { }
             }
