@@ -62,7 +62,7 @@ namespace TransferUI.View.Windows
         /// <param name="e"></param>
         private void Window_Deactivated(object sender, EventArgs e)
         {
-            mainBorder.Effect = (Effect)ToolsHelperView.CreateDropShadowEffect(true);
+            mainBorder.Effect = (Effect)ToolsHelperView.CreateDropShadowEffect(false);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
