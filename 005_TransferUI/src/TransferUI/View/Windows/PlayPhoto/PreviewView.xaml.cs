@@ -34,6 +34,7 @@ namespace TransferUI.View.Windows.PlayPhoto
         private CalrivioPodLib.IPod _ipod;
         private int _currImgIndex = 0;
         private int LeftAngle = 0;
+        private int _loadVersion = 0;
         private System.Drawing.Image originalImage = null;
         private System.Drawing.Bitmap revolveimg;
         public List<PhotoItemViewModel> PhotoList
@@ -236,6 +237,8 @@ namespace TransferUI.View.Windows.PlayPhoto
         private void LoadPhotoOrgImg(string PhotoPath)
         {
             LoadBorder.Visibility = Visibility.Visible;
+            LeftAngle = 0;
+            int loadVersion = ++_loadVersion;
             Thread thread = new Thread(() =>
             {
                 if (_ipod.FileSystem.FileExists(PhotoPath))
@@ -249,6 +252,7 @@ namespace TransferUI.View.Windows.PlayPhoto
                                 Dispatcher display = Application.Current.Dispatcher;
                                 display.Invoke(new Action(() =>
                                 {
+                                    if (loadVersion != _loadVersion) return;
                                     ImageSource imgSrc = ReadIosOriginalImage(fs);
                                     if (imgSrc != null)
                                     {
@@ -275,6 +279,7 @@ namespace TransferUI.View.Windows.PlayPhoto
                     {
                         try
                         {
+                            if (loadVersion != _loadVersion) return;
                             if (CoverBitmapImg != null)
                             {
                                 SetImageSizeAndArea(true);
@@ -311,9 +316,13 @@ namespace TransferUI.View.Windows.PlayPhoto
                 {
 
                     byte[] buff = new byte[blockLen];
-                    fs.Read(buff, 0, buff.Length);
+                    int readLen = fs.Read(buff, 0, buff.Length);
+                    if (readLen <= 0)
+                    {
+                        break;
+                    }
                     fs.Seek((int)fs.Position, SeekOrigin.Begin);
-                    mstream.Write(buff, 0, buff.Length);
+                    mstream.Write(buff, 0, readLen);
                     mstream.Seek((int)mstream.Position, SeekOrigin.Begin);
                     buff = null;
                 }
@@ -321,8 +330,9 @@ namespace TransferUI.View.Windows.PlayPhoto
                 fs.Close();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                 mstream = null;
             }
             if (mstream != null && mstream.Length > 0)
@@ -603,7 +613,7 @@ namespace TransferUI.View.Windows.PlayPhoto
         /// </summary>
         private void leftwhirlBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (LeftAngle < 360)
+            if (LeftAngle < 270)
             {
                 LeftAngle += 90;
             }
