@@ -83,7 +83,7 @@ namespace TransferUI.View.Windows
                 {
                     foreach (var item in vm.UserPlaylists)
                     {
-                        item.IsSelected =true;
+                        item.IsSelected = ((CheckBox)sender).IsChecked == true;
                     }
                 }
             }
