@@ -39,7 +39,7 @@ namespace TransferUI.View.Windows
 
         private void Window_Deactivated(object sender, System.EventArgs e)
         {
-            mainBorder.Effect = ToolsHelperView.CreateDropShadowEffect(true) as Effect;
+            mainBorder.Effect = ToolsHelperView.CreateDropShadowEffect(false) as Effect;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
