@@ -176,7 +176,6 @@ namespace TransferUI.View.Windows
                         }
                         else
                         {
-                            StopAnimation();
                             e.Cancel = true;
                         }
                     }
