@@ -62,7 +62,7 @@ namespace TransferUI.View.Windows
 
         private void Window_Deactivated(object sender, EventArgs e)
         {
-            mainBorder.Effect = ToolsHelperView.CreateDropShadowEffect(true);
+            mainBorder.Effect = ToolsHelperView.CreateDropShadowEffect(false);
         }
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
