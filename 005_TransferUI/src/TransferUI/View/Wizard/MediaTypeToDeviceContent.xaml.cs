@@ -29,7 +29,7 @@ namespace TransferUI.View.Wizard
         private static ListSortDirection artistslistsort;
 
         /// <summary>
-        /// Never reset on load; it starts at Ascending, the enum's zero value.
+        /// Reset to Ascending on load, like the artist direction.
         /// </summary>
         private static ListSortDirection albumslistsort;
 
@@ -127,9 +127,9 @@ namespace TransferUI.View.Wizard
 
         private void Albumlistview_Loaded(object sender, RoutedEventArgs e)
         {
-            // Unlike the artist list, the direction is not reset first, so the first album order
-            // depends on earlier sorts: from the initial Ascending value it flips to Descending
-            // and shows A before B.
+            // As with the artist list, the direction is reset first, so it flips to Descending
+            // and the first album order after loading always shows A before B.
+            albumslistsort = ListSortDirection.Ascending;
             this.sortAlbum();
         }
 
