@@ -920,6 +920,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                             DoTransfer();
                             transfer.ShowTransferWindow();
                         }
+                        else
+                        {
+                            this.IsAllowDrop = true;
+                        }
                     }
                     else
                     {
@@ -1227,9 +1231,9 @@ namespace TransferUI.ViewModel.ControlViewModel
                     {
                         ToolsHelperView.OpenMessageWindow(LanguageResManager.GetResourceValue("Common_id_16"));
                     }
-                    IsAllowDrop = true;
-                    transfer.TransferCompleted(true);
                 }
+                IsAllowDrop = true;
+                transfer.TransferCompleted(true);
             }));
             compressAppThread.Start();
         }
@@ -1458,6 +1462,10 @@ namespace TransferUI.ViewModel.ControlViewModel
             string message = string.Format(LanguageResManager.GetResourceValue("application_id_7"), this.productName);
             bool isWarning = true;
             ChooseTargetDevice();
+            if (targetiPod == null)
+            {
+                return;
+            }
             if (oldOSVersion >= ios84 || (new Version(targetiPod.DeviceInfo.Version) >= ios84))
             {
                 if (isWarning != false)
@@ -2026,7 +2034,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             }
             else
             {
-                if (ApplicationCollection == null || ApplicationCollection.Count == 0)
+                if (AppEntryList == null || AppEntryList.Count == 0)
                 {
                     rtn = false;
                 }
