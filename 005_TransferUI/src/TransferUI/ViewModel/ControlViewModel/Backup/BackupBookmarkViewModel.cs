@@ -499,9 +499,17 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 
         public List<TransferUI.ViewModel.ControlViewModel.BookmarkItemViewModel> GetAllItems()
         {
-            if (RootItems != null && RootItems.Count > 0)
+            if (bookmarklist != null && bookmarklist.Count > 0)
             {
-                var selectedItems = RootItems.Where(n => !n.IsFolder);
+                var selectedItems = bookmarklist.Where(b => !b.IsFolder).Select(b => new BookmarkItemViewModel()
+                {
+                    IsFolder = b.IsFolder,
+                    ID = b.ID,
+                    ChildrenCount = b.ChildrenCount,
+                    Name = b.Name,
+                    Url = b.Url,
+                    bookmark = b
+                });
                 if (selectedItems != null && selectedItems.Count() > 0)
                 {
                     return selectedItems.ToList();
@@ -630,7 +638,9 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             {
                 if (_loadingWindow != null)
                 {
+                    _loadingWindow.LoadDataEvent -= new LoadingWindow.LoadDataHandler(OnSearchContact);
                     _loadingWindow.Close();
+                    _loadingWindow = null;
                 }
             }));
         }
