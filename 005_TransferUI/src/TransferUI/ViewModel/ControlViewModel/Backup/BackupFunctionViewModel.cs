@@ -17,6 +17,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
     public class BackupFunctionViewModel : BackupViewModelBase
     {
         private ObservableCollection<TreeViewItemModel> _backupFunctionList = new ObservableCollection<TreeViewItemModel>();
+        private int _loadVersion;
         /// <summary>
         /// 备份的功能列表
         /// </summary>
@@ -46,10 +47,12 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                 return;
             }
 
+            int version = Interlocked.Increment(ref _loadVersion);
             Thread t = new Thread(() =>
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
+                    if (version != Thread.VolatileRead(ref _loadVersion)) return;
                     //清除操作
                     this.BackupFunctionList.Clear();
                 }));
@@ -61,6 +64,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                         //生成功能列表数据！
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
+                            if (version != Thread.VolatileRead(ref _loadVersion)) return;
                             this.BackupFunctionList.Add(item);
                         }));
                     }
