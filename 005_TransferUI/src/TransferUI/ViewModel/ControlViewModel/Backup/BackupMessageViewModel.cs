@@ -269,8 +269,9 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                     {
                         rStatue = _messageManager.GetDeviceMessageInfo(IsRefresh);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        ToolsHelper.SysLog.LogMessager.WriteInfo("get device message info ex:" + ex.Message);
                         rStatue = -1;
                     }
                     if (rStatue == 0)
@@ -292,10 +293,6 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                             IsHasData = Visibility.Visible;
                         }
                         CreateSMSContactData(SMSChatList);
-                        if (LoadedCompleteEvent != null)
-                        {
-                            LoadedCompleteEvent();
-                        }
                         System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
                         {
                             _messageManager.ExtractMessageDataEvent -= new MessageManager.ExtractMessageDataHandler(messageManager_ExtractMessageDataEvent);
@@ -407,6 +404,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                 }
                 System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                 {
+                    _smsContactList.Clear();
                     if (ContactList.Count > 0)
                     {
                         _smsContactList.AddRange(ContactList.ToList());
@@ -848,7 +846,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             {
                 try
                 {
-                    FileStream sourceStream = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream sourceStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                     byte[] image1 = new byte[sourceStream.Length];
                     sourceStream.Read(image1, 0, (int)image1.Length);
                     sourceStream.Close();
@@ -1037,7 +1035,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                 }
                 else
                 {
-                    List<SMSContactViewModel> smsContacts = _smsContactList.FindAll(p => p.FirstName.ToLower().Contains(_searchString) || p.LastName.ToLower().Contains(_searchString) || p.SMSName.Contains(_searchString));
+                    List<SMSContactViewModel> smsContacts = _smsContactList.FindAll(p => p.FirstName.ToLower().Contains(_searchString.ToLower()) || p.LastName.ToLower().Contains(_searchString.ToLower()) || p.SMSName.Contains(_searchString));
                     if (smsContacts != null)
                     {
                         if (smsContacts.Count == 0)
@@ -1441,7 +1439,10 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             if (!statue) { return image; }
             try
             {
-                image = System.Drawing.Image.FromStream(ms);
+                using (System.Drawing.Image streamImage = System.Drawing.Image.FromStream(ms))
+                {
+                    image = new System.Drawing.Bitmap(streamImage);
+                }
             }
             catch (Exception ee)
             {
