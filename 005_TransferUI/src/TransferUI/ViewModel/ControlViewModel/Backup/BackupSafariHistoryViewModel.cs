@@ -358,7 +358,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                 if (_historyList != null && _historyList.Count > 0)
                 {
                     CleanSelectItems();
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         foreach (var item in _historyList)
                         {
@@ -373,7 +373,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                 if (searchSafariHistory != null && searchSafariHistory.Count > 0)
                 {
                     CleanSelectItems();
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         foreach (var item in searchSafariHistory)
                         {
