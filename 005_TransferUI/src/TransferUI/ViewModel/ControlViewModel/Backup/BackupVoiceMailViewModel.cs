@@ -434,6 +434,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                 {
                     VoiceMailList.Clear();
                 }));  
+            IsHasData = Visibility.Collapsed;
 
             if (string.IsNullOrEmpty(_searchString))
             {
@@ -484,6 +485,10 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
                         }
                     }));
                 }
+                else
+                {
+                    IsHasData = Visibility.Visible;
+                }
             }
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -512,13 +517,16 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
             string strHour = "";
             string strMinute = "00:";
             string strSecond = "";
-            if (duration > 3600)
+            if (duration >= 3600)
             {
-                strHour = (duration / 3600).ToString() + ":";
+                strHour = ((long)duration / 3600).ToString() + ":";
+                strMinute = ((long)duration % 3600 / 60).ToString("00") + ":";
+                strSecond = ((long)duration % 60).ToString("00");
             }
-            else if (duration > 60)
+            else if (duration >= 60)
             {
-                strMinute = Convert.ToString(duration / 60) + ":";
+                strMinute = ((long)duration / 60).ToString("00") + ":";
+                strSecond = ((long)duration % 60).ToString("00");
             }
             else if(duration > 10)
             {
