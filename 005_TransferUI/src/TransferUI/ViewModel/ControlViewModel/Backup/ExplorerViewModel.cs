@@ -550,6 +550,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 			catch(Exception ex)
 			{
 				LogMessager.WriteInfo(string.Format("export backupfile error!---StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
+				throw;
 			}
 		}
 		#region Export
@@ -657,6 +658,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 								catch (Exception exx)
 								{
 									LogMessager.WriteInfo(string.Format("dowload explorer from icloud error!---StackTrace:{0}---Message:{1}", exx.StackTrace, exx.Message));
+									RegisterEvent(false);
 								}
 
 								LogMessager.WriteInfo("Complete to download icloud file.");
@@ -691,6 +693,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 								catch (Exception ex)
 								{
 									LogMessager.WriteInfo(string.Format("dowload explorer export file error 2!---StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
+									ResultDataManager.getInstence().AddFailedToCollection(itemModel.Title);
 								}
 
 								singleT.OneItemCompleted(itemModel.Title);
@@ -728,6 +731,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 								catch (Exception ex)
 								{
 									LogMessager.WriteInfo(string.Format("dowload explorer export file error 1!---StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
+									ResultDataManager.getInstence().AddFailedToCollection(itemModel.Title);
 								}
 
 								singleT.OneItemCompleted(itemModel.Title);
@@ -931,6 +935,7 @@ namespace TransferUI.ViewModel.ControlViewModel.Backup
 			catch(Exception ex)
 			{
 				LogMessager.WriteInfo(string.Format("export backupfile error!---StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
+				throw;
 			}
 		}
 		private void CopyFileFromEncriptedBackup(ManifestDataModel sourceManifestModel, string destPath)
