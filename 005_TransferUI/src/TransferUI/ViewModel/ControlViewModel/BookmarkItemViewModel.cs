@@ -98,7 +98,7 @@ namespace TransferUI.ViewModel.ControlViewModel {
 				_isFolder = value;
 				// This reads IsFolder, so it must come after the assignment above, or the icon
 				// would match the old value.
-				_treeNodeIcon = GetNormalBitmapSource();
+				TreeNodeIcon = GetNormalBitmapSource();
 				OnPropertyChanged("IsFolder");
 			}
 		}
