@@ -667,6 +667,17 @@ namespace TransferUI.ViewModel.ControlViewModel
                                     {
                                         operateItemModel.Parent.Children.Remove(operateItemModel);
                                     }
+                                    foreach (BookmarkItemViewModel shown in DisplayItems.ToList())
+                                    {
+                                        for (BookmarkItemViewModel node = shown; node != null; node = node.Parent)
+                                        {
+                                            if (node == operateItemModel)
+                                            {
+                                                DisplayItems.Remove(shown);
+                                                break;
+                                            }
+                                        }
+                                    }
                                 }
                                 )
                                 );
@@ -878,7 +889,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             Thread thread = new Thread(new ThreadStart(() =>
             {
-                if (operateItemModel != null)
+                if (_insertBookmarkList != null)
                 {
                     bookmarkService.InsertBookmarks(_insertBookmarkList);
                     AllBookmarks.AddRange(_insertBookmarkList);
@@ -1202,7 +1213,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 // Only for imports that are not from a browser and when a non-root folder is
                 // current: each imported item's parents are replaced by that single folder key, so
                 // the whole batch lands in that folder. operateItemModel must be set on this path.
-                if (!importbookmarkVM.IsImportFromBrowser && operateItemModel.IsRoot == false)
+                if (!importbookmarkVM.IsImportFromBrowser && operateItemModel != null && operateItemModel.IsRoot == false)
                 {
                     foreach (Bookmark item in _insertBookmarkList)
                     {
