@@ -782,10 +782,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                         }
                     }
                 }
-                catch (IOException ex)
+                catch (Exception ex)
                 {
-                    // Only IOException is caught and logged. In that case Image and ContactHead
-                    // keep their previous values, and any other exception reaches the caller.
+                    // File and decoding failures are caught and logged. In that case Image and
+                    // ContactHead keep their previous values.
                     LogMessager.WriteInfo("create contact head image fail+:" + ex);
                 }
             }
