@@ -408,7 +408,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     this.IsHasData = Visibility.Visible;
                 }
-                if (this.AllContacts != null && this.AllContacts.Count > 0)
+                if (this.AllContacts != null)
                 {
 
                     // Without a running WPF Application there is no dispatcher, so the method
@@ -504,11 +504,18 @@ namespace TransferUI.ViewModel.ControlViewModel
             // handler itself returns at once.
             Thread t = new Thread(new ThreadStart(() =>
             {
-                this.AllContacts = this._serviceContact.QueryContacts();
+                try
+                {
+                    this.AllContacts = this._serviceContact.QueryContacts();
 
-                // GetContactData runs here on the worker thread, which is why it sends its row
-                // changes through the dispatcher.
-                GetContactData();
+                    // GetContactData runs here on the worker thread, which is why it sends its row
+                    // changes through the dispatcher.
+                    GetContactData();
+                }
+                catch (Exception err)
+                {
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Refresh Device Contacts Is Error. Exception:" + err.Message);
+                }
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -779,6 +786,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                     contacts = this._serviceContact.InsertContacts(insertContacts);
                     if (contacts.Count > 0)
                     {
+                        if (this.AllContacts == null)
+                        {
+                            this.AllContacts = new List<ContactEntity>();
+                        }
                         this.AllContacts.AddRange(contacts);
                         // The new rows are appended at the end of Contacts with no re-sort, and
                         // they are added on the UI thread.
@@ -1302,9 +1313,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                 else
                 {
                     // Keeps contacts whose lowercased first, middle, last or company name contains
-                    // SearchString. SearchString itself is not lowercased, so "ann" finds "Anna"
-                    // but "Ann" finds nothing.
-                    List<ContactEntity> screenedContacts = AllContacts.FindAll(p => p.FirstName.ToLower().Contains(SearchString) || p.MiddleName.ToLower().Contains(SearchString) || p.LastName.ToLower().Contains(SearchString) || p.CompanyName.ToLower().Contains(SearchString));
+                    // the lowercased SearchString, so "ann" and "Ann" both find "Anna". A missing
+                    // name counts as empty.
+                    string searchKey = SearchString.ToLower();
+                    List<ContactEntity> screenedContacts = AllContacts.FindAll(p => (p.FirstName ?? "").ToLower().Contains(searchKey) || (p.MiddleName ?? "").ToLower().Contains(searchKey) || (p.LastName ?? "").ToLower().Contains(searchKey) || (p.CompanyName ?? "").ToLower().Contains(searchKey));
                     // FindAll never returns null, so in practice only the count test matters.
                     if (screenedContacts != null && screenedContacts.Count > 0)
                     {
