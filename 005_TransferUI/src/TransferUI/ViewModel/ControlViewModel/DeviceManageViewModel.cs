@@ -480,7 +480,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             set
             {
                 _deviceMenuItemsSecondLineList = value;
-                base.OnPropertyChanged("DeviceMenuItemList");
+                base.OnPropertyChanged("DeviceMenuItemsSecondLineList");
             }
         }
 
@@ -495,7 +495,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             set
             {
                 _deviceMenuItemsFirstLineList = value;
-                base.OnPropertyChanged("DeviceMenuFolderList");
+                base.OnPropertyChanged("DeviceMenuItemsFirstLineList");
             }
         }
 
@@ -745,15 +745,15 @@ namespace TransferUI.ViewModel.ControlViewModel
         #region Device Clone and Merge Methods
 
         /// <summary>
-        /// Reads the major version from the first character of the version string. It returns true
-        /// for iOS devices above 5; for example "7.1.2" gives 7 and true. Convert.ToInt32 throws
-        /// FormatException if that character is not a digit.
+        /// Reads the major version from the part of the version string before the first dot. It
+        /// returns true for iOS devices above 5; for example "7.1.2" gives 7 and true.
+        /// Convert.ToInt32 throws FormatException if that part is not a number.
         /// </summary>
         public bool CanCurrentDeviceClone()
         {
             if (iPod != null)
             {
-                int versionNo = Convert.ToInt32(iPod.DeviceInfo.Version.Substring(0, 1));
+                int versionNo = Convert.ToInt32(iPod.DeviceInfo.Version.Split('.')[0]);
                 if (iPod.DeviceInfo.IsIosDevice && versionNo > 5)
                 {
                     return true;
@@ -764,7 +764,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         /// <summary>
         /// Returns true when more than one device is connected and any device with a serial number
-        /// different from this one is an iOS device whose first version digit is above 5. It
+        /// different from this one is an iOS device whose major version is above 5. It
         /// returns false when there is no current device or no manager.
         /// </summary>
         public bool CanOtherDeviceClone()
@@ -785,7 +785,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                                 foreach (var ipod2 in others)
                                 {
                                     string ver = ipod2.DeviceInfo.Version;
-                                    int versionNo = Convert.ToInt32(ver.Substring(0, 1));
+                                    int versionNo = Convert.ToInt32(ver.Split('.')[0]);
                                     if (ipod2.DeviceInfo.IsIosDevice && versionNo > 5)
                                     {
                                         return true;
@@ -2458,7 +2458,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     foreach (var appItem in appInfoSourceDevice)
                     {
-                        var appVM = appInfoTargetDevice.Find(targetVM => targetVM.AppKey == appItem.AppKey);
+                        var appVM = appInfoTargetDevice != null ? appInfoTargetDevice.Find(targetVM => targetVM.AppKey == appItem.AppKey) : null;
                         if (appVM != null)
                         {
                             this.verifyItems.Add(appItem);
@@ -2730,6 +2730,15 @@ namespace TransferUI.ViewModel.ControlViewModel
             else if (diskSize > 64 && diskSize <= 128)
             {
                 diskSize = 128;
+            }
+            else if (diskSize > 128)
+            {
+                int nominalSize = 256;
+                while (nominalSize < diskSize)
+                {
+                    nominalSize *= 2;
+                }
+                diskSize = nominalSize;
             }
             return diskSize;
         }
@@ -3188,6 +3197,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                             calendarVM.BackToManagementEvent += LeafContentView_BackToManagementEvent;
                             calendarVM.LeafContentSwitchMenuVisibilityEvent += LeafContentView_LeafContentSwitchMenuVisibilityEvent;
                             cachePage.SetPageViewModel(MenuItemCategory.Calendar.ToString(), calendarVM);
+                            calendarItem.IsBtnEnabled = true;
                         }
 
                         LogMessager.WriteInfo("*Load VoiceMail Data*");
@@ -3613,6 +3623,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 voiceMemosVM.BackToManagementEvent += LeafContentView_BackToManagementEvent;
                 voiceMemosVM.LeafContentSwitchMenuVisibilityEvent += LeafContentView_LeafContentSwitchMenuVisibilityEvent;
                 cachePage.SetPageViewModel(MenuItemCategory.VoiceMemos.ToString(), voiceMemosVM);
+                voiceMemoItem.IsBtnEnabled = true;
                 CreateDiskSpaceInfo("VoiceMemo", categoryName, "DeviceView_id_10", voiceMemoItem.FileSize, voiceMemoItem.CountNumber);
             }
             else
