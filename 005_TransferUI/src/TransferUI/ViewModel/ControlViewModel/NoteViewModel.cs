@@ -364,6 +364,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 if (selectNotes!= null && selectNotes.Count>0)
                 {
                     this._serviceNote.DeleteNotes(selectNotes);
+                    AllNotes.RemoveAll(n => selectNotes.Contains(n));
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         List<NoteItemViewModel> selectedItems = this.GetSelectedItems();
@@ -546,7 +547,8 @@ namespace TransferUI.ViewModel.ControlViewModel
                 noteItemVM.NoteKey =insertNote.NoteKey;
                 noteItemVM.NoteContent = insertNote.Content;
                 noteItemVM.NoteTitle = insertNote.Subject;
-                noteItemVM.CreateDate = insertNote.DateModified.ToShortDateString();
+                noteItemVM.CreateDate = insertNote.DateCreated.ToShortDateString();
+                noteItemVM.CreateDateTime = insertNote.DateCreated;
                 noteItemVM.ModifyDate = insertNote.DateModified.ToShortDateString();
                 noteItemVM.IsSelected = true;
                 Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -562,18 +564,21 @@ namespace TransferUI.ViewModel.ControlViewModel
                 }));
                 //刷新视图
                
-                if (NoteItems != null)
+                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (NoteItems.Count == 0)
+                    if (NoteItems != null)
                     {
-                        IsHasData = Visibility.Visible;
+                        if (NoteItems.Count == 0)
+                        {
+                            IsHasData = Visibility.Visible;
+                        }
+                        else
+                        {
+                            IsHasData = Visibility.Collapsed;
+                            noteItemVM.IsSelected = true;
+                        }
                     }
-                    else
-                    {
-                        IsHasData = Visibility.Collapsed;
-                        NoteItems.First().IsSelected = true;
-                    }
-                }
+                }));
             }));
             thread.Start();
         }
@@ -1013,7 +1018,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         private bool CheckIsSearch()
         {
             bool result = false;
-            int notesCount = AllNotes.Count;
+            int notesCount = AllNotes != null ? AllNotes.Count : 0;
             if (string.IsNullOrEmpty(SearchString))
             {
                 if (NoteItems.Count != notesCount)
@@ -1072,8 +1077,8 @@ namespace TransferUI.ViewModel.ControlViewModel
                }//end if
                else
                {
-                   List<Note> contacts = AllNotes.FindAll(p => p.Subject.ToLower().Contains(SearchString)
-                       || p.Content.ToLower().Contains(SearchString));
+                   List<Note> contacts = AllNotes.FindAll(p => p.Subject.ToLower().Contains(SearchString.ToLower())
+                       || p.Content.ToLower().Contains(SearchString.ToLower()));
                    if (contacts != null && contacts.Count > 0)
                    {
                        foreach (Note note in contacts)
