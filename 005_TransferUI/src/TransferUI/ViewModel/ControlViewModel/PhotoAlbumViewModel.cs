@@ -504,6 +504,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                 Thread thrOpenDialog = new Thread(() =>
                     {
                         photoList = GetPhotos(albumItem, photoItem);
+                        if (_selectKey != albumItem.AlbumKey)
+                        {
+                            return;
+                        }
                         if (photoList != null && photoList.Count() > 0)
                         {
                             IsHasData = Visibility.Collapsed;
@@ -580,7 +584,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                     }
                 }));
 
-                AlbumPhotos.First().IsSelected = true;
+                if (AlbumPhotos.Count > 0)
+                {
+                    AlbumPhotos.First().IsSelected = true;
+                }
                 
                 StatisticalPhotos();//Statistical photo data
                 Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -1045,13 +1052,13 @@ namespace TransferUI.ViewModel.ControlViewModel
                         _delAlbumKey = 0;
                         ToolsHelper.SysLog.LogMessager.WriteInfo("Delete PhotoAlbum Ended!");
                     }
-                    RefreshCommandMethod();
                     if (_loadWin != null)
                     {
                         _loadWin.LoadDataEvent -= OnDeleteDataEvent;
                         _loadWin.Close();
                         _loadWin = null;
                     }
+                    RefreshCommandMethod();
                 }));
         }
         #endregion
@@ -1215,6 +1222,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                         //Start the thread for export
                         DoTransfer();
                         singleT.ShowTransferWindow();
+                    }
+                    else
+                    {
+                        IsAllowDrop = menuItemModel.ItemCategory == MenuItemCategory.PhotoShare || menuItemModel.ItemCategory == MenuItemCategory.PhotoBursts ? false : true;
                     }
                 }
                 else
@@ -1416,6 +1427,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
                 if (!singleT.PrepareTransferWindow(IsDragExport))
                 {
+                    IsAllowDrop = menuItemModel.ItemCategory == MenuItemCategory.PhotoShare || menuItemModel.ItemCategory == MenuItemCategory.PhotoBursts ? false : true;
                     return;
                 }
                 Thread thr = new Thread(() =>
@@ -1438,6 +1450,16 @@ namespace TransferUI.ViewModel.ControlViewModel
                             IsAllowDrop = menuItemModel.ItemCategory == MenuItemCategory.PhotoShare || menuItemModel.ItemCategory == MenuItemCategory.PhotoBursts ? false : true;
                         }));
 
+                        IsDragExport = false;
+                        DragExportFolderPath = string.Empty;
+                    }
+                    else
+                    {
+                        singleT.TransferCompleted(IsDragExport);
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            IsAllowDrop = menuItemModel.ItemCategory == MenuItemCategory.PhotoShare || menuItemModel.ItemCategory == MenuItemCategory.PhotoBursts ? false : true;
+                        }));
                         IsDragExport = false;
                         DragExportFolderPath = string.Empty;
                     }
