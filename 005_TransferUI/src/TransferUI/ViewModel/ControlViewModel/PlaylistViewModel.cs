@@ -1302,6 +1302,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                         DoTransfer();
                         transfer.ShowTransferWindow();
                     }
+                    else
+                    {
+                        IsAllowDrop = true;
+                    }
                 }
                 else
                 {
@@ -1508,6 +1512,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                         }
                         transfer.ShowTransferWindow();
                     }
+                    else
+                    {
+                        IsAllowDrop = true;
+                    }
                 }
                 else
                 {
@@ -1626,8 +1634,14 @@ namespace TransferUI.ViewModel.ControlViewModel
                     currTransfer = LanguageResManager.GetResourceValue("Common_id_14") + item.Name;
                     singleT.OnprogressMessage(currTransfer);
                     _ipod.FileSystem.FileCopyProgress += new FileCopyProgressHandler(FileSystem_FileCopyProgress);
-                    _ipod.FileSystem.CopyFileFromDevice(sourceFilePath, targetFilePath);
-                    _ipod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                    try
+                    {
+                        _ipod.FileSystem.CopyFileFromDevice(sourceFilePath, targetFilePath);
+                    }
+                    finally
+                    {
+                        _ipod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                    }
                     // The library entry gets the row's album and artist names along with the
                     // copied file path.
                     trackCOM.AddFileToiTunesLib(targetFilePath, item.AlbumName, item.Artist,0);
@@ -1642,6 +1656,8 @@ namespace TransferUI.ViewModel.ControlViewModel
             catch (System.IO.IOException ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("export to itunes fail:" + ex.ToString());
+                CalrivioPodLib.Transfer.ResultData.ResultDataManager.getInstence().AddFailedToCollection(sourceFilePath);
+                targetFilePath = null;
             }
             return targetFilePath;
         }
@@ -2193,11 +2209,14 @@ namespace TransferUI.ViewModel.ControlViewModel
         /// </summary>
         private void ComputeMusicInfo()
         {
-            int itemCount = 0;
-            long byteCount = 0;
-            itemCount = this.PlaylistTracks.Count;
-            byteCount = this.PlaylistTracks.Sum(t => t.ByteCount);
-            base.StatisticalDatas(itemCount, byteCount);
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                int itemCount = 0;
+                long byteCount = 0;
+                itemCount = this.PlaylistTracks.Count;
+                byteCount = this.PlaylistTracks.Sum(t => t.ByteCount);
+                base.StatisticalDatas(itemCount, byteCount);
+            }));
         }
 
         #endregion
@@ -2617,10 +2636,10 @@ namespace TransferUI.ViewModel.ControlViewModel
                         }
                     }));
                     
-                    // Only the track fields are lowercased, so SearchString must be lower case:
-                    // love matches the title Love Song, but Love matches nothing. The media-type
-                    // filter used by LoadPlaylistTrcks is not applied here.
-                    IEnumerable<Track> TackList = _currentPlaylist.BindingTrackList.FindAll(t => t.Title.ToLower().Contains(this.SearchString) || t.Artist.ToLower().Contains(this.SearchString) || t.Album.ToLower().Contains(this.SearchString));
+                    // The track fields and SearchString are lowercased, so love and Love both
+                    // match the title Love Song. The media-type filter used by LoadPlaylistTrcks
+                    // is not applied here.
+                    IEnumerable<Track> TackList = _currentPlaylist.BindingTrackList.FindAll(t => t.Title.ToLower().Contains(this.SearchString.ToLower()) || t.Artist.ToLower().Contains(this.SearchString.ToLower()) || t.Album.ToLower().Contains(this.SearchString.ToLower()));
                     if (TackList != null)
                     {
                         if (TackList.Count() == 0)
