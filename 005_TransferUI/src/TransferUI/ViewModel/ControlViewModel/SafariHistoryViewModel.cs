@@ -974,7 +974,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                                 // SearchString; a match in either keeps the entry. Example:
                                 // SearchString "news" keeps the title "Daily News", because "daily
                                 // news" contains it.
-                                safariList = this._safarihistorylist.FindAll(p => p.Title.ToLower().Contains(this.SearchString) || p.Url.ToLower().Contains(this.SearchString));
+                                safariList = this._safarihistorylist.FindAll(p => p.Title.ToLower().Contains(this.SearchString.ToLower()) || p.Url.ToLower().Contains(this.SearchString.ToLower()));
                             }
 
                             if (safariList != null && safariList.Count > 0)
