@@ -315,7 +315,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             IsSearchVisiable = Visibility.Collapsed;
             _iPod = pod;
-            string majorVersion = _iPod.DeviceInfo.Version.Substring(0, 1);
+            string majorVersion = _iPod.DeviceInfo.Version.Split('.')[0];
             int version = 0;
             int.TryParse(majorVersion, out version);
             if (version > 5)
@@ -756,7 +756,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             try
             {
-                var result = _iPod.FileSystem.GetAllFiles(path);
+                var result = fileSystem.GetAllFiles(path);
                 return result;
             }
             catch (Exception e)
@@ -796,6 +796,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                     singleT.TransferType = OperatingType.toPC;
                     if (!singleT.PrepareTransferWindow(IsDragExport))
                     {
+                        IsAllowFileDrop = IsAppExplore ? false : true;
                         return;
                     }
                     Thread thread = new Thread(new ThreadStart(() =>
@@ -1087,6 +1088,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("export backupfile error!---StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
+                ResultDataManager.getInstence().AddFailedToCollection(sourcePath);
             }
         }
         private long CalculateFileSize(string Path)
@@ -1757,7 +1759,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                             {
                                 TotalSize = 0;
                                 CurrentSize = 0;
-                                if (System.IO.File.Exists(selectItem.FilePath))
+                                if (_iPod.FileSystem.FileExists(selectItem.FilePath))
                                 {
                                     TotalSize = CalculateDeviceFileSize(selectItem.FilePath, _iPod);
                                 }
@@ -1765,13 +1767,15 @@ namespace TransferUI.ViewModel.ControlViewModel
                                 {
                                     TotalSize = CalculateDeviceFolderSize(selectItem.FilePath, _iPod);
                                 }
-                                long availableFreeSpace = _iPod.RefreshTotalDataAvailable();
+                                long availableFreeSpace = targetIpod.RefreshTotalDataAvailable();
                                 if (availableFreeSpace >= TotalSize)
                                 {
                                     string targetPath = "";
                                     targetPath = CreateTargetPath(targetIpod, selectItem.FilePath, selectItem.IsFolder);
                                     if (selectItem.IsFolder)
                                     {
+                                        _copySourceRoot = selectItem.FilePath;
+                                        _copyTargetRoot = targetPath;
                                         CopyFolderBetweenDevice(selectItem.FilePath, _iPod, targetIpod);
                                     }
                                     else
@@ -1790,6 +1794,9 @@ namespace TransferUI.ViewModel.ControlViewModel
             }
         }
 
+        private string _copySourceRoot = null;
+        private string _copyTargetRoot = null;
+
         private long CalculateDeviceFolderSize(string path, IPod ipod)
         {
             long size = 0;
@@ -1798,8 +1805,10 @@ namespace TransferUI.ViewModel.ControlViewModel
             {
                 foreach (var file in files)
                 {
-                    IPhoneConnector.IPhoneFile ifile = new IPhoneFile(ipod.iPhoneObject, file.FilePath, OpenMode.Read);
-                    size += ifile.Length;
+                    using (IPhoneConnector.IPhoneFile ifile = new IPhoneFile(ipod.iPhoneObject, file.FilePath, OpenMode.Read))
+                    {
+                        size += ifile.Length;
+                    }
                 }
             }
             List<CalrivioPodLib.Entity.FileInfoEntity> folders = _iPod.FileSystem.GetAllFolders(path);
@@ -1815,8 +1824,10 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         private long CalculateDeviceFileSize(string path, IPod ipod)
         {
-            IPhoneConnector.IPhoneFile file = new IPhoneFile(ipod.iPhoneObject, path, OpenMode.Read);
-            return file.Length;
+            using (IPhoneConnector.IPhoneFile file = new IPhoneFile(ipod.iPhoneObject, path, OpenMode.Read))
+            {
+                return file.Length;
+            }
         }
 
         private void CopyFolderBetweenDevice(string sourcePath, IPod _iPod, IPod targetIpod)
@@ -1826,12 +1837,14 @@ namespace TransferUI.ViewModel.ControlViewModel
             {
                 foreach (var file in files)
                 {
-                    string targetPath = CreateTargetPath(targetIpod, file.FilePath, false);
+                    string targetPath = CreateTargetPath(targetIpod, _copyTargetRoot + file.FilePath.Substring(_copySourceRoot.Length), false);
                     targetIpod.FileSystem.CopyFileDeviceBetween(file.FilePath, targetPath, _iPod.DriveLetter, targetIpod.DriveLetter, _iPod.iPhoneObject);
                     if (_iPod.iPhoneObject != null)
                     {
-                        IPhoneConnector.IPhoneFile ifile = new IPhoneFile(_iPod.iPhoneObject, file.FilePath, OpenMode.Read);
-                        CurrentSize += ifile.Length;
+                        using (IPhoneConnector.IPhoneFile ifile = new IPhoneFile(_iPod.iPhoneObject, file.FilePath, OpenMode.Read))
+                        {
+                            CurrentSize += ifile.Length;
+                        }
                         if (TotalSize > 0)
                         {
                             if (SingleTransfer.GetInstance().TotalItems >= 0)
@@ -1965,7 +1978,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 Action refreshAction = null;
                 {
                     FolderItemViewModel model = selected.First();
-                    string newPath = Path.Combine(currentExpandedFolder.FilePath, newName);
+                    string newPath = Path.Combine(currentExpandedFolder.FilePath, newName).Replace("\\", "/");
                     if (!_iphone.ItemExists(newPath))
                     {
                         try
@@ -2067,7 +2080,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     if (!string.IsNullOrEmpty(filePath))
                     {
-                        _iPod.FileSystem.CreateDirectory(filePath);
+                        fileSystem.CreateDirectory(filePath);
                         FolderItemViewModel model = new FolderItemViewModel();
                         model.Title = fileName;
                         model.FilePath = filePath;
@@ -2101,8 +2114,8 @@ namespace TransferUI.ViewModel.ControlViewModel
         /// <param name="inputValue">输入的文件夹名</param>
         private void CreateFolderPath(ref string folderPath, ref string fileName, string inputValue)
         {
-            folderPath = Path.Combine(currentExpandedFolder.FilePath, inputValue);
-            if (_iPod.FileSystem.DirectoryExists(folderPath))//如果路径存在
+            folderPath = Path.Combine(currentExpandedFolder.FilePath, inputValue).Replace("\\", "/");
+            if (fileSystem.DirectoryExists(folderPath))//如果路径存在
             {
                 if (inputValue.EndsWith(")"))
                 {
