@@ -196,6 +196,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             {
                 if (value != _track.RatingNumber)
                 {
+                    _track.RatingNumber = value;
                     OnPropertyChanged("RatingNumber");
                 }
             }
