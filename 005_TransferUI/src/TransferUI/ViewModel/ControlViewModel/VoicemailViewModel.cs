@@ -355,8 +355,18 @@ namespace TransferUI.ViewModel.ControlViewModel
             System.Threading.Thread th = new Thread(()=>
             {
                 IVoiceMail vmAccess = InformationFactory.CreateVoiceMail();
-                vmAccess.devicePod = this._ipod;
-                VoiceMails = vmAccess.GetVoicemail(0);
+                if (vmAccess != null)
+                {
+                    vmAccess.devicePod = this._ipod;
+                    try
+                    {
+                        VoiceMails = vmAccess.GetVoicemail(0);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogMessager.WriteInfo("Query Device Voicemail Is Error. Exception:" + ex.Message);
+                    }
+                }
                 LoadVoicemailData();
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -410,26 +420,28 @@ namespace TransferUI.ViewModel.ControlViewModel
         /// <param name="duration"></param>
         public static string GetTimeDuration(double duration)
         {
-            // Exactly one branch runs, so at most one part is filled, and the minute part defaults
-            // to "00:". For 45 the result is "00:" + "45" = "00:45", for 5 it is "00:05", and for
-            // 0 or less only "00:" is returned.
+            // Hours and minutes are taken off in turn and the rest fills the seconds, and the
+            // minute part defaults to "00:". For 45 the result is "00:" + "45" = "00:45", for 5 it
+            // is "00:05", and for 0 or less only "00:" is returned.
             string hour = "";
             string minue = "00:";
             string sencond = "";
             string time = "";
-            if (duration > 3600)
+            if (duration >= 3600)
             {
-                hour = duration / 3600 + ":";
+                hour = Convert.ToString((int)(duration / 3600)) + ":";
+                duration = duration % 3600;
             }
-            else if (duration > 60)
+            if (duration >= 60)
             {
-                minue = Convert.ToString(duration / 60) + ":";
+                minue = ((int)(duration / 60)).ToString("00") + ":";
+                duration = duration % 60;
             }
-            else if (duration > 10)
+            if (duration >= 10)
             {
                 sencond = Convert.ToString(duration / 1);
             }
-            else if (duration > 0)
+            else if (duration > 0 || hour != "" || minue != "00:")
             {
                 sencond = "0" + Convert.ToString(duration / 1);
             }
@@ -585,13 +597,14 @@ namespace TransferUI.ViewModel.ControlViewModel
                             {
                                 transfer.OnStepChangedMessage(LanguageResManager.GetResourceValue("Common_id_14") + fileName + "...");
                                 // File.Copy without overwrite throws IOException when the
-                                // destination exists; that and other IO errors are only logged,
-                                // and the row still counts as completed.
+                                // destination exists; that and other IO errors are logged and
+                                // recorded as failed, and the row still counts as completed.
                                 System.IO.File.Copy(srcFile, destFile);
                             }
                             catch (System.IO.IOException copyError)
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteInfo("copy file Error:" + copyError.ToString());
+                                CalrivioPodLib.Transfer.ResultData.ResultDataManager.getInstence().AddFailedToCollection(track.Path);
                             }
                         }
                         else {
@@ -809,9 +822,9 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     List<VoiceMailViewModel> FindTracks = VoiceMailDatas.FindAll((t) =>
                     {
-                        // The sender name is lowercased but the search string is used as given, so
-                        // "ann" matches "Anna".
-                        return t.Name.ToLower().Contains(this.SearchString);
+                        // Both the sender name and the search string are lowercased, so "Ann"
+                        // matches "anna".
+                        return t.Name.ToLower().Contains(this.SearchString.ToLower());
                     });
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
