@@ -627,7 +627,7 @@ namespace TransferUI.ViewModel
                                         // is trimmed of surrounding whitespace before it reaches
                                         // the importer.
                                         string converCachePath = TransferUI.Properties.Settings.Default.ConvertCachePath.Trim();
-                                        if (iPod.DeviceInfo.IsAirSync)
+                                        if (iPod != null && iPod.DeviceInfo.IsAirSync)
                                         {
                                             // AirSync devices use AirSyncImporter and others use
                                             // FileImporter. Both receive the same tracks, category
@@ -1404,7 +1404,7 @@ namespace TransferUI.ViewModel
 
         /// <summary>
         /// Runs one import of iTunes-library items into the destination device dInfinity. The
-        /// mediaTypeInfo string chooses the path: any value other than the Category_Applications
+        /// mediaTypeInfo string chooses the path: any value other than the Nodes.Applications
         /// name goes through iTunesToDevice with the group's tracks, and that exact name installs
         /// the files as applications through the destination's ApplicationViewModel.
         /// </summary>
@@ -1427,7 +1427,7 @@ namespace TransferUI.ViewModel
 
             if (bCheckPod)
             {
-                if (mediaTypeInfo != LeftTreeNodesEnum.Category_Applications.ToString())
+                if (mediaTypeInfo != Nodes.Applications.ToString())
                 {
                     string converCachePath = TransferUI.Properties.Settings.Default.ConvertCachePath.Trim();
                     // Only the Track of each entry is carried over; the file paths in the entries
@@ -1456,14 +1456,14 @@ namespace TransferUI.ViewModel
                     AppProgressView procedureView = new AppProgressView();
 
                     ApplicationViewModel tmpApp = null;
-                    // The destination's ApplicationViewModel is looked up with this menu's
-                    // MenuTitle; when no such entry exists, the files are not installed.
+                    // The destination's ApplicationViewModel is looked up with the
+                    // Category_Applications name; when no such entry exists, the files are not installed.
                     if (DevicesViewModel.DictionaryDeviceControl.ContainsKey(dInfinity))
                     {
                         Dictionary<string, ViewModelBase> viewModelSDictionary = DevicesViewModel.DictionaryDeviceControl[dInfinity];
-                        if (viewModelSDictionary.ContainsKey(this.MenuTitle))
+                        if (viewModelSDictionary.ContainsKey(LeftTreeNodesEnum.Category_Applications.ToString()))
                         {
-                            tmpApp = viewModelSDictionary[this.MenuTitle] as ApplicationViewModel;
+                            tmpApp = viewModelSDictionary[LeftTreeNodesEnum.Category_Applications.ToString()] as ApplicationViewModel;
                         }
                     }
                     if (tmpApp != null)
@@ -1514,11 +1514,11 @@ namespace TransferUI.ViewModel
             else if (this.MenuResKey == LeftTreeNodesEnum.Category_iTunesLib || this.MenuResKey == LeftTreeNodesEnum.Category_iTunesAllLib || this.MenuResKey == LeftTreeNodesEnum.Category_iTunesLibPlayList)
             {
                 iTunesLibViewModel iTuneslibViewModel = this.GetiTunesLibViewModel();
-                // Audiobook is true only when MenuTitle, the enum name, equals the localized
+                // Audiobook is true only when MenuDisplayTitle, the display text, equals the localized
                 // iTunesLibrary_Menu_Audiobook string.
                 bool Audiobook = false;
                 string audock = TransferUI.Utilities.LanguageResManager.GetResourceValue("iTunesLibrary_Menu_Audiobook");
-                if (this.MenuTitle == audock)
+                if (this.MenuDisplayTitle == audock)
                 {
                     Audiobook = true;
                 }
@@ -1558,6 +1558,10 @@ namespace TransferUI.ViewModel
             // Looked up once; the branches below read iPod.DeviceInfo for the file filter and for
             // the importer choice.
             CalrivioPodLib.IPod iPod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(this.IdentifyKey);
+            if (iPod == null)
+            {
+                return;
+            }
             switch (this.MenuResKey)
             {
                 case LeftTreeNodesEnum.Category_Music:
