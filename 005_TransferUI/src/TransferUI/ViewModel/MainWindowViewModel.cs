@@ -386,13 +386,10 @@ namespace TransferUI.ViewModel
                 }
                 return;
             }
-            connect += 1;
-            if (connect != 1)
+            SpinWait connectWait = new SpinWait();
+            while (Interlocked.CompareExchange(ref connect, 1, 0) != 0)
             {
-                while (connect != 0)
-                {
-
-                }
+                connectWait.SpinOnce();
             }
 
             DeviceBaseInfo baseInfo = (DeviceBaseInfo)sender;
@@ -434,7 +431,7 @@ namespace TransferUI.ViewModel
                 ConnectNoticeEvent(baseInfo.Devicename);
             }
             ConnectVM.SetMessageToConnView(sn);
-            connect = 0;
+            Interlocked.Exchange(ref connect, 0);
         }
 
         private int connect = 0;
@@ -466,7 +463,7 @@ namespace TransferUI.ViewModel
             finished += 1;
             if (finished != 1)
             {
-                while (finished != 0)
+                while (Thread.VolatileRead(ref finished) != 0)
                 {
 
                 }
@@ -477,6 +474,7 @@ namespace TransferUI.ViewModel
             if (iPod == null)
             {
                 LogMessager.WriteInfo("Connect device error!");
+                finished = 0;
                 if (ConnectErrorEvent != null)
                 {
                     this.ConnectErrorEvent();
@@ -499,6 +497,8 @@ namespace TransferUI.ViewModel
                     _airsync.CloneSyncCompleteEvent += new AirSync.CloneSyncCompleteHandler(airsync_CloneSyncCompleteEvent);
                     _airsync.startProgress();
                 }
+                else
+                    finished = 0;
             }
             else if (MainViewManager.getInstence().IsMerging)
             {
@@ -509,6 +509,8 @@ namespace TransferUI.ViewModel
                     _airsync.MergeSyncCompleteEvent += new AirSync.MergeSyncCompleteHandler(_airsync_MergeSyncCompleteEvent);
                     _airsync.startProgress();
                 }
+                else
+                    finished = 0;
             }
             else
             {
@@ -1055,7 +1057,8 @@ namespace TransferUI.ViewModel
                 DeviceManageViewModel cloneSourceDeviceManageVM = null;
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    cloneSourceDeviceManageVM = DeviceVmDict[_cloneSourceDevice].DataContext as DeviceManageViewModel;
+                    if (DeviceVmDict.ContainsKey(_cloneSourceDevice))
+                        cloneSourceDeviceManageVM = DeviceVmDict[_cloneSourceDevice].DataContext as DeviceManageViewModel;
                  }));
                 if (cloneSourceDeviceManageVM != null)
                 {
@@ -1095,7 +1098,8 @@ namespace TransferUI.ViewModel
                 DeviceManageViewModel mergeSourceDeviceManageVM = null;
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    mergeSourceDeviceManageVM = DeviceVmDict[_mergeSourceDevice].DataContext as DeviceManageViewModel;
+                    if (DeviceVmDict.ContainsKey(_mergeSourceDevice))
+                        mergeSourceDeviceManageVM = DeviceVmDict[_mergeSourceDevice].DataContext as DeviceManageViewModel;
                 }));
 
                 if (mergeSourceDeviceManageVM != null)
@@ -1706,6 +1710,8 @@ namespace TransferUI.ViewModel
                     break;
                 Thread.Sleep(1000);
             }
+            if (Application.Current == null)
+                return;
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 string message = LanguageResManager.GetResourceValue("Message_Ex_NeedInputPasscode");
