@@ -289,7 +289,7 @@ namespace TransferUI.ViewModel
             {
                 // The filter list is reloaded only when the job was started from the filter
                 // layout.
-                if (viewlayout == ViewLayout.Filter)
+                if (viewlayout == ViewLayout.Filter && this._mediaListVM != null)
                 {
                     this._mediaListVM.LoadFilter();
                 }
@@ -367,7 +367,7 @@ namespace TransferUI.ViewModel
                         if (viewlayout == ViewLayout.Filter && this._mediaListVM.FilterMediaTracks != null)
                         {
                             var result = this._mediaListVM.FilterMediaTracks.Where(a => a.Id == TrackId);
-                            if (result != null)
+                            if (result != null && result.Any())
                             {
                                 TrackViewModel trackzmodel = result.First();
                                 this._mediaListVM.RemoveFiltersDate(trackzmodel);
@@ -429,7 +429,7 @@ namespace TransferUI.ViewModel
                         if (viewlayout == ViewLayout.Filter && this._mediaListVM.FilterMediaTracks != null)
                         {
                             var result = this._mediaListVM.FilterMediaTracks.Where(a => a.TrackEntity.Track.DBId == TrackDBId);
-                            if (result != null)
+                            if (result != null && result.Any())
                             {
                                 TrackViewModel trackzmodel = result.First();
                                 this._mediaListVM.RemoveFiltersDate(trackzmodel);
