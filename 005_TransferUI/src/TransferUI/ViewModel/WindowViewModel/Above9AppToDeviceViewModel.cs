@@ -168,6 +168,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             {
                 LogMessager.WriteInfo("----error----:AppToDevice restore device unknow error:"
                     + ex.Message.ToString());
+                throw;
             }
         }
         #endregion
@@ -260,6 +261,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     #region 读取manifest.plist，之后在进行分析数据
                     //---------处理manifest.plist----------------------
                     CurrCount = 2.5;
+                    bool serviceStarted = false;
                     IPhone device = targetPod.iPhoneObject;
                     if (device != null)
                     {
@@ -284,9 +286,20 @@ namespace TransferUI.ViewModel.WindowViewModel
                                 catch { }
                             }
                             mobileBackupService.MobileBackup2(ExcuteEnum.SendBackupFilesFromDevice, restorePath, null, false);
+                            serviceStarted = true;
                         }
                     }
                     #endregion
+                    if (!serviceStarted)
+                    {
+                        foreach (ApplicationItemViewModel appItem in _verifyItems)
+                        {
+                            ResultDataManager.getInstence().AddFailedToCollection(appItem.AppName);
+                        }
+                        MessageTitle = LanguageResManager.GetResourceValue("ImportSync_id_19");
+                        AddMessageToListView(MessageTitle);
+                        TransferComplete("MSG_COM_Transfer_Completed", null);
+                    }
                 }
             }
             else
