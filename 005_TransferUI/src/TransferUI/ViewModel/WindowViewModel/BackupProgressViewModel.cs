@@ -143,11 +143,13 @@ namespace TransferUI.ViewModel.WindowViewModel
                 {
                     try
                     {
-                        coveredBackupDir = currentBackupDir + creationtime;
-                        Directory.Move(currentBackupDir, coveredBackupDir);
+                        string movedBackupDir = currentBackupDir + creationtime;
+                        Directory.Move(currentBackupDir, movedBackupDir);
+                        coveredBackupDir = movedBackupDir;
                     }
                     catch (Exception ex)
                     {
+                        currentBackupDir = "";
                         ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("move device backup folder error before backup!---StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
                     }
                 }
