@@ -390,6 +390,10 @@ namespace TransferUI.ViewModel.WindowViewModel
 
         private Dictionary<string, List<NewPhoto>> GetBackupPhotos(PhotoViewModel photoLibrary, PhotoAlbumViewModel photoAlbums, ref int photoNumber, ref long photoSize)
         {
+            if (photoAlbums == null || photoLibrary == null)
+            {
+                return null;
+            }
             PhotoManager photoManager = photoAlbums.GetPhotoManagerObject();
             if (photoManager == null)
             {
@@ -495,7 +499,10 @@ namespace TransferUI.ViewModel.WindowViewModel
                 {
                    string albumName= DirectoryNameValidater.CorrectFileName(dictItem.Key);
 
-                   albumName = albumName.Replace("Aux", "Auxs");
+                   if (albumName == "Aux")
+                   {
+                       albumName = "Auxs";
+                   }
                     string albumPath = Path.Combine(backupPhotoPath, albumName);
                     if (!Directory.Exists(albumPath))
                     {
@@ -736,6 +743,10 @@ namespace TransferUI.ViewModel.WindowViewModel
                         {
                             BackupDeviceData(_targetIpod, ref this.targetDeviceBackupFilePath, true);
                         }
+                    }
+                    else
+                    {
+                        CloseCloneWindows(false);
                     }
                 }));
             }
@@ -996,6 +1007,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             {
                 string message = string.Format(LanguageResManager.GetResourceValue("Clone_id_27"), RestoreName);
                 OpenErrorWindows(message);
+                CloseCloneWindows(false);
             }
         }
 
