@@ -52,7 +52,8 @@ namespace TransferUI.ViewModel.WindowViewModel
 
         public void InitRootFolder()
         {
-            _fileSystemViewModel.InitCrashLogRootFolder(_connectCrashLogPtr);
+            if (_fileSystemViewModel != null)
+                _fileSystemViewModel.InitCrashLogRootFolder(_connectCrashLogPtr);
         }
 
         internal void CloseCrashLogConnection()
