@@ -74,9 +74,9 @@ namespace TransferUI.ViewModel.WindowViewModel
             {
                // 查找所有的IOS设备
                if(_isClone)
-                    iPodList = iPodList.FindAll(p => p.DeviceInfo.IsIosDevice && Convert.ToInt32(p.DeviceInfo.Version.Split('.')[0]) > 5);
+                    iPodList = iPodList.FindAll(p => p.DeviceInfo != null && p.DeviceInfo.IsIosDevice && Convert.ToInt32(p.DeviceInfo.Version.Split('.')[0]) > 5);
                else
-                    iPodList = iPodList.FindAll(p => p.DeviceInfo.IsIosDevice);
+                    iPodList = iPodList.FindAll(p => p.DeviceInfo != null && p.DeviceInfo.IsIosDevice);
 
             }
 
