@@ -684,7 +684,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                         if (str.ToUpper() == "[DEFAULT]")
                         {
                             content = reader.ReadLine();
-                            string[] strSplited = content.Split('=');
+                            string[] strSplited = (content ?? "").Split(new[] { '=' }, 2);
                             if ((strSplited!=null)&&(strSplited.Length>1)&&(strSplited[0].ToUpper() == "BASEURL"))
                             {
                                 ret = strSplited[1];
@@ -704,7 +704,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                             if (str == "[InternetShortcut]")
                             {
                                 content = reader.ReadLine();
-                                string[] strSplited = content.Split('=');
+                                string[] strSplited = (content ?? "").Split(new[] { '=' }, 2);
                                 if ((strSplited!=null)&&(strSplited.Length>1)&&(strSplited[0].ToUpper() == "URL"))
                                 {
                                     ret = strSplited[1];
