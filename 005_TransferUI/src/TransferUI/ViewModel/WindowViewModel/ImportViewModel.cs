@@ -279,7 +279,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                 prepareImport.NoticeProgressEvent += new PrepareImport.NoticeProgressHandler(prepareImport_NoticeProgressEvent);
                 prepareImport.PrepareCompleteEvent += new PrepareImport.PrepareCompleteHandler(prepareImport_PrepareCompleteEvent);
 
-                if (_isImportPlaylist)
+                if (_isImportPlaylist && !_isAgainImport)
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("_isImportPlaylist:{0}", _isImportPlaylist));
                     Dictionary<string, List<string>> TargetDatas = validTools.CheckImportDictionaryData(_importDatas);
@@ -296,7 +296,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     }
                     prepareImport.PrepareImportPlaylist(TargetDatas);
                 }
-                else if (fromiTunes)
+                else if (fromiTunes && !_isAgainImport)
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("fromiTunes:{0}", fromiTunes));
                     List<ImportAppleFileModel> TargetFiles = validTools.CheckImportDeviceData(_importAppleFiles);
@@ -415,6 +415,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             prepareImport.NoticeProgressEvent -= new PrepareImport.NoticeProgressHandler(prepareImport_NoticeProgressEvent);
             prepareImport.PrepareCompleteEvent -= new PrepareImport.PrepareCompleteHandler(prepareImport_PrepareCompleteEvent);
             prepareImport.TrackPrepareCompleteEvent -= new PrepareImport.TrackPrepareCompleteHandler(prepareImport_TrackPrepareCompleteEvent);
+            prepareImport.NoticeMessageEvent -= new PrepareImport.NoticeMessageHandler(prepareImport_NoticeMessageEvent);
 
             this.MessageTitle = LanguageResManager.GetResourceValue("ImportSync_id_4");
             this.AddMessageToListView(this.MessageTitle);
@@ -560,6 +561,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     }
                     this.ProgressItem = LanguageResManager.GetResourceValue("ImportSync_id_9");
                     this.AddMessageToListView(this.ProgressItem);
+                    TransferComplete("MSG_COM_Transfer_Completed", null);
                     return;
                 }
 
@@ -570,6 +572,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                         ResultDataManager resultManager = ResultDataManager.getInstence();
                         resultManager.AddSkipToCollection(track.FileName);
                     }
+                    TransferComplete("MSG_COM_Transfer_Completed", null);
                     return;
                 }
 
@@ -636,6 +639,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     catch (Exception ex)
                     {
                         LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                        TransferComplete("MSG_COM_Transfer_Completed", null);
                     }
                 }
                 else
@@ -1077,6 +1081,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             MediaConverter mConverter = MediaConverter.getInstence();
             mConverter.EncodePopupEvent -= new MediaConverter.EncodePopupHandler(OnEncodePopupEvent);
             mConverter.EncodeProgressEvent -= new MediaConverter.EncodeProgressHandler(OnEncodeProgressEvent);
+            mConverter.EncodeFinishedEvent -= new MediaConverter.EncodeFinishedHandler(OnEncodeFinishedEvent);
             mConverter.AllEncodeFinishedEvent -= new MediaConverter.AllEncodeFinishedHandler(OnAllEncodeFinishedEvent);
             mConverter.EncodeProgressMessageEvent -= new MediaConverter.EncodeProgressMessageHandler(OnEncodeProgressMessageEvent);
 
