@@ -547,7 +547,11 @@ namespace TransferUI.ViewModel.WindowViewModel
                     int count = 0;
                     foreach (KeyValuePair<string, List<NewPhoto>> item in backupPhotoDict)
                     {
-                        string dName = DirectoryNameValidater.CorrectFileName(item.Key).Replace("Aux", "Auxs");
+                        string dName = DirectoryNameValidater.CorrectFileName(item.Key);
+                        if (dName == "Aux")
+                        {
+                            dName = "Auxs";
+                        }
                         string directoryPath = Path.Combine(backupPhotoPath, dName);
                         if (!Directory.Exists(directoryPath))
                         {
@@ -815,6 +819,10 @@ namespace TransferUI.ViewModel.WindowViewModel
                         {
                             BackupDeviceData(_targetIpod, ref targetDeviceBackupFilePath, true);
                         }
+                    }
+                    else
+                    {
+                        CloseMergeWindows(false);
                     }
                 }));
                 return;
@@ -1085,6 +1093,7 @@ namespace TransferUI.ViewModel.WindowViewModel
 
                 string message = string.Format(LanguageResManager.GetResourceValue("Clone_id_27"), RestoreName);
                 OpenErrorWindows(message);
+                CloseMergeWindows(false);
             }
         }
 
