@@ -235,11 +235,9 @@ namespace TransferUI.ViewModel.WindowViewModel
                             {
                                 todevicesdVm.DeviceImage = @"/Resources/Image/Wizard/ipod.png";
                             }
-                            // index counts every filtered tab, including ones skipped because no
-                            // device was found. So a device is preselected only when the first
-                            // filtered tab resolves: if tab 0 has no device and tab 1 does,
-                            // nothing is preselected and the identity keeps its previous value.
-                            if (index == 0)
+                            // The first device actually added to the list is preselected, even
+                            // when earlier filtered tabs had no device.
+                            if (DevicesCollection.Count == 0)
                             {
                                 this._selectRestoreIdentity = vm.DeviceIdentity;
                                 todevicesdVm.IsRadioDevice = true;
@@ -364,9 +362,22 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                // Any exception, whether from the lookup, the restore or the dialogs, is only
-                // logged with its stack trace and message; the user sees no error dialog.
+                // Any exception, whether from the lookup, the restore or the dialogs, is logged
+                // with its stack trace and message, and the failure message is shown.
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                MessageViewModel messageVM2 = new MessageViewModel(LanguageResManager.GetResourceValue("Restore_Button_Fail"), ButtonType.Ok);
+                messageVM2.MinBtnVisibility = Visibility.Hidden;
+                Dialog.MessageView messageV2 = new Dialog.MessageView();
+                messageV2.DataContext = messageVM2;
+                if (this._restorewindow != null)
+                {
+                    messageV2.Owner = this._restorewindow;
+                }
+                else
+                {
+                    messageV2.Topmost = true;
+                }
+                messageV2.ShowDialog();
             }
         }
 
