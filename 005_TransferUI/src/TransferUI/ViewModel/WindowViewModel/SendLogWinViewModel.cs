@@ -170,7 +170,10 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             Thread thread = new Thread(new ThreadStart(() =>
             {
-                CreateZipPackage();
+                if (!CreateZipPackage())
+                {
+                    _zipPath = "";
+                }
 
                 ToolsHelper.RegisterInfo.SoftwareInfo sfwInfo = ToolsHelper.RegisterInfo.SoftwareInfo.getInstence();
                 string productName = ToolsHelperView.GetProductName();
@@ -197,13 +200,12 @@ namespace TransferUI.ViewModel.WindowViewModel
                             affiliateUrl = AffiliateManage.GetAffiliateReplaceURL(ReplaceEnum.SupportU);
                             if (!string.IsNullOrEmpty(affiliateUrl) && affiliateUrl.StartsWith("mailto:"))
                             {
-                                affiliateUrl = "mailto:" + affiliateUrl;
-                                affiliateUrl = affiliateUrl + "?subject=" + subject + "&body=" + bodyContent;
+                                affiliateUrl = affiliateUrl + "?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(bodyContent);
                             }
                         }
                         if (string.IsNullOrEmpty(affiliateUrl))
                         {
-                            affiliateUrl = string.Format(LanguageResManager.GetResourceValue("Logfile_Email_Url"), subject) + "&body=" + bodyContent;
+                            affiliateUrl = string.Format(LanguageResManager.GetResourceValue("Logfile_Email_Url"), Uri.EscapeDataString(subject)) + "&body=" + Uri.EscapeDataString(bodyContent);
                         }
                         ShellExecute(_windowIntPtr, "open", affiliateUrl, _zipPath, null, 1);
                         if (!string.IsNullOrEmpty(_zipPath))
