@@ -438,8 +438,8 @@ namespace TransferUI.ViewModel.WindowViewModel
                 {
                     string sourceVer = _ipod.DeviceInfo.Version;
                     string targetVer = targetPod.DeviceInfo.Version;
-                    int source = Convert.ToInt32(sourceVer.Substring(0, 1));
-                    int target = Convert.ToInt32(targetVer.Substring(0, 1));
+                    int source = Convert.ToInt32(sourceVer.Split('.')[0]);
+                    int target = Convert.ToInt32(targetVer.Split('.')[0]);
                     if (source <= target)
                     {
 
@@ -547,7 +547,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             if (_isClone)
             {
                 iPods = iPods.FindAll(p => p.DeviceInfo.IsIosDevice == true 
-                    && Convert.ToInt32(p.DeviceInfo.Version.Substring(0, 1)) > 5);
+                    && Convert.ToInt32(p.DeviceInfo.Version.Split('.')[0]) > 5);
             }
             foreach (IPod iPod in iPods)
             {
@@ -805,7 +805,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                 if (tDevice.Family.ToString().Contains("iPod_Touch"))
                 {
                     Version tVersion = new System.Version(tDevice.Version);
-                    Version tVersionDes = new Version("8.0.0.0");
+                    Version tVersionDes = new Version("8.0");
                     if (tVersion < tVersionDes)
                     {
 
