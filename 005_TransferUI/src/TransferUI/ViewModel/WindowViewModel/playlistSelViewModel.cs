@@ -81,6 +81,7 @@ namespace TransferUI.ViewModel.WindowViewModel {
         /// display order.
         /// </summary>
         public void GetSelectPlaylist() {
+            _selPlaylist = _selPlaylist ?? new List<UserPlaylistModel>();
             _selPlaylist.Clear();
 
             if (UserPlaylists == null || UserPlaylists.Count == 0) {
