@@ -135,7 +135,7 @@ namespace TransferUI.ViewModel.WizardViewModel
             set
             {
                 _cancelBtnCommand = value;
-                this.OnPropertyChanged("NextBtnCommand");
+                this.OnPropertyChanged("CancelBtnCommand");
             }
         }
 
@@ -457,11 +457,15 @@ namespace TransferUI.ViewModel.WizardViewModel
                 string deviceidentity = TransferUI.Utilities.WinzardStepManager.getInstence().SelectDeviceIdentity;
                 if (!string.IsNullOrEmpty(deviceidentity))
                 {
-                    // The pod is dereferenced without a null check, so the selected identity must
-                    // still resolve in CIPodManager.
+                    // When the selected identity no longer resolves in CIPodManager, the move is
+                    // refused.
                     CalrivioPodLib.IPod ipod = CIPodManager.getInstence().GetCIPodByKey(deviceidentity);
 
-                    if (ipod.DeviceInfo.IsAirSync)
+                    if (ipod == null)
+                    {
+                        CanContinue = false;
+                    }
+                    else if (ipod.DeviceInfo.IsAirSync)
                     {
                         // For devices flagged IsAirSync the move goes ahead only when
                         // CommonTool.CheckAirSyncProcess returns true; a false result returns
@@ -1223,6 +1227,10 @@ namespace TransferUI.ViewModel.WizardViewModel
                                     toiTunesPath3 = TransferUI.Properties.Settings.Default.WinzardToiTunesOtherPath;
 
                                 }
+                                if (string.IsNullOrEmpty(toiTunesPath3))
+                                {
+                                    return;
+                                }
                                 //建立要转移的Playlist集合
                                 List<Track> playListTrackList = new List<Track>();
                                 List<Playlist> playList = new List<Playlist>();
@@ -1732,6 +1740,10 @@ namespace TransferUI.ViewModel.WizardViewModel
                                             appview.Owner = TransferUI.Utilities.MainViewManager.getInstence().MainWindowObject;
                                             appview.DataContext = vm;
                                             appview.ShowDialog();
+                                            if (_winzardvm != null)
+                                            {
+                                                _winzardvm.IsExecutResult = true;
+                                            }
                                         }
                                     }
                                 }
@@ -1754,6 +1766,10 @@ namespace TransferUI.ViewModel.WizardViewModel
                                     alliTunesMedia = new CalrivioPodLib.Transfer.MediaTrans.iTunesToDevice(todevice, exporttracklist, tmpcachepath);
                                 }
                                 
+                                if (alliTunesMedia == null)
+                                {
+                                    break;
+                                }
                                 // A fresh ProgressView is created per branch on this path, because
                                 // no shared instance exists in this method.
                                 ProgressView progress = new ProgressView();
@@ -1899,7 +1915,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                                 {
                                     AbstractProgress alliTunesMedia = new CalrivioPodLib.Transfer.MediaTrans.iTunesFileExporter(trackList, exportpath, true);
                                     ProgressView progress = new ProgressView();
-                                    ProgressViewModel alliTunesViewModel = new ProgressViewModel(alliTunesMedia, null, TransferUI.Utilities.OperatingType.toDevice, "", progress);
+                                    ProgressViewModel alliTunesViewModel = new ProgressViewModel(alliTunesMedia, null, TransferUI.Utilities.OperatingType.toPC, "", progress);
                                     progress.DataContext = alliTunesViewModel;
                                     progress.Owner = TransferUI.Utilities.MainViewManager.getInstence().MainWindowObject;
                                     progress.ShowDialog();
@@ -2218,9 +2234,9 @@ namespace TransferUI.ViewModel.WizardViewModel
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
             return exportplaylist;
         }
@@ -2249,13 +2265,13 @@ namespace TransferUI.ViewModel.WizardViewModel
                 {
                     MenuCrumbsViewModel firstmenuCrumbsViewModel = new MenuCrumbsViewModel();
                     // The crumb is added even without a selected device, in which case its title
-                    // stays unset. The ipod result is dereferenced directly, so the identity must
-                    // resolve in CIPodManager.
+                    // stays unset. When the identity no longer resolves in CIPodManager, the
+                    // device name is left empty.
                     string sidentify = TransferUI.Utilities.WinzardStepManager.getInstence().SelectDeviceIdentity;
                     if (!string.IsNullOrEmpty(sidentify))
                     {
                         CalrivioPodLib.IPod ipod = CIPodManager.getInstence().GetCIPodByKey(sidentify);
-                        string devicename = ipod.DeviceInfo.DeviceName;
+                        string devicename = ipod != null ? ipod.DeviceInfo.DeviceName : "";
                         if (!string.IsNullOrEmpty(devicename))
                         {
                             //为了兼容重定义DeviceName
@@ -2310,7 +2326,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                     if (!string.IsNullOrEmpty(sidentify))
                     {
                         CalrivioPodLib.IPod ipod = CIPodManager.getInstence().GetCIPodByKey(sidentify);
-                        string devicename = ipod.DeviceInfo.DeviceName;
+                        string devicename = ipod != null ? ipod.DeviceInfo.DeviceName : "";
                         if (!string.IsNullOrEmpty(devicename))
                         {
                             //为了兼容重定义DeviceName
