@@ -694,7 +694,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                         }
                     }
                 }
-                catch { }
+                catch { isallselected = false; }
             }
         }
 
@@ -1065,7 +1065,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                             // order. With albums X and Y selected out of X, Y and Z,
                             // SelectAlbumList holds the X and Y tracks of AristList.
                             SelectAlbumList = AristList.SelectMany(t => AlbumTracks, (t, a) => new { t, a })
-                                      .Where(a => a.a.IsSelected == true && a.t.Album == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
+                                      .Where(a => a.a.IsSelected == true && (a.t.Album ?? "") == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
                         }
 
                         // MediaTypeSelectEnum is the last top-level row clicked. When it is the
@@ -1097,7 +1097,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                         if (AlbumTracks.Where(a => a.IsAllSelect == false && a.IsSelected == true).Count() > 0)
                         {
                             SelectAlbumList = AristList.SelectMany(t => AlbumTracks, (t, a) => new { t, a })
-                                      .Where(a => a.a.IsSelected == true && a.t.Album == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
+                                      .Where(a => a.a.IsSelected == true && (a.t.Album ?? "") == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
                         }
 
                         if (MediaTypeSelectEnum == LeftTreeNodesEnum.Category_Summary)
@@ -1174,7 +1174,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                             // A and the unknown item out of A, B and unknown keeps the tracks by A
                             // and those with an empty artist, in MediaTrackList order.
                             AristList = MediaTrackList.SelectMany(t => AristTracks, (t, a) => new { t, a })
-                                      .Where(a => a.a.IsSelected == true && a.t.Artist == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
+                                      .Where(a => a.a.IsSelected == true && (a.t.Artist ?? "") == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
 
                             SelectAlbumList.AddRange(AristList);
                         }
@@ -1211,7 +1211,7 @@ namespace TransferUI.ViewModel.WizardViewModel
                         if (AristTracks.Where(a => a.IsAllSelect == false && a.IsSelected == true).Count() > 0)
                         {
                             AristList = MediaTrackList.SelectMany(t => AristTracks, (t, a) => new { t, a })
-                                      .Where(a => a.a.IsSelected == true && a.t.Artist == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
+                                      .Where(a => a.a.IsSelected == true && (a.t.Artist ?? "") == IsNoName(a.a.DisplayValue)).Select(a => a.t).ToList();
 
                             SelectAlbumList.AddRange(AristList);
                         }
