@@ -81,8 +81,9 @@ namespace TransferUI.ViewModel.iTunesViewModel
         private ICommand _exportToPcCommand;
         private ICommand _toDeviceCommand;
         /// <summary>
-        /// Number of playlist ids walked by LoadPlaylistTrackItems, ids with no matching track
-        /// included; it decides when the first page stops.
+        /// Number of playlist ids walked by LoadPlaylistTrackItems and ChangeLoadTrackItems, ids
+        /// with no matching track included; it decides when the first page stops and where later
+        /// pages start.
         /// </summary>
         private int loadCount;
         /// <summary>
@@ -492,10 +493,11 @@ namespace TransferUI.ViewModel.iTunesViewModel
                         p.Distinguishedkind == (int)PlaylistKindEnum.iTunesU ||
                         p.Distinguishedkind == (int)PlaylistKindEnum.Application                           
                         );
-                    // All remaining playlists go to the second list. HomeVideo is not in this
-                    // exclusion, so a HomeVideo playlist lands in both lists here.
+                    // All remaining playlists go to the second list. HomeVideo is excluded
+                    // too, so a HomeVideo playlist appears only as a category.
                     List<Playlist> musicPlaylistItems = itl.Playlists.FindAll(p =>
                       p.Distinguishedkind != (int)PlaylistKindEnum.Music &&
+                      p.Distinguishedkind != (int)PlaylistKindEnum.HomeVideo &&
                       p.Distinguishedkind != (int)PlaylistKindEnum.Movie &&
                       p.Distinguishedkind != (int)PlaylistKindEnum.TVShow &&
                       p.Distinguishedkind != (int)PlaylistKindEnum.Book &&
@@ -520,7 +522,7 @@ namespace TransferUI.ViewModel.iTunesViewModel
                             if (ItunesMenuItems != null && ItunesMenuItems.Count > 0)
                             {
                                 iTunesLibraryPlaylistItemViewModel selectItem = ItunesMenuItems.ToList().Find(p => p.DistinguishedKind == Distinguishedkind);
-                                LogMessager.WriteInfo("SwitchItunesLibraryContentItems Method." + "parameter :" + selectItem.Name);
+                                LogMessager.WriteInfo("SwitchItunesLibraryContentItems Method." + "parameter :" + (selectItem != null ? selectItem.Name : ""));
                                 if (selectItem != null)
                                 {
                                     SwitchItunesLibraryContentItems(selectItem);
@@ -617,11 +619,12 @@ namespace TransferUI.ViewModel.iTunesViewModel
                 Library itl = _commoniTunes.Library;
                 if (itl != null)
                 {
-                    // Same filter as FirstTimeLoading but without HomeVideo, so on refresh
-                    // HomeVideo playlists appear only in the second list.
+                    // Same filter as FirstTimeLoading, so on refresh HomeVideo playlists
+                    // appear only as a category.
                     List<Playlist> playListMenuItems = itl.Playlists.FindAll(p =>
                         p.Distinguishedkind == (int)PlaylistKindEnum.Music ||
                         p.Distinguishedkind == (int)PlaylistKindEnum.Movie ||
+                        p.Distinguishedkind == (int)PlaylistKindEnum.HomeVideo ||
                         p.Distinguishedkind == (int)PlaylistKindEnum.TVShow ||
                         p.Distinguishedkind == (int)PlaylistKindEnum.Book ||
                         p.Distinguishedkind == (int)PlaylistKindEnum.Ringtone ||
@@ -631,6 +634,7 @@ namespace TransferUI.ViewModel.iTunesViewModel
                         );
                     List<Playlist> musicPlaylistItems = itl.Playlists.FindAll(p =>
                       p.Distinguishedkind != (int)PlaylistKindEnum.Music &&
+                      p.Distinguishedkind != (int)PlaylistKindEnum.HomeVideo &&
                       p.Distinguishedkind != (int)PlaylistKindEnum.Movie &&
                       p.Distinguishedkind != (int)PlaylistKindEnum.TVShow &&
                       p.Distinguishedkind != (int)PlaylistKindEnum.Book &&
@@ -1007,10 +1011,10 @@ namespace TransferUI.ViewModel.iTunesViewModel
                             if (trackItem != null)
                             {
                                 // The check runs before the add and before the counter increases,
-                                // so ids at positions 0 through pageSize are tried. With pageSize
-                                // 1000 that is up to 1001 rows. Ids without a track still advance
-                                // the counter.
-                                if (loadCount > pageSize)
+                                // so ids at positions 0 through pageSize - 1 are added. With
+                                // pageSize 1000 that is up to 1000 rows. Ids without a track still
+                                // advance the counter.
+                                if (loadCount >= pageSize)
                                 {
                                     break;
                                 }
@@ -1158,9 +1162,15 @@ namespace TransferUI.ViewModel.iTunesViewModel
                             }
                             else
                             {
-                                // Normal mode: the id at position i is looked up in the library
-                                // track list, and ids with no track are skipped.
-                                Track track = cachesTracks.Find(p => p.Trackid == libraryItems[i]);
+                                // Normal mode: the next id not yet walked (at loadCount) is looked
+                                // up in the library track list, and ids with no track are skipped.
+                                if (loadCount >= libraryItems.Count)
+                                {
+                                    break;
+                                }
+                                int trackId = libraryItems[loadCount];
+                                loadCount++;
+                                Track track = cachesTracks.Find(p => p.Trackid == trackId);
                                 if (track != null)
                                 {
                                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -1274,9 +1284,10 @@ namespace TransferUI.ViewModel.iTunesViewModel
             Library lib = commiTunes.Library;
             if (lib != null && lib.Playlists != null && _currPlaylist != null)
             {
-                // The playlist is found by kind alone, so the first library playlist of that kind
-                // is the one checked.
-                Playlist currPlaylist = lib.Playlists.Find(p => p.Distinguishedkind == _currPlaylist.DistinguishedKind);
+                // The playlist is found by kind and name, so the playlist on screen is the one
+                // checked.
+                Playlist currPlaylist = lib.Playlists.Find(p => p.Distinguishedkind == _currPlaylist.DistinguishedKind
+                                                             && p.Name == _currPlaylist.Name);
                 if (currPlaylist != null)
                 {
                     if (currPlaylist.Items != null)
@@ -1329,9 +1340,10 @@ namespace TransferUI.ViewModel.iTunesViewModel
                 }));
                 CommoniTunes commiTunes = CommoniTunes.getInstence();
                 Library lib = commiTunes.Library;
-                // Same kind-only match as CheckIsSearch, so both agree on the playlist. It can
-                // differ from the entry that SwitchItunesLibraryContentItems loaded by name.
-                Playlist selectedPlaylist = lib.Playlists.Find(p => p.Distinguishedkind == _currPlaylist.DistinguishedKind);
+                // Matched on kind and name, as SwitchItunesLibraryContentItems does, so the
+                // playlist on screen is the one filtered.
+                Playlist selectedPlaylist = lib.Playlists.Find(p => p.Distinguishedkind == _currPlaylist.DistinguishedKind
+                                                                && p.Name == _currPlaylist.Name);
                 // Empty query: any non-empty playlist is reloaded through LoadPlaylistTrackItems,
                 // which does its own dispatching from this thread.
                 if (string.IsNullOrEmpty(_searchString))
@@ -1684,10 +1696,16 @@ namespace TransferUI.ViewModel.iTunesViewModel
                                                 }
                                             }
                                         }
-                                        // Dictionary.Add throws on a repeated playlist name. The
-                                        // catch below logs it, the remaining playlists are
-                                        // dropped, and those already added are still imported.
-                                        playlistToExport.Add(playlistItem.PlaylistName, localPaths);
+                                        // A repeated playlist name adds its paths to the entry
+                                        // already made for that name.
+                                        if (playlistToExport.ContainsKey(playlistItem.PlaylistName))
+                                        {
+                                            playlistToExport[playlistItem.PlaylistName].AddRange(localPaths);
+                                        }
+                                        else
+                                        {
+                                            playlistToExport.Add(playlistItem.PlaylistName, localPaths);
+                                        }
                                     }
                                 }
                                 catch (Exception exp)
@@ -2018,16 +2036,33 @@ namespace TransferUI.ViewModel.iTunesViewModel
             //all
             if (IsAllCheck)
             {
-                // With IsAllCheck, positions from the loaded row count to the end of cachesTracks
-                // are added when their id is in libraryItems. For example, with 1001 rows and 5000
-                // cached tracks, positions 1001 to 4999 are tested.
-                for (int i = ItunesTrackItems.Count; i < cachesTracks.Count; i++)
+                // With IsAllCheck after a search, positions from the loaded row count to the end
+                // of cachesTracks are added when their id is in libraryItems. For example, with
+                // 1001 rows and 5000 cached tracks, positions 1001 to 4999 are tested. Otherwise
+                // the playlist ids not yet walked (from loadCount) are looked up in cachesTracks.
+                if (isSearch)
                 {
-                    Track track = cachesTracks[i];
-                    if (libraryItems.Contains(track.Trackid))
+                    for (int i = ItunesTrackItems.Count; i < cachesTracks.Count; i++)
                     {
-                        iTunesLibraryTrackItemViewModel celllist = new iTunesLibraryTrackItemViewModel(track);
-                        retrunItems.Add(celllist);
+                        Track track = cachesTracks[i];
+                        if (libraryItems.Contains(track.Trackid))
+                        {
+                            iTunesLibraryTrackItemViewModel celllist = new iTunesLibraryTrackItemViewModel(track);
+                            retrunItems.Add(celllist);
+                        }
+                    }
+                }
+                else
+                {
+                    for (int i = loadCount; i < libraryItems.Count; i++)
+                    {
+                        int trackId = libraryItems[i];
+                        Track track = cachesTracks.Find(p => p.Trackid == trackId);
+                        if (track != null)
+                        {
+                            iTunesLibraryTrackItemViewModel celllist = new iTunesLibraryTrackItemViewModel(track);
+                            retrunItems.Add(celllist);
+                        }
                     }
                 }
             }
@@ -2071,17 +2106,37 @@ namespace TransferUI.ViewModel.iTunesViewModel
             {
                 // Same cached-track range as GetSelectedItems, with the extra rule that the file
                 // must exist.
-                for (int i = ItunesTrackItems.Count; i < cachesTracks.Count; i++)
+                if (isSearch)
                 {
-                    Track track = cachesTracks[i];
-                    if (libraryItems.Contains(track.Trackid) && System.IO.File.Exists(track.Location))
+                    for (int i = ItunesTrackItems.Count; i < cachesTracks.Count; i++)
                     {
-                        ImportAppleFileModel importplayrecordmodel = new ImportAppleFileModel();
-                        importplayrecordmodel.FilePath = track.Location;
-                        importplayrecordmodel.PlayCount = track.Playcount;
-                        importplayrecordmodel.Rating = track.Rating;
-                        importplayrecordmodel.LastPlayedInt = (uint)track.Lastplaydate;
-                        imveiwmodel.Add(importplayrecordmodel);
+                        Track track = cachesTracks[i];
+                        if (libraryItems.Contains(track.Trackid) && System.IO.File.Exists(track.Location))
+                        {
+                            ImportAppleFileModel importplayrecordmodel = new ImportAppleFileModel();
+                            importplayrecordmodel.FilePath = track.Location;
+                            importplayrecordmodel.PlayCount = track.Playcount;
+                            importplayrecordmodel.Rating = track.Rating;
+                            importplayrecordmodel.LastPlayedInt = (uint)track.Lastplaydate;
+                            imveiwmodel.Add(importplayrecordmodel);
+                        }
+                    }
+                }
+                else
+                {
+                    for (int i = loadCount; i < libraryItems.Count; i++)
+                    {
+                        int trackId = libraryItems[i];
+                        Track track = cachesTracks.Find(p => p.Trackid == trackId);
+                        if (track != null && System.IO.File.Exists(track.Location))
+                        {
+                            ImportAppleFileModel importplayrecordmodel = new ImportAppleFileModel();
+                            importplayrecordmodel.FilePath = track.Location;
+                            importplayrecordmodel.PlayCount = track.Playcount;
+                            importplayrecordmodel.Rating = track.Rating;
+                            importplayrecordmodel.LastPlayedInt = (uint)track.Lastplaydate;
+                            imveiwmodel.Add(importplayrecordmodel);
+                        }
                     }
                 }
             }
