@@ -1,8 +1,8 @@
 /*
  * Orders iTunes Track rows for a grid's custom sort: by play time when the type is 0, by size when
  * it is 1, and by case-insensitive name for any other value, in the requested direction. Compare
- * never returns 0 for two tracks, because equal values give 1, so a track compares as greater than
- * itself. A pair in which either item is not a Track gives 0.
+ * returns 0 for two tracks with equal values, so a track compares as equal to itself. A pair in
+ * which either item is not a Track gives 0.
  */
 using System;
 using System.Collections;
@@ -56,10 +56,14 @@ namespace ralviTo.Classes.DataGridComparer
                 {
                     String string1 = iTunesTrackOne.Name;
                     String string2 = iTunesTrackTwo.Name;
-                    if (_direction == ListSortDirection.Ascending)
+                    if (string.Compare(string1, string2, true) == 0)
                     {
-                        // Equal names give 1 here, just as smaller-or-greater numbers do in
-                        // SortDirection, so ties are never reported as 0.
+                        result = 0;
+                    }
+                    else if (_direction == ListSortDirection.Ascending)
+                    {
+                        // Equal names give 0 above, just as equal numbers do in
+                        // SortDirection, so ties are reported as 0.
                         if (string.Compare(string1, string2, true) >= 0)
                         {
                             result = 1;
@@ -72,7 +76,7 @@ namespace ralviTo.Classes.DataGridComparer
                     else
                     {
                         // Descending reverses the test: "b" against "a" gives -1, "a" against "b"
-                        // gives 1, and equal names still give 1.
+                        // gives 1, and equal names give 0 above.
                         if (string.Compare(string1, string2, true) <= 0)
                         {
                             result = 1;
@@ -92,11 +96,15 @@ namespace ralviTo.Classes.DataGridComparer
         }
         /// <summary>
         /// Turns two numbers into 1 or -1 for the current direction. For example, 300 against 200
-        /// gives 1 when ascending and -1 when descending, and equal values give 1 in both
+        /// gives 1 when ascending and -1 when descending, and equal values give 0 in both
         /// directions.
         /// </summary>
         private int SortDirection(long ComNumberOne, long ComNumberTwo)
         {
+            if (ComNumberOne == ComNumberTwo)
+            {
+                return 0;
+            }
             if (_direction == ListSortDirection.Ascending)
             {
                 if (ComNumberOne >= ComNumberTwo)
