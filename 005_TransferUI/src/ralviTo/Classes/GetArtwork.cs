@@ -72,7 +72,11 @@ namespace ralviTo.Classes
                 string extendName = TrackPath.Substring(TrackPath.IndexOf("."), TrackPath.Length - TrackPath.IndexOf("."));
                 // Removing dots and colons, e.g. "Vol. 2: Live" to "Vol 2 Live", keeps one
                 // extension and no drive separator in the name.
-                string Filename = Trackitem.Title.Replace(".", "").Replace(":", "");
+                string Filename = (Trackitem.Title ?? "").Replace(".", "").Replace(":", "");
+                foreach (char c in System.IO.Path.GetInvalidFileNameChars())
+                {
+                    Filename = Filename.Replace(c.ToString(), "");
+                }
                 if (!string.IsNullOrEmpty(TempArtworkPath))
                 {
                     StringBuilder PathSB = new StringBuilder();
@@ -84,8 +88,7 @@ namespace ralviTo.Classes
                     // The handler can cut this copy short, so the temp file may hold only the
                     // start of the track.
                     iPod.FileSystem.CopyFileFromDevice(TrackPath, GetArtworkPath);
-                    // Errors are swallowed; because the delete sits inside this block, a failure
-                    // leaves the temp copy in place.
+                    // Errors are swallowed; the finally block removes the temp copy either way.
                     try
                     {
                         if (System.IO.File.Exists(GetArtworkPath))
@@ -105,6 +108,13 @@ namespace ralviTo.Classes
                     catch (Exception)
                     {
                     }
+                    finally
+                    {
+                        if (System.IO.File.Exists(GetArtworkPath))
+                        {
+                            System.IO.File.Delete(GetArtworkPath);
+                        }
+                    }
                 
 
                 }
@@ -118,10 +128,18 @@ namespace ralviTo.Classes
                 // Attaching before the loop lets the handler cut short every copy that follows.
                 iPod.FileSystem.FileCopyProgress += 
                     new FileCopyProgressHandler(_phone_FileCopyProgress);
-                foreach (var Trackitem in TrackList)
+                try
                 {
-                    CopyFileForArtWork(Trackitem);
+                    foreach (var Trackitem in TrackList)
+                    {
+                        CopyFileForArtWork(Trackitem);
 
+                    }
+                }
+                finally
+                {
+                    iPod.FileSystem.FileCopyProgress -=
+                        new FileCopyProgressHandler(_phone_FileCopyProgress);
                 }
             }
             
