@@ -2,8 +2,8 @@
  * Gets the icon that Windows shows for a file type through the shell call SHGetFileInfo. With
  * SHGFI_USEFILEATTRIBUTES the shell works from the name or extension alone, so no such file needs
  * to exist. SHGFI_ICON asks for an icon handle in hIcon, and SHGFI_SMALLICON or SHGFI_LARGEICON
- * picks its size. The two getters differ only in that size flag and in the large one cloning the
- * Icon it builds.
+ * picks its size. The two getters differ only in that size flag; both clone the Icon they build and
+ * then destroy the shell's icon handle.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -18,6 +18,9 @@ namespace ralviTo.Classes.GetSystemIcon
 
         [DllImport("shell32.dll ",SetLastError=true)]
         static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        static extern bool DestroyIcon(IntPtr hIcon);
 
         /// <summary>
         /// Sequential layout matches the native structure; its marshalled size is what is passed as
@@ -51,8 +54,8 @@ namespace ralviTo.Classes.GetSystemIcon
             // With zero attributes and an input such as ".mp3", the call returns the icon
             // registered for that extension.
             IconIntPtr = SHGetFileInfo(strExtension, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), SHGFI_ICON | SHGFI_SMALLICON | SHGFI_USEFILEATTRIBUTES);
-            Icon myIcon = Icon.FromHandle(fileinfo.hIcon);
-            Marshal.Release(IconIntPtr);
+            Icon myIcon = ((Icon)Icon.FromHandle(fileinfo.hIcon).Clone());
+            DestroyIcon(fileinfo.hIcon);
             return myIcon;
         }
 
@@ -67,7 +70,7 @@ namespace ralviTo.Classes.GetSystemIcon
             SHFILEINFO fileinfo = new SHFILEINFO();
             IconIntPtr = SHGetFileInfo(strExtension, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), SHGFI_ICON | SHGFI_LARGEICON | SHGFI_USEFILEATTRIBUTES);
             Icon myIcon = ((Icon)Icon.FromHandle(fileinfo.hIcon).Clone());
-            Marshal.Release(IconIntPtr);
+            DestroyIcon(fileinfo.hIcon);
             return myIcon;
         }
     }
