@@ -63,6 +63,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
                             {
                                 break;
                             }
+                            pstr = string.Empty;
                         }
                     }
                 }
