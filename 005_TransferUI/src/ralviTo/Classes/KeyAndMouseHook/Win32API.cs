@@ -73,7 +73,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         public static extern int GetKeyboardState(byte[] pbKeyState);
 
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyState")]
         public static extern short GetKeyStates(int vKey);
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
             CSIDL_STARTUP = 0x0007,
             CSIDL_STARTMENU = 0x000B,
             CSIDL_FONTS = 0x0014,
-            CSIDL_FAVORITES = 0x0016,
+            CSIDL_FAVORITES = 0x0006,
             CSIDL_WINDOWS = 0x0024
         }
 
