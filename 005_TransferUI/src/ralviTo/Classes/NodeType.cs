@@ -119,6 +119,7 @@ namespace ralviTo.Classes
                 string rootpath = "";
                 foreach (var key in keyValuePairs)
                 {
+                    rootpath = "";
                     if (key.Key == Nodes.Category_FileSystem.ToString())
                     {
                         rootpath = ipod.FileSystem.DriveLetter;
