@@ -74,6 +74,7 @@ namespace ralviTo.Classes.ProcedureCtrl
                     // A SQLite failure while saving reports the error with the device name, ends
                     // the sync and returns without sending a completion message.
                     this.OnErrorEvent(string.Format(ResourceHelper.getInstence().GetMessage("ITIP028"), this._iPod.DeviceInfo.DeviceName));
+                    if (this._iPod.DeviceInfo.IsAirSync) this._iPod.iPod.IOS5SyncFinishedEvent -= new CalrivioPodLib.IPod.IOS5SyncFinishedHander(Finish);
                     this._iPod.EndSync();
                     return;
                 }
