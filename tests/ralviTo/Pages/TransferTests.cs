@@ -279,6 +279,17 @@ namespace Tests.ralviTo.Pages
         }
 
         [Fact]
+        public void ABookImportForADeviceNoLongerConnectedEndsAtOnce()
+        {
+            string pdf = Path.Combine(_device.NewFolder("unplugged"), "Field Notes.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n%%EOF\n");
+
+            Run import = Start(new BookFileImporter(new[] { pdf }, "UNPLUGGED-" + _device.Serial, null));
+
+            Assert.True(import.Completed && import.CloseFlag);
+        }
+
+        [Fact]
         public void ADeletedBookLeavesTheDeviceBookList()
         {
             string pc = _device.NewFolder("bookdelete");

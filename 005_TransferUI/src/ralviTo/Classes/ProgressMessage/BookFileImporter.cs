@@ -152,7 +152,8 @@ namespace ralviTo.Classes.ProgressMessage
         /// <returns></returns>
         protected override bool BeforeProgress()
         {
-            // With no device found, every check is skipped and the method still returns true.
+            // With no device found, every check is skipped, completion is reported and the method
+            // returns false.
             if (this._pod != null)
             {
                 SuccessAnalysisCount = 0;
@@ -208,7 +209,11 @@ namespace ralviTo.Classes.ProgressMessage
                 _pod.FileSystem.FileCopyProgress +=
                     new FileCopyProgressHandler(OnFileCopyProgress);
             }
-            return true;
+            else
+            {
+                this.CompletedEvt(true, "");
+            }
+            return this._pod != null;
         }
         #endregion
 
@@ -264,8 +269,8 @@ namespace ralviTo.Classes.ProgressMessage
                 this.GetUnBookDicToDevices();
                 this.ProcessMessageEvt(ResourceHelper.getInstence().GetMessage("ICOM003"));
                 // If committing the database fails, the device is reported as damaged,
-                // successcount is zeroed so no imports are recorded, and the method returns at
-                // once.
+                // successcount is zeroed so no imports are recorded, the copy-progress handler is
+                // removed, the sync is ended and the method returns.
                 try
                 {
                     this._pod.iPod.SaveChanges();
@@ -276,6 +281,9 @@ namespace ralviTo.Classes.ProgressMessage
                     this.ProgressErrorEvt(String.Format(ResourceHelper.getInstence().GetMessage("ITIP028"), _pod.DeviceInfo.DeviceName), false);
                     //设备拔出时候将总文件数清0
                     this.successcount = 0;
+                    this._pod.FileSystem.FileCopyProgress -=
+                        new FileCopyProgressHandler(OnFileCopyProgress);
+                    _pod.EndSync();
                     return;
                 }
 
@@ -595,12 +603,13 @@ namespace ralviTo.Classes.ProgressMessage
                             catch (OutOfDiskSpaceException oode)
                             {
                                 // Running out of space removes the size from the total and shows a
-                                // popup, but this book's processing goes on.
+                                // popup, and continue then moves on to the next book.
                                 transTotalSize = transTotalSize - currentFileSize;
                                 ToolsHelper.SysLog.LogMessager.Init();
                                 ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", oode.StackTrace, oode.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                                 //设备剩余空间不够
                                 this.ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage(oode.MessageId), oode.MsgParas));
+                                continue;
                             }
 
                             ////增加ITrack文件夹
@@ -729,6 +738,7 @@ namespace ralviTo.Classes.ProgressMessage
                     ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", oode.StackTrace, oode.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                     //设备剩余空间不够
                     this.ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage(oode.MessageId), oode.MsgParas));
+                    continue;
                 }
                 #endregion
                 #region 将文件转移到设备
