@@ -240,10 +240,13 @@ namespace ralviTo.Classes.ProgressMessage
                                                 break;
                                             }
                                         }
+                                        else
+                                        {
+                                            throw new IOException(string.Format("The file {0} has no extension", exTrack.FilePath));
+                                        }
                                     }
 
                                 }
-                                _pod.FileSystem.FileCopyProgress -= OnFileCopyProgress;
                                 string Format = ResourceHelper.getInstence().GetMessage("IIMP001");
                                 StringBuilder instructions = new StringBuilder();
                                 instructions.Append(string.Format(Format, exTrack.Title, count, totalcount));
@@ -303,6 +306,7 @@ namespace ralviTo.Classes.ProgressMessage
             if (_pod != null)
             {
                 // Ends the sync whether or not the export loop ran.
+                _pod.FileSystem.FileCopyProgress -= OnFileCopyProgress;
                 _pod.EndSync();
             }
         }
@@ -344,7 +348,10 @@ namespace ralviTo.Classes.ProgressMessage
         public override bool WindowCloseToEndSync()
         {
             // Ends the device sync started in BeforeProgress when the window closes.
-            _pod.EndSync();
+            if (_pod != null)
+            {
+                _pod.EndSync();
+            }
             return base.WindowCloseToEndSync();         
         }
         
