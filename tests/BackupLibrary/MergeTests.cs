@@ -64,6 +64,23 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void GroupChatHandleNewToTheTargetIsAdded()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.Sms,
+                    "insert into chat(guid, chat_identifier, service_name) values('c1', 'group', 'SMS')",
+                    "insert into handle(id, service) values('+100', 'SMS'), ('+200', 'SMS')", "insert into chat_handle_join values(1, 1), (1, 2)",
+                    "insert into message(guid, text, handle_id, date) values('m2', 'from 200', 2, 1)", "insert into chat_message_join values(1, 1)");
+                f.Create(f.B, F.Sms, "insert into handle(id, service) values('+100', 'SMS')");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Message));
+
+                Assert.Equal("+200", F.Scalar(Path.Combine(f.B, F.Sms), "select h.id from message m join handle h on h.rowid=m.handle_id where m.text='from 200'"));
+            }
+        }
+
+        [Fact]
         public void ContactsJoinThePersonOfTheSameName()
         {
             using (F f = new F())
@@ -183,6 +200,25 @@ namespace Tests.BackupLibrary
                 Assert.Equal(1L, F.Scalar(db, "select count(*) from Calendar"));
                 Assert.Equal(1L, F.Scalar(db, "select count(*) from Store"));
                 Assert.Equal("Home,Home", F.Scalar(db, "select group_concat(name) from CategoryLink l join Category c on c.ROWID=l.category_id"));
+            }
+        }
+
+        [Fact]
+        public void CalendarNewToTheTargetKeepsItsEvents()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "A" : "B";
+                    f.Create(backup, F.Calendar, "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', " + (name == "A" ? 0 : 1) + ", 4, 'cal" + name + "')",
+                        "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('event " + name + "', 10.0, 20.0, 1, 'ev" + name + "', 2)");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+
+                Assert.Equal("calA", F.Scalar(Path.Combine(f.B, F.Calendar), "select c.UUID from CalendarItem i join Calendar c on c.ROWID=i.calendar_id where i.summary='event A'"));
             }
         }
 
