@@ -50,8 +50,8 @@ namespace ralviTo.Classes.ProgressMessage
         /// </summary>
         protected bool _stopFlag;
         /// <summary>
-        /// Set true by AnalysisArtwork after it writes embedded artwork to a temp file; while it is
-        /// true, the folder.jpg lookup is skipped.
+        /// Set true by AnalysisArtwork after it writes embedded artwork to a file in the cache; while
+        /// it is true, the folder.jpg lookup is skipped.
         /// </summary>
         protected bool TempArtworkFile;
         private CIPod SourcePod;
@@ -218,11 +218,12 @@ namespace ralviTo.Classes.ProgressMessage
                     // the sanitized title plus this suffix.
                     string suffix = sourcePath.Substring(sourcePath.LastIndexOf('.'));
                     string fname = FileValidate.getInstence().ReplaceSpecialChar(track.Title) + suffix;
-                    strmediaFilePath = Path.Combine(MusicCacheFolder, fname);
+                    strmediaFilePath = Path.Combine(Path.Combine(MusicCacheFolder, i.ToString()), fname);
                     FilePath.Add(strmediaFilePath);
                     // Free space is measured on the drive that holds the cache path.
                     dInfo = new DriveInfo(new DirectoryInfo(strmediaFilePath).Root.ToString());
                     CalculateTimer.Start();
+                    bool prepared = false;
                     try
                     {
                         //If Source Device is an iOS device
@@ -234,16 +235,17 @@ namespace ralviTo.Classes.ProgressMessage
                             neededSpace = SourcePod.FileSystem.GetFileLength(Path.Combine(SourcePod.FileSystem.DriveLetter, Path.Combine(SourcePod.FileSystem.DriveLetter, track.FilePath)));
                             if (freespace > neededSpace)
                             {
+                                Directory.CreateDirectory(Path.GetDirectoryName(strmediaFilePath));
                                 SourcePod.FileSystem.CopyFileFromDevice(Path.Combine(SourcePod.FileSystem.DriveLetter, track.FilePath), strmediaFilePath);
-                                PrepareTrackData(ref CopiedSource, track, strmediaFilePath);
+                                prepared = PrepareTrackData(ref CopiedSource, track, strmediaFilePath);
                             }
                             else
                             {
                                 //TempFolder isn't have enough memery.
                                 ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP054"), dInfo.Name));
-                                // Lack of space ends the loop and counts every later track as
-                                // failed; e.g. 10 tracks failing at the 4th adds 6.
-                                faildcount += totalcount - i;
+                                // Lack of space ends the loop and counts this track and every
+                                // later one as failed; e.g. 10 tracks failing at the 4th adds 7.
+                                faildcount += totalcount - i + 1 - ignorecount;
                                 break;
                             }
                             
@@ -253,11 +255,11 @@ namespace ralviTo.Classes.ProgressMessage
                             // Other sources are read straight from the mounted drive, so no cache
                             // copy or space check is made.
                             strmediaFilePath = Path.Combine(SourcePod.FileSystem.DriveLetter, track.FilePath);
-                            PrepareTrackData(ref CopiedSource, track, strmediaFilePath);
+                            prepared = PrepareTrackData(ref CopiedSource, track, strmediaFilePath);
                         }
-                        // Success is judged by whether the file at the path used exists: the cache
-                        // copy for iOS sources, the source file otherwise.
-                        if (System.IO.File.Exists(strmediaFilePath))
+                        // Success is judged by whether the track was added and the file at the path
+                        // used exists: the cache copy for iOS sources, the source file otherwise.
+                        if (prepared && System.IO.File.Exists(strmediaFilePath))
                         {
                             successcount++;
                             justCopied ++;
@@ -366,7 +368,6 @@ namespace ralviTo.Classes.ProgressMessage
                         DestinationPod.iPod.TransferFileEvent += new CalrivioPodLib.IPod.TransferFileHandler(OnTransferFileEvent);
                         DestinationPod.iPod.FileProgressEvent += new CalrivioPodLib.IPod.FileProgressEventHandler(OnFileCopyProgress);
                         DestinationPod.iPod.TransferCompleteEvent += new CalrivioPodLib.IPod.TransferCompleteHandler(OnTransferCompleteEvent);
-                        DestinationPod.iPod.FileProgressEvent += new CalrivioPodLib.IPod.FileProgressEventHandler(OnFileCopyProgress);
                         DestinationPod.iPod.ProgressPopupEvent += new CalrivioPodLib.IPod.ProgressPopupHandler(OnProgressPopupEvent);
                         int rebindFlags = 0;
                         if (_selectedNode == NodeType.Nodes.Category_Ringtone)
@@ -400,6 +401,13 @@ namespace ralviTo.Classes.ProgressMessage
                             this.ProgressErrorEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP028"), DestinationPod.DeviceInfo.DeviceName), true);
                             this.successcount = 0;
                             _stopFlag = true;
+                            DestinationPod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(OnFileCopyProgress);
+                            if (Directory.Exists(MusicCacheFolder))
+                            {
+                                Directory.Delete(MusicCacheFolder, true);
+                            }
+                            SourcePod.EndSync();
+                            DestinationPod.EndSync();
                             return;
                         }
                         ReBindListValueTool.ResetReBindListValue(DestinationPod, _rebindSet.ToArray());
@@ -429,6 +437,8 @@ namespace ralviTo.Classes.ProgressMessage
                                 LogMessager.Init();
                                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
                                 ProgressErrorEvt(ex.Message, false);
+                                successcount--;
+                                faildcount++;
                             }
                             CurrentItem = i;
                         }
@@ -482,7 +492,10 @@ namespace ralviTo.Classes.ProgressMessage
         /// </summary>
         public override bool WindowCloseToEndSync()
         {
-            SourcePod.EndSync();
+            if (SourcePod != null)
+            {
+                SourcePod.EndSync();
+            }
             DestinationPod.EndSync();
             return base.WindowCloseToEndSync();
         }
@@ -733,13 +746,14 @@ namespace ralviTo.Classes.ProgressMessage
         private string AnalysisArtwork(TagLib.File mediaFile, NewTrack newTrack,System.IO.FileInfo file)
         {
             string artworkFile = "";
+            TempArtworkFile = false;
             // Only the first embedded picture is used, and only when it holds more than 100 bytes;
-            // it is written to a new temp file.
+            // it is written to a new .tmp file in the cache folder, which is deleted with it.
             if (mediaFile.Tag.Pictures.Length > 0)//music have embed artwork
             {
-                artworkFile = System.IO.Path.GetTempFileName();
                 if (mediaFile.Tag.Pictures[0].Data.Count > 100)
                 {
+                    artworkFile = System.IO.Path.Combine(MusicCacheFolder, Guid.NewGuid().ToString() + ".tmp");
                     System.IO.File.WriteAllBytes(artworkFile, mediaFile.Tag.Pictures[0].Data.Data);
                     newTrack.ArtworkFile = artworkFile;
                     TempArtworkFile = true;
