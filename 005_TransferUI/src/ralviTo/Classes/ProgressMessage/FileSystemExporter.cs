@@ -75,11 +75,11 @@ namespace ralviTo.Classes.ProgressMessage
             _isJailbreaked = IsJailbreaked;
             if (_isJailbreaked) 
             {
-                _fileSystem = _pod.iPod.JailbreakFileSystem;
+                _fileSystem = _pod != null ? _pod.iPod.JailbreakFileSystem : null;
             }
             else
             {
-                _fileSystem = _pod.FileSystem;
+                _fileSystem = _pod != null ? _pod.FileSystem : null;
             }
             if (_pod != null)
             {
@@ -112,6 +112,8 @@ namespace ralviTo.Classes.ProgressMessage
         /// </summary>
         protected override void DoProgress()
         {
+            try
+            {
             // Nothing is reported, not even completion, unless there is a pod, a track list and a
             // non-empty export folder.
             if (_pod != null && _exTrackList != null && !string.IsNullOrEmpty(_exprtFolder))
@@ -184,10 +186,13 @@ namespace ralviTo.Classes.ProgressMessage
                 // Completion is reported once after all items, including when some were skipped
                 // with errors.
                 CompletedEvt(true, ResourceHelper.getInstence().GetMessage("ICOM004"));
-
-                _fileSystem.FileCopyProgress -= OnFileCopyProgress;
+            }
+            }
+            finally
+            {
                 if (_pod != null)
                 {
+                    _fileSystem.FileCopyProgress -= OnFileCopyProgress;
                     _pod.EndSync();
                 }
             }
@@ -265,9 +270,9 @@ namespace ralviTo.Classes.ProgressMessage
             string FileOnlyName = "";
             string FileSuffix = "";
             // Only the text before the last dot gets numbered, so archive.tar.gz becomes
-            // archive.tar[1].gz. A name with no dot is numbered as a whole, so readme becomes
-            // readme[1].
-            if (FileName.Contains("."))
+            // archive.tar[1].gz. A name with no dot, or whose only dot leads it, is numbered as a
+            // whole, so readme becomes readme[1] and .profile becomes .profile[1].
+            if (FileName.LastIndexOf(".") > 0)
             {
                 FileOnlyName = FileName.Substring(0, FileName.LastIndexOf("."));
                 FileSuffix = FileName.Substring(FileName.LastIndexOf("."), FileName.Length - FileName.LastIndexOf("."));
@@ -296,9 +301,11 @@ namespace ralviTo.Classes.ProgressMessage
                 MatchCollection mc = reg.Matches(FileName);
                 if (mc != null && mc.Count > 0)
                 {
-                    // Every bracketed group is bumped, not just the last one: a[2] b[5] becomes
-                    // a[3] b[6].
-                    FileName = Regex.Replace(FileName, @"\[([^\]]*)\]", myEvaluator);
+                    // Every numeric bracketed group is bumped, not just the last one: a[2] b[5]
+                    // becomes a[3] b[6]. With none, [1] is appended, so a[live] becomes
+                    // a[live][1].
+                    string replaced = Regex.Replace(FileName, @"\[([^\]]*)\]", myEvaluator);
+                    FileName = replaced == FileName ? FileName + "[1]" : replaced;
                 }
                 else
                 {
@@ -321,8 +328,14 @@ namespace ralviTo.Classes.ProgressMessage
             if (!string.IsNullOrEmpty(GroupNum))
             {
                 // The group text is parsed as an integer and increased by one, so [7] becomes [8].
-                // An empty group [] leaves currentnum at 0 and becomes [0].
-                currentnum = Convert.ToInt32(GroupNum) + 1;
+                // An empty group [] leaves currentnum at 0 and becomes [0]; text that is no
+                // number, such as [live], is left as it is.
+                int parsed;
+                if (!int.TryParse(GroupNum, out parsed))
+                {
+                    return m.Value;
+                }
+                currentnum = parsed + 1;
             }
             return "[" + currentnum + "]";
         }
