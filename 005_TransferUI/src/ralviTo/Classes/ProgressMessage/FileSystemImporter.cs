@@ -84,11 +84,11 @@ namespace ralviTo.Classes.ProgressMessage
             _fileSystemPage = FilePage;
             _isJailbreaken = IsJailbreaken;
             _window = window;
-            if (_isJailbreaken)
+            if (_pod != null && _isJailbreaken)
             {
                 _fileSystem = _pod.iPod.JailbreakFileSystem;
             }
-            else
+            else if (_pod != null)
             {
                 _fileSystem = _pod.FileSystem;
             }
@@ -251,6 +251,7 @@ namespace ralviTo.Classes.ProgressMessage
             flag = _fileSystem.FileExists(filePath);
             if (flag)
             {
+                ImportModel = null;
                 if (_fileSystemPage != null)
                 {
                     System.Windows.Threading.Dispatcher dispatcher = _fileSystemPage.Dispatcher as System.Windows.Threading.Dispatcher;
@@ -368,7 +369,10 @@ namespace ralviTo.Classes.ProgressMessage
                     // With CheckFolderName false and ChildFolder true, a subfolder is created
                     // under its parent without renaming or recording.
                     string folderpath = CreateFolder(directoryitem, DeviceFolderPath, false, true);
-                    ForImporterFile(directoryitem, currCount, totalCount, folderpath);
+                    if (!string.IsNullOrEmpty(folderpath))
+                    {
+                        ForImporterFile(directoryitem, currCount, totalCount, folderpath);
+                    }
                 }
             }
             
@@ -462,6 +466,7 @@ namespace ralviTo.Classes.ProgressMessage
         {
             string FilePath = "";
             _newFileName = FileName;
+            CheckNumber = 0;
             while (true)
             {
                 if (!string.IsNullOrEmpty(_newFileName))
@@ -516,8 +521,8 @@ namespace ralviTo.Classes.ProgressMessage
         }
         /// <summary>
         /// If the name has a span from a "(" to the last ")" with no "]" inside, that span is
-        /// renumbered through myEvaluator, even on the first pass. Otherwise "(1)" is appended once
-        /// a collision has been counted.
+        /// renumbered through myEvaluator, even on the first pass. Otherwise, or when that span is
+        /// not a number, "(1)" is appended once a collision has been counted.
         /// </summary>
         private string NewFileName(string FileName)
         {
@@ -530,6 +535,10 @@ namespace ralviTo.Classes.ProgressMessage
                 {
                     filename = System.Text.RegularExpressions.Regex.Replace(FileName, @"\(([^\]]*)\)",
             new System.Text.RegularExpressions.MatchEvaluator(myEvaluator));
+                    if (filename == FileName && CheckNumber >= 1)
+                    {
+                        filename = FileName + "(1)";
+                    }
                 }
                 else
                 {
@@ -547,7 +556,8 @@ namespace ralviTo.Classes.ProgressMessage
             return filename;
         }
         /// <summary>
-        /// Turns (n) into (n+1), so (2) becomes (3), and an empty () becomes (0).
+        /// Turns (n) into (n+1), so (2) becomes (3), and an empty () becomes (0); text that is not
+        /// a number, such as (live), is left as it is.
         /// </summary>
         private string myEvaluator(System.Text.RegularExpressions.Match m)
         {
@@ -555,7 +565,11 @@ namespace ralviTo.Classes.ProgressMessage
             string val = m.Groups[1].Value;
             if (!string.IsNullOrEmpty(val))
             {
-                number = Convert.ToInt32(val) + 1;
+                if (!int.TryParse(val, out number))
+                {
+                    return m.Value;
+                }
+                number = number + 1;
             }
             return "(" + number + ")";
         }
