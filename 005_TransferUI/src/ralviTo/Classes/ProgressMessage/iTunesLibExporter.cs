@@ -300,7 +300,7 @@ namespace ralviTo.Classes.ProgressMessage
                     Playlist _playlist = null;
                     var results = _pod.Playlists.BindingList.Where(p => (ulong)p.Id == this._singlePlaylistID);
                     if (results != null)
-                        _playlist = results.First();
+                        _playlist = results.FirstOrDefault();
                     if (_playlist != null)
                     {
                         Library library = LoadiTunesLib();
@@ -360,7 +360,7 @@ namespace ralviTo.Classes.ProgressMessage
             // The root drive of the music folder is used later for the free-space check before
             // each copy.
             this._exprtFolder = iTunesAppClass.GetiTunesMusicFolder();
-            DriveInfo _driveInfo = new DriveInfo(new DirectoryInfo(this._exprtFolder).Root.ToString());
+            DriveInfo _driveInfo = null;
             long _freesapce = 0;
             // When no music folder is known and no library file exists, the library configuration
             // is initialised and the folder read again.
@@ -369,6 +369,10 @@ namespace ralviTo.Classes.ProgressMessage
                 ProcessMessageEvt(ResourceHelper.getInstence().GetMessage("ITIP027"));
                 CommoniTunes.getInstence(true); //初始化iTunes配置
                 _exprtFolder = iTunesAppClass.GetiTunesMusicFolder();
+            }
+            if (!string.IsNullOrEmpty(this._exprtFolder))
+            {
+                _driveInfo = new DriveInfo(new DirectoryInfo(this._exprtFolder).Root.ToString());
             }
 
             // Running total of paths handed to the library, shown as "done/total" against
@@ -653,10 +657,10 @@ namespace ralviTo.Classes.ProgressMessage
                                         else
                                         {
                                             this.ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP054"), _driveInfo.Name));
-                                            // Every descriptor not yet attempted counts as failed;
-                                            // e.g. 50 descriptors with 12 attempted adds 38 to
+                                            // Every copy item not yet attempted counts as failed;
+                                            // e.g. 50 copy items with 12 attempted adds 38 to
                                             // faildcount, and copying stops.
-                                            faildcount += _iphonecount - _pcount;
+                                            faildcount += destList.Count(p => p.IsCopy) - _pcount;
                                             break;
                                         }
                                     }
@@ -690,7 +694,7 @@ namespace ralviTo.Classes.ProgressMessage
                 #region 导入歌单操作
                 // After a cancel, or when there are no playlists, OnFinshMes is called directly,
                 // so the counts are still stored and reported. In the playlist branch, OnFinshMes
-                // is reached only through the FinshEvent subscription.
+                // is reached through the FinshEvent subscription, or when the import is cancelled.
                 if (!ThreadBreak && this._exPlaylist != null && this._exPlaylist.Count > 0)
                 {
                     this.FileMessageToTextBoxEvt(ResourceHelper.getInstence().GetMessage("ICOM014"));
@@ -709,6 +713,12 @@ namespace ralviTo.Classes.ProgressMessage
                 {
                     this._pod.EndSync();
                 }
+            }
+            else if (this._pod != null)
+            {
+                OnFinshMes();
+                this._pod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(OnFileCopyProgress);
+                this._pod.EndSync();
             }
         }
         /// <summary>
@@ -805,11 +815,16 @@ namespace ralviTo.Classes.ProgressMessage
                         {
                             // Cancel sets ThreadBreak, which the loops in DoProgress check before
                             // their next item.
+                            th.Resume();
                             this.ThreadBreak = true;
                             return;
                         }
                         th.Resume();
                     });
+                    if (this.ThreadBreak)
+                    {
+                        break;
+                    }
                     continue;
                 }
                 break;
@@ -847,11 +862,18 @@ namespace ralviTo.Classes.ProgressMessage
                         _confirmfrm.ShowDialog();
                         if (!_confirmfrm.FirmResult)
                         {
+                            th.Resume();
                             this.ThreadBreak = true;
                             return;
                         }
                         th.Resume();
                     });
+                    if (this.ThreadBreak)
+                    {
+                        // The failed import never raises FinshEvent.
+                        OnFinshMes();
+                        break;
+                    }
                     continue;
                 }
                 break;
