@@ -458,12 +458,12 @@ namespace ralviTo.Classes
         {
             try
             {
-                // Because UseShellExecute is on, the file path itself is started and the file
-                // opens in the program associated with its type; the Arguments text goes to that
-                // program, and the window style requests a hidden window.
+                // rundll32 is started with the system photo viewer's full-screen entry point and
+                // the file path as its arguments, unquoted as in the viewer's own shell command,
+                // and the window style requests a hidden window for rundll32.
                 Process process = new Process();
-                process.StartInfo.FileName = filePath;
-                process.StartInfo.Arguments = "rundll32.exe " + @"C://WINDOWS//system32//shimgvw.dll,ImageView_Fullscreen";
+                process.StartInfo.FileName = "rundll32.exe";
+                process.StartInfo.Arguments = "\"" + System.IO.Path.Combine(Environment.SystemDirectory, "shimgvw.dll") + "\",ImageView_Fullscreen " + filePath;
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.Start();
