@@ -34,10 +34,9 @@ namespace ralviTo.Classes
                 // Every element must be a Track; anything else throws InvalidCastException.
                 Track item = (Track)objItem;
                 string FilePath = item.FilePath;
-                // The extension runs from the first dot in FilePath to the end, e.g. "song.mp3"
-                // gives ".mp3". A FilePath with no dot makes IndexOf return -1, and Substring then
-                // throws.
-                string FileNames = FilePath.Substring(FilePath.IndexOf("."), FilePath.Length - FilePath.IndexOf("."));
+                // The extension runs from the last dot in the file name to the end, e.g. "song.mp3"
+                // gives ".mp3". A file name with no dot gives an empty extension.
+                string FileNames = Path.GetExtension(FilePath);
                 // Dots and colons are removed from the title, and at most its first 16 characters
                 // are kept, e.g. title "Ch.1: Intro" with ExportPath "D:\Out" gives "D:\Out\Ch1
                 // Intro.mp3".
@@ -80,7 +79,7 @@ namespace ralviTo.Classes
                 string FilePath = item.FilePath;
                 // The path is rebuilt exactly as in GetExportFilePath; the two copies must stay
                 // identical so that both methods find the same files.
-                string FileNames = FilePath.Substring(FilePath.IndexOf("."), FilePath.Length - FilePath.IndexOf("."));
+                string FileNames = Path.GetExtension(FilePath);
                 string BookName = item.Title.Replace(".", "").Replace(":", "");
                 StringBuilder OutPath = new StringBuilder();
                 OutPath.Append(ExportPath);
