@@ -37,18 +37,24 @@ namespace ralviTo.Classes
                 // GetHbitmap creates a GDI object that the garbage collector does not free, hence
                 // the DeleteObject call once conversion is done.
                 IntPtr ip = BitMapImg.GetHbitmap();   //获取bmp的指针句柄
-                // After this succeeds the input bitmap is disposed, so callers must not use it
+                // Afterwards the input bitmap is disposed, so callers must not use it
                 // again.
-                jpgBitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    ip,
-                    IntPtr.Zero, Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
+                try
+                {
+                    jpgBitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                        ip,
+                        IntPtr.Zero, Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
 
-                // 释放图片
-                BitMapImg.Dispose();
+                    // 释放图片
+                    BitMapImg.Dispose();
 
-                // 内存修复
-                DeleteObject(ip);
+                    // 内存修复
+                    DeleteObject(ip);
+                }
             }
             catch (Exception ex)
             {
