@@ -112,7 +112,7 @@ namespace ralviTo.Control
         }
         protected override void OnMouseLeave(MouseEventArgs e)
         {
-            base.OnMouseMove(e);
+            base.OnMouseLeave(e);
             if(e.LeftButton == MouseButtonState.Released)
             {
                 if (IsDefaultStyle)
