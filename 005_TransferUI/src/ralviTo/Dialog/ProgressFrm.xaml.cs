@@ -186,14 +186,17 @@ namespace ralviTo.Dialog
         {
             this.Dispatcher.Invoke(new Action(delegate
             {
-                MainProgress.Height = 25;
-                ContentPanel.Height = ContentPanel.ActualHeight + 25;
+                if (MainProgress.Height != 25)
+                {
+                    MainProgress.Height = 25;
+                    ContentPanel.Height = ContentPanel.ActualHeight + 25;
+                }
                 MainProgress.Visibility = Visibility.Visible;
 
                 double progressValue = singleProgressValue * 4;
-                // The inner fill starts hidden with zero height and is shown only once, on the
-                // first progress event.
-                if (FileProgress.Visibility == Visibility.Hidden)
+                // The inner fill starts hidden with zero height and is shown again whenever it is
+                // hidden or has been cleared to zero height.
+                if (FileProgress.Visibility == Visibility.Hidden || FileProgress.Height == 0)
                 {
                     FileProgress.Visibility = Visibility.Visible;
                     FileProgress.Height = 25;
