@@ -162,7 +162,11 @@ namespace ralviTo.Dialog
                 txtTips.Height = 15;
                 // Assigning Text raises TextChanged again, so this handler runs a second time on
                 // the replaced text.
+                int caret = txtValue.CaretIndex;
+                int oldLength = txtValue.Text.Length;
                 txtValue.Text = ToolsHelper.Tool.FileValidate.getInstence().ReplaceSpecialChar(txtValue.Text);
+                int newCaret = caret - (oldLength - txtValue.Text.Length);
+                txtValue.CaretIndex = newCaret < 0 ? 0 : newCaret;
             }
         }
 
