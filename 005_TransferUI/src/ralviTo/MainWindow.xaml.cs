@@ -485,13 +485,21 @@ namespace ralviTo
 
         /// <summary>
         /// Recovers the delegate from the AsyncResult and calls EndInvoke. That completes the
-        /// asynchronous call and rethrows on this pool thread any exception the backup threw.
+        /// asynchronous call; any exception the backup threw is rethrown there and logged.
         /// </summary>
         void IPodBackupComplete(IAsyncResult ar)
         {
             AsyncResult result = (AsyncResult)ar;
             BackupFileHandler handler = (BackupFileHandler)result.AsyncDelegate;
-            handler.EndInvoke(ar);
+            try
+            {
+                handler.EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                LogMessager.Init();
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+            }
         }
 
         /// <summary>
@@ -673,7 +681,7 @@ namespace ralviTo
                 {
                     foreach (var dictionary_item in FramePage.Keys)
                     {
-                        if (dictionary_item.ToString().Contains(serialnumber))
+                        if (!string.IsNullOrEmpty(serialnumber) && dictionary_item.ToString().Contains(serialnumber))
                         {
                             tempKey.Add(dictionary_item.ToString());
                         }
@@ -1035,9 +1043,12 @@ namespace ralviTo
                 }
                 catch (NullReferenceException ex)
                 {
-                    ConfirmFrm confirm = new ConfirmFrm(ex.Message);
-                    StatisticsTool.SetWindowOwner(confirm, this);
-                    confirm.ShowDialog();
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        ConfirmFrm confirm = new ConfirmFrm(ex.Message);
+                        StatisticsTool.SetWindowOwner(confirm, this);
+                        confirm.ShowDialog();
+                    }));
                 }
 
 
@@ -1056,10 +1067,10 @@ namespace ralviTo
             bool IsRemove = false;
             if (IsWifi)
             {
-                // For a Wi‑Fi identifier, the pool is queried with the Wi‑Fi suffix appended. Any
+                // For a Wi‑Fi identifier, the pool is queried with the Wi‑Fi suffix stripped. Any
                 // result other than -1 re-keys the node to the identifier with the suffix
                 // stripped, instead of removing it.
-                DeviceConnectPool.LoadUIResultEnum loadState = DeviceConnectPool.getInstence().GetDeviceConnectByKey(Indentify + DeviceBaseInfo.WIFI);
+                DeviceConnectPool.LoadUIResultEnum loadState = DeviceConnectPool.getInstence().GetDeviceConnectByKey(Indentify.Substring(0, Indentify.IndexOf(DeviceBaseInfo.WIFI)));
                 if ((int)loadState != -1)
                 {
                     this.Dispatcher.Invoke(new Action(() =>
@@ -1427,8 +1438,11 @@ namespace ralviTo
                         // One child is added for each OrderKey type, in that order, and carries
                         // its playlist in playitem for the library page.
                         FindPlaylist = iTunesLibPlaylist.Find(p => p.Distinguishedkind == (int)OrderKey[i]);
-                        newNodeItem = new PropertyNodeItem() { DisplayName = FindPlaylist.Name, Name = FindPlaylist.Name, Icon = icoPath, DeviceIndentify = "iTunesLib" + FindPlaylist.Name, KeyName = Nodes.Category_iTunesLib.ToString(), Depth = 1, playitem = FindPlaylist };
-                        iTunesLibNode.Children.Add(newNodeItem);
+                        if (FindPlaylist != null)
+                        {
+                            newNodeItem = new PropertyNodeItem() { DisplayName = FindPlaylist.Name, Name = FindPlaylist.Name, Icon = icoPath, DeviceIndentify = "iTunesLib" + FindPlaylist.Name, KeyName = Nodes.Category_iTunesLib.ToString(), Depth = 1, playitem = FindPlaylist };
+                            iTunesLibNode.Children.Add(newNodeItem);
+                        }
                     }
                 }
                 // The second group is every kept playlist not in the first group, sorted by
