@@ -284,9 +284,18 @@ namespace ralviTo.Pager
             }
             catch (Exception e)
             {
-                // Errors from the device read or the model building are only written to the log.
+                // Errors from the device read or the model building are written to the log, and the
+                // loading overlay is hidden.
                 LogMessager.Init();
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                this.Dispatcher.Invoke(new Action(
+                   delegate()
+                   {
+                       this.ShieldedBorder.Visibility = Visibility.Hidden;
+                       this.BorderLoading.Visibility = Visibility.Hidden;
+                       this.Cursor = Cursors.Arrow;
+                   })
+                   );
             }
         }
 
@@ -374,8 +383,17 @@ namespace ralviTo.Pager
         private void CreateAppListBox(string KeyName, string FilePath)
         {
             // The device read happens on the calling thread; only the rebuild of the tiles is
-            // passed to the dispatcher.
-            this.FileList = this.Pod.GetAppDirectory(this.phone, KeyName, FilePath);
+            // passed to the dispatcher. A failed read is logged and shows as an empty folder.
+            this.FileList = null;
+            try
+            {
+                this.FileList = this.Pod.GetAppDirectory(this.phone, KeyName, FilePath);
+            }
+            catch (Exception e)
+            {
+                LogMessager.Init();
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+            }
             if (FileList != null && FileList.Count > 0)
             {
                 FileList = FileList.OrderByDescending(p => p.Type == FileType.Directory).ToList();
@@ -512,7 +530,11 @@ namespace ralviTo.Pager
                     MessageFrm msgfrm = new MessageFrm(msg, "Tips", false);
                     StatisticsTool.SetWindowOwner(msgfrm, ParentWindow);
                     msgfrm.ShowDialog();
+                    int caret = tbx.CaretIndex;
+                    int oldLength = tbx.Text.Length;
                     tbx.Text = FileValidate.getInstence().ReplaceSpecialChar(tbx.Text);
+                    int newCaret = caret - (oldLength - tbx.Text.Length);
+                    tbx.CaretIndex = newCaret < 0 ? 0 : newCaret;
                 }
             }
         }
@@ -598,8 +620,14 @@ namespace ralviTo.Pager
                 }
                 // The copy runs inside an app connection that is closed right after it.
                 IntPtr connection_ = phone.AppConnection(_keyName);
-                Pod.FileSystem.CopyFileFromDevice(filepath, TempFilePath);
-                phone.CloseAppConnection(connection_);
+                try
+                {
+                    Pod.FileSystem.CopyFileFromDevice(filepath, TempFilePath);
+                }
+                finally
+                {
+                    phone.CloseAppConnection(connection_);
+                }
                 if (System.IO.File.Exists(TempFilePath))
                 {
                     StatisticsTool.OpenImageViewer(TempFilePath);
@@ -670,9 +698,10 @@ namespace ralviTo.Pager
                 string AppKey = this.GetAppXmlList[listIndex].AppKey;
                 FuncDicHanlder dicAsyncCall = new FuncDicHanlder(ThreadAppFunc);
                 AsyncCallback asyncCallBack = new AsyncCallback(OnComplete);
-                // Every BeginInvoke is paired with the EndInvoke in OnComplete, which also passes
-                // on any exception thrown by ThreadAppFunc.
-                dicAsyncCall.BeginInvoke(AppKey, listIndex, asyncCallBack, null);
+                // Every BeginInvoke is paired with the EndInvoke in OnComplete, which also logs
+                // any exception thrown by ThreadAppFunc; the index is passed as state so that the
+                // chain can go on.
+                dicAsyncCall.BeginInvoke(AppKey, listIndex, asyncCallBack, listIndex);
             }
             else
             {
@@ -747,10 +776,13 @@ namespace ralviTo.Pager
             if (IconByte != null && IconByte.Length > 0)
             {
                 MemoryStream stream = new MemoryStream(IconByte);
-                System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(new System.Drawing.Bitmap(stream));
-                bmp = KiResizeImage(bmp, 42, 42,0);
+                System.Drawing.Bitmap inner = new System.Drawing.Bitmap(stream);
+                System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(inner);
+                inner.Dispose();
+                System.Drawing.Bitmap resized = KiResizeImage(bmp, 42, 42,0);
+                bmp.Dispose();
                 stream.Close();
-                Source = TransBitmapSource.TransForm(bmp);
+                Source = TransBitmapSource.TransForm(resized);
             }
             return Source;
         }
@@ -764,7 +796,17 @@ namespace ralviTo.Pager
             // AsyncResult is needed to call EndInvoke.
             AsyncResult result = (AsyncResult)Result;
             FuncDicHanlder dicAsyncCall = (FuncDicHanlder)result.AsyncDelegate;
-            int llfilelength = dicAsyncCall.EndInvoke(Result);
+            int llfilelength;
+            try
+            {
+                llfilelength = dicAsyncCall.EndInvoke(Result);
+            }
+            catch (Exception e)
+            {
+                LogMessager.Init();
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                llfilelength = (int)Result.AsyncState;
+            }
             // After the first app (index 0), the first row's folder is loaded on the UI thread,
             // provided that row exists and has a name.
             if (llfilelength == 0)
@@ -884,30 +926,36 @@ namespace ralviTo.Pager
             // Finds the first free name, then creates the folder while the app connection is open.
             IntPtr connection_ = phone.AppConnection(_keyName);//链接APP文件系统
             string Fpath = "";
-            while (true)
+            try
             {
-                // Backslashes are treated as slashes when looking for the last separator. If the
-                // path already ends with one, the name is appended directly: "/" with "New" gives
-                // "/New", and "/Documents" with "New" gives "/Documents/New".
-                int pathlength = UpLevelPath.Replace(@"\", "/").LastIndexOf("/");
-                if (pathlength == UpLevelPath.Length - 1)
+                while (true)
                 {
-                    Fpath = UpLevelPath + FolderName;
+                    // Backslashes are treated as slashes when looking for the last separator. If
+                    // the path already ends with one, the name is appended directly: "/" with
+                    // "New" gives "/New", and "/Documents" with "New" gives "/Documents/New".
+                    int pathlength = UpLevelPath.Replace(@"\", "/").LastIndexOf("/");
+                    if (pathlength == UpLevelPath.Length - 1)
+                    {
+                        Fpath = UpLevelPath + FolderName;
+                    }
+                    else
+                    {
+                        Fpath = UpLevelPath + "/" + FolderName;
+                    }
+                    if (!this.Pod.FileSystem.DirectoryExists(Fpath))
+                    {
+                        break;
+                    }
+                    // While the name is taken, NewFileName increases it: New, then New[1], then
+                    // New[2], and so on until a free one is found.
+                    FolderName = NewFileName(FolderName);
                 }
-                else
-                {
-                    Fpath = UpLevelPath + "/" + FolderName;
-                }
-                if (!this.Pod.FileSystem.DirectoryExists(Fpath))
-                {
-                    break;
-                }
-                // While the name is taken, NewFileName increases it: New, then New[1], then
-                // New[2], and so on until a free one is found.
-                FolderName = NewFileName(FolderName);
+                this.Pod.FileSystem.CreateDirectory(Fpath);
             }
-            this.Pod.FileSystem.CreateDirectory(Fpath);
-            phone.CloseAppConnection(connection_);//断开链接APP文件系统
+            finally
+            {
+                phone.CloseAppConnection(connection_);//断开链接APP文件系统
+            }
             return Fpath;
         }
 
@@ -943,11 +991,17 @@ namespace ralviTo.Pager
                     // The importer receives the device key, the chosen files, the target folder,
                     // this page and the owner window. ShowDialog blocks until the progress window
                     // closes, and only then is the connection closed.
-                    AbstractProgress Importer = new FileSystemImporter(this._infinity.ToString(), openfile.FileNames.ToList(), this.UpLevelPath, this, ParentWindow,false);
-                    ProgressFrm pro = new ProgressFrm(Importer, this);
-                    StatisticsTool.SetWindowOwner(pro, ParentWindow);
-                    pro.ShowDialog();
-                    phone.CloseAppConnection(connection_);
+                    try
+                    {
+                        AbstractProgress Importer = new FileSystemImporter(this._infinity.ToString(), openfile.FileNames.ToList(), this.UpLevelPath, this, ParentWindow,false);
+                        ProgressFrm pro = new ProgressFrm(Importer, this);
+                        StatisticsTool.SetWindowOwner(pro, ParentWindow);
+                        pro.ShowDialog();
+                    }
+                    finally
+                    {
+                        phone.CloseAppConnection(connection_);
+                    }
                 }
 
             }
@@ -971,11 +1025,17 @@ namespace ralviTo.Pager
                     IntPtr connection_ = phone.AppConnection(_keyName);
                     List<string> lstNames = new List<string>();
                     lstNames.Add(dlg.SelectedPath);
-                    AbstractProgress Importer = new FileSystemImporter(this._infinity.ToString(), lstNames, this.UpLevelPath, this, ParentWindow,false);
-                    ProgressFrm pro = new ProgressFrm(Importer, this);
-                    StatisticsTool.SetWindowOwner(pro, ParentWindow);
-                    pro.ShowDialog();
-                    phone.CloseAppConnection(connection_);
+                    try
+                    {
+                        AbstractProgress Importer = new FileSystemImporter(this._infinity.ToString(), lstNames, this.UpLevelPath, this, ParentWindow,false);
+                        ProgressFrm pro = new ProgressFrm(Importer, this);
+                        StatisticsTool.SetWindowOwner(pro, ParentWindow);
+                        pro.ShowDialog();
+                    }
+                    finally
+                    {
+                        phone.CloseAppConnection(connection_);
+                    }
                 }
             }
             catch (Exception ee)
@@ -1018,6 +1078,10 @@ namespace ralviTo.Pager
                            infomodel.Add(model);
                            
                        }
+                       else
+                       {
+                           this.DgAppViewList.ItemsSource = new List<FileInfoModel> { model };
+                       }
                        this.DgAppViewList.Items.Refresh();
                     }
                 }));
@@ -1059,12 +1123,18 @@ namespace ralviTo.Pager
                         IntPtr connection_ = phone.AppConnection(_keyName);
                         // The selected items become export nodes; the exporter runs in a modal
                         // progress window while the app connection is open.
-                        List<PropertyNodeItem> _ExportList = GetSelectFileSystemInfo(SelectList);
-                        AbstractProgress Exporter = new FileSystemExporter(_infinity.ToString(), FolderPath, _ExportList,false);
-                        ProgressFrm ImpFrm = new ProgressFrm(Exporter);
-                        StatisticsTool.SetWindowOwner(ImpFrm, ParentWindow);
-                        ImpFrm.ShowDialog();
-                        phone.CloseAppConnection(connection_);
+                        try
+                        {
+                            List<PropertyNodeItem> _ExportList = GetSelectFileSystemInfo(SelectList);
+                            AbstractProgress Exporter = new FileSystemExporter(_infinity.ToString(), FolderPath, _ExportList,false);
+                            ProgressFrm ImpFrm = new ProgressFrm(Exporter);
+                            StatisticsTool.SetWindowOwner(ImpFrm, ParentWindow);
+                            ImpFrm.ShowDialog();
+                        }
+                        finally
+                        {
+                            phone.CloseAppConnection(connection_);
+                        }
                     }
                 }
                 else
@@ -1492,12 +1562,18 @@ namespace ralviTo.Pager
                 // empty or cancelled name skips everything.
                 string oldpath = textblock.Tag != null ? textblock.Tag.ToString() : "";
 
-                string newpath = oldpath.Replace(textblock.Text, FolderName);
+                string newpath = ReplaceLastName(oldpath, textblock.Text, FolderName);
                 if (!string.IsNullOrEmpty(oldpath) && !string.IsNullOrEmpty(newpath))
                 {
                     IntPtr connection_ = phone.AppConnection(_keyName);
-                    this.Pod.FileSystem.Rename(oldpath, newpath);
-                    phone.CloseAppConnection(connection_);
+                    try
+                    {
+                        this.Pod.FileSystem.Rename(oldpath, newpath);
+                    }
+                    finally
+                    {
+                        phone.CloseAppConnection(connection_);
+                    }
                     // The TextBlock's text and Tag are updated only after the device rename has
                     // returned.
                     textblock.Text = FolderName;
@@ -1505,6 +1581,7 @@ namespace ralviTo.Pager
                     if (textblock.Parent is StackPanel)
                     {
                         StackPanel spanel = textblock.Parent as StackPanel;
+                        spanel.ToolTip = FolderName;
                         // The tile's DataContext is updated as well, so that later exports,
                         // deletes and navigation use the new path.
                         if (spanel.DataContext is IPhoneFileInfo)
@@ -1532,12 +1609,18 @@ namespace ralviTo.Pager
                 // model and redraws the grid so that the new name and path show.
                 string oldpath = FileInfo.Path != null ? FileInfo.Path : "";
 
-                string newpath = oldpath.Replace(FileInfo.Name, FolderName);
+                string newpath = ReplaceLastName(oldpath, FileInfo.Name, FolderName);
                 if (!string.IsNullOrEmpty(oldpath) && !string.IsNullOrEmpty(newpath))
                 {
                     IntPtr connection_ = phone.AppConnection(_keyName);
-                    this.Pod.FileSystem.Rename(oldpath, newpath);
-                    phone.CloseAppConnection(connection_);
+                    try
+                    {
+                        this.Pod.FileSystem.Rename(oldpath, newpath);
+                    }
+                    finally
+                    {
+                        phone.CloseAppConnection(connection_);
+                    }
                     FileInfoModel row = GridRow.Item as FileInfoModel;
                     row.Name = FolderName;
                     row.Path = newpath;
@@ -1545,6 +1628,17 @@ namespace ralviTo.Pager
                     this.DgAppViewList.Items.Refresh();
                 }
             }
+        }
+
+        private static string ReplaceLastName(string path, string oldName, string newName)
+        {
+            // Replaces only the last occurrence of the name, which is the item's own segment.
+            int index = string.IsNullOrEmpty(oldName) ? -1 : path.LastIndexOf(oldName, StringComparison.Ordinal);
+            if (index == -1)
+            {
+                return path;
+            }
+            return path.Substring(0, index) + newName + path.Substring(index + oldName.Length);
         }
 
         private void textBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
