@@ -215,11 +215,20 @@ namespace ralviTo.Pager
                     // blocks this worker thread until the track list can be summed. DrawPicture
                     // then marshals the bar drawing onto the UI thread and uses the sizes gathered
                     // here.
-                    Pod.RefreshDeviceInfo();
-                    Pod.WaitForMusicDBReady();
-                    StatisticsMusicSize();
-                    LoadingDeviceFileSize(Pod);
-                    DrawPicture(Pod);
+                    try
+                    {
+                        Pod.RefreshDeviceInfo();
+                        Pod.WaitForMusicDBReady();
+                        StatisticsMusicSize();
+                        LoadingDeviceFileSize(Pod);
+                        DrawPicture(Pod);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogMessager.Init();
+                        LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                        return;
+                    }
 
                     #endregion
 
@@ -308,6 +317,10 @@ namespace ralviTo.Pager
         {
             // Enables wifi sync and then shows a single-button message dialog owned by the main
             // window.
+            if (Pod == null)
+            {
+                return;
+            }
             Pod.EnableWifi(true);
 
             // The click handler already runs on the UI thread, so this Invoke runs the dialog at
@@ -540,14 +553,14 @@ namespace ralviTo.Pager
 
                         // AddWidth enlarges small segments and drops fractions, so the segments'
                         // total can exceed the bar. The trim at the end corrects this.
-                        double WidthSystem = AddWidth((returnwidth * SystemWidth));
-                        double WidthApp = AddWidth((returnwidth * AppWidth));
-                        double WidthMusic = AddWidth((returnwidth * MusicWidth));
-                        double WidthMovie = AddWidth((returnwidth * MovieWidth));
-                        double WidthRingtone = AddWidth((returnwidth * RingtoneWidth));
-                        double WidthBooks = AddWidth((returnwidth * BooksWidth));
-                        double WidthOther = AddWidth((returnwidth * OtherWidth));
-                        double WidthFree = AddWidth((returnwidth * FreeWidth));
+                        double WidthSystem = AddWidth(CheckNaNAndInfinity(returnwidth * SystemWidth));
+                        double WidthApp = AddWidth(CheckNaNAndInfinity(returnwidth * AppWidth));
+                        double WidthMusic = AddWidth(CheckNaNAndInfinity(returnwidth * MusicWidth));
+                        double WidthMovie = AddWidth(CheckNaNAndInfinity(returnwidth * MovieWidth));
+                        double WidthRingtone = AddWidth(CheckNaNAndInfinity(returnwidth * RingtoneWidth));
+                        double WidthBooks = AddWidth(CheckNaNAndInfinity(returnwidth * BooksWidth));
+                        double WidthOther = AddWidth(CheckNaNAndInfinity(returnwidth * OtherWidth));
+                        double WidthFree = AddWidth(CheckNaNAndInfinity(returnwidth * FreeWidth));
 
                         // Lastboard tracks the rightmost segment with width, and sumbordersize the
                         // running total of drawn widths. Both are updated in the bar's
@@ -677,8 +690,10 @@ namespace ralviTo.Pager
                             Lastboard.CornerRadius = new CornerRadius(0, 6, 6, 0);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        LogMessager.Init();
+                        LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                     }
                 }));
             }
