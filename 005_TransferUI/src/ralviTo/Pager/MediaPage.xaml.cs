@@ -101,7 +101,8 @@ namespace ralviTo.Pager
         /// </summary>
         List<Track> SaristTrack = new List<Track>();
         /// <summary>
-        /// Result of the last artist filter; the album filter narrows it when it is non-empty.
+        /// Result of the last genre or artist filter; the album filter narrows it when it is
+        /// non-empty.
         /// </summary>
         List<Track> SalbumTrack = new List<Track>();
         private String _mediaTypeInfo;
@@ -1138,17 +1139,19 @@ namespace ralviTo.Pager
                 }
             }
 
-            // The genre result becomes the base for the artist filter, and the artist result the
-            // base for the album filter; an album result is bound but not stored.
+            // The genre result becomes the base for the artist and album filters, and the artist
+            // result the base for the album filter; an album result is bound but not stored.
+            // Copies are stored, so clearing them never empties NewTrackList.
             if (SearchType == 0)
             {
                 SaristTrack.Clear();
-                SaristTrack = ls;
+                SaristTrack = new List<Track>(ls);
+                SalbumTrack = new List<Track>(ls);
             }
             else if (SearchType == 1)
             {
                 SalbumTrack.Clear();
-                SalbumTrack = ls;
+                SalbumTrack = new List<Track>(ls);
             }
 
             BindingDate(ls);
@@ -2028,6 +2031,7 @@ namespace ralviTo.Pager
                     img.Width = 12;
                     img.Height = 12;
                     img.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("../Resource/listimg/list_video.png", UriKind.Relative));
+                    sP.Children.Clear();
                     sP.Children.Add(img);   
                 }
             }
