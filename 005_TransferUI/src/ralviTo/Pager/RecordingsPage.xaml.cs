@@ -124,7 +124,7 @@ namespace ralviTo.Pager
         /// </summary>
         private void ReadRecording()
         {
-            Object provider = Pod.FileSystem.GetProvider();
+            Object provider = Pod != null ? Pod.FileSystem.GetProvider() : null;
             if (provider != null)
             {
                 IPhone iphone = (IPhone)provider;
@@ -201,6 +201,7 @@ namespace ralviTo.Pager
                 this.ReadRecording();
                 msg = new MessageFrm(ResourceHelper.getInstence().GetMessage("IREF002"), true);
                 StatisticsTool.SetWindowOwner(msg, ParentWindow);
+                OnRefreshCompleteSuccessEvent();
                 msg.ShowDialog();
             }));
             return 0;
@@ -215,7 +216,6 @@ namespace ralviTo.Pager
             System.Runtime.Remoting.Messaging.AsyncResult result = (System.Runtime.Remoting.Messaging.AsyncResult)Result;
             FuncDicHanlder caller = (FuncDicHanlder)result.AsyncDelegate;
             caller.EndInvoke(Result);
-            OnRefreshCompleteSuccessEvent();
         }
 
         /// <summary>
