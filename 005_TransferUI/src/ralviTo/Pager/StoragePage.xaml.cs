@@ -344,7 +344,16 @@ namespace ralviTo.Pager
             // Runs on the reader thread. The status line is updated before the empty check, so an
             // empty or unreadable folder still shows "0 files, 0 folders". Only the UI work is
             // marshalled, and Dispatcher.Invoke blocks this thread until the tiles are built.
-            List<IPhoneFileInfo> FileList = iphone.GetItemsInDirectory(path, DirectoryItems.Default);
+            List<IPhoneFileInfo> FileList = null;
+            try
+            {
+                FileList = iphone.GetItemsInDirectory(path, DirectoryItems.Default);
+            }
+            catch (Exception ex)
+            {
+                LogMessager.Init();
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+            }
             //统计当前目录文件夹个数、文件个数及总大小
             StatisticsFiles(FileList);
 
@@ -481,8 +490,8 @@ namespace ralviTo.Pager
                         this.BorderLoading.Visibility = System.Windows.Visibility.Hidden;
                         this.ShieldedBorder.Visibility = Visibility.Hidden;
 
-                        // An empty folder leaves ItemsSource null. CreateFileToPanel only appends
-                        // when a list is bound.
+                        // An empty folder leaves ItemsSource null. CreateFileToPanel binds a new
+                        // list when none is bound.
                         this.DgFileSystem.ItemsSource = null;
                     }));
                 }
@@ -491,6 +500,11 @@ namespace ralviTo.Pager
             {
                 LogMessager.Init();
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                this.Dispatcher.Invoke((Action)(() =>
+                {
+                    this.BorderLoading.Visibility = System.Windows.Visibility.Hidden;
+                    this.ShieldedBorder.Visibility = Visibility.Hidden;
+                }));
             }
         }
 
@@ -676,7 +690,7 @@ namespace ralviTo.Pager
                                 // Both branches create and store a new reader before Start. That
                                 // order is what lets GetFileSystemListBox see the thread as
                                 // Running.
-                                if (ReadFileSystemThread != null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
+                                if (ReadFileSystemThread == null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
                                 {
                                     ReadFileSystemThread = new Thread(() =>
                                     {
@@ -942,6 +956,17 @@ namespace ralviTo.Pager
                     textblock.Text = FolderName;
                     textblock.ToolTip = FolderName;
                     textblock.Tag = DestPath;
+                    StackPanel ItemPanel = textblock.Parent as StackPanel;
+                    if (ItemPanel != null)
+                    {
+                        ItemPanel.ToolTip = FolderName;
+                        IPhoneFileInfo ItemInfo = ItemPanel.DataContext as IPhoneFileInfo;
+                        if (ItemInfo != null)
+                        {
+                            ItemInfo.Name = FolderName;
+                            ItemInfo.Path = DestPath;
+                        }
+                    }
                 }
 
             }
@@ -1047,7 +1072,7 @@ namespace ralviTo.Pager
                     this.BorderLoading.Visibility = System.Windows.Visibility.Visible;
                     // Either branch reaches Refrush, which starts a fresh reader for the parent
                     // path in the active view.
-                    if (ReadFileSystemThread != null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
+                    if (ReadFileSystemThread == null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
                     {
                         Refrush(RefrushPath);
                     }
@@ -1257,6 +1282,10 @@ namespace ralviTo.Pager
                        List<FileInfoModel> FileItems = this.DgFileSystem.ItemsSource as List<FileInfoModel>;
                        FileItems.Add(FileModel);
                    }
+                   else
+                   {
+                       this.DgFileSystem.ItemsSource = new List<FileInfoModel> { FileModel };
+                   }
                    this.DgFileSystem.Items.Refresh();
                }
            }));
@@ -1268,10 +1297,15 @@ namespace ralviTo.Pager
         private void RefrushDate(string RefrushPath,bool IsRead)
         {
             // Shows the overlays on the calling thread and then starts a reader through Refrush.
-            // Both branches of the thread-state check end in the same call.
+            // Both branches of the thread-state check end in the same call. With no folder loaded
+            // there is nothing to reread.
+            if (string.IsNullOrEmpty(RefrushPath))
+            {
+                return;
+            }
             this.ShieldedBorder.Visibility = System.Windows.Visibility.Visible;
             this.BorderLoading.Visibility = System.Windows.Visibility.Visible;
-            if (ReadFileSystemThread != null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
+            if (ReadFileSystemThread == null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
             {
                 Refrush(RefrushPath);
             }
@@ -1472,9 +1506,9 @@ namespace ralviTo.Pager
         {
             // Builds three lists for the delete procedure: DeletePath with device paths and types,
             // the UI items to remove once it succeeds, and DeleteFolder with the folders involved.
-            // A folder whose lowercased name equals storageName, as stored, needs a second
-            // confirmation. Declining clears DeleteNext, which keeps that folder and later folders
-            // out of the queue.
+            // A folder whose lowercased name equals the lowercased storageName needs a second
+            // confirmation. Declining clears DeleteNext, which keeps that folder and every later
+            // item out of the queue.
             try
             {
                 bool DeleteNext = true;
@@ -1502,7 +1536,7 @@ namespace ralviTo.Pager
                                         if (type.ToString() == Enum.GetName(typeof(FileType), FileType.Folder))
                                         {
                                             string path = ContextStackPanel.Tag.ToString();
-                                            if (ContextStackPanel.Text.ToLower() == this.storageName)
+                                            if (ContextStackPanel.Text.ToLower() == this.storageName.ToLower())
                                             {
                                                 string StorageTrueMessage = reshelper.GetMessage("ITIP059");
                                                 ConfirmFrm confirm = new ConfirmFrm(StorageTrueMessage, "Tips", ConfirmButton.OKCancel);
@@ -1526,7 +1560,10 @@ namespace ralviTo.Pager
                                             {
                                             FilesPath.Filespath = path;
                                             FilesPath.Filetype = FileType.Folder;
-                                            DeletePath.Add(FilesPath);
+                                            if (!DeletePath.Contains(FilesPath))
+                                            {
+                                                DeletePath.Add(FilesPath);
+                                            }
                                             IPhoneFileInfo FileInfo = panel.DataContext as IPhoneFileInfo;
                                             DeleteFolder.Add(FileInfo);
                                             }
@@ -1546,6 +1583,10 @@ namespace ralviTo.Pager
                         {
                             DeleteStackPanel.Add(panel);
                         }
+                        else
+                        {
+                            break;
+                        }
                     }
                     // DeleteObject.ListBox tells the completion handler that the removal list
                     // holds StackPanels, not models.
@@ -1564,7 +1605,7 @@ namespace ralviTo.Pager
                             DeleteFiles FilesPath = new DeleteFiles();
                             if (FileInfoModel.Type == FileType.Folder.ToString())
                             {
-                                if (FileInfoModel.Name.ToLower() == this.storageName)
+                                if (FileInfoModel.Name.ToLower() == this.storageName.ToLower())
                                 {
                                     string StorageTrueMessage = reshelper.GetMessage("ITIP059");
                                     ConfirmFrm confirm = new ConfirmFrm(StorageTrueMessage, "Tips", ConfirmButton.OKCancel);
@@ -1589,7 +1630,10 @@ namespace ralviTo.Pager
                                 {
                                     FilesPath.Filespath = FileInfoModel.Path;
                                     FilesPath.Filetype = FileType.Folder;
-                                    DeletePath.Add(FilesPath);
+                                    if (!DeletePath.Contains(FilesPath))
+                                    {
+                                        DeletePath.Add(FilesPath);
+                                    }
                                     // Rows keep no IPhoneFileInfo, so a minimal one with just name
                                     // and path is built for the folder list.
                                     IPhoneFileInfo Folderinfo = new IPhoneFileInfo();
@@ -1986,13 +2030,13 @@ namespace ralviTo.Pager
         /// <param name="e"></param>
         private void Page_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // The shield always covers the whole page. Only a width change recomputes the list
+            // The shield always covers the whole page. A width or height change recomputes the list
             // height (page height minus address bar, toolbar and status bar, floored at 0) and the
             // address width (AddPanel width minus 70 minus 10). Example: 600 - 30 - 30 - 25 gives
             // 515, and a 500-wide AddPanel gives 420.
             this.ShieldedBorder.Width = e.NewSize.Width; 
             this.ShieldedBorder.Height = e.NewSize.Height;
-            if (e.WidthChanged)
+            if (e.WidthChanged || e.HeightChanged)
             {
                 double FileHeight = e.NewSize.Height - this.AddPanel.ActualHeight - this.toolBotton.ActualHeight - this.TipsText.ActualHeight;
                 if (FileHeight < 0)
@@ -2102,6 +2146,7 @@ namespace ralviTo.Pager
                 {
                     DgMenuExport.Height = 0;
                     DgMenuDelete.Height = 0;
+                    DgMenuRename.Height = 0;
                 }
             }
             else
@@ -2188,7 +2233,7 @@ namespace ralviTo.Pager
                         {
                             this.ShieldedBorder.Visibility = Visibility.Visible;
                             this.BorderLoading.Visibility = System.Windows.Visibility.Visible;
-                            if (ReadFileSystemThread != null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
+                            if (ReadFileSystemThread == null || ReadFileSystemThread.ThreadState == System.Threading.ThreadState.Stopped)
                             {
                                 ReadFileSystemThread = new Thread(() =>
                                 {
