@@ -742,6 +742,7 @@ namespace ralviTo.Pager
                 {
                     img.Source = new BitmapImage(new Uri("../Resource/Image/damage.png", UriKind.Relative));
                 }
+                Sp.Children.Clear();
                 Sp.Children.Add(img);
             }
         }
