@@ -428,7 +428,7 @@ namespace ralviTo.Pager
                         // drag goes ahead only if the file exists after the create attempt.
                         var path=System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Drag.dat");
                         try { 
-                        File.Create(path);
+                        File.Create(path).Dispose();
                         }catch(System.Exception eu)
                         {
                         }
@@ -787,6 +787,7 @@ namespace ralviTo.Pager
                     ico.Width = 12;
                     ico.Height = 12;
                     ico.Source = new BitmapImage(new Uri("../Resource/listimg/list_video.png", UriKind.Relative));
+                    sp.Children.Clear();
                     sp.Children.Add(ico);
                 }
             }
