@@ -6,7 +6,7 @@
  * first list. The Photos tab, album double-clicks and the Albums button all go through
  * RunAlbumListBGWorkerToShowItems, which hooks either the album filler or the photo filler onto a
  * shared worker. _currentPhotoList is the shared state: the album opened last is what the photo
- * filler, the full-size viewer and the export handlers read.
+ * filler, the full-size viewer for Photos-tab tiles and the export handlers read.
  */
 using System;
 using System.Collections.Generic;
@@ -53,11 +53,6 @@ namespace ralviTo.Pager
         private List<PhotoAlbum> _albumList;
         private List<Photo> _currentPhotoList;
         private string _localPhotoDir;
-        /// <summary>
-        /// Static flag that the photo filler checks between photos to stop early. It is set when a
-        /// busy album worker is replaced, and cleared by the filler itself or by BGWorkerCompleted.
-        /// </summary>
-        private static bool _stopBgWorker = false;
 
 
         private enum BGWorkerRunningType
@@ -85,10 +80,13 @@ namespace ralviTo.Pager
 
             // Thumbnails and temporary full photos are written to a photo subfolder of the
             // device's temp path, which is created on first use.
-            _localPhotoDir = Path.Combine(this.pod.TempFilesPath, "photo");
-            if (!Directory.Exists(_localPhotoDir))
+            if (this.pod != null)
             {
-                Directory.CreateDirectory(this._localPhotoDir);
+                _localPhotoDir = Path.Combine(this.pod.TempFilesPath, "photo");
+                if (!Directory.Exists(_localPhotoDir))
+                {
+                    Directory.CreateDirectory(this._localPhotoDir);
+                }
             }
         }
 
@@ -113,22 +111,17 @@ namespace ralviTo.Pager
         }
 
         /// <summary>
-        /// Starts the Photos-tab worker for the given listing. If a run is still busy, this sets
-        /// the stop flag, requests cancellation, waits half a second on the UI thread and swaps in
-        /// a new worker. The swap matters because calling RunWorkerAsync on a busy BackgroundWorker
-        /// throws.
+        /// Starts the Photos-tab worker for the given listing. If a run is still busy, this
+        /// requests its cancellation and swaps in a new worker. The swap matters because calling
+        /// RunWorkerAsync on a busy BackgroundWorker throws.
         /// </summary>
         private void RunAlbumListBGWorkerToShowItems(BGWorkerRunningType runType)
         {
             _albumListBGWorker.WorkerSupportsCancellation = true;
             if (this._albumListBGWorker != null && this._albumListBGWorker.IsBusy)
             {
-                PhotoPage._stopBgWorker = true;
                 this._albumListBGWorker.CancelAsync();
                 this._albumListBGWorker.Dispose();
-                // The pause gives the old photo filler time to see the stop flag between photos,
-                // and it blocks the UI thread while it waits.
-                Thread.Sleep(500);
                 this._albumListBGWorker = new BackgroundWorker();
             }
 
@@ -166,37 +159,36 @@ namespace ralviTo.Pager
         /// </summary>
         private void BGWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            PhotoPage._stopBgWorker = false;
             this._albumListBGWorker.DoWork -= new DoWorkEventHandler(this.ShowPhotoItemsInListBox);
             this._albumListBGWorker.DoWork -= new DoWorkEventHandler(this.ShowAlbumItemsInListBox);
         }
 
         /// <summary>
-        /// Runs on a worker thread. The target list is picked on the UI thread: cameraRollBox for
-        /// tab 0, otherwise photosListBox. Then each photo's thumbnail is fetched or built on this
-        /// thread, and a tile is added through the dispatcher. i counts every photo tried, so the
-        /// clear runs only when the very first photo has a thumbnail file.
+        /// Runs on a worker thread. The target list is picked and cleared on the UI thread:
+        /// cameraRollBox for tab 0, otherwise photosListBox. Then each photo's thumbnail is fetched
+        /// or built on this thread, and a tile is added through the dispatcher unless this worker
+        /// has been cancelled.
         /// </summary>
         private void ShowPhotoItemsInListBox(object sender, DoWorkEventArgs e)
         {
             if (this._currentPhotoList != null)
             {
+                var worker = (BackgroundWorker)sender;
                 int i = 0;
                 ListBox listbox = null;
                 this.Dispatcher.Invoke(new Action(delegate()
                 {
                     listbox = this.AlbumTabControl.SelectedIndex == 0 ? this.cameraRollBox : this.photosListBox;
+                    listbox.Items.Clear();
                 }));
 
                 foreach (Photo photo in this._currentPhotoList)
                 {
                     Action showListBoxItemAction = null;
-                    // The stop flag is honoured only when filling photosListBox, so the
-                    // camera-roll fill always runs to the end. Clearing the flag here keeps it
-                    // from stopping the next run.
-                    if (PhotoPage._stopBgWorker && listbox == this.photosListBox)
+                    // A cancellation request is honoured only when filling photosListBox, so the
+                    // camera-roll fill always runs to the end.
+                    if (worker.CancellationPending && listbox == this.photosListBox)
                     {
-                        PhotoPage._stopBgWorker = false;
                         return;
                     }
 
@@ -210,6 +202,11 @@ namespace ralviTo.Pager
                         // delegate reads i before the increment below.
                         this.Dispatcher.Invoke(showListBoxItemAction ?? (showListBoxItemAction = delegate()
                         {
+                            if (worker.CancellationPending)
+                            {
+                                return;
+                            }
+
                             if (i == 0)
                             {
                                 listbox.Items.Clear();
@@ -487,8 +484,9 @@ namespace ralviTo.Pager
         }
 
         /// <summary>
-        /// Opens the viewer modally with only the image files of the current list, the clicked
-        /// tile's file name and the device key.
+        /// Opens the viewer modally with only the image files of the tile's list (the camera roll
+        /// for cameraRollBox tiles, else the current list), the clicked tile's file name and the
+        /// device key.
         /// </summary>
         private void item_MouseDoubleClick(object sender, EventArgs e)
         {
@@ -501,8 +499,11 @@ namespace ralviTo.Pager
 
             if (listBoxItem != null)
             {
+                var photoList = ItemsControl.ItemsControlFromItemContainer(listBoxItem) == this.cameraRollBox
+                    ? this._albumList.Find(album => album.Type.Equals(PhotoAlbumType.CameraRoll)).PhotoList
+                    : _currentPhotoList;
                 ShowPhoto showPhoto = new ShowPhoto(
-                    _currentPhotoList.FindAll(photo => photo.Type.Equals(Photo.PhotoType.ImageFile)),
+                    photoList.FindAll(photo => photo.Type.Equals(Photo.PhotoType.ImageFile)),
                     listBoxItem.Tag.ToString(), this.infinityKey);
                 showPhoto.ShowDialog();
             }
@@ -616,7 +617,7 @@ namespace ralviTo.Pager
         /// <summary>
         /// After an OK from the folder dialog, gathers photos for the selected tiles of
         /// cameraRollBox only, even when the menu was opened on photosListBox. Each tile's Tag is
-        /// compared with Photo.Directory in the current list, and every match is added to
+        /// compared with Photo.Filename in the current list, and every match is added to
         /// exportPhotos.
         /// </summary>
         private void ExportSingleMenuItem_Click(object sender, RoutedEventArgs e)
@@ -635,7 +636,7 @@ namespace ralviTo.Pager
                 {
                     IEnumerable<Photo> temp = null;
                     picpath = item.Tag.ToString();
-                    temp = _currentPhotoList.Where(pl => pl.Directory == picpath);
+                    temp = _currentPhotoList.Where(pl => pl.Filename == picpath);
                     exportPhotos.AddRange(temp);
                 }   
             }
