@@ -124,8 +124,10 @@ namespace ralviTo.Windows
                         bulder.Append("\\");
                         bulder.Append(fileName);
                         bulder.Append(".jpg");
-                        Bitmap bit = curPodImageFormat.LoadFromFile();
-                        bit.Save(bulder.ToString(), ImageFormat.Jpeg);
+                        using (Bitmap bit = curPodImageFormat.LoadFromFile())
+                        {
+                            bit.Save(bulder.ToString(), ImageFormat.Jpeg);
+                        }
                         MessageBoxResult dr = MessageBox.Show("Export Success!Whether to open the file directory?", "Prompt", MessageBoxButton.OKCancel);
                         // Explorer opens on the chosen folder only when the user clicks OK.
                         if (dr.ToString() == "OK")
