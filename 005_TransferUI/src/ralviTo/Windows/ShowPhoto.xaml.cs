@@ -91,8 +91,14 @@ namespace ralviTo.Windows
                 // The buffer is sized from the recorded FileSize and the read length is converted
                 // to int, so the size must fit in Int32.
                 byte[] srcbytes = new byte[Item.FileSize];
-                pFile.Read(srcbytes, 0, System.Convert.ToInt32(Item.FileSize));
-                pFile.Close();
+                try
+                {
+                    pFile.Read(srcbytes, 0, System.Convert.ToInt32(Item.FileSize));
+                }
+                finally
+                {
+                    pFile.Close();
+                }
                 MemoryStream ms = new MemoryStream(srcbytes);
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
