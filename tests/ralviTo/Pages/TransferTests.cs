@@ -259,6 +259,31 @@ namespace Tests.ralviTo.Pages
         }
 
         [Fact]
+        public void FilesWhoseNamesAreTakenInTheExportFolderAreExportedUnderNumberedNames()
+        {
+            string dots = Path.Combine(_device.Root, _device.Serial, "Dots");
+            Directory.CreateDirectory(dots);
+            File.WriteAllText(Path.Combine(dots, ".profile"), "new profile");
+            File.WriteAllText(Path.Combine(dots, "Live [Tour].txt"), "new live");
+            string back = _device.NewFolder("collisions");
+            File.WriteAllText(Path.Combine(back, ".profile"), "old profile");
+            File.WriteAllText(Path.Combine(back, "Live [Tour].txt"), "old live");
+            List<PropertyNodeItem> items = new List<PropertyNodeItem>
+            {
+                new PropertyNodeItem { Path = "/Dots/.profile", Name = ".profile", IsFolder = false },
+                new PropertyNodeItem { Path = "/Dots/Live [Tour].txt", Name = "Live [Tour].txt", IsFolder = false },
+            };
+
+            Run export = Start(new FileSystemExporter(_device.Serial, back, items, false));
+
+            Assert.True(export.Completed);
+            Assert.Equal("old profile", File.ReadAllText(Path.Combine(back, ".profile")));
+            Assert.Equal("new profile", File.ReadAllText(Path.Combine(back, ".profile[1]")));
+            Assert.Equal("old live", File.ReadAllText(Path.Combine(back, "Live [Tour].txt")));
+            Assert.Equal("new live", File.ReadAllText(Path.Combine(back, "Live [Tour][1].txt")));
+        }
+
+        [Fact]
         public void ABookIsImportedWithItsEntryInTheDeviceBookList()
         {
             string pc = _device.NewFolder("books");
