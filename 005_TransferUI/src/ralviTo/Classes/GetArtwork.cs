@@ -66,10 +66,9 @@ namespace ralviTo.Classes
             string TrackPath= Trackitem.FilePath;
             if (!string.IsNullOrEmpty(TrackPath))
             {
-                // The extension runs from the first dot in the whole path, e.g. "F00\\ABCD.mp3"
-                // gives ".mp3"; a path with no dot makes IndexOf return -1 and Substring throw
-                // outside the try.
-                string extendName = TrackPath.Substring(TrackPath.IndexOf("."), TrackPath.Length - TrackPath.IndexOf("."));
+                // The extension runs from the last dot in the file name, e.g. "F00\\ABCD.mp3"
+                // gives ".mp3"; a file name with no dot gives an empty extension.
+                string extendName = System.IO.Path.GetExtension(TrackPath);
                 // Removing dots and colons, e.g. "Vol. 2: Live" to "Vol 2 Live", keeps one
                 // extension and no drive separator in the name.
                 string Filename = (Trackitem.Title ?? "").Replace(".", "").Replace(":", "");
