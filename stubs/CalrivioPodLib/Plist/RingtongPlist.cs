@@ -31,7 +31,7 @@ namespace CalrivioPodLib.Plist
                     writer.WriteElementString("key", "Total Time");
                     writer.WriteElementString("integer", track.LengthMilliSeconds.ToString());
                     writer.WriteElementString("key", "PID");
-                    writer.WriteElementString("integer", ((long)track.DBId).ToString());
+                    writer.WriteElementString("integer", track.DBId.ToString());
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
