@@ -505,8 +505,7 @@ namespace DriverInstall.Utilities
                 cdata.dwData = System.IntPtr.Zero;
                 cdata.lpData = strMsg;
                 cdata.cbData = System.Text.Encoding.Default.GetBytes(strMsg).Length + 1;
-                int ret = 0;
-                SendMessage(intPtr, WM_COPYDATA, ret, ref cdata);
+                SendMessage(intPtr, WM_COPYDATA, 0, ref cdata);
             }
         }
 
