@@ -450,8 +450,8 @@ namespace DriverInstall
             Register register = new Register(RegisterPath, RegDomain.LocalMachine);
             if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
             {
-                object obj = register.ReadRegeditKey(KeyName);
-                keyValueStr = obj == null ? "" : obj.ToString();
+                object keyValue = register.ReadRegeditKey(KeyName);
+                keyValueStr = keyValue == null ? "" : keyValue.ToString();
             }
 
             return keyValueStr;
