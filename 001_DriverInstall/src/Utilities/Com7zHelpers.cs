@@ -102,7 +102,7 @@ namespace DriverInstall.Utilities
 
         public bool CompressDirectory(String strInDirectoryPath, String strOutFilePath, String format)
         {
-            bool resultb = false;
+            bool result = false;
             CommonTools.KillProc("7z");
             bool outFileExistedBefore = File.Exists(strOutFilePath);
 
@@ -113,18 +113,18 @@ namespace DriverInstall.Utilities
                 // path; a file left from an earlier run does not count.
                 if (!outFileExistedBefore && File.Exists(strOutFilePath))
                 {
-                    resultb = true;
+                    result = true;
                 }
                 else
                 {
-                    resultb = false;
+                    result = false;
                 }
             }
             else
             {
-                resultb = true;
+                result = true;
             }
-            return resultb;
+            return result;
         }
 
         private bool RunProcess(String arguments)
