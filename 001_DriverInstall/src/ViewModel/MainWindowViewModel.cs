@@ -14,12 +14,6 @@ using System.Windows.Threading;
 using DriverInstall.Utilities;
 using ToolsHelper.Tool;
 
-using FormsKeys = System.Windows.Forms.Keys;
-using WinformMsg = System.Windows.Forms.Message;
-using TimerProvider = System.Threading.Timer;
-using TimeSpan = System.TimeSpan;
-using ThreadWait = System.Timers.Timer;
-
 using System.Windows.Forms;
 using System.Collections.Generic;
 using IOPath = System.IO.Path;
