@@ -663,33 +663,33 @@ namespace ToolsHelper.Tool
         /// <returns>true or false</returns>
         public static bool CheckiTunesInstall()
         {
-            bool flag = false;
+            bool isInstalled = false;
 
-            Register register1 = new Register("SOFTWARE\\Apple Computer, Inc.\\iPod\\RegisteredApps\\4", RegDomain.LocalMachine);
-            string strMobileDLLPath_1 = null;
-            if (register1.IsSubKeyExist())
+            Register register = new Register("SOFTWARE\\Apple Computer, Inc.\\iPod\\RegisteredApps\\4", RegDomain.LocalMachine);
+            string striTunesPath = null;
+            if (register.IsSubKeyExist())
             {
-                if (register1.IsRegeditKeyExist("name"))
+                if (register.IsRegeditKeyExist("name"))
                 {
-                    string strProName_1 = (string)register1.ReadRegeditKey("name");
-                    strMobileDLLPath_1 = (string)register1.ReadRegeditKey("path");
+                    string strProName = (string)register.ReadRegeditKey("name");
+                    striTunesPath = (string)register.ReadRegeditKey("path");
                 }
             }
-            if (!string.IsNullOrEmpty(strMobileDLLPath_1) && File.Exists(strMobileDLLPath_1))
+            if (!string.IsNullOrEmpty(striTunesPath) && File.Exists(striTunesPath))
             {
-                flag = true;
+                isInstalled = true;
             }
             else
             {
                 LogMessager.WriteInfo("Get iTunes failed bu normal and tring to get iTunes by iTunesFolderPath method.");
-                strMobileDLLPath_1 = iTunesFolderPath(FolderType.ProgramFolder);
-                if (!string.IsNullOrEmpty(strMobileDLLPath_1) && Directory.Exists(strMobileDLLPath_1))
+                striTunesPath = iTunesFolderPath(FolderType.ProgramFolder);
+                if (!string.IsNullOrEmpty(striTunesPath) && Directory.Exists(striTunesPath))
                 {
-                    flag = true;
+                    isInstalled = true;
                 }
             }
-            LogMessager.WriteInfo(string.Format("CheckiTunesInstall end Result:{0}", flag));
-            return flag;
+            LogMessager.WriteInfo(string.Format("CheckiTunesInstall end Result:{0}", isInstalled));
+            return isInstalled;
         }
 
         /// <summary>
