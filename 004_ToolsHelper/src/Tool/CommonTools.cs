@@ -880,28 +880,28 @@ namespace ToolsHelper.Tool
         /// <returns>true or false</returns>
         public static bool GetNameOfSigner(string filePath, string SignerName)
         {
-            bool flag = false;
+            bool isSignerMatched = false;
             try
             {
                 var cert = X509Certificate.CreateFromSignedFile(filePath);
                 string strSubject = cert.Subject;
                 if (strSubject.Contains(SignerName))
                 {
-                    flag = true;
+                    isSignerMatched = true;
                 }
                 else
                 {
                     LogMessager.WriteInfo(string.Concat("File Path:", filePath, "\r\nSigner:", SignerName, "\r\nSigned not equal."));
-                    flag = false;
+                    isSignerMatched = false;
                 }
-                return flag;
+                return isSignerMatched;
 
             }
             catch (Exception ex)
             {
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
             }
-            return flag;
+            return isSignerMatched;
         }
 
 
