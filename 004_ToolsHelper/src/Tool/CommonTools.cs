@@ -942,19 +942,19 @@ namespace ToolsHelper.Tool
             AirTrafficHostDllPath = "";
             iTunesDllPath = "";
 
-            Register register1 = new Register("SOFTWARE\\Apple Inc.\\Apple Mobile Device Support\\Shared", RegDomain.LocalMachine);
-            Register register2 = new Register("SOFTWARE\\Apple Inc.\\Apple Application Support", RegDomain.LocalMachine);
+            Register deviceSupportRegister = new Register("SOFTWARE\\Apple Inc.\\Apple Mobile Device Support\\Shared", RegDomain.LocalMachine);
+            Register appSupportRegister = new Register("SOFTWARE\\Apple Inc.\\Apple Application Support", RegDomain.LocalMachine);
             bool bFind64App = false;
-            if (register1.IsSubKeyExist())
+            if (deviceSupportRegister.IsSubKeyExist())
             {
                 string dllFolder = "";
-                if (register1.IsRegeditKeyExist("iTunesMobileDeviceDLL"))
+                if (deviceSupportRegister.IsRegeditKeyExist("iTunesMobileDeviceDLL"))
                 {
-                    dllFolder = (string)register1.ReadRegeditKey("iTunesMobileDeviceDLL");
+                    dllFolder = (string)deviceSupportRegister.ReadRegeditKey("iTunesMobileDeviceDLL");
                 }
-                else if (register1.IsRegeditKeyExist("MobileDeviceDLL"))
+                else if (deviceSupportRegister.IsRegeditKeyExist("MobileDeviceDLL"))
                 {
-                    dllFolder = (string)register1.ReadRegeditKey("MobileDeviceDLL");
+                    dllFolder = (string)deviceSupportRegister.ReadRegeditKey("MobileDeviceDLL");
                 }
                 if (!string.IsNullOrEmpty(dllFolder))
                 {
