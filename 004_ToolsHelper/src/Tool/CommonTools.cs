@@ -1440,10 +1440,10 @@ namespace ToolsHelper.Tool
         /// <returns></returns>
         public static string GetCurrentUserOfSystemByAPI()
         {
-            byte[] sb = new byte[256];
+            byte[] nameBuffer = new byte[256];
             int[] size = new int[1] { 256 };
-            Win32API.GetUserName(sb, size);
-            string userName = System.Text.Encoding.ASCII.GetString(sb);
+            Win32API.GetUserName(nameBuffer, size);
+            string userName = System.Text.Encoding.ASCII.GetString(nameBuffer);
             return userName.Trim(new char[] { (char)0 });
         }
 
