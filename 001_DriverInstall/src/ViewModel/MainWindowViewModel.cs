@@ -1036,10 +1036,10 @@ namespace DriverInstall.ViewModel
                             if (System.IO.File.Exists(filepath))
                             {
                                 //比对MD5
-                                string md5Url = LanguageResManager.GetResourceValue("MD5_itunes32");
+                                string expectedMd5 = LanguageResManager.GetResourceValue("MD5_itunes32");
                                 if (Win32API.Is64Bit())
                                 {
-                                    md5Url = LanguageResManager.GetResourceValue("MD5_itunes64");
+                                    expectedMd5 = LanguageResManager.GetResourceValue("MD5_itunes64");
                                 }
                                 if (!CommonTools.GetNameOfSigner(filepath, "Apple Inc."))
                                 {
@@ -1048,7 +1048,7 @@ namespace DriverInstall.ViewModel
                                         ProgressMessageTx = LanguageResManager.GetResourceValue("Msg_DownloadFile_Damaged");
                                     }));
                                 }
-                                else if (CommonTools.GetFileMd5(filepath).Trim().ToLower().Equals(md5Url.Trim().ToLower()))
+                                else if (CommonTools.GetFileMd5(filepath).Trim().ToLower().Equals(expectedMd5.Trim().ToLower()))
                                 {
                                     downAndInstall = true;
                                     
