@@ -2736,11 +2736,11 @@ namespace TransferUI.ViewModel.ControlViewModel
         public void ToDevicePlaylistMethod()
         {
             MainViewManager manager = MainViewManager.getInstence();
-            string myseig = _ipod.DeviceInfo.SerialNumber;
+            string serialNumber = _ipod.DeviceInfo.SerialNumber;
 
             // Other devices are those whose serial differs from this one; with none, a notice is
             // shown instead.
-            List<IPod> CIPods = CalrivioPodLib.CPod.CIPodManager.getInstence().GetOthersCIPod(myseig);
+            List<IPod> CIPods = CalrivioPodLib.CPod.CIPodManager.getInstence().GetOthersCIPod(serialNumber);
             if (CIPods != null && CIPods.Count > 0)
             {
                 //device collection
@@ -2749,7 +2749,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     DeviceSelViewModel deviceSelMemu = new DeviceSelViewModel(_ipod);
                     DeviceSelWindow deviceSelWin = new DeviceSelWindow();
-                    deviceSelWin.Tag = myseig;
+                    deviceSelWin.Tag = serialNumber;
                     deviceSelWin.DataContext = deviceSelMemu;
                     deviceSelWin.Owner = manager.MainWindowObject;
                     deviceSelWin.WindowStartupLocation = WindowStartupLocation.CenterScreen;
