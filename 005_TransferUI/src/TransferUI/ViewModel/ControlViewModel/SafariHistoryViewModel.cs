@@ -335,10 +335,10 @@ namespace TransferUI.ViewModel.ControlViewModel
             {
                 // Null when Manifest.plist is missing or unreadable, or has no Lockdown entries;
                 // nothing is read in that case.
-                var xxitem = CreatTreeViewModel(_backupFolderPath);
-                if (xxitem != null)
+                var backupModel = CreatTreeViewModel(_backupFolderPath);
+                if (backupModel != null)
                 {
-                    ManifestDataManage dataManage = new ManifestDataManage(xxitem, false);
+                    ManifestDataManage dataManage = new ManifestDataManage(backupModel, false);
                     // First asks the manifest for the history node's database file; when that
                     // gives no existing file, it looks the file up by its domain-relative path
                     // instead.
