@@ -2826,7 +2826,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             }));
 
             double totalWidth = DiskSpaceUsageList.Sum(s => s.IndecatorWidth);
-            double freeRate = (double)iPod.DeviceInfo.TotalDataAvailable / (double)Capacity;
+            double freeRate = (double)iPod.DeviceInfo.TotalDataAvailable / Capacity;
             // Worked example: segments totalling 700 plus a free share of 0.12 * 760 = 91.2 give
             // 791.2. The excess of 31.2 spread over four wide segments takes 7.8 from each.
             double freeWidth = Math.Round(freeRate, 2) * _borderWidth;
@@ -2885,7 +2885,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         /// </summary>
         private void ChooseCapacityRectWidth(DiskSpaceIndecatorViewModel diskSpaceVM)
         {
-            double rate = (double)diskSpaceVM.PhysicalSize / (double)Capacity;
+            double rate = (double)diskSpaceVM.PhysicalSize / Capacity;
             double width = Math.Round(rate, 2) * _borderWidth;
             diskSpaceVM.RectVisible = Visibility.Visible;
             if (width > 0 && width < 3)

@@ -2229,7 +2229,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
         private void FileSystem_FileCopyProgress(long fileLength, long bytesTransferred, int byteCopy)
         {
-            double percent = Math.Round((double)bytesTransferred / (double)fileLength,2)*100;
+            double percent = Math.Round((double)bytesTransferred / fileLength,2)*100;
             string progress = percent > 100 ? "100" : percent.ToString();
             SingleTransfer transferObj = SingleTransfer.GetInstance();
             String progressMessage =currTransfer + " (" + progress + "%)"  ;
