@@ -306,8 +306,7 @@ namespace TransferUI.ViewModel
         {
 
             this.ImagePath = LanguageResManager.GetResourceValue("NoConnect_DeviceImage");
-            string sTips = LanguageResManager.GetResourceValue("NoConnect_ConnTips");
-            return sTips;
+            return LanguageResManager.GetResourceValue("NoConnect_ConnTips");
         }
         /// <summary>
         /// 更新连接提示

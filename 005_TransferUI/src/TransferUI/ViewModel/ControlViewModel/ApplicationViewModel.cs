@@ -604,8 +604,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         /// <returns></returns>
         private IPhoneConnector.AppRootPath GetApplicationRootInfo(string AppKey)
         {
-            IPhoneConnector.AppRootPath appRootPath = _ipod.AppObject.GetAppRootInfo(AppKey);
-            return appRootPath;
+            return _ipod.AppObject.GetAppRootInfo(AppKey);
         }
 
         #region 2Device Core Method

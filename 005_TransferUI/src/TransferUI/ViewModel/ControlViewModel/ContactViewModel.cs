@@ -1032,8 +1032,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         public ContactItemViewModel CreateAddContactItemViewModel()
         {
             // The new row is not added to Contacts and has no entity behind it.
-            ContactItemViewModel viewModel = new ContactItemViewModel();
-            return viewModel;
+            return new ContactItemViewModel();
         }
 
         #region isContact iCloud
@@ -1046,8 +1045,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             // Asks the service every time it is called. Only the callers keep a copy, in
             // _isOpenCloud.
-            Boolean isOpenCloud = this._serviceContact.CheckIsIcloudOpen();
-            return isOpenCloud;
+            return this._serviceContact.CheckIsIcloudOpen();
         }
         #endregion
 

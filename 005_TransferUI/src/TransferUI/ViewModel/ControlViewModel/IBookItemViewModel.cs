@@ -316,8 +316,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             get
             {
-                string songTips = SetTitleToolTips();
-                return songTips;
+                return SetTitleToolTips();
             }
         }
 

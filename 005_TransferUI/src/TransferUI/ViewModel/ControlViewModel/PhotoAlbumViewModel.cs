@@ -256,8 +256,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 return string.Empty;
             }
             bool isVideoAccess = _ipod.DeviceInfo.IsSupportVideo;
-            string filter = ToolsHelperView.GetMediaFilter(menuItemModel.ItemCategory, isVideoAccess);
-            return filter;
+            return ToolsHelperView.GetMediaFilter(menuItemModel.ItemCategory, isVideoAccess);
         }
 
         private void SetButtonVisibility(AlbumTypeEnum albumType)

@@ -620,8 +620,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
             }
             bool isSupportVideo = _ipod.DeviceInfo.IsSupportVideo;
-            string filter = ToolsHelperView.GetMediaFilter(MenuItemCategory.Music, isSupportVideo);
-            return filter;
+            return ToolsHelperView.GetMediaFilter(MenuItemCategory.Music, isSupportVideo);
         }
 
         /// <summary>

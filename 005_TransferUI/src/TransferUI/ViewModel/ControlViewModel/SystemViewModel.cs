@@ -738,8 +738,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             try
             {
-                var result = fileSystem.GetAllFolders(path);
-                return result;
+                return fileSystem.GetAllFolders(path);
             }
             catch (Exception e)
             {
@@ -756,8 +755,7 @@ namespace TransferUI.ViewModel.ControlViewModel
         {
             try
             {
-                var result = fileSystem.GetAllFiles(path);
-                return result;
+                return fileSystem.GetAllFiles(path);
             }
             catch (Exception e)
             {

@@ -164,8 +164,7 @@ namespace TransferUI.ViewModel.ControlViewModel
             // name.
             if (IsFileExist)
             {
-                string dataStr = Name + "\n" + LanguageResManager.GetResourceValue("ListView_id_12") + ": " + ToolsHelperView.GetFileSizeString(Size, 2, true);
-                return dataStr;
+                return Name + "\n" + LanguageResManager.GetResourceValue("ListView_id_12") + ": " + ToolsHelperView.GetFileSizeString(Size, 2, true);
             }
             else
             {

@@ -150,8 +150,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             if (viewModel != null)
             {
                 string serialNo = viewModel.SerialNo;
-                IPod ipod = CIPodManager.getInstence().GetCIPodByKey(serialNo);
-                return ipod;
+                return CIPodManager.getInstence().GetCIPodByKey(serialNo);
             }
 
             return null;

@@ -92,8 +92,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         }
         private string GetIEFavoritePath()
         {
-            string strRet = System.Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
-            return strRet;
+            return System.Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
         }
         private string GetFirefoxDbPath()
         {
