@@ -620,8 +620,7 @@ namespace TransferUI.ViewModel.ControlViewModel
 
             }
             bool isSupportVideo = _ipod.DeviceInfo.IsSupportVideo;
-            string filter = ToolsHelperView.GetMediaFilter(MenuItemCategory.Music, isSupportVideo);
-            return filter;
+            return ToolsHelperView.GetMediaFilter(MenuItemCategory.Music, isSupportVideo);
         }
 
         /// <summary>
@@ -2736,11 +2735,11 @@ namespace TransferUI.ViewModel.ControlViewModel
         public void ToDevicePlaylistMethod()
         {
             MainViewManager manager = MainViewManager.getInstence();
-            string myseig = _ipod.DeviceInfo.SerialNumber;
+            string serialNumber = _ipod.DeviceInfo.SerialNumber;
 
             // Other devices are those whose serial differs from this one; with none, a notice is
             // shown instead.
-            List<IPod> CIPods = CalrivioPodLib.CPod.CIPodManager.getInstence().GetOthersCIPod(myseig);
+            List<IPod> CIPods = CalrivioPodLib.CPod.CIPodManager.getInstence().GetOthersCIPod(serialNumber);
             if (CIPods != null && CIPods.Count > 0)
             {
                 //device collection
@@ -2749,7 +2748,7 @@ namespace TransferUI.ViewModel.ControlViewModel
                 {
                     DeviceSelViewModel deviceSelMemu = new DeviceSelViewModel(_ipod);
                     DeviceSelWindow deviceSelWin = new DeviceSelWindow();
-                    deviceSelWin.Tag = myseig;
+                    deviceSelWin.Tag = serialNumber;
                     deviceSelWin.DataContext = deviceSelMemu;
                     deviceSelWin.Owner = manager.MainWindowObject;
                     deviceSelWin.WindowStartupLocation = WindowStartupLocation.CenterScreen;
