@@ -29,7 +29,7 @@ namespace BackupLibrary
                     LogMessager.WriteInfo("-----Step-----:Clone transfer Message DB");
 
                     //remove insert SMS trigger
-                    int tsms = RemoveSMSTrigger(targetCmd);
+                    int triggerSms = RemoveSMSTrigger(targetCmd);
 
                     #region remove trigger
                     //remove attament_delete trigger
@@ -73,7 +73,7 @@ namespace BackupLibrary
                         clear_set_message_has_attachments_Trigger(targetCmd, false);
                     }
                     //create insert SMS trigger
-                    CreateSMSTrigger(targetCmd, tsms);
+                    CreateSMSTrigger(targetCmd, triggerSms);
                     #endregion
                 }
             }
