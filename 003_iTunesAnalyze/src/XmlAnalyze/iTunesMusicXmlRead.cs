@@ -33,78 +33,78 @@ namespace iTunesAnalyze.XmlAnalyze
                                                    from key in track.Descendants("key")
                                                    select new XElement(((string)key).Replace(" ", ""), (string)(XElement)key.NextNode));
 
-            Track track1 = null;
+            Track currentTrack = null;
 
-            foreach (XElement xdl in tracktitle)
+            foreach (XElement trackNode in tracktitle)
             {
-                track1 = new Track();
-                if (xdl.Elements("TrackID").Count()>0)
+                currentTrack = new Track();
+                if (trackNode.Elements("TrackID").Count()>0)
                 {
-                    track1.Trackid = Convert.ToInt32(xdl.Element("TrackID").Value);
+                    currentTrack.Trackid = Convert.ToInt32(trackNode.Element("TrackID").Value);
                 }
-                if (xdl.Elements("Name").Count() > 0)
+                if (trackNode.Elements("Name").Count() > 0)
                 {
-                    track1.Name = xdl.Element("Name").Value;
+                    currentTrack.Name = trackNode.Element("Name").Value;
                 }
-                if (xdl.Elements("Artist").Count() > 0)
+                if (trackNode.Elements("Artist").Count() > 0)
                 {
-                    track1.Artist = xdl.Element("Artist").Value;
+                    currentTrack.Artist = trackNode.Element("Artist").Value;
                 }
-                if (xdl.Elements("Album").Count() > 0)
+                if (trackNode.Elements("Album").Count() > 0)
                 {
-                    track1.Album = xdl.Element("Album").Value;
+                    currentTrack.Album = trackNode.Element("Album").Value;
                 }
-                if (xdl.Elements("Genre").Count() > 0)
+                if (trackNode.Elements("Genre").Count() > 0)
                 {
-                    track1.Genre = xdl.Element("Genre").Value;
+                    currentTrack.Genre = trackNode.Element("Genre").Value;
                 }
-                if (xdl.Elements("Kind").Count() > 0)
+                if (trackNode.Elements("Kind").Count() > 0)
                 {
-                    track1.Kind = xdl.Element("Kind").Value;
+                    currentTrack.Kind = trackNode.Element("Kind").Value;
                 }
-                if (xdl.Elements("Size").Count() > 0)
+                if (trackNode.Elements("Size").Count() > 0)
                 {
-                    track1.Size = Convert.ToInt32(xdl.Element("Size").Value);
+                    currentTrack.Size = Convert.ToInt32(trackNode.Element("Size").Value);
                 }
-                if (xdl.Elements("TotalTime").Count() > 0)
+                if (trackNode.Elements("TotalTime").Count() > 0)
                 {
-                    track1.Totaltime = Convert.ToInt32(xdl.Element("TotalTime").Value);
+                    currentTrack.Totaltime = Convert.ToInt32(trackNode.Element("TotalTime").Value);
                 }
-                if (xdl.Elements("DateModified").Count() > 0)
+                if (trackNode.Elements("DateModified").Count() > 0)
                 {
-                    track1.Datemodified = xdl.Element("DateModified").Value;
+                    currentTrack.Datemodified = trackNode.Element("DateModified").Value;
                 }
-                if (xdl.Elements("DateAdded").Count() > 0)
+                if (trackNode.Elements("DateAdded").Count() > 0)
                 {
-                    track1.Dateadded = xdl.Element("DateAdded").Value;
+                    currentTrack.Dateadded = trackNode.Element("DateAdded").Value;
                 }
-                if (xdl.Elements("BitRate").Count() > 0)
+                if (trackNode.Elements("BitRate").Count() > 0)
                 {
-                    track1.Bitrate = Convert.ToInt32(xdl.Element("BitRate").Value);
+                    currentTrack.Bitrate = Convert.ToInt32(trackNode.Element("BitRate").Value);
                 }
-                if (xdl.Elements("SampleRate").Count() > 0)
+                if (trackNode.Elements("SampleRate").Count() > 0)
                 {
-                    track1.Samplerate = Convert.ToInt32(xdl.Element("SampleRate").Value);
+                    currentTrack.Samplerate = Convert.ToInt32(trackNode.Element("SampleRate").Value);
                 }
-                if (xdl.Elements("PersistentID").Count() > 0)
+                if (trackNode.Elements("PersistentID").Count() > 0)
                 {
-                    track1.Persistentid = xdl.Element("PersistentID").Value;
+                    currentTrack.Persistentid = trackNode.Element("PersistentID").Value;
                 }
-                if (xdl.Elements("TrackType").Count() > 0)
+                if (trackNode.Elements("TrackType").Count() > 0)
                 {
-                    track1.Tracktype = xdl.Element("TrackType").Value;
+                    currentTrack.Tracktype = trackNode.Element("TrackType").Value;
                 }
-                if (xdl.Elements("Location").Count() > 0)
+                if (trackNode.Elements("Location").Count() > 0)
                 {
-                    track1.Location = xdl.Element("Location").Value;
+                    currentTrack.Location = trackNode.Element("Location").Value;
                 }
-                if (xdl.Elements("FileFolderCount").Count() > 0)
+                if (trackNode.Elements("FileFolderCount").Count() > 0)
                 {
-                    track1.Filefoldercount = Convert.ToInt32(xdl.Element("FileFolderCount").Value);
+                    currentTrack.Filefoldercount = Convert.ToInt32(trackNode.Element("FileFolderCount").Value);
                 }
-                if (xdl.Elements("LibraryFolderCount").Count() > 0)
+                if (trackNode.Elements("LibraryFolderCount").Count() > 0)
                 {
-                    track1.Libraryfoldercount = Convert.ToInt32(xdl.Element("LibraryFolderCount").Value);
+                    currentTrack.Libraryfoldercount = Convert.ToInt32(trackNode.Element("LibraryFolderCount").Value);
                 }
 
                 //获取所有的playlist信息
@@ -113,61 +113,61 @@ namespace iTunesAnalyze.XmlAnalyze
 
 
                 List<Playlist> playlists = new List<Playlist>();
-                Playlist pl1 = null;
+                Playlist playlist = null;
                 //遍历每个playlist的信息
-                foreach (XElement xPln in plistnode)
+                foreach (XElement playlistNode in plistnode)
                 {
-                    string tres = xPln.ToString();
-                    if (!string.IsNullOrEmpty(tres))
+                    string playlistXml = playlistNode.ToString();
+                    if (!string.IsNullOrEmpty(playlistXml))
                     {
-                        XDocument eachdoc = XDocument.Parse(tres);
+                        XDocument eachdoc = XDocument.Parse(playlistXml);
 
-                        IEnumerable<XElement> xPlitem = eachdoc.Root.Descendants("key").
-                                                            Select(key => new { key = key, nnode = (XElement)key.NextNode }).
+                        IEnumerable<XElement> playlistEntries = eachdoc.Root.Descendants("key").
+                                                            Select(key => new { key = key, valueNode = (XElement)key.NextNode }).
                                                             Select(a => new XElement("playlist",
                                                                 new XElement(((string)a.key).Replace(" ", ""),
-                                                                    string.IsNullOrEmpty((string)a.nnode) ? a.nnode.Name.ToString() : (string)a.nnode)));
+                                                                    string.IsNullOrEmpty((string)a.valueNode) ? a.valueNode.Name.ToString() : (string)a.valueNode)));
 
-                        pl1 = new Playlist();
+                        playlist = new Playlist();
 
                         //1、获取Playlist基本信息
-                        foreach (XElement item in xPlitem)
+                        foreach (XElement item in playlistEntries)
                         {
                             if (item.Elements("Name").Count() > 0)
                             {
-                                pl1.Name = item.Element("Name").Value;
+                                playlist.Name = item.Element("Name").Value;
                             }
                             else if (item.Elements("Master").Count() > 0)
                             {
-                                pl1.Master = bool.Parse(item.Element("Master").Value);
+                                playlist.Master = bool.Parse(item.Element("Master").Value);
                             }
                             else if (item.Elements("PlaylistID").Count() > 0)
                             {
-                                pl1.Playlistid = int.Parse(item.Element("PlaylistID").Value);
+                                playlist.Playlistid = int.Parse(item.Element("PlaylistID").Value);
                             }
                             else if (item.Elements("DistinguishedKind").Count() > 0)
                             {
-                                pl1.Distinguishedkind = int.Parse(item.Element("DistinguishedKind").Value);
+                                playlist.Distinguishedkind = int.Parse(item.Element("DistinguishedKind").Value);
                             }
                             else if (item.Elements("Music").Count() > 0)
                             {
-                                pl1.Music = item.Element("Music").Value;
+                                playlist.Music = item.Element("Music").Value;
                             }
                             else if (item.Elements("PlaylistPersistentID").Count() > 0)
                             {
-                                pl1.Playlistpersistentid = item.Element("PlaylistPersistentID").Value;
+                                playlist.Playlistpersistentid = item.Element("PlaylistPersistentID").Value;
                             }
                             else if (item.Elements("TVShows").Count() > 0)
                             {
-                                pl1.Tvshows = bool.Parse(item.Element("TVShows").Value);
+                                playlist.Tvshows = bool.Parse(item.Element("TVShows").Value);
                             }
                             else if (item.Elements("Visible").Count() > 0)
                             {
-                                pl1.Visible = bool.Parse(item.Element("Visible").Value);
+                                playlist.Visible = bool.Parse(item.Element("Visible").Value);
                             }
                             else if (item.Elements("AllItems").Count() > 0)
                             {
-                                pl1.Allitems = bool.Parse(item.Element("AllItems").Value);
+                                playlist.Allitems = bool.Parse(item.Element("AllItems").Value);
                             }
 
                             //处理智能播放列表信息
@@ -175,28 +175,28 @@ namespace iTunesAnalyze.XmlAnalyze
                             {
                                 string smartinfo = item.Element("SmartInfo").Value.Replace("\n", "").Replace("\t", "");
                                 byte[] smartinfoBytes = Base64Decode.decode(smartinfo);
-                                pl1.Smartinfo = smartinfoBytes;
+                                playlist.Smartinfo = smartinfoBytes;
                             }
 
                             if (item.Elements("SmartCriteria").Count() > 0)
                             {
                                 string smartcriteria = item.Element("SmartCriteria").Value.Replace("\n", "").Replace("\t", "");
                                 byte[] smartcriteriaBytes = Base64Decode.decode(smartcriteria);
-                                pl1.Smartcriteria = smartcriteriaBytes;
+                                playlist.Smartcriteria = smartcriteriaBytes;
                             }
 
                             //2、获取playlist包含的歌曲
                             if (item.Elements("TrackID").Count() > 0)
                             {
-                                pl1.AddItem(Convert.ToInt32(item.Element("TrackID").Value));
+                                playlist.AddItem(Convert.ToInt32(item.Element("TrackID").Value));
                             }
                         }
-                        playlists.Add(pl1);
+                        playlists.Add(playlist);
                     }
                 }
                 //处理playlistlist
-                track1.Playlistlist = playlists;
-                trackList.Add(track1);
+                currentTrack.Playlistlist = playlists;
+                trackList.Add(currentTrack);
             }
             return trackList;
         }
