@@ -424,55 +424,55 @@ namespace iTunesAnalyze.Entity
 
                         if (metadataLength > 0)
                         {
-                            Dictionary<string, object> playListDict = null;
+                            Dictionary<string, object> metadataDict = null;
 
                             #region 取得相应的my play list数据
                             try
                             {
-                                playListDict = (Dictionary<string, object>)PListReadWrite.readPlist(retFileName);
+                                metadataDict = (Dictionary<string, object>)PListReadWrite.readPlist(retFileName);
                             }
                             catch (Exception ex)
                             {
-                                playListDict = null;
+                                metadataDict = null;
                                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                             }
 
-                            if (playListDict != null && playListDict.Count > 0)
+                            if (metadataDict != null && metadataDict.Count > 0)
                             {
                                 //1.	取得AppKey
-                                if (playListDict.ContainsKey("softwareVersionBundleId"))//应用程序bundle  boss_b_appid
+                                if (metadataDict.ContainsKey("softwareVersionBundleId"))//应用程序bundle  boss_b_appid
                                 {
-                                    AppKey = playListDict["softwareVersionBundleId"] != null ? playListDict["softwareVersionBundleId"].ToString() : ""; ;
+                                    AppKey = metadataDict["softwareVersionBundleId"] != null ? metadataDict["softwareVersionBundleId"].ToString() : ""; ;
                                 }
                                 //2.	取得应用程序名称
-                                if (playListDict.ContainsKey("playlistName"))//
+                                if (metadataDict.ContainsKey("playlistName"))//
                                 {
-                                    AppName = playListDict["playlistName"] != null ? playListDict["playlistName"].ToString() : "";
+                                    AppName = metadataDict["playlistName"] != null ? metadataDict["playlistName"].ToString() : "";
                                 }
-                                else if (playListDict.ContainsKey("itemName"))//
+                                else if (metadataDict.ContainsKey("itemName"))//
                                 {
-                                    AppName = playListDict["itemName"] != null ? playListDict["itemName"].ToString() : "";
+                                    AppName = metadataDict["itemName"] != null ? metadataDict["itemName"].ToString() : "";
                                 }
 
                                 //3.	取得app版本： 默认取得bundleShortVersionString， 如果bundleShortVersionString无法序列化成Version，则取bundleVersion
-                                if (playListDict.ContainsKey("bundleShortVersionString"))//短版本
+                                if (metadataDict.ContainsKey("bundleShortVersionString"))//短版本
                                 {
-                                    AppVersion = playListDict["bundleShortVersionString"] != null ? playListDict["bundleShortVersionString"].ToString() : "";
+                                    AppVersion = metadataDict["bundleShortVersionString"] != null ? metadataDict["bundleShortVersionString"].ToString() : "";
                                     try
                                     {
                                         Version vs = new Version(AppVersion);
                                     }
                                     catch
                                     {
-                                        if (playListDict.ContainsKey("bundleVersion"))//长版本
+                                        if (metadataDict.ContainsKey("bundleVersion"))//长版本
                                         {
-                                            AppVersion = playListDict["bundleVersion"] != null ? playListDict["bundleVersion"].ToString() : ""; ;
+                                            AppVersion = metadataDict["bundleVersion"] != null ? metadataDict["bundleVersion"].ToString() : ""; ;
                                         }
                                     }
                                 }
-                                else if (playListDict.ContainsKey("bundleVersion"))//长版本
+                                else if (metadataDict.ContainsKey("bundleVersion"))//长版本
                                 {
-                                    AppVersion = playListDict["bundleVersion"] != null ? playListDict["bundleVersion"].ToString() : "";
+                                    AppVersion = metadataDict["bundleVersion"] != null ? metadataDict["bundleVersion"].ToString() : "";
                                 }
 
                             }
