@@ -29,9 +29,7 @@ namespace iTunesAnalyze.LibraryAnalyze
                 chars[i] = (char)((tag >> ((3 - i) * 8)) & 0xFF);
             }
 
-            string str = new string(chars);
-
-            return str;
+            return new string(chars);
         }
 
         public static int fromString(string source)

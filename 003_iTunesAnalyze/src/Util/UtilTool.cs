@@ -234,8 +234,7 @@ namespace iTunesAnalyze.Util
                     Register pReg = new Register("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders\\", RegDomain.CurrentUser);
                     if (pReg.IsSubKeyExist())
                     {
-                        object obj1 = pReg.ReadRegeditKey("AppData");
-                        appDataPath = obj1.ToString();
+                        appDataPath = pReg.ReadRegeditKey("AppData").ToString();
                     }
                 }
                 catch (Exception ex)
@@ -337,9 +336,7 @@ namespace iTunesAnalyze.Util
         /// <returns>RegistryKey</returns>
         public static Microsoft.Win32.RegistryKey ReadExplorerRegistryKey()
         {
-            Microsoft.Win32.RegistryKey key = OpenRegistryPath(Microsoft.Win32.Registry.CurrentUser, @"\software\microsoft\windows\currentversion\explorer\shell folders");
-
-            return key;
+            return OpenRegistryPath(Microsoft.Win32.Registry.CurrentUser, @"\software\microsoft\windows\currentversion\explorer\shell folders");
         }
 
         /// <summary>
