@@ -74,9 +74,9 @@ namespace iTunesAnalyze.LibraryAnalyze
 
                 return path;
             }
-            catch (Exception isa)
+            catch (Exception ex)
             {
-                throw new Exception(isa.Message.ToString());
+                throw new Exception(ex.Message.ToString());
             }
         }
 

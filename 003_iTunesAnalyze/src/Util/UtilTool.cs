@@ -58,9 +58,9 @@ namespace iTunesAnalyze.Util
             {
                 itunesMusicFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ToolsHelper.SysLog.LogMessager.WriteInfo("get system specialFolder error:" + ex1.Message.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo("get system specialFolder error:" + ex.Message.ToString());
             }
             ToolsHelper.SysLog.LogMessager.WriteDebug(string.Format("Music Path: {0}", itunesMusicFolder));
 
@@ -117,9 +117,9 @@ namespace iTunesAnalyze.Util
                 {
                     userFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    ToolsHelper.SysLog.LogMessager.WriteInfo("system special folder error:" + ex1.Message.ToString());
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("system special folder error:" + ex.Message.ToString());
                 }
                 //取得itlpath
                 itlPath = Path.Combine(userFolder, @"Music\iTunes\iTunes Library.itl");
