@@ -50,7 +50,7 @@ namespace BackupLibrary
                     // A DBNull handle_id skips the message entirely, including its attachment
                     // check. A value of 0 takes the group path; any other value takes the
                     // single-recipient path.
-                    var obj = messageReader["handle_id"] != DBNull.Value ? messageReader["handle_id"] : (object)null;
+                    var obj = messageReader["handle_id"] != DBNull.Value ? messageReader["handle_id"] : null;
                     if (obj != null)
                     {
                         if (Convert.ToInt64(obj) == 0)
@@ -365,7 +365,7 @@ namespace BackupLibrary
                         targetCmd.Parameters.AddWithValue("@mime_type", reader["mime_type"]);
                         targetCmd.Parameters.AddWithValue("@transfer_state", reader["transfer_state"]);
                         // is_incoming is the inverse of the source is_outgoing value; DBNull passes through.
-                        targetCmd.Parameters.AddWithValue("@is_incoming", reader["is_outgoing"] == DBNull.Value ? reader["is_outgoing"] : (object)(1 - Convert.ToInt32(reader["is_outgoing"])));
+                        targetCmd.Parameters.AddWithValue("@is_incoming", reader["is_outgoing"] == DBNull.Value ? reader["is_outgoing"] : 1 - Convert.ToInt32(reader["is_outgoing"]));
                         targetCmd.Parameters.AddWithValue("@message_id", -1);
                         targetCmd.ExecuteNonQuery();
                     }

@@ -378,18 +378,18 @@ namespace BackupLibrary
                     // Non-null date values are read as doubles, and nulls pass through unchanged
                     // as DBNull; the same pattern is used for the three occurrence dates.
                     targetCmd.Parameters.AddWithValue("@day", DBNull.Value == reader.GetValue(0)
-                                                                                ? reader.GetValue(0) : (object)reader.GetDouble(0));
+                                                                                ? reader.GetValue(0) : reader.GetDouble(0));
                     // event_id points at the new target item, not the source item, so the cached
                     // occurrences attach to the copy.
                     targetCmd.Parameters.AddWithValue("@event_id", newItemID);
                     targetCmd.Parameters.AddWithValue("@calendar_id", calendarID);
                     targetCmd.Parameters.AddWithValue("@store_id", storeID);
                     targetCmd.Parameters.AddWithValue("@occurrence_date", DBNull.Value == reader.GetValue(4)
-                                                                                ? reader.GetValue(4) : (object)reader.GetDouble(4));
+                                                                                ? reader.GetValue(4) : reader.GetDouble(4));
                     targetCmd.Parameters.AddWithValue("@occurrence_start_date", DBNull.Value == reader.GetValue(5)
-                                                                                ? reader.GetValue(5) : (object)reader.GetDouble(5)); ;
+                                                                                ? reader.GetValue(5) : reader.GetDouble(5)); ;
                     targetCmd.Parameters.AddWithValue("@occurrence_end_date", DBNull.Value == reader.GetValue(6)
-                                                                                ? reader.GetValue(6) : (object)reader.GetDouble(6)); 
+                                                                                ? reader.GetValue(6) : reader.GetDouble(6)); 
                     // Every occurrence row of the item is copied, and the calendar lookup is
                     // repeated for each one.
                     targetCmd.ExecuteNonQuery();
@@ -426,9 +426,9 @@ namespace BackupLibrary
                         {
                             targetCmd.CommandText = @"insert into ScheduledTaskCache(day, date_for_sorting, completed, task_id, count) values(@day, @date_for_sorting, @completed, @task_id, @count)";
                             targetCmd.Parameters.AddWithValue("@day", DBNull.Value == reader.GetValue(0)
-                                                                               ? reader.GetValue(0) : (object)reader.GetDouble(0));
+                                                                               ? reader.GetValue(0) : reader.GetDouble(0));
                             targetCmd.Parameters.AddWithValue("@date_for_sorting", DBNull.Value == reader.GetValue(1)
-                                                                                ? reader.GetValue(1) : (object)reader.GetDouble(1)); ;
+                                                                                ? reader.GetValue(1) : reader.GetDouble(1)); ;
                             targetCmd.Parameters.AddWithValue("@completed", reader["completed"]);
                             // task_id is rewritten to the new target item rowid, while day,
                             // completed and count keep their source values.
@@ -608,7 +608,7 @@ namespace BackupLibrary
                     // A non-null trigger_date is read as a double, and a null is passed on as
                     // DBNull.
                     targetCmd.Parameters.AddWithValue("@trigger_date", DBNull.Value == reader.GetValue(1)
-                                                                                ? reader.GetValue(1) : (object)reader.GetDouble(1)); 
+                                                                                ? reader.GetValue(1) : reader.GetDouble(1)); 
                     targetCmd.Parameters.AddWithValue("@trigger_interval", reader["trigger_interval"]);
                     targetCmd.Parameters.AddWithValue("@type", reader["type"]);
                     // The owner columns are bound by the same tIOSVersion test that chose the
@@ -643,7 +643,7 @@ namespace BackupLibrary
                         // calendaritem_owner_id query.
                         int acknowledgedIndex = reader.GetOrdinal("acknowledgedDate");
                         targetCmd.Parameters.AddWithValue("@acknowledgedDate", DBNull.Value == reader.GetValue(acknowledgedIndex)
-                                                                                ? reader.GetValue(acknowledgedIndex) : (object)reader.GetDouble(acknowledgedIndex)); 
+                                                                                ? reader.GetValue(acknowledgedIndex) : reader.GetDouble(acknowledgedIndex)); 
                         targetCmd.Parameters.AddWithValue("@default_alarm", reader["default_alarm"]);
                         targetCmd.Parameters.AddWithValue("@default_alarm", reader["default_alarm"]);
                         targetCmd.Parameters.AddWithValue("@orig_alarm_id", reader["orig_alarm_id"]);
