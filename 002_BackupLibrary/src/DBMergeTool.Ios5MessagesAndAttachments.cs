@@ -50,10 +50,10 @@ namespace BackupLibrary
                     // A DBNull handle_id skips the message entirely, including its attachment
                     // check. A value of 0 takes the group path; any other value takes the
                     // single-recipient path.
-                    var obj = messageReader["handle_id"] != DBNull.Value ? messageReader["handle_id"] : null;
-                    if (obj != null)
+                    var handleId = messageReader["handle_id"] != DBNull.Value ? messageReader["handle_id"] : null;
+                    if (handleId != null)
                     {
-                        if (Convert.ToInt64(obj) == 0)
+                        if (Convert.ToInt64(handleId) == 0)
                         {
                             InsertIOS5BulkSMS(targetCmd, participants, groupId, messageReader);
                         }
