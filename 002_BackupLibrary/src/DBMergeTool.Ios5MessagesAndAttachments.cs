@@ -267,7 +267,7 @@ namespace BackupLibrary
             {
                 // A fresh dictionary is made per message, so entries never carry over from one
                 // message to the next.
-                Dictionary<string, byte[]> dic = new Dictionary<string, byte[]>();
+                Dictionary<string, byte[]> attachmentInfo = new Dictionary<string, byte[]>();
                 sourceCmd.CommandText = "select guid from attachment where rowid in(select attachment_id from message_attachment_join where message_id=@message_id);";
                 sourceCmd.Parameters.AddWithValue("@message_id", rowID);
                 List<string> attachmentGuid = new List<string>();
@@ -286,22 +286,22 @@ namespace BackupLibrary
                 // last, then "f". For guids A and B that gives header, A, spac-A, B, f. A single
                 // guid gets no separator, and no guids leaves only header and f. A duplicate guid
                 // would throw on its second Add, because keys must be unique.
-                dic.Add("header", firstItem);
+                attachmentInfo.Add("header", firstItem);
                 for (int i = 0; i < attachmentGuid.Count; i++)
                 {
-                    dic.Add(attachmentGuid[i], encoding.GetBytes(attachmentGuid[i]));
+                    attachmentInfo.Add(attachmentGuid[i], encoding.GetBytes(attachmentGuid[i]));
                     if (attachmentGuid.Count > 1 && i < attachmentGuid.Count - 1)
                     {
-                        dic.Add("spac-" + attachmentGuid[i], secondOrNextItem);
+                        attachmentInfo.Add("spac-" + attachmentGuid[i], secondOrNextItem);
                     }
                 }
-                dic.Add("f", lastItem);
+                attachmentInfo.Add("f", lastItem);
                 byte[] bytes = null;
-                using (MemoryStream stream1 = new MemoryStream())
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    IFormatter formatter1 = new BinaryFormatter();
-                    formatter1.Serialize(stream1, dic);
-                    bytes = stream1.ToArray();
+                    IFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, attachmentInfo);
+                    bytes = stream.ToArray();
                 }
 
                 if (bytes != null)
