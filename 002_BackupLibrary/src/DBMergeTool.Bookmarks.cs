@@ -220,12 +220,12 @@ namespace BackupLibrary
                     string sourceChildrenSql = sourceCmd.CommandText + " and parent={0}";
                     string targetChildrenSql = cmd2.CommandText + " and parent={0}";
 
-                    foreach (var item1 in tileDatas)
+                    foreach (var folderPair in tileDatas)
                     {
                         // string.Format fills the folder id into a copy of the text, so each paired
                         // folder gets its own children.
-                        sourceCmd.CommandText = string.Format(sourceChildrenSql, item1.Key);
-                        cmd2.CommandText = string.Format(targetChildrenSql, item1.Value);
+                        sourceCmd.CommandText = string.Format(sourceChildrenSql, folderPair.Key);
+                        cmd2.CommandText = string.Format(targetChildrenSql, folderPair.Value);
 
                         // Target children of the paired folder, id to URL.
                         // reader["url"].ToString() turns NULL into "", so children without a URL
@@ -247,11 +247,11 @@ namespace BackupLibrary
                             while (reader1.Read())
                             {
                                 string tempUrl = reader1["url"].ToString();
-                                foreach (var item2 in oldParent)
+                                foreach (var targetChild in oldParent)
                                 {
-                                    if (tempUrl != "" && item2.Value == tempUrl && !counterList.ContainsKey(Convert.ToInt32(reader1["id"])))
+                                    if (tempUrl != "" && targetChild.Value == tempUrl && !counterList.ContainsKey(Convert.ToInt32(reader1["id"])))
                                     {
-                                        counterList.Add(Convert.ToInt32(reader1["id"]), item2.Key);
+                                        counterList.Add(Convert.ToInt32(reader1["id"]), targetChild.Key);
                                     }
                                 }
                             }
@@ -348,16 +348,16 @@ namespace BackupLibrary
                             // is a paired source folder, the loop below also adds the target
                             // folder id under @parent.
                             targetCmd.Parameters.AddWithValue("@parent", readeri["parent"]);
-                            foreach (var item1 in tileDatas)
+                            foreach (var folderPair in tileDatas)
                             {
-                                if (item1.Key == Convert.ToInt32(readeri["parent"]))
+                                if (folderPair.Key == Convert.ToInt32(readeri["parent"]))
                                 {
-                                    targetCmd.Parameters.AddWithValue("@parent", item1.Value);
+                                    targetCmd.Parameters.AddWithValue("@parent", folderPair.Value);
                                     tempNewParent++;
                                     // Records the counter against the target folder. Example: two
                                     // rows under folder 12 and then one under 15 give {1:12, 2:12,
                                     // 3:15}.
-                                    compireNewParentResult.Add(tempNewParent, item1.Value);
+                                    compireNewParentResult.Add(tempNewParent, folderPair.Value);
                                     break;
                                 }
                             }
