@@ -66,8 +66,7 @@ namespace BackupLibrary
                                 DateTime convertTimeDate = currTimeDate;
                                 DateTime unixTimeDate = new DateTime(1970, 1, 1, 8, 0, 0);
                                 TimeSpan timeSpan = new TimeSpan(convertTimeDate.Ticks - unixTimeDate.Ticks);
-                                int result = (int)timeSpan.TotalSeconds;
-                                targetCmd.Parameters.AddWithValue("@date", result);
+                                targetCmd.Parameters.AddWithValue("@date", (int)timeSpan.TotalSeconds);
                             }
                             catch (Exception)
                             {
@@ -238,8 +237,7 @@ namespace BackupLibrary
                                     DateTime currTimeDate = unixTimeDate;
                                     DateTime convertTimeDate = new DateTime(2001, 1, 1, 8, 0, 0);
                                     TimeSpan timeSpan = new TimeSpan(currTimeDate.Ticks - convertTimeDate.Ticks);
-                                    int resultTime = (int)timeSpan.TotalSeconds;
-                                    targetCmd.Parameters.AddWithValue("@ZDATE", resultTime);
+                                    targetCmd.Parameters.AddWithValue("@ZDATE", (int)timeSpan.TotalSeconds);
                                 }
                                 else
                                 {

@@ -176,8 +176,7 @@ namespace BackupLibrary
                                                 DateTime stopdate = startdate;
                                                 DateTime starttime = new DateTime(1970, 1, 1, 8, 0, 0);
                                                 TimeSpan ts = new TimeSpan(stopdate.Ticks - starttime.Ticks);
-                                                int date = (int)ts.TotalSeconds;
-                                                targetCmd.Parameters.AddWithValue("@date", date);
+                                                targetCmd.Parameters.AddWithValue("@date", (int)ts.TotalSeconds);
                                                 targetCmd.Parameters.AddWithValue("@duration", sourceReader["zduration"]);
                                                 if (targetFirstversion == "6")
                                                 {
@@ -284,8 +283,7 @@ namespace BackupLibrary
                                                         DateTime stopdate = startdate;
                                                         DateTime starttime = new DateTime(2001, 1, 1, 8, 0, 0);
                                                         TimeSpan ts = new TimeSpan(stopdate.Ticks - starttime.Ticks);
-                                                        int zDateTime = (int)ts.TotalSeconds;
-                                                        targetCmd.Parameters.AddWithValue("@ZDATE", zDateTime);
+                                                        targetCmd.Parameters.AddWithValue("@ZDATE", (int)ts.TotalSeconds);
                                                     }
                                                     else
                                                     {
