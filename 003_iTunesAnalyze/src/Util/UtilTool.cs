@@ -58,9 +58,9 @@ namespace iTunesAnalyze.Util
             {
                 itunesMusicFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ToolsHelper.SysLog.LogMessager.WriteInfo("get system specialFolder error:" + ex1.Message.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo("get system specialFolder error:" + ex.Message.ToString());
             }
             ToolsHelper.SysLog.LogMessager.WriteDebug(string.Format("Music Path: {0}", itunesMusicFolder));
 
@@ -117,9 +117,9 @@ namespace iTunesAnalyze.Util
                 {
                     userFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    ToolsHelper.SysLog.LogMessager.WriteInfo("system special folder error:" + ex1.Message.ToString());
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("system special folder error:" + ex.Message.ToString());
                 }
                 //取得itlpath
                 itlPath = Path.Combine(userFolder, @"Music\iTunes\iTunes Library.itl");
@@ -234,8 +234,7 @@ namespace iTunesAnalyze.Util
                     Register pReg = new Register("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders\\", RegDomain.CurrentUser);
                     if (pReg.IsSubKeyExist())
                     {
-                        object obj1 = pReg.ReadRegeditKey("AppData");
-                        appDataPath = obj1.ToString();
+                        appDataPath = pReg.ReadRegeditKey("AppData").ToString();
                     }
                 }
                 catch (Exception ex)
@@ -337,9 +336,7 @@ namespace iTunesAnalyze.Util
         /// <returns>RegistryKey</returns>
         public static Microsoft.Win32.RegistryKey ReadExplorerRegistryKey()
         {
-            Microsoft.Win32.RegistryKey key = OpenRegistryPath(Microsoft.Win32.Registry.CurrentUser, @"\software\microsoft\windows\currentversion\explorer\shell folders");
-
-            return key;
+            return OpenRegistryPath(Microsoft.Win32.Registry.CurrentUser, @"\software\microsoft\windows\currentversion\explorer\shell folders");
         }
 
         /// <summary>

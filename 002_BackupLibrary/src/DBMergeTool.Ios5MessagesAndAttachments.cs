@@ -50,10 +50,10 @@ namespace BackupLibrary
                     // A DBNull handle_id skips the message entirely, including its attachment
                     // check. A value of 0 takes the group path; any other value takes the
                     // single-recipient path.
-                    var obj = messageReader["handle_id"] != DBNull.Value ? messageReader["handle_id"] : (object)null;
-                    if (obj != null)
+                    var handleId = messageReader["handle_id"] != DBNull.Value ? messageReader["handle_id"] : null;
+                    if (handleId != null)
                     {
-                        if (Convert.ToInt64(obj) == 0)
+                        if (Convert.ToInt64(handleId) == 0)
                         {
                             InsertIOS5BulkSMS(targetCmd, participants, groupId, messageReader);
                         }
@@ -267,7 +267,7 @@ namespace BackupLibrary
             {
                 // A fresh dictionary is made per message, so entries never carry over from one
                 // message to the next.
-                Dictionary<string, byte[]> dic = new Dictionary<string, byte[]>();
+                Dictionary<string, byte[]> attachmentInfo = new Dictionary<string, byte[]>();
                 sourceCmd.CommandText = "select guid from attachment where rowid in(select attachment_id from message_attachment_join where message_id=@message_id);";
                 sourceCmd.Parameters.AddWithValue("@message_id", rowID);
                 List<string> attachmentGuid = new List<string>();
@@ -286,22 +286,22 @@ namespace BackupLibrary
                 // last, then "f". For guids A and B that gives header, A, spac-A, B, f. A single
                 // guid gets no separator, and no guids leaves only header and f. A duplicate guid
                 // would throw on its second Add, because keys must be unique.
-                dic.Add("header", firstItem);
+                attachmentInfo.Add("header", firstItem);
                 for (int i = 0; i < attachmentGuid.Count; i++)
                 {
-                    dic.Add(attachmentGuid[i], encoding.GetBytes(attachmentGuid[i]));
+                    attachmentInfo.Add(attachmentGuid[i], encoding.GetBytes(attachmentGuid[i]));
                     if (attachmentGuid.Count > 1 && i < attachmentGuid.Count - 1)
                     {
-                        dic.Add("spac-" + attachmentGuid[i], secondOrNextItem);
+                        attachmentInfo.Add("spac-" + attachmentGuid[i], secondOrNextItem);
                     }
                 }
-                dic.Add("f", lastItem);
+                attachmentInfo.Add("f", lastItem);
                 byte[] bytes = null;
-                using (MemoryStream stream1 = new MemoryStream())
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    IFormatter formatter1 = new BinaryFormatter();
-                    formatter1.Serialize(stream1, dic);
-                    bytes = stream1.ToArray();
+                    IFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, attachmentInfo);
+                    bytes = stream.ToArray();
                 }
 
                 if (bytes != null)
@@ -365,7 +365,7 @@ namespace BackupLibrary
                         targetCmd.Parameters.AddWithValue("@mime_type", reader["mime_type"]);
                         targetCmd.Parameters.AddWithValue("@transfer_state", reader["transfer_state"]);
                         // is_incoming is the inverse of the source is_outgoing value; DBNull passes through.
-                        targetCmd.Parameters.AddWithValue("@is_incoming", reader["is_outgoing"] == DBNull.Value ? reader["is_outgoing"] : (object)(1 - Convert.ToInt32(reader["is_outgoing"])));
+                        targetCmd.Parameters.AddWithValue("@is_incoming", reader["is_outgoing"] == DBNull.Value ? reader["is_outgoing"] : 1 - Convert.ToInt32(reader["is_outgoing"]));
                         targetCmd.Parameters.AddWithValue("@message_id", -1);
                         targetCmd.ExecuteNonQuery();
                     }
