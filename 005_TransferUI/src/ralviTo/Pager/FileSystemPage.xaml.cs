@@ -1382,7 +1382,7 @@ namespace ralviTo.Pager
                                     {
                                         // OnComplete removes this hook once the asynchronous read
                                         // finishes.
-                                        hook.InstallHook("1", false);
+                                        hook.InstallHook(HocyHook.KeyAndMouse, false);
                                      
                                         ReadFileSytem(text);
                                     }
