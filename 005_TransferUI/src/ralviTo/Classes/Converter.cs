@@ -21,8 +21,7 @@ namespace ralviTo.Classes
                 if (value != null)
                 {
                     // E.g. a bound value of 2 becomes 100; ConvertBack maps 100 back to 2.
-                    float newValue = float.Parse(value.ToString()) * 50;
-                    return newValue;
+                    return float.Parse(value.ToString()) * 50;
                 }
                 return string.Empty;
             }
@@ -33,8 +32,7 @@ namespace ralviTo.Classes
               if (value != null)
               {
                   //将值从目标类型转换为当前的接收类型。 
-                  float newValue =float.Parse( value.ToString()) / 50;
-                  return newValue;
+                  return float.Parse( value.ToString()) / 50;
               }
               return string.Empty;
           }
@@ -52,8 +50,7 @@ namespace ralviTo.Classes
             if (value != null)
             {
                 // E.g. a bound value of 2 becomes 120; ConvertBack maps 120 back to 2.
-                float newValue = float.Parse(value.ToString()) * 60;
-                return newValue;
+                return float.Parse(value.ToString()) * 60;
             }
             return string.Empty;
         }
@@ -64,8 +61,7 @@ namespace ralviTo.Classes
             if (value != null)
             {
                 //将值从目标类型转换为当前的接收类型。 
-                float newValue = float.Parse(value.ToString()) / 60;
-                return newValue;
+                return float.Parse(value.ToString()) / 60;
             }
             return string.Empty;
         }

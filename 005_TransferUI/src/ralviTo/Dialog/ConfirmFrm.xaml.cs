@@ -218,8 +218,7 @@ namespace ralviTo.Dialog
         private ImageSource ReturnIconPath(string IconName)
         {
             string ImgPath = string.Format(@"/Resource/ConfirmIcon/{0}", IconName);
-            ImageSource ImgIcon = new System.Windows.Media.Imaging.BitmapImage(new Uri(ImgPath, UriKind.Relative));
-            return ImgIcon;
+            return new System.Windows.Media.Imaging.BitmapImage(new Uri(ImgPath, UriKind.Relative));
         }
 
         /// <summary>

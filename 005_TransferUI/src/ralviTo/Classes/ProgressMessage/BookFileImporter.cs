@@ -455,8 +455,7 @@ namespace ralviTo.Classes.ProgressMessage
             // A random ID from the device library plus the suffix gives names of the form
             // <id>.epub or <id>.pdf.
             string newbookName = CalrivioPodLib.IPod.GetRandomID();
-            string bookName = newbookName + FileSuffix;
-            return bookName;
+            return newbookName + FileSuffix;
         }
 
         /// <summary>

@@ -402,8 +402,7 @@ namespace ralviTo.Classes.ProgressMessage
                     if (provider != null)
                     {
                         IPhone iphone = (IPhone)provider;
-                        List<IPhoneFileInfo> filelist = iphone.GetItemsInDirectory(bookfilepath, DirectoryItems.AllDirectoryItems);
-                        return filelist;
+                        return iphone.GetItemsInDirectory(bookfilepath, DirectoryItems.AllDirectoryItems);
                     }
                     return null;
                 }

@@ -284,8 +284,7 @@ namespace ralviTo.Classes.ProgressMessage
             {
                 _newFileName = NewFileName(FileName);
             }
-            string SourDestFullPath = Path.Combine(ParentPath, _newFileName);
-            return SourDestFullPath;
+            return Path.Combine(ParentPath, _newFileName);
         }
         /// <summary>
         /// auto for filename add [1] after [n+1]
