@@ -28,29 +28,29 @@ namespace ralviTo.Classes.KeyAndMouseHook
         public static void GetPath(IntPtr hwnd, ref string pstr)
         {
             const int nChars = 1024;
-            string str2 = "";
-            StringBuilder str1 = new StringBuilder(nChars);
-            IntPtr ptr2 = IntPtr.Zero;
+            string windowText = "";
+            StringBuilder className = new StringBuilder(nChars);
+            IntPtr childWindow = IntPtr.Zero;
             // IntPtr.Zero as the child-after handle gives the first child, and each later call
             // passes the previous child to get the next sibling until IntPtr.Zero ends the loop.
-            ptr2 = Win32API.FindWindowEx(hwnd, ptr2, null, null);
-            while (ptr2 != IntPtr.Zero)
+            childWindow = Win32API.FindWindowEx(hwnd, childWindow, null, null);
+            while (childWindow != IntPtr.Zero)
             {
-                Win32API.GetClassName(ptr2, str1, nChars); //Use FindWindowEx and GetClassName interate recognition window  
-                if (str1.ToString() == "Edit" || str1.ToString() == "ToolbarWindow32")  //Window from edit control, get from this control text
+                Win32API.GetClassName(childWindow, className, nChars); //Use FindWindowEx and GetClassName interate recognition window  
+                if (className.ToString() == "Edit" || className.ToString() == "ToolbarWindow32")  //Window from edit control, get from this control text
                 {
                     // Allocates 1025 UTF-16 characters of 2 bytes each, which is room for the 1024
                     // that WM_GETTEXT may copy plus a spare terminator slot.
                     IntPtr ptr = Marshal.AllocHGlobal((nChars + 1) * 2);
-                    Win32API.SendMessage(ptr2, Win32API.WM_GETTEXT, (uint)nChars, ptr);
-                    str2 = Marshal.PtrToStringUni(ptr);
+                    Win32API.SendMessage(childWindow, Win32API.WM_GETTEXT, (uint)nChars, ptr);
+                    windowText = Marshal.PtrToStringUni(ptr);
                     Marshal.FreeHGlobal(ptr);
                     // Empty controls are skipped, so the loop moves on to their siblings.
-                    if (str2.Length > 0)
+                    if (windowText.Length > 0)
                     {
-                        if (System.IO.Directory.Exists(str2))
+                        if (System.IO.Directory.Exists(windowText))
                         {
-                            pstr = str2;
+                            pstr = windowText;
                             break;
                         }
                         else
@@ -58,7 +58,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
                             // Drops everything up to the first colon, so an address-bar text like
                             // "Address: C:\Music" gives "C:\Music"; with no colon, IndexOf returns
                             // -1 and the whole text is kept, only trimmed.
-                            pstr = str2.Substring(str2.IndexOf(":") + 1).Trim();
+                            pstr = windowText.Substring(windowText.IndexOf(":") + 1).Trim();
                             if (System.IO.Directory.Exists(pstr))
                             {
                                 break;
@@ -70,7 +70,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
                 else
                 {
                     // Recurring enumerate child window
-                    GetPath(ptr2, ref pstr);
+                    GetPath(childWindow, ref pstr);
                     // The search is depth-first, so the first hit inside a child subtree wins over
                     // any later sibling.
                     if (pstr.Length > 0)
@@ -79,7 +79,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
                     }
                 }
                 // Iteration from the current window recognition window 
-                ptr2 = Win32API.FindWindowEx(hwnd, ptr2, null, null);
+                childWindow = Win32API.FindWindowEx(hwnd, childWindow, null, null);
             }
         }
 
