@@ -2024,8 +2024,8 @@ namespace ralviTo.Pager
             if (sender != null && sender is StackPanel)
             {
                 StackPanel sP = (StackPanel)sender;
-                Boolean str = Convert.ToBoolean(sP.Tag);
-                if (str)
+                Boolean isVideo = Convert.ToBoolean(sP.Tag);
+                if (isVideo)
                 {
                     Image img = new Image();
                     img.Width = 12;
@@ -2042,12 +2042,12 @@ namespace ralviTo.Pager
             if (sender != null && sender is StackPanel)
             {
                 StackPanel sP = (StackPanel)sender;
-                Boolean str = Convert.ToBoolean(sP.Tag);
+                Boolean fileExists = Convert.ToBoolean(sP.Tag);
 
                 Image img = new Image();
                 img.Width = 10;
                 img.Height = 10;
-                if (str)
+                if (fileExists)
                 {
                     img.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("../Resource/Image/intact.png", UriKind.Relative));
                 }
