@@ -175,16 +175,16 @@ namespace ralviTo.Dialog
             // an empty box plus "A" gives "A", and then "B" gives "A\r\nB".
             this.Dispatcher.Invoke(new Action(delegate
             {
-                string rttm = "";
+                string line = "";
                 if (!string.IsNullOrEmpty(AllInformation.Text))
                 {
-                    rttm = "\r\n" + message;
+                    line = "\r\n" + message;
                 }
                 else
                 {
-                    rttm = message;
+                    line = message;
                 }
-                AllInformation.AppendText(rttm);
+                AllInformation.AppendText(line);
                 AllInformation.ScrollToEnd();
             }
             ));
@@ -486,12 +486,12 @@ namespace ralviTo.Dialog
             }
             else
             {
-                string rttm = ResourceHelper.getInstence().GetMessage("ITIP037");
+                string line = ResourceHelper.getInstence().GetMessage("ITIP037");
                 if (!string.IsNullOrEmpty(AllInformation.Text))
                 {
-                    rttm = "\r\n" + rttm;
+                    line = "\r\n" + line;
                 }
-                AllInformation.AppendText(rttm);
+                AllInformation.AppendText(line);
                 AllInformation.ScrollToEnd();
             }
         }
