@@ -28,12 +28,12 @@ namespace ralviTo.Classes
         public GetArtwork(CIPod _iPod)
         {
             this.iPod = _iPod;
-            string path1 = Application.CommonAppDataPath;     
+            string appDataPath = Application.CommonAppDataPath;     
             // Field initializers run before the constructor body, so this is always empty here and
             // the folder is always created.
             if (string.IsNullOrEmpty(TempArtworkPath))
             {
-                TempArtworkPath = FileOperating.CreateFolder(path1, "TempArtwork");
+                TempArtworkPath = FileOperating.CreateFolder(appDataPath, "TempArtwork");
             }
         }
         private string GetArtworkPath = "";
@@ -43,13 +43,13 @@ namespace ralviTo.Classes
 
         public bool IsiTouch()
         {
-            object fami = iPod.DeviceInfo.Family;
-            if (fami!=null)
+            object family = iPod.DeviceInfo.Family;
+            if (family!=null)
             {
                 // Lower-casing makes the match case-insensitive, so "iTouch" and "ITOUCH" both
                 // count.
-                string fami1 = fami.ToString().ToLower();
-                if (fami1.Contains("itouch"))
+                string familyName = family.ToString().ToLower();
+                if (familyName.Contains("itouch"))
                 {
                     return true;
                 }
