@@ -2489,15 +2489,15 @@ namespace ralviTo
             {
                 return;
             }
-            PropertyNodeItem ddv = (PropertyNodeItem)tvi.Header;
-            CIPod tarPod = maneger.GetCIPodByKey(ddv.DeviceIndentify);
+            PropertyNodeItem targetNode = (PropertyNodeItem)tvi.Header;
+            CIPod tarPod = maneger.GetCIPodByKey(targetNode.DeviceIndentify);
             DragDataArgs dataArgs = (DragDataArgs)e.Data.GetData(typeof(DragDataArgs));
             string[] fileNames = e.Data.GetData(System.Windows.DataFormats.FileDrop, false) as string[];
             List<TrackImportEntity> dragTracks = (List<TrackImportEntity>)e.Data.GetData(typeof(System.Windows.Documents.List));
             //设备之间拖动
             if (dataArgs != null)
             {
-                DeviceBetweenDrag(ddv, dataArgs);
+                DeviceBetweenDrag(targetNode, dataArgs);
             }
 
             // Library tracks are split by type. Audio and library video go through
@@ -2509,7 +2509,7 @@ namespace ralviTo
                 string[] files = dragTracks.Where(d => d.MediaTypeInt == (int)MediaType.Audio || d.MediaTypeInt == (int)MediaType.VideoFormiTunesLib).Select(d => d.FilePath).ToArray();
                 if (files != null && files.Count() > 0)
                 {
-                    AbstractProgress progressInfo = new BookFileImporter(files, ddv.DeviceIndentify, this);
+                    AbstractProgress progressInfo = new BookFileImporter(files, targetNode.DeviceIndentify, this);
                     ProgressInfoFrm frm = new ProgressInfoFrm(progressInfo);
                     StatisticsTool.SetWindowOwner(frm, this);
                     frm.ShowDialog();
@@ -2517,20 +2517,20 @@ namespace ralviTo
                 List<TrackImportEntity> isRingTask = dragTracks.Where(d => d.MediaTypeInt == (int)MediaType.Ringtone).ToList();
                 if (isRingTask != null && isRingTask.Count() > 0)
                 {
-                    CIPod Pod = maneger.GetCIPodByKey(ddv.DeviceIndentify);
+                    CIPod Pod = maneger.GetCIPodByKey(targetNode.DeviceIndentify);
                     if (Pod != null)
                     {
-                        ImporterPart(ddv, isRingTask, Pod, Nodes.Category_Ringtone.ToString());
+                        ImporterPart(targetNode, isRingTask, Pod, Nodes.Category_Ringtone.ToString());
                     }
                 }
 
                 List<TrackImportEntity> moreTask = dragTracks.Where(d => d.MediaTypeInt != (int)MediaType.Audio && d.MediaTypeInt != (int)MediaType.VideoFormiTunesLib && d.MediaTypeInt != (int)MediaType.Ringtone).ToList();
                 if (moreTask != null && moreTask.Count() > 0)
                 {
-                    CIPod Pod = maneger.GetCIPodByKey(ddv.DeviceIndentify);
+                    CIPod Pod = maneger.GetCIPodByKey(targetNode.DeviceIndentify);
                     if (Pod != null)
                     {
-                        ImporterPart(ddv, moreTask, Pod, Nodes.Category_AllMedia.ToString());
+                        ImporterPart(targetNode, moreTask, Pod, Nodes.Category_AllMedia.ToString());
                     }
 
                 }
@@ -2546,7 +2546,7 @@ namespace ralviTo
                 Point dropPoint = e.GetPosition(this);
                 w32Mouse.x = (int)dropPoint.X;
                 w32Mouse.y = (int)dropPoint.Y;
-                CIPod Pod = maneger.GetCIPodByKey(ddv.DeviceIndentify);
+                CIPod Pod = maneger.GetCIPodByKey(targetNode.DeviceIndentify);
                 IDropTargetHelper DropHelper = (IDropTargetHelper)new DragDropHelper();
                 DropHelper.Drop((System.Runtime.InteropServices.ComTypes.IDataObject)e.Data, ref w32Mouse, (int)e.Effects);
                 if (fileNames != null && fileNames.Length > 0)
@@ -2554,8 +2554,8 @@ namespace ralviTo
                     int FileCount = fileNames.Count();
                     if (FileCount > 0)
                     {
-                        string MediaTypeName = ddv.KeyName;
-                        string dName = ddv.KeyName;
+                        string MediaTypeName = targetNode.KeyName;
+                        string dName = targetNode.KeyName;
                         // Files dropped on the library node only show a notice. On All Media they
                         // import with media type 0. On iBooks they go through BookFileImporter. On
                         // any other device node they import into that node's category.
@@ -2579,11 +2579,11 @@ namespace ralviTo
                                     AbstractProgress progressInfo = null;
                                     if (Pod.DeviceInfo.IsAirSync)
                                     {
-                                        progressInfo = new AirSyncFileImporter(ddv.DeviceIndentify, mediaFolderItems, Nodes.Category_AllMedia, this);
+                                        progressInfo = new AirSyncFileImporter(targetNode.DeviceIndentify, mediaFolderItems, Nodes.Category_AllMedia, this);
                                     }
                                     else
                                     {
-                                        progressInfo = new FileImporter(ddv.DeviceIndentify, mediaFolderItems, Nodes.Category_AllMedia, this);
+                                        progressInfo = new FileImporter(targetNode.DeviceIndentify, mediaFolderItems, Nodes.Category_AllMedia, this);
                                     }
                                     ProgressInfoFrm frm = new ProgressInfoFrm(progressInfo);
                                     StatisticsTool.SetWindowOwner(frm, this);
@@ -2598,7 +2598,7 @@ namespace ralviTo
                             // progress dialogs.
                             if (software.IsSupportMedia)
                             {
-                                AbstractProgress progressInfo = new BookFileImporter(fileNames, ddv.DeviceIndentify, this);
+                                AbstractProgress progressInfo = new BookFileImporter(fileNames, targetNode.DeviceIndentify, this);
                                 ProgressInfoFrm frm = new ProgressInfoFrm(progressInfo);
                                 frm.ShowDialog();
                             }
@@ -2610,7 +2610,7 @@ namespace ralviTo
                             {
                                 // Imports the dropped paths into the category named by the node's
                                 // key.
-                                ImporterPart(ddv, fileNames, Pod, MediaTypeName);
+                                ImporterPart(targetNode, fileNames, Pod, MediaTypeName);
                             }
                         }
                     }
@@ -2838,9 +2838,9 @@ namespace ralviTo
 
             if (tvi != null)
             {
-                PropertyNodeItem ddv = (PropertyNodeItem)tvi.Header;
+                PropertyNodeItem targetNode = (PropertyNodeItem)tvi.Header;
 
-                string keyName = ddv.KeyName;
+                string keyName = targetNode.KeyName;
                 if (tvi != null)
                 {
                     System.Windows.Point firstP = e.GetPosition(tvi);
@@ -2896,7 +2896,7 @@ namespace ralviTo
                     {
                         selectType = BorderSelect.All;
                         string sourceIndentify = dataArgs.DeviceInfinity != null ? dataArgs.DeviceInfinity.ToString() : "";
-                        if (ddv.DeviceIndentify == sourceIndentify)
+                        if (targetNode.DeviceIndentify == sourceIndentify)
                         {
                             tvi.AllowDrop = false;
                             forbidList.Add(tvi);
