@@ -1198,9 +1198,9 @@ namespace ralviTo.Pager
 
                 List<ListBoxData> datalist = (List<ListBoxData>)listControl.ItemsSource;
 
-                Boolean ck = datalist.Where(d => d.DisplayText != AllitemName && !d.IsSelected).Count() > 0 ? false : true;
+                Boolean allSelected = datalist.Where(d => d.DisplayText != AllitemName && !d.IsSelected).Count() > 0 ? false : true;
 
-                datalist.Where(d => d.DisplayText == AllitemName).First().IsSelected = ck;
+                datalist.Where(d => d.DisplayText == AllitemName).First().IsSelected = allSelected;
 
                 listControl.Items.Refresh();
             }
