@@ -206,9 +206,9 @@ namespace ralviTo.Windows
         {
             if (fileLength != 0)
             {
-                double len = Convert.ToDouble(bytesCopied);
-                double len1 = Convert.ToDouble(fileLength);
-                double res = len / len1;
+                double copied = Convert.ToDouble(bytesCopied);
+                double total = Convert.ToDouble(fileLength);
+                double res = copied / total;
                 string Result = res.ToString("0.00");
                 this.Dispatcher.Invoke(new Action(() => {
                     progressBar1.Value = (Convert.ToDouble(Result)) * 100;
