@@ -1660,9 +1660,9 @@ namespace ralviTo.Pager
                         if (child is TextBlock)
                         {
                             TextBlock textblock = sender as TextBlock;
-                            TextBlock tb1 = child as TextBlock;//转化一下
+                            TextBlock childBlock = child as TextBlock;//转化一下
 
-                            if (e.ClickCount == 1 && textblock.Text == tb1.Text)
+                            if (e.ClickCount == 1 && textblock.Text == childBlock.Text)
                             {
                                 // A pool of nothing is involved: a new thread waits 500 ms and
                                 // opens the rename dialog on the UI thread only if no double click
