@@ -2218,8 +2218,8 @@ namespace ralviTo.Pager
             {
                 try
                 {
-                    AbstractProgress copyMedia2_0 = new CopyFileBetweenDevices(Infinity.ToString(), destInfinity, selectItems, Nodes.Category_AllMedia, ParentWindow);
-                    ProgressInfoFrm ImportProgress = new ProgressInfoFrm(copyMedia2_0);
+                    AbstractProgress copyMedia = new CopyFileBetweenDevices(Infinity.ToString(), destInfinity, selectItems, Nodes.Category_AllMedia, ParentWindow);
+                    ProgressInfoFrm ImportProgress = new ProgressInfoFrm(copyMedia);
                     StatisticsTool.SetWindowOwner(ImportProgress, ParentWindow);
                     ImportProgress.ShowDialog();
                 }
