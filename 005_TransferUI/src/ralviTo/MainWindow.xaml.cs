@@ -3005,12 +3005,12 @@ namespace ralviTo
             // Draws a black one-pixel rectangle over the tree with an adorner. Size and top come
             // from CalculateSizeAndLocation, and the adorner layer is stretched to the tree's
             // height.
-            Border bd1 = new Border();
-            bd1.BorderThickness = new Thickness(1);
-            bd1.BorderBrush = new SolidColorBrush(Colors.Black);
+            Border rectangleBorder = new Border();
+            rectangleBorder.BorderThickness = new Thickness(1);
+            rectangleBorder.BorderBrush = new SolidColorBrush(Colors.Black);
             _dragScope = treeView;
             CalculateSizeAndLocation(elment, selectType, LocateHeigth);
-            _adorner = new DragAdorner(_dragScope, bd1, 0.1, RectangleWidth, RectangleHeigth, RectangleTop);
+            _adorner = new DragAdorner(_dragScope, rectangleBorder, 0.1, RectangleWidth, RectangleHeigth, RectangleTop);
             _layer = AdornerLayer.GetAdornerLayer(_dragScope);
             _layer.Height = _dragScope.ActualHeight;
             _layer.Add(_adorner);
