@@ -1976,7 +1976,7 @@ namespace ralviTo.Pager
                 dth.Drop((System.Runtime.InteropServices.ComTypes.IDataObject)e.Data, ref ppt, (int)e.Effects);
                 if (files != null && files.Length > 0 && !string.IsNullOrEmpty(this.UpLevelPath))
                 {
-                    ThreadStart start1 = new ThreadStart(delegate()
+                    ThreadStart importStart = new ThreadStart(delegate()
                         {
                             this.Dispatcher.Invoke((Action)(() =>
                             {
@@ -1990,7 +1990,7 @@ namespace ralviTo.Pager
                                 }
                             }));
                         });
-                    Thread m = new Thread(start1);
+                    Thread m = new Thread(importStart);
                     m.Start();
                 }
             }
