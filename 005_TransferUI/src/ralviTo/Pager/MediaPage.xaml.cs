@@ -1900,7 +1900,7 @@ namespace ralviTo.Pager
             HitTestResult hitTestResults = null;
             try
             {
-                Point pLocation = DgPodData.PointFromScreen(new Point((Double)e.X, (Double)e.Y));
+                Point pLocation = DgPodData.PointFromScreen(new Point(e.X, e.Y));
                 hitTestResults = VisualTreeHelper.HitTest(DgPodData, pLocation);
             }
             catch
@@ -1928,7 +1928,7 @@ namespace ralviTo.Pager
                 }
             }
 
-            startPoint = new Point((Double)e.X, (Double)e.Y);
+            startPoint = new Point(e.X, e.Y);
         }
 
         protected void hook_LeftMouseUpEvent(Object sender, System.Windows.Forms.MouseEventArgs e)

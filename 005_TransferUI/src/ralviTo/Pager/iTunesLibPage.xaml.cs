@@ -671,7 +671,7 @@ namespace ralviTo.Pager
                                                                 select new TrackImportEntity() { FilePath = d.Location, IsVideo = d.IsVideo, MediaTypeInt = d._mediaTypeInt, IsContainMediaType = true }).ToList();
                     if (videotimportList != null && videotimportList.Count() > 0 && IPod != null)
                     {
-                        ImporterPart(destInfinity, videotimportList, IPod, ((NodeType.Nodes)NodeType.Nodes.Category_Ringtone).ToString());
+                        ImporterPart(destInfinity, videotimportList, IPod, NodeType.Nodes.Category_Ringtone.ToString());
                     }
                     //GetNewList
                     List<TrackImportEntity> timportList = (from Track d in list.Cast<Track>()
@@ -682,7 +682,7 @@ namespace ralviTo.Pager
                         CIPod cip = maneger.GetCIPodByKey(destInfinity);
                         if (cip != null)
                         {
-                            ImporterPart(destInfinity, timportList, cip, ((NodeType.Nodes)NodeType.Nodes.Category_AllMedia).ToString());
+                            ImporterPart(destInfinity, timportList, cip, NodeType.Nodes.Category_AllMedia.ToString());
                         }
                     }
                 }

@@ -42,7 +42,7 @@ namespace ralviTo.Classes.KeyAndMouseHook
                     // Allocates 1025 UTF-16 characters of 2 bytes each, which is room for the 1024
                     // that WM_GETTEXT may copy plus a spare terminator slot.
                     IntPtr ptr = Marshal.AllocHGlobal((nChars + 1) * 2);
-                    Win32API.SendMessage(childWindow, Win32API.WM_GETTEXT, (uint)nChars, ptr);
+                    Win32API.SendMessage(childWindow, Win32API.WM_GETTEXT, nChars, ptr);
                     windowText = Marshal.PtrToStringUni(ptr);
                     Marshal.FreeHGlobal(ptr);
                     // Empty controls are skipped, so the loop moves on to their siblings.

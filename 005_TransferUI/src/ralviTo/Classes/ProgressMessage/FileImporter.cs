@@ -187,7 +187,7 @@ namespace ralviTo.Classes.ProgressMessage {
                         ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP019"), _pod.DeviceInfo.DeviceName, mstypeSB.ToString().TrimEnd(',')));
                     }
                     else {
-                        string m_selectedNodeString = ((Enum)_selectedNode).ToString();
+                        string m_selectedNodeString = _selectedNode.ToString();
                         // The node name is cut after its first underscore, so Category_Ringtone
                         // shows as "Ringtone", together with the extension list for that node.
                         ProgressPopupEvt(string.Format(ResourceHelper.getInstence().GetMessage("ITIP018"), m_selectedNodeString.Substring(m_selectedNodeString.IndexOf('_') + 1), ToolsHelper.Tool.CommonTools.GetSupportFilterFile((_selectedNode).ToString(), _pod.DeviceInfo.IsSupportVideo)));

@@ -254,7 +254,7 @@ namespace ralviTo.Classes.ProgressMessage
                 ImportModel = null;
                 if (_fileSystemPage != null)
                 {
-                    System.Windows.Threading.Dispatcher dispatcher = _fileSystemPage.Dispatcher as System.Windows.Threading.Dispatcher;
+                    System.Windows.Threading.Dispatcher dispatcher = _fileSystemPage.Dispatcher;
                     // Invoke blocks this worker until the dialog closes, so IsReplaceFile is
                     // already set when it is read below.
                     dispatcher.Invoke(new System.Action(() =>
