@@ -666,12 +666,12 @@ namespace ralviTo.Pager
 
                     // Tracks whose _mediaTypeInt is 16384 are copied under the Category_Ringtone
                     // key. This group is skipped when no device was found.
-                    List<TrackImportEntity> videotimportList = (from Track d in list.Cast<Track>()
+                    List<TrackImportEntity> ringtoneImportList = (from Track d in list.Cast<Track>()
                                                                 where d._mediaTypeInt == 16384
                                                                 select new TrackImportEntity() { FilePath = d.Location, IsVideo = d.IsVideo, MediaTypeInt = d._mediaTypeInt, IsContainMediaType = true }).ToList();
-                    if (videotimportList != null && videotimportList.Count() > 0 && IPod != null)
+                    if (ringtoneImportList != null && ringtoneImportList.Count() > 0 && IPod != null)
                     {
-                        ImporterPart(destInfinity, videotimportList, IPod, NodeType.Nodes.Category_Ringtone.ToString());
+                        ImporterPart(destInfinity, ringtoneImportList, IPod, NodeType.Nodes.Category_Ringtone.ToString());
                     }
                     //GetNewList
                     List<TrackImportEntity> timportList = (from Track d in list.Cast<Track>()
