@@ -639,10 +639,10 @@ namespace ralviTo.Pager
                 try
                 {
                     // The selection is split by _mediaTypeInt into three groups, each copied in
-                    // its own modal dialog in turn. Tracks with 4194304 or 8388608 go through
+                    // its own modal dialog in turn. Books and PDFBooks tracks go through
                     // BookFileImporter.
                     string[] filePaths = (from Track d in list.Cast<Track>()
-                                          where d._mediaTypeInt == 4194304 || d._mediaTypeInt == 8388608
+                                          where d._mediaTypeInt == (int)ItlMediaType.Books || d._mediaTypeInt == (int)ItlMediaType.PDFBooks
                                           select d.Location).ToArray();
                     if (filePaths != null && filePaths.Count() > 0)
                     {
@@ -664,10 +664,10 @@ namespace ralviTo.Pager
                         }
                     }
 
-                    // Tracks whose _mediaTypeInt is 16384 are copied under the Category_Ringtone
+                    // Ringtone tracks are copied under the Category_Ringtone
                     // key. This group is skipped when no device was found.
                     List<TrackImportEntity> ringtoneImportList = (from Track d in list.Cast<Track>()
-                                                                where d._mediaTypeInt == 16384
+                                                                where d._mediaTypeInt == (int)ItlMediaType.Ringtone
                                                                 select new TrackImportEntity() { FilePath = d.Location, IsVideo = d.IsVideo, MediaTypeInt = d._mediaTypeInt, IsContainMediaType = true }).ToList();
                     if (ringtoneImportList != null && ringtoneImportList.Count() > 0 && IPod != null)
                     {
@@ -675,7 +675,7 @@ namespace ralviTo.Pager
                     }
                     //GetNewList
                     List<TrackImportEntity> timportList = (from Track d in list.Cast<Track>()
-                                                           where d._mediaTypeInt != 4194304 && d._mediaTypeInt != 8388608 && d._mediaTypeInt != 16384
+                                                           where d._mediaTypeInt != (int)ItlMediaType.Books && d._mediaTypeInt != (int)ItlMediaType.PDFBooks && d._mediaTypeInt != (int)ItlMediaType.Ringtone
                                                            select new TrackImportEntity() { FilePath = d.Location, IsVideo = d.IsVideo, MediaTypeInt = d._mediaTypeInt, IsContainMediaType = true }).ToList();
                     if (timportList != null && timportList.Count() > 0)
                     {
