@@ -1294,27 +1294,27 @@ namespace ralviTo
         /// </summary>
         private void IsOpenNotConnectPage(List<PropertyNodeItem> items, int number)
         {
-            int num = 0;
+            int index = 0;
             if (number >= 2)
             {
-                num = 1;
+                index = 1;
             }
             else
             {
-                num = 0;
+                index = 0;
             }
             // The device info page is cached under identifier plus "DeviceInfo" and reused when it
             // already exists.
             if (items != null && items.Count >= number)
             {
-                lookInfinity = items[num].DeviceIndentify;
-                items[num].IsSelected = true;
+                lookInfinity = items[index].DeviceIndentify;
+                items[index].IsSelected = true;
                 StringBuilder htmlKey = new StringBuilder();
-                htmlKey.Append(items[num].DeviceIndentify);
+                htmlKey.Append(items[index].DeviceIndentify);
                 htmlKey.Append("DeviceInfo");
                 if (!CheckTabItemExist(htmlKey.ToString()))
                 {
-                    DeviceInfoPage contentFrm = new DeviceInfoPage(items[num].DeviceIndentify, this);
+                    DeviceInfoPage contentFrm = new DeviceInfoPage(items[index].DeviceIndentify, this);
                     CreartTabItem(contentFrm, htmlKey.ToString());
                 }
             }
