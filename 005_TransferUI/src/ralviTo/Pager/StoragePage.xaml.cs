@@ -1876,13 +1876,13 @@ namespace ralviTo.Pager
            // An empty group becomes 0, so "a[]" turns into "a[0]". Other contents go through
            // Convert.ToInt32; a non-number such as "a[x]" throws FormatException, which
            // CreateFolder's catch logs.
-           int strValue=0;
+           int nextNumber=0;
            string bufferValue = m.Groups[1].Value;
            if (!string.IsNullOrEmpty(bufferValue))
            {
-               strValue = Convert.ToInt32(bufferValue) + 1;  
+               nextNumber = Convert.ToInt32(bufferValue) + 1;  
            }
-           return "[" + strValue +"]";
+           return "[" + nextNumber +"]";
         }
         #endregion
 
