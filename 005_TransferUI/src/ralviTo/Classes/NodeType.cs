@@ -271,8 +271,8 @@ namespace ralviTo.Classes
         /// <returns></returns>
         static PropertyNodeItem GetPodFileSystem(PropertyNodeItem FileSystemNode, string path, string Indentify)
         {
-            DirectoryInfo[] strRootPath = new DirectoryInfo(path).GetDirectories();
-             foreach (var item in strRootPath)
+            DirectoryInfo[] rootFolders = new DirectoryInfo(path).GetDirectories();
+             foreach (var item in rootFolders)
              {
                  PropertyNodeItem _treeNode = SetPropertyNode(item.Name, NodeType.Nodes.Category_FileSystem.ToString(), _foldericonPath, item.FullName, Indentify, FileSystemNode.IsJailbroken);
 
@@ -295,11 +295,11 @@ namespace ralviTo.Classes
                 storageValue = reshelper.GetKeyValues("FileSytem_Storage");
             }
 
-            List<IPhoneFileInfo> strRootPath = iphone.GetItemsInDirectory(path, DirectoryItems.Folders);
+            List<IPhoneFileInfo> rootFolders = iphone.GetItemsInDirectory(path, DirectoryItems.Folders);
             FileSystemNode.Children.Clear();
-            if (strRootPath != null)
+            if (rootFolders != null)
             {
-                foreach (var item in strRootPath)
+                foreach (var item in rootFolders)
                 {
                     // Folders whose name equals the localized "FileSytem_Storage" text are hidden
                     // from the tree.
@@ -342,8 +342,8 @@ namespace ralviTo.Classes
         /// </summary>
         public static bool CheckIsExistChiled(IPhone iphone, string path)
         {
-            List<IPhoneFileInfo> strRootPath = iphone.GetItemsInDirectory(path, DirectoryItems.Folders, true);
-            if (strRootPath != null && strRootPath.Count > 0)
+            List<IPhoneFileInfo> rootFolders = iphone.GetItemsInDirectory(path, DirectoryItems.Folders, true);
+            if (rootFolders != null && rootFolders.Count > 0)
             {
                 return true;
             }
