@@ -247,9 +247,9 @@ namespace ralviTo.Classes.ProgressMessage
             {
                 return;
             }
-            bool flag = false;
-            flag = _fileSystem.FileExists(filePath);
-            if (flag)
+            bool fileExists = false;
+            fileExists = _fileSystem.FileExists(filePath);
+            if (fileExists)
             {
                 ImportModel = null;
                 if (_fileSystemPage != null)
