@@ -38,7 +38,7 @@ namespace ralviTo.Classes.BooksPlist
         /// </summary>
         public bool CopyPlistFromDevice(CIPod _pod, string PcBooksplistPath, string DevicebookPath)
         {
-            bool flag = false;
+            bool copied = false;
 
             try
             {
@@ -57,14 +57,14 @@ namespace ralviTo.Classes.BooksPlist
                     _pod.FileSystem.CopyFileFromDevice(DevicebookPath, PcBooksplistPath);
                     if (File.Exists(PcBooksplistPath))
                     {
-                        flag = true;
+                        copied = true;
                     }
                 }
             }
             catch (System.Exception)
             {
             }
-            return flag;
+            return copied;
 
         }
 
