@@ -236,10 +236,10 @@ namespace ralviTo.Dialog
                     _isupdateTime = false;
                 }
 
-                double a = singleProgressValue * MainProgress.Width / 100;
-                FileProgress.Width = a < 0 ? 0 : a;
-                double b = totalProgressValue * TotalProgress.Width / 100;
-                TotalFileProgress.Width = b < 0 ? 0 : b;
+                double fileBarWidth = singleProgressValue * MainProgress.Width / 100;
+                FileProgress.Width = fileBarWidth < 0 ? 0 : fileBarWidth;
+                double totalBarWidth = totalProgressValue * TotalProgress.Width / 100;
+                TotalFileProgress.Width = totalBarWidth < 0 ? 0 : totalBarWidth;
             }
             ));
         }
