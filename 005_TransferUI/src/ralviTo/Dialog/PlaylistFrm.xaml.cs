@@ -201,13 +201,13 @@ namespace ralviTo.Dialog
         /// </summary>
         private string myEvaluator(Match m)
         {
-            int x = 0;
+            int nextNumber = 0;
             string tByte = m.Groups[1].Value;
             if (!System.String.IsNullOrEmpty(tByte))
             {
-                x = Convert.ToInt32(tByte) + 1;
+                nextNumber = Convert.ToInt32(tByte) + 1;
             }
-            return "[" + x + "]";
+            return "[" + nextNumber + "]";
         }
 
         /// <summary>
