@@ -614,10 +614,10 @@ namespace ralviTo.Classes.ProgressMessage
             }
             CalculateFileSize(FilePath);
             //Add the Track to iPodDatabase
-            Track o = DestinationPod.Tracks.Add(newTrack, false, transTotalSize);
+            Track copiedTrack = DestinationPod.Tracks.Add(newTrack, false, transTotalSize);
             // The returned destination track carries the SrcFilePath and the device FilePath that
             // the second copy loop uses.
-            CopiedSource.Add(track, o);
+            CopiedSource.Add(track, copiedTrack);
             _rebindSet.Add(track.MediaType);
             return true;
         }
