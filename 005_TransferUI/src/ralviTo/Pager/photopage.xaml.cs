@@ -634,10 +634,10 @@ namespace ralviTo.Pager
                 exportPhotos = new List<Photo>();
                 foreach (ListBoxItem item in cameraRollBox.SelectedItems)
                 {
-                    IEnumerable<Photo> temp = null;
+                    IEnumerable<Photo> matchingPhotos = null;
                     picpath = item.Tag.ToString();
-                    temp = _currentPhotoList.Where(pl => pl.Filename == picpath);
-                    exportPhotos.AddRange(temp);
+                    matchingPhotos = _currentPhotoList.Where(pl => pl.Filename == picpath);
+                    exportPhotos.AddRange(matchingPhotos);
                 }   
             }
         }
