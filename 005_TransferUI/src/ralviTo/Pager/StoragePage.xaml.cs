@@ -1990,8 +1990,8 @@ namespace ralviTo.Pager
                                 }
                             }));
                         });
-                    Thread m = new Thread(importStart);
-                    m.Start();
+                    Thread importThread = new Thread(importStart);
+                    importThread.Start();
                 }
             }
             catch (Exception ex)
