@@ -109,8 +109,7 @@ namespace TransferUI.Transfer
                         catch (IOException IOEx)
                         {
                             //when faied ,recore unwrote items 
-                            ResultDataManager resogr1 = ResultDataManager.getInstence();
-                            resogr1.AddFailedToCollection((item as ContactItemViewModel).FullName);
+                            ResultDataManager.getInstence().AddFailedToCollection(item.FullName);
 
                             LogMessager.WriteInfo("write vcf fail:" + IOEx);
                         }
@@ -119,8 +118,7 @@ namespace TransferUI.Transfer
                     else
                     {
                         //when faied ,recore unwrote items 
-                        ResultDataManager resogr2 = ResultDataManager.getInstence();
-                        resogr2.AddFailedToCollection((item as ContactItemViewModel).FullName);
+                        ResultDataManager.getInstence().AddFailedToCollection(item.FullName);
 
                         LogMessager.WriteInfo("write vcf file path error");
                     }
@@ -128,8 +126,7 @@ namespace TransferUI.Transfer
                 else
                 {
                     //when faied ,recore unwrote items 
-                    ResultDataManager resogr3 = ResultDataManager.getInstence();
-                    resogr3.AddFailedToCollection((item as ContactItemViewModel).FullName);
+                    ResultDataManager.getInstence().AddFailedToCollection(item.FullName);
 
                     LogMessager.WriteInfo("Get savepath fail");
 
