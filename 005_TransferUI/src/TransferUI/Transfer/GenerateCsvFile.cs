@@ -485,8 +485,7 @@ namespace TransferUI.Transfer
                     list = new List<ContactItemViewModel>();
                     foreach (ContactEntity en in enList)
                     {
-                        ContactItemViewModel model1 = new ContactItemViewModel(en);
-                        list.Add(model1);
+                        list.Add(new ContactItemViewModel(en));
                     }
                 }
             }
@@ -796,10 +795,7 @@ namespace TransferUI.Transfer
         {
             if (!string.IsNullOrEmpty(str))
             {
-                string str1 = str.Replace(",", "&iac;");
-                string str2 = str1.Replace("\n", "*isn;");
-                string str3 = str2.Replace("\r", "*ien;");
-                return str3;
+                return str.Replace(",", "&iac;").Replace("\n", "*isn;").Replace("\r", "*ien;");
             }
             else
             {
