@@ -291,13 +291,12 @@ namespace TransferUI.Transfer
                         selectBookmarkDatas = new List<Bookmark>();
                         foreach (SafariHistoryItemViewModel item in selectSafariHistoryDatas)
                         {
-                            Bookmark item1 = new Bookmark
+                            selectBookmarkDatas.Add(new Bookmark
                             {
                                 Name = item.Name,
                                 Url = item.Url,
                                 IsFolder = false
-                            };
-                            selectBookmarkDatas.Add(item1);
+                            });
                         }
                     }
 
@@ -758,8 +757,7 @@ namespace TransferUI.Transfer
                 {
                     if (item.IsFolder)
                     {
-                        ResultDataManager tempresult = ResultDataManager.getInstence();
-                        tempresult.AddFailedToCollection(item.Name);
+                        ResultDataManager.getInstence().AddFailedToCollection(item.Name);
                     }
                     else
                     {
