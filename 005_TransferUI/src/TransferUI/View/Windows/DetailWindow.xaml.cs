@@ -140,12 +140,10 @@ namespace TransferUI.View.Windows {
 
         private BitmapSource ConvertTrackArtwork(TrackModel trackModel) {
             if (trackModel.ArtworkByte != null && trackModel.ArtworkByte.Length > 0) {
-                BitmapSource bmp = ImageHelper.ConvertBytesToBitmapSource(trackModel.ArtworkByte);
-                return bmp;
+                return ImageHelper.ConvertBytesToBitmapSource(trackModel.ArtworkByte);
             }
             if (trackModel.ArtworkBitmap != null) {
-                BitmapSource bmp = ImageHelper.ConvertBitmapToBitmapSource(trackModel.ArtworkBitmap);
-                return bmp;
+                return ImageHelper.ConvertBitmapToBitmapSource(trackModel.ArtworkBitmap);
             }
             return null;
         }
@@ -165,35 +163,25 @@ namespace TransferUI.View.Windows {
         private void LoadTextBlockName() {
             String endText = ": ";
 
-            String temepText1 = LanguageResManager.GetResourceValue("iBook_id_5");
-            this.txtTitleName.Text = this.ConvertNameText(temepText1) + endText;
+            this.txtTitleName.Text = this.ConvertNameText(LanguageResManager.GetResourceValue("iBook_id_5")) + endText;
 
-            String temepText2 = LanguageResManager.GetResourceValue("iBook_id_6");
-            this.txtArtistName.Text = this.ConvertNameText(temepText2) + endText;
+            this.txtArtistName.Text = this.ConvertNameText(LanguageResManager.GetResourceValue("iBook_id_6")) + endText;
 
-            String temepText3 = LanguageResManager.GetResourceValue("ListView_id_8");
-            this.txtAlbumName.Text = this.ConvertNameText(temepText3) + endText;
+            this.txtAlbumName.Text = this.ConvertNameText(LanguageResManager.GetResourceValue("ListView_id_8")) + endText;
 
-            String temepText4 = LanguageResManager.GetResourceValue("Listview_Header_id_2");
-            this.txtTimeName.Text = this.ConvertNameText(temepText4) + endText;
+            this.txtTimeName.Text = this.ConvertNameText(LanguageResManager.GetResourceValue("Listview_Header_id_2")) + endText;
 
-            String temepText5 = LanguageResManager.GetResourceValue("iBook_id_8");
-            this.txtSizeName.Text = this.ConvertNameText(temepText5) + endText;
+            this.txtSizeName.Text = this.ConvertNameText(LanguageResManager.GetResourceValue("iBook_id_8")) + endText;
 
-            String temepText6 = LanguageResManager.GetResourceValue("Common_id_25");
-            this.txtBitRateName.Text = temepText6 + endText;
+            this.txtBitRateName.Text = LanguageResManager.GetResourceValue("Common_id_25") + endText;
 
-            String temepText7 = LanguageResManager.GetResourceValue("Common_id_26");
-            this.txtSampleRateName.Text = temepText7 + endText;
+            this.txtSampleRateName.Text = LanguageResManager.GetResourceValue("Common_id_26") + endText;
 
-            String temepText8 = LanguageResManager.GetResourceValue("Common_id_27");
-            this.txtLastMoifiedName.Text = temepText8 + endText;
+            this.txtLastMoifiedName.Text = LanguageResManager.GetResourceValue("Common_id_27") + endText;
 
-            String temepText9 = LanguageResManager.GetResourceValue("Common_id_28");
-            this.txtPlayCountName.Text = temepText9 + endText;
+            this.txtPlayCountName.Text = LanguageResManager.GetResourceValue("Common_id_28") + endText;
 
-            String temepText10 = LanguageResManager.GetResourceValue("Common_id_29");
-            this.txtPathName.Text = temepText10 + endText;
+            this.txtPathName.Text = LanguageResManager.GetResourceValue("Common_id_29") + endText;
         }
 
         private String ConvertNameText(String value) {
