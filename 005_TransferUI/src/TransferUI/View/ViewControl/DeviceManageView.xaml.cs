@@ -292,25 +292,25 @@ namespace TransferUI.View.ViewControl
                 int oversize = lastLine - columnOfFirstLine;
                 for (int i = 0; i < oversize; i++) //Adjust the eleemnts count of rsec line
                 {
-                    int lastSrornParam1Index = lastLine - 1 - i;
-                    if (lastSrornParam1Index <= 3)//Back up must be 4 item,so we don't move item from DeviceMenuItemsFirstLineList
+                    int lastFirstLineIndex = lastLine - 1 - i;
+                    if (lastFirstLineIndex <= 3)//Back up must be 4 item,so we don't move item from DeviceMenuItemsFirstLineList
                     {
                         break;
                     }
-                    MenuItemModel lastSrornParam1 = vm.DeviceMenuItemsFirstLineList[lastSrornParam1Index];
-                    if (lastSrornParam1 != null)
+                    MenuItemModel lastFirstLineItem = vm.DeviceMenuItemsFirstLineList[lastFirstLineIndex];
+                    if (lastFirstLineItem != null)
                     {
-                        vm.DeviceMenuItemsSecondLineList.Insert(0, lastSrornParam1);
+                        vm.DeviceMenuItemsSecondLineList.Insert(0, lastFirstLineItem);
                     }
                 }
                 for (int i = 0; i < oversize; i++)//Adjust the eleemnts count of the fisrt line
                 {
-                    int lastSrornParam2Index = vm.DeviceMenuItemsFirstLineList.Count - 1;
-                    if (lastSrornParam2Index <= 3)//Back up must be 4 item,so we don't remove item from DeviceMenuItemsFirstLineList
+                    int lastFirstLineIndex = vm.DeviceMenuItemsFirstLineList.Count - 1;
+                    if (lastFirstLineIndex <= 3)//Back up must be 4 item,so we don't remove item from DeviceMenuItemsFirstLineList
                     {
                         return;
                     }
-                    vm.DeviceMenuItemsFirstLineList.RemoveAt(lastSrornParam2Index);
+                    vm.DeviceMenuItemsFirstLineList.RemoveAt(lastFirstLineIndex);
                 }
             }
             else
@@ -328,10 +328,10 @@ namespace TransferUI.View.ViewControl
                 }
                 for (int i = 0; i < removeParam2ItemCount; i++)
                 {
-                    MenuItemModel firstSrornParam2 = vm.DeviceMenuItemsSecondLineList[i];
-                    if (firstSrornParam2 != null)
+                    MenuItemModel secondLineItem = vm.DeviceMenuItemsSecondLineList[i];
+                    if (secondLineItem != null)
                     {
-                        vm.DeviceMenuItemsFirstLineList.Add(firstSrornParam2);
+                        vm.DeviceMenuItemsFirstLineList.Add(secondLineItem);
                     }
                 }
 
@@ -494,41 +494,41 @@ namespace TransferUI.View.ViewControl
             DoubleAnimation ddAnimation = new DoubleAnimation(200, TimeSpan.FromSeconds(0.1));
             toiTunes.BeginAnimation(Button.WidthProperty, ddAnimation);
 
-            DoubleAnimation jjddDA = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
-            toPC.BeginAnimation(Button.WidthProperty, jjddDA);
+            DoubleAnimation narrowAnimation = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
+            toPC.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toPC.Padding = new Thickness(20, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, jjddDA);
+            toDevice.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toDevice.Padding = new Thickness(20, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, jjddDA);
+            toImport.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toImport.Padding = new Thickness(20, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, jjddDA);
+            toClone.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toClone.Padding = new Thickness(20, 0, 0, 0);
 
-            toMerge.BeginAnimation(Button.WidthProperty, jjddDA);
+            toMerge.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toMerge.Padding = new Thickness(20, 0, 0, 0);
         }
 
         private void toiTunes_MouseLeave(object sender, MouseEventArgs e)
         {
-            DoubleAnimation qqddAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            DoubleAnimation restoreAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, restoreAnimation);
 
-            toPC.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toPC.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toPC.Padding = new Thickness(30, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toDevice.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toDevice.Padding = new Thickness(30, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toImport.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toImport.Padding = new Thickness(30, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toClone.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toClone.Padding = new Thickness(30, 0, 0, 0);
 
-            toMerge.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toMerge.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toMerge.Padding = new Thickness(30, 0, 0, 0);
         }
 
@@ -537,35 +537,35 @@ namespace TransferUI.View.ViewControl
             DoubleAnimation ddAnimation = new DoubleAnimation(200, TimeSpan.FromSeconds(0.1));
             toPC.BeginAnimation(Button.WidthProperty, ddAnimation);
 
-            DoubleAnimation jjddDA = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, jjddDA);
+            DoubleAnimation narrowAnimation = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toiTunes.Padding = new Thickness(20, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, jjddDA);
+            toDevice.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toDevice.Padding = new Thickness(20, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, jjddDA);
+            toImport.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toImport.Padding = new Thickness(20, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, jjddDA);
+            toClone.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toClone.Padding = new Thickness(20, 0, 0, 0);
         }
 
         private void toPC_MouseLeave(object sender, MouseEventArgs e)
         {
-            DoubleAnimation qqddAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            DoubleAnimation restoreAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, restoreAnimation);
 
-            toPC.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toPC.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toPC.Padding = new Thickness(30, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toDevice.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toDevice.Padding = new Thickness(30, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toImport.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toImport.Padding = new Thickness(30, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toClone.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toClone.Padding = new Thickness(30, 0, 0, 0);
         }
 
@@ -574,35 +574,35 @@ namespace TransferUI.View.ViewControl
             DoubleAnimation ddAnimation = new DoubleAnimation(200, TimeSpan.FromSeconds(0.1));
             toDevice.BeginAnimation(Button.WidthProperty, ddAnimation);
 
-            DoubleAnimation jjddDA = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
-            toPC.BeginAnimation(Button.WidthProperty, jjddDA);
+            DoubleAnimation narrowAnimation = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
+            toPC.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toPC.Padding = new Thickness(20, 0, 0, 0);
 
-            toiTunes.BeginAnimation(Button.WidthProperty, jjddDA);
+            toiTunes.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toiTunes.Padding = new Thickness(20, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, jjddDA);
+            toImport.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toImport.Padding = new Thickness(20, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, jjddDA);
+            toClone.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toClone.Padding = new Thickness(20, 0, 0, 0);
         }
 
         private void toDevice_MouseLeave(object sender, MouseEventArgs e)
         {
-            DoubleAnimation qqddAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            DoubleAnimation restoreAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, restoreAnimation);
 
-            toPC.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toPC.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toPC.Padding = new Thickness(30, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toDevice.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toDevice.Padding = new Thickness(30, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toImport.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toImport.Padding = new Thickness(30, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toClone.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toClone.Padding = new Thickness(30, 0, 0, 0);
         }
 
@@ -611,35 +611,35 @@ namespace TransferUI.View.ViewControl
             DoubleAnimation ddAnimation = new DoubleAnimation(200, TimeSpan.FromSeconds(0.1));
             toImport.BeginAnimation(Button.WidthProperty, ddAnimation);
 
-            DoubleAnimation jjddDA = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
-            toPC.BeginAnimation(Button.WidthProperty, jjddDA);
+            DoubleAnimation narrowAnimation = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
+            toPC.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toPC.Padding = new Thickness(20, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, jjddDA);
+            toDevice.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toDevice.Padding = new Thickness(20, 0, 0, 0);
 
-            toiTunes.BeginAnimation(Button.WidthProperty, jjddDA);
+            toiTunes.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toiTunes.Padding = new Thickness(20, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, jjddDA);
+            toClone.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toClone.Padding = new Thickness(20, 0, 0, 0);
         }
 
         private void toImport_MouseLeave(object sender, MouseEventArgs e)
         {
-            DoubleAnimation qqddAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            DoubleAnimation restoreAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, restoreAnimation);
 
-            toPC.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toPC.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toPC.Padding = new Thickness(30, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toDevice.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toDevice.Padding = new Thickness(30, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toImport.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toImport.Padding = new Thickness(30, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toClone.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toClone.Padding = new Thickness(30, 0, 0, 0);
         }
 
@@ -648,35 +648,35 @@ namespace TransferUI.View.ViewControl
             DoubleAnimation ddAnimation = new DoubleAnimation(200, TimeSpan.FromSeconds(0.1));
             toClone.BeginAnimation(Button.WidthProperty, ddAnimation);
 
-            DoubleAnimation jjddDA = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
-            toPC.BeginAnimation(Button.WidthProperty, jjddDA);
+            DoubleAnimation narrowAnimation = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
+            toPC.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toPC.Padding = new Thickness(15, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, jjddDA);
+            toDevice.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toDevice.Padding = new Thickness(15, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, jjddDA);
+            toImport.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toImport.Padding = new Thickness(15, 0, 0, 0);
 
-            toiTunes.BeginAnimation(Button.WidthProperty, jjddDA);
+            toiTunes.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toiTunes.Padding = new Thickness(15, 0, 0, 0);
         }
 
         private void toClone_MouseLeave(object sender, MouseEventArgs e)
         {
-            DoubleAnimation qqddAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            DoubleAnimation restoreAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, restoreAnimation);
 
-            toPC.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toPC.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toPC.Padding = new Thickness(30, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toDevice.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toDevice.Padding = new Thickness(30, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toImport.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toImport.Padding = new Thickness(30, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toClone.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toClone.Padding = new Thickness(30, 0, 0, 0);
         }
 
@@ -685,40 +685,40 @@ namespace TransferUI.View.ViewControl
             DoubleAnimation ddAnimation = new DoubleAnimation(200, TimeSpan.FromSeconds(0.1));
             toMerge.BeginAnimation(Button.WidthProperty, ddAnimation);
 
-            DoubleAnimation jjddDA = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
-            toPC.BeginAnimation(Button.WidthProperty, jjddDA);
+            DoubleAnimation narrowAnimation = new DoubleAnimation(92, TimeSpan.FromSeconds(0.1));
+            toPC.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toPC.Padding = new Thickness(20, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, jjddDA);
+            toDevice.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toDevice.Padding = new Thickness(20, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, jjddDA);
+            toImport.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toImport.Padding = new Thickness(20, 0, 0, 0);
 
-            toiTunes.BeginAnimation(Button.WidthProperty, jjddDA);
+            toiTunes.BeginAnimation(Button.WidthProperty, narrowAnimation);
             toiTunes.Padding = new Thickness(20, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, jjddDA);
+            toClone.BeginAnimation(Button.WidthProperty, narrowAnimation);
         }
 
         private void toMerge_MouseLeave(object sender, MouseEventArgs e)
         {
-            DoubleAnimation qqddAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
-            toiTunes.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            DoubleAnimation restoreAnimation = new DoubleAnimation(110, TimeSpan.FromSeconds(0.1));
+            toiTunes.BeginAnimation(Button.WidthProperty, restoreAnimation);
 
-            toPC.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toPC.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toPC.Padding = new Thickness(30, 0, 0, 0);
 
-            toDevice.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toDevice.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toDevice.Padding = new Thickness(30, 0, 0, 0);
 
-            toImport.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toImport.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toImport.Padding = new Thickness(30, 0, 0, 0);
 
-            toClone.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toClone.BeginAnimation(Button.WidthProperty, restoreAnimation);
             toClone.Padding = new Thickness(30, 0, 0, 0);
 
-            toMerge.BeginAnimation(Button.WidthProperty, qqddAnimation);
+            toMerge.BeginAnimation(Button.WidthProperty, restoreAnimation);
         }
 
         #endregion
