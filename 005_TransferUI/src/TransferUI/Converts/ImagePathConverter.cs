@@ -12,8 +12,7 @@ namespace TransferUI.Converts
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            BitmapImage bi = new BitmapImage(new Uri((string)value, UriKind.Relative));
-            return bi;
+            return new BitmapImage(new Uri((string)value, UriKind.Relative));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

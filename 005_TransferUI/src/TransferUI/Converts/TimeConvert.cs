@@ -21,8 +21,7 @@ namespace TransferUI.Converts
         {
             if (value != null)
             {
-                string TimeLength = ToolsHelperView.GetTimeLength(value, parameter);
-                return TimeLength;
+                return ToolsHelperView.GetTimeLength(value, parameter);
             }
             else
             {

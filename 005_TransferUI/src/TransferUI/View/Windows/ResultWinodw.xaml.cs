@@ -149,8 +149,7 @@ namespace TransferUI.View.Windows
         {
             // Position of the placeholder's top-left corner relative to this window, in
             // device-independent units.
-            Point pt = likeBrowsers.TranslatePoint(new Point(0, 0), this);
-            return pt;
+            return likeBrowsers.TranslatePoint(new Point(0, 0), this);
         }
 
         public void ControlWebPageVisibility(Visibility visibility)

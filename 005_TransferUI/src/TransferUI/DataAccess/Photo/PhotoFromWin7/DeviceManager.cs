@@ -168,8 +168,7 @@ namespace TransferUI.DataAccess.Photo.PhotoFromWin7
 
         public static bool CheckedIsExistDevice(string currSerialNumber)
         {
-            bool isExistDev = GetProtableDeviceObject(currSerialNumber);
-            return isExistDev;
+            return GetProtableDeviceObject(currSerialNumber);
         }
 
         private static PortableDevice _portableDevice = null;
