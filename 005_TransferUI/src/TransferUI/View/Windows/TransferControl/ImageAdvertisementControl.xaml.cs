@@ -146,17 +146,17 @@ namespace TransferUI.View.Windows.TransferControl
             RenderOptions.SetBitmapScalingMode(animationImage, BitmapScalingMode.NearestNeighbor);
             imgWrapPanel.Children.Add(animationImage);
 
-            Border border1 = new Border();
-            border1.Height = 296;
-            border1.VerticalAlignment = VerticalAlignment.Center;
+            Border textPanelBorder = new Border();
+            textPanelBorder.Height = 296;
+            textPanelBorder.VerticalAlignment = VerticalAlignment.Center;
             StackPanel stackPanel = new StackPanel();
             
             stackPanel.Width = 290;
             stackPanel.HorizontalAlignment = HorizontalAlignment.Left;
             stackPanel.VerticalAlignment = VerticalAlignment.Center;
             stackPanel.Margin = new Thickness(20, 0, 0, 0);
-            border1.Child = stackPanel;
-            imgWrapPanel.Children.Add(border1);
+            textPanelBorder.Child = stackPanel;
+            imgWrapPanel.Children.Add(textPanelBorder);
 
 
 
@@ -184,11 +184,11 @@ namespace TransferUI.View.Windows.TransferControl
             stackPanel.Children.Add(textBlock);
             stackPanel.Children.Add(wrapPanel);
 
-            StackPanel stackPanel1 = new StackPanel();
-            stackPanel1.Orientation = Orientation.Horizontal;
-            stackPanel1.VerticalAlignment = VerticalAlignment.Center;
-            stackPanel1.HorizontalAlignment = HorizontalAlignment.Center;
-            border.Child = stackPanel1;
+            StackPanel buyNowPanel = new StackPanel();
+            buyNowPanel.Orientation = Orientation.Horizontal;
+            buyNowPanel.VerticalAlignment = VerticalAlignment.Center;
+            buyNowPanel.HorizontalAlignment = HorizontalAlignment.Center;
+            border.Child = buyNowPanel;
             TextBlock textBlockBuyNow = new TextBlock();
             textBlockBuyNow.Foreground = new SolidColorBrush(System.Windows.Media.Colors.White);
             textBlockBuyNow.FontSize = 18;
@@ -197,10 +197,9 @@ namespace TransferUI.View.Windows.TransferControl
             System.Windows.Controls.Image image = new System.Windows.Controls.Image();
             image.Width = 8;
             image.Height = 14;
-            BitmapImage bi3 = new BitmapImage(new Uri("/Resources/Image/Register/buy_now.png", UriKind.Relative));
-            image.Source = bi3;
-            stackPanel1.Children.Add(textBlockBuyNow);
-            stackPanel1.Children.Add(image);
+            image.Source = new BitmapImage(new Uri("/Resources/Image/Register/buy_now.png", UriKind.Relative));
+            buyNowPanel.Children.Add(textBlockBuyNow);
+            buyNowPanel.Children.Add(image);
             return animationStackPanel;
         }
 
@@ -217,8 +216,7 @@ namespace TransferUI.View.Windows.TransferControl
                 Image image = new Image();
                 image.Width = 8;
                 image.Height = 14;
-                BitmapImage bi3 = new BitmapImage(new Uri("/Resources/Image/Register/buy_now.png", UriKind.Relative));
-                image.Source = bi3;
+                image.Source = new BitmapImage(new Uri("/Resources/Image/Register/buy_now.png", UriKind.Relative));
                 stackPanel.Children.Add(image);
             }
         }
