@@ -257,9 +257,9 @@ namespace TransferUI.View.Windows.PlayPhoto
                                     if (imgSrc != null)
                                     {
                                         SetImageSizeAndArea(true);
-                                        ImageBrush imgba = new ImageBrush(imgSrc);
-                                        imgba.Stretch = Stretch.Uniform;
-                                        previewImage.Background = imgba;
+                                        ImageBrush imageBrush = new ImageBrush(imgSrc);
+                                        imageBrush.Stretch = Stretch.Uniform;
+                                        previewImage.Background = imageBrush;
                                     }
                                     LoadBorder.Visibility = Visibility.Collapsed;
                                 }));
@@ -284,9 +284,9 @@ namespace TransferUI.View.Windows.PlayPhoto
                             {
                                 SetImageSizeAndArea(true);
 
-                                ImageBrush imgba = new ImageBrush(CoverBitmapImg as ImageSource);
-                                imgba.Stretch = Stretch.Uniform;
-                                previewImage.Background = imgba;
+                                ImageBrush imageBrush = new ImageBrush(CoverBitmapImg);
+                                imageBrush.Stretch = Stretch.Uniform;
+                                previewImage.Background = imageBrush;
                             }
                             LoadBorder.Visibility = Visibility.Collapsed;
                         }
@@ -392,9 +392,9 @@ namespace TransferUI.View.Windows.PlayPhoto
                     if (revolveimg != null)
                     {
                         ImageSource imgsrc = ImageHelper.TransFormBitmapSourceNoDispose(revolveimg);
-                        ImageBrush imgla = new ImageBrush(imgsrc);
-                        imgla.Stretch = Stretch.Uniform;
-                        this.previewImage.Background = imgla;
+                        ImageBrush imageBrush = new ImageBrush(imgsrc);
+                        imageBrush.Stretch = Stretch.Uniform;
+                        this.previewImage.Background = imageBrush;
                     }
                 }
                 catch (Exception ex)
