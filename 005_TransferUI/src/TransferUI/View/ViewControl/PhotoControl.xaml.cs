@@ -101,13 +101,13 @@ namespace TransferUI.View.ViewControl
             ScrollViewer scrollViewer = UITools.FindVisualChild<ScrollViewer>(photoListView);
             if (scrollViewer != null)
             {
-                double c = scrollViewer.ExtentHeight;
-                double d = e.ExtentHeight;
-                double a = e.VerticalOffset / d;
-                double b = a * c;
-                if (b > 0)
+                double targetExtentHeight = scrollViewer.ExtentHeight;
+                double sourceExtentHeight = e.ExtentHeight;
+                double scrollRatio = e.VerticalOffset / sourceExtentHeight;
+                double targetOffset = scrollRatio * targetExtentHeight;
+                if (targetOffset > 0)
                 {
-                    scrollViewer.ScrollToVerticalOffset(b);
+                    scrollViewer.ScrollToVerticalOffset(targetOffset);
                 }
             }
 
