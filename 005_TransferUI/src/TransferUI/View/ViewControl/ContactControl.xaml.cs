@@ -530,10 +530,10 @@ namespace TransferUI.View.ViewControl
                     contactAddressViewModel.Label = textBox.Text;
                 }
             }
-            DockPanel p = VisualTreeHelper.GetChild(_contextMenuBorder, 0) as DockPanel;
-            TextBlock t = VisualTreeHelper.GetChild(p, 1) as TextBlock;
+            DockPanel labelPanel = VisualTreeHelper.GetChild(_contextMenuBorder, 0) as DockPanel;
+            TextBlock labelTextBlock = VisualTreeHelper.GetChild(labelPanel, 1) as TextBlock;
             textBox.Visibility = System.Windows.Visibility.Collapsed;
-            t.Visibility = System.Windows.Visibility.Visible;
+            labelTextBlock.Visibility = System.Windows.Visibility.Visible;
             this._contextMenuVisibility = true;
 
             textBox.LostFocus -= new RoutedEventHandler(txb_LostFocus);
@@ -541,17 +541,17 @@ namespace TransferUI.View.ViewControl
 
         private void AddCustomerLabel()
         {
-            DockPanel p = VisualTreeHelper.GetChild(_contextMenuBorder, 0) as DockPanel;
-            TextBox t = VisualTreeHelper.GetChild(p, 0) as TextBox;
-            TextBlock l = VisualTreeHelper.GetChild(p, 1) as TextBlock;
+            DockPanel labelPanel = VisualTreeHelper.GetChild(_contextMenuBorder, 0) as DockPanel;
+            TextBox labelTextBox = VisualTreeHelper.GetChild(labelPanel, 0) as TextBox;
+            TextBlock labelTextBlock = VisualTreeHelper.GetChild(labelPanel, 1) as TextBlock;
 
-            t.Width = 60;
-            t.Visibility = System.Windows.Visibility.Visible;
-            l.Visibility = System.Windows.Visibility.Collapsed;
+            labelTextBox.Width = 60;
+            labelTextBox.Visibility = System.Windows.Visibility.Visible;
+            labelTextBlock.Visibility = System.Windows.Visibility.Collapsed;
 
             this._contextMenuVisibility = false;
-            t.Focus();
-            t.LostFocus += new RoutedEventHandler(txb_LostFocus);
+            labelTextBox.Focus();
+            labelTextBox.LostFocus += new RoutedEventHandler(txb_LostFocus);
         }
 
         private void IMTxbMenu_Click(object sender, MouseButtonEventArgs e)
