@@ -211,10 +211,10 @@ namespace TransferUI.Utilities
                     return device.DeviceInfo.TimeZoneOffsetFromUTC;
                 }
                 else
-                    return (long)0;
+                    return 0;
             }
             else
-                return (long)0;
+                return 0;
         }
 
     }
