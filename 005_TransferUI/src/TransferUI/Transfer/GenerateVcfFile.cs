@@ -326,8 +326,7 @@ namespace TransferUI.Transfer
                     List<ContactEntity> selectedItem = contactvm.GetSelectedItems();
                     foreach (ContactEntity item in selectedItem)
                     {
-                        ContactItemViewModel vm = new ContactItemViewModel(item);
-                        contentList.Add(vm);
+                        contentList.Add(new ContactItemViewModel(item));
                     }
 
                 }
