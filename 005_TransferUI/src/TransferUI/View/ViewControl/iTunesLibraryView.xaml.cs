@@ -198,7 +198,7 @@ namespace TransferUI.View.ViewControl
             //尚有选择项为false
             if (iTunesLibraryVM != null && checkbox != null)
             {
-                var ck = iTunesLibraryVM.ItunesTrackItems.FirstOrDefault(track => !(bool)track.IsSelected);
+                var ck = iTunesLibraryVM.ItunesTrackItems.FirstOrDefault(track => !track.IsSelected);
                 if (ck == null)
                 {
                     iTunesLibraryVM.IsAllCheck = true;
