@@ -240,8 +240,7 @@ namespace TransferUI.View.Windows.TransferControl
                 Image image = new Image();
                 image.Width = 8;
                 image.Height = 14;
-                BitmapImage bi3 = new BitmapImage(new Uri("/Resources/Image/Register/buy_now2.png", UriKind.Relative));
-                image.Source = bi3;
+                image.Source = new BitmapImage(new Uri("/Resources/Image/Register/buy_now2.png", UriKind.Relative));
                 stackPanel.Children.Add(image);
             }
         }
