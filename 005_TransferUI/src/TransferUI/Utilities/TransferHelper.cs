@@ -126,8 +126,8 @@ namespace TransferUI.Utilities
                             // target is recorded; if all 10 are skipped or failed the result is 0
                             // and recordTransfer keeps its previous value.
                             int exceptCount = resultMgr.SkipCollection.Count + resultMgr.FailedCollection.Count;
-                            int ret = resultMgr.TotalCount - exceptCount;
-                            if (ret > 0)
+                            int successCount = resultMgr.TotalCount - exceptCount;
+                            if (successCount > 0)
                             {
                                 recordTransfer = new RecordTransfer();
                                 // iOS targets are identified by serial number, other devices by
@@ -252,8 +252,8 @@ namespace TransferUI.Utilities
                     // Same success count as in OpenAllToDeviceWindow: the target is recorded only
                     // when the total minus skipped and failed is above zero.
                     int exceptCount = resultMgr.SkipCollection.Count + resultMgr.FailedCollection.Count;
-                    int ret = resultMgr.TotalCount - exceptCount;
-                    if (ret > 0)
+                    int successCount = resultMgr.TotalCount - exceptCount;
+                    if (successCount > 0)
                     {
                         recordTransfer = new RecordTransfer();
                         if (targetiPod.DeviceInfo.IsIosDevice == true)
@@ -312,8 +312,8 @@ namespace TransferUI.Utilities
                 //result window
                 ResultDataManager resultMgr = ResultDataManager.getInstence();
                 int exceptCount = resultMgr.SkipCollection.Count + resultMgr.FailedCollection.Count;
-                int ret = resultMgr.TotalCount - exceptCount;
-                if (ret > 0)
+                int successCount = resultMgr.TotalCount - exceptCount;
+                if (successCount > 0)
                 {
                     recordTransfer = new RecordTransfer();
                     if (targetiPod.DeviceInfo.IsIosDevice == true)
