@@ -77,16 +77,16 @@ namespace TransferUI.Utilities
 
        public bool IsCheckExistSerialnumber(String Serialnumber)
        {
-           bool flag = false;
+           bool isFound = false;
            if (ConnDevicesSerialnumberList != null && ConnDevicesSerialnumberList.Count > 0)
            {
                String result = ConnDevicesSerialnumberList.Find((p) => p == Serialnumber);
                if (!String.IsNullOrEmpty(result))
                {
-                   flag = true;
+                   isFound = true;
                }
            }
-           return flag;
+           return isFound;
        }
 
        /// <summary>
@@ -95,16 +95,16 @@ namespace TransferUI.Utilities
        /// </summary>
        public bool ContainsSerialnumber(String Serialnumber)
        {
-           bool flag = false;
+           bool isFound = false;
            if (ConnDevicesSerialnumberList != null && ConnDevicesSerialnumberList.Count > 0)
            {
                String result = ConnDevicesSerialnumberList.Find((p) => p.Contains(Serialnumber));
                if (!String.IsNullOrEmpty(result))
                {
-                   flag = true;
+                   isFound = true;
                }
            }
-           return flag;
+           return isFound;
        }
     }
 }
