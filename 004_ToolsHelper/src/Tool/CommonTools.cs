@@ -663,33 +663,33 @@ namespace ToolsHelper.Tool
         /// <returns>true or false</returns>
         public static bool CheckiTunesInstall()
         {
-            bool flag = false;
+            bool isInstalled = false;
 
-            Register register1 = new Register("SOFTWARE\\Apple Computer, Inc.\\iPod\\RegisteredApps\\4", RegDomain.LocalMachine);
-            string strMobileDLLPath_1 = null;
-            if (register1.IsSubKeyExist())
+            Register register = new Register("SOFTWARE\\Apple Computer, Inc.\\iPod\\RegisteredApps\\4", RegDomain.LocalMachine);
+            string striTunesPath = null;
+            if (register.IsSubKeyExist())
             {
-                if (register1.IsRegeditKeyExist("name"))
+                if (register.IsRegeditKeyExist("name"))
                 {
-                    string strProName_1 = (string)register1.ReadRegeditKey("name");
-                    strMobileDLLPath_1 = (string)register1.ReadRegeditKey("path");
+                    string strProName = (string)register.ReadRegeditKey("name");
+                    striTunesPath = (string)register.ReadRegeditKey("path");
                 }
             }
-            if (!string.IsNullOrEmpty(strMobileDLLPath_1) && File.Exists(strMobileDLLPath_1))
+            if (!string.IsNullOrEmpty(striTunesPath) && File.Exists(striTunesPath))
             {
-                flag = true;
+                isInstalled = true;
             }
             else
             {
                 LogMessager.WriteInfo("Get iTunes failed bu normal and tring to get iTunes by iTunesFolderPath method.");
-                strMobileDLLPath_1 = iTunesFolderPath(FolderType.ProgramFolder);
-                if (!string.IsNullOrEmpty(strMobileDLLPath_1) && Directory.Exists(strMobileDLLPath_1))
+                striTunesPath = iTunesFolderPath(FolderType.ProgramFolder);
+                if (!string.IsNullOrEmpty(striTunesPath) && Directory.Exists(striTunesPath))
                 {
-                    flag = true;
+                    isInstalled = true;
                 }
             }
-            LogMessager.WriteInfo(string.Format("CheckiTunesInstall end Result:{0}", flag));
-            return flag;
+            LogMessager.WriteInfo(string.Format("CheckiTunesInstall end Result:{0}", isInstalled));
+            return isInstalled;
         }
 
         /// <summary>
@@ -880,28 +880,28 @@ namespace ToolsHelper.Tool
         /// <returns>true or false</returns>
         public static bool GetNameOfSigner(string filePath, string SignerName)
         {
-            bool flag = false;
+            bool isSignerMatched = false;
             try
             {
                 var cert = X509Certificate.CreateFromSignedFile(filePath);
                 string strSubject = cert.Subject;
                 if (strSubject.Contains(SignerName))
                 {
-                    flag = true;
+                    isSignerMatched = true;
                 }
                 else
                 {
                     LogMessager.WriteInfo(string.Concat("File Path:", filePath, "\r\nSigner:", SignerName, "\r\nSigned not equal."));
-                    flag = false;
+                    isSignerMatched = false;
                 }
-                return flag;
+                return isSignerMatched;
 
             }
             catch (Exception ex)
             {
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
             }
-            return flag;
+            return isSignerMatched;
         }
 
 
@@ -942,19 +942,19 @@ namespace ToolsHelper.Tool
             AirTrafficHostDllPath = "";
             iTunesDllPath = "";
 
-            Register register1 = new Register("SOFTWARE\\Apple Inc.\\Apple Mobile Device Support\\Shared", RegDomain.LocalMachine);
-            Register register2 = new Register("SOFTWARE\\Apple Inc.\\Apple Application Support", RegDomain.LocalMachine);
+            Register deviceSupportRegister = new Register("SOFTWARE\\Apple Inc.\\Apple Mobile Device Support\\Shared", RegDomain.LocalMachine);
+            Register appSupportRegister = new Register("SOFTWARE\\Apple Inc.\\Apple Application Support", RegDomain.LocalMachine);
             bool bFind64App = false;
-            if (register1.IsSubKeyExist())
+            if (deviceSupportRegister.IsSubKeyExist())
             {
                 string dllFolder = "";
-                if (register1.IsRegeditKeyExist("iTunesMobileDeviceDLL"))
+                if (deviceSupportRegister.IsRegeditKeyExist("iTunesMobileDeviceDLL"))
                 {
-                    dllFolder = (string)register1.ReadRegeditKey("iTunesMobileDeviceDLL");
+                    dllFolder = (string)deviceSupportRegister.ReadRegeditKey("iTunesMobileDeviceDLL");
                 }
-                else if (register1.IsRegeditKeyExist("MobileDeviceDLL"))
+                else if (deviceSupportRegister.IsRegeditKeyExist("MobileDeviceDLL"))
                 {
-                    dllFolder = (string)register1.ReadRegeditKey("MobileDeviceDLL");
+                    dllFolder = (string)deviceSupportRegister.ReadRegeditKey("MobileDeviceDLL");
                 }
                 if (!string.IsNullOrEmpty(dllFolder))
                 {
@@ -1440,10 +1440,10 @@ namespace ToolsHelper.Tool
         /// <returns></returns>
         public static string GetCurrentUserOfSystemByAPI()
         {
-            byte[] sb = new byte[256];
+            byte[] nameBuffer = new byte[256];
             int[] size = new int[1] { 256 };
-            Win32API.GetUserName(sb, size);
-            string userName = System.Text.Encoding.ASCII.GetString(sb);
+            Win32API.GetUserName(nameBuffer, size);
+            string userName = System.Text.Encoding.ASCII.GetString(nameBuffer);
             return userName.Trim(new char[] { (char)0 });
         }
 

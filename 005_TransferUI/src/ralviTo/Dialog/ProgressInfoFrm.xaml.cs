@@ -175,16 +175,16 @@ namespace ralviTo.Dialog
             // an empty box plus "A" gives "A", and then "B" gives "A\r\nB".
             this.Dispatcher.Invoke(new Action(delegate
             {
-                string rttm = "";
+                string line = "";
                 if (!string.IsNullOrEmpty(AllInformation.Text))
                 {
-                    rttm = "\r\n" + message;
+                    line = "\r\n" + message;
                 }
                 else
                 {
-                    rttm = message;
+                    line = message;
                 }
-                AllInformation.AppendText(rttm);
+                AllInformation.AppendText(line);
                 AllInformation.ScrollToEnd();
             }
             ));
@@ -236,10 +236,10 @@ namespace ralviTo.Dialog
                     _isupdateTime = false;
                 }
 
-                double a = singleProgressValue * MainProgress.Width / 100;
-                FileProgress.Width = a < 0 ? 0 : a;
-                double b = totalProgressValue * TotalProgress.Width / 100;
-                TotalFileProgress.Width = b < 0 ? 0 : b;
+                double fileBarWidth = singleProgressValue * MainProgress.Width / 100;
+                FileProgress.Width = fileBarWidth < 0 ? 0 : fileBarWidth;
+                double totalBarWidth = totalProgressValue * TotalProgress.Width / 100;
+                TotalFileProgress.Width = totalBarWidth < 0 ? 0 : totalBarWidth;
             }
             ));
         }
@@ -486,12 +486,12 @@ namespace ralviTo.Dialog
             }
             else
             {
-                string rttm = ResourceHelper.getInstence().GetMessage("ITIP037");
+                string line = ResourceHelper.getInstence().GetMessage("ITIP037");
                 if (!string.IsNullOrEmpty(AllInformation.Text))
                 {
-                    rttm = "\r\n" + rttm;
+                    line = "\r\n" + line;
                 }
-                AllInformation.AppendText(rttm);
+                AllInformation.AppendText(line);
                 AllInformation.ScrollToEnd();
             }
         }

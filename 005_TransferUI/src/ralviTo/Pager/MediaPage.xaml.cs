@@ -1198,9 +1198,9 @@ namespace ralviTo.Pager
 
                 List<ListBoxData> datalist = (List<ListBoxData>)listControl.ItemsSource;
 
-                Boolean ck = datalist.Where(d => d.DisplayText != AllitemName && !d.IsSelected).Count() > 0 ? false : true;
+                Boolean allSelected = datalist.Where(d => d.DisplayText != AllitemName && !d.IsSelected).Count() > 0 ? false : true;
 
-                datalist.Where(d => d.DisplayText == AllitemName).First().IsSelected = ck;
+                datalist.Where(d => d.DisplayText == AllitemName).First().IsSelected = allSelected;
 
                 listControl.Items.Refresh();
             }
@@ -1900,7 +1900,7 @@ namespace ralviTo.Pager
             HitTestResult hitTestResults = null;
             try
             {
-                Point pLocation = DgPodData.PointFromScreen(new Point((Double)e.X, (Double)e.Y));
+                Point pLocation = DgPodData.PointFromScreen(new Point(e.X, e.Y));
                 hitTestResults = VisualTreeHelper.HitTest(DgPodData, pLocation);
             }
             catch
@@ -1928,7 +1928,7 @@ namespace ralviTo.Pager
                 }
             }
 
-            startPoint = new Point((Double)e.X, (Double)e.Y);
+            startPoint = new Point(e.X, e.Y);
         }
 
         protected void hook_LeftMouseUpEvent(Object sender, System.Windows.Forms.MouseEventArgs e)
@@ -2024,8 +2024,8 @@ namespace ralviTo.Pager
             if (sender != null && sender is StackPanel)
             {
                 StackPanel sP = (StackPanel)sender;
-                Boolean str = Convert.ToBoolean(sP.Tag);
-                if (str)
+                Boolean isVideo = Convert.ToBoolean(sP.Tag);
+                if (isVideo)
                 {
                     Image img = new Image();
                     img.Width = 12;
@@ -2042,12 +2042,12 @@ namespace ralviTo.Pager
             if (sender != null && sender is StackPanel)
             {
                 StackPanel sP = (StackPanel)sender;
-                Boolean str = Convert.ToBoolean(sP.Tag);
+                Boolean fileExists = Convert.ToBoolean(sP.Tag);
 
                 Image img = new Image();
                 img.Width = 10;
                 img.Height = 10;
-                if (str)
+                if (fileExists)
                 {
                     img.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("../Resource/Image/intact.png", UriKind.Relative));
                 }
@@ -2218,8 +2218,8 @@ namespace ralviTo.Pager
             {
                 try
                 {
-                    AbstractProgress copyMedia2_0 = new CopyFileBetweenDevices(Infinity.ToString(), destInfinity, selectItems, Nodes.Category_AllMedia, ParentWindow);
-                    ProgressInfoFrm ImportProgress = new ProgressInfoFrm(copyMedia2_0);
+                    AbstractProgress copyMedia = new CopyFileBetweenDevices(Infinity.ToString(), destInfinity, selectItems, Nodes.Category_AllMedia, ParentWindow);
+                    ProgressInfoFrm ImportProgress = new ProgressInfoFrm(copyMedia);
                     StatisticsTool.SetWindowOwner(ImportProgress, ParentWindow);
                     ImportProgress.ShowDialog();
                 }

@@ -639,10 +639,10 @@ namespace ralviTo.Pager
                 try
                 {
                     // The selection is split by _mediaTypeInt into three groups, each copied in
-                    // its own modal dialog in turn. Tracks with 4194304 or 8388608 go through
+                    // its own modal dialog in turn. Books and PDFBooks tracks go through
                     // BookFileImporter.
                     string[] filePaths = (from Track d in list.Cast<Track>()
-                                          where d._mediaTypeInt == 4194304 || d._mediaTypeInt == 8388608
+                                          where d._mediaTypeInt == (int)ItlMediaType.Books || d._mediaTypeInt == (int)ItlMediaType.PDFBooks
                                           select d.Location).ToArray();
                     if (filePaths != null && filePaths.Count() > 0)
                     {
@@ -664,25 +664,25 @@ namespace ralviTo.Pager
                         }
                     }
 
-                    // Tracks whose _mediaTypeInt is 16384 are copied under the Category_Ringtone
+                    // Ringtone tracks are copied under the Category_Ringtone
                     // key. This group is skipped when no device was found.
-                    List<TrackImportEntity> videotimportList = (from Track d in list.Cast<Track>()
-                                                                where d._mediaTypeInt == 16384
+                    List<TrackImportEntity> ringtoneImportList = (from Track d in list.Cast<Track>()
+                                                                where d._mediaTypeInt == (int)ItlMediaType.Ringtone
                                                                 select new TrackImportEntity() { FilePath = d.Location, IsVideo = d.IsVideo, MediaTypeInt = d._mediaTypeInt, IsContainMediaType = true }).ToList();
-                    if (videotimportList != null && videotimportList.Count() > 0 && IPod != null)
+                    if (ringtoneImportList != null && ringtoneImportList.Count() > 0 && IPod != null)
                     {
-                        ImporterPart(destInfinity, videotimportList, IPod, ((NodeType.Nodes)NodeType.Nodes.Category_Ringtone).ToString());
+                        ImporterPart(destInfinity, ringtoneImportList, IPod, NodeType.Nodes.Category_Ringtone.ToString());
                     }
                     //GetNewList
                     List<TrackImportEntity> timportList = (from Track d in list.Cast<Track>()
-                                                           where d._mediaTypeInt != 4194304 && d._mediaTypeInt != 8388608 && d._mediaTypeInt != 16384
+                                                           where d._mediaTypeInt != (int)ItlMediaType.Books && d._mediaTypeInt != (int)ItlMediaType.PDFBooks && d._mediaTypeInt != (int)ItlMediaType.Ringtone
                                                            select new TrackImportEntity() { FilePath = d.Location, IsVideo = d.IsVideo, MediaTypeInt = d._mediaTypeInt, IsContainMediaType = true }).ToList();
                     if (timportList != null && timportList.Count() > 0)
                     {
                         CIPod cip = maneger.GetCIPodByKey(destInfinity);
                         if (cip != null)
                         {
-                            ImporterPart(destInfinity, timportList, cip, ((NodeType.Nodes)NodeType.Nodes.Category_AllMedia).ToString());
+                            ImporterPart(destInfinity, timportList, cip, NodeType.Nodes.Category_AllMedia.ToString());
                         }
                     }
                 }
