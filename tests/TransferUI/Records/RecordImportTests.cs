@@ -72,10 +72,10 @@ namespace Tests.TransferUI.Records
         [Fact]
         public void VcardContactFileAsTheExportWritesItIsImportedBack()
         {
-            // GenerateVcfFile: N is First;Last;Middle, ADR is Street;City;State;PostalCode;Country,
+            // GenerateVcfFile: N is Last;First;Middle, ADR is Street;City;State;PostalCode;Country,
             // a mobile number is written as "cell", note line feeds as "&abp".
             string path = Write("Ann Lee.vcf",
-                "BEGIN:VCARD\r\nVERSION:3.0\r\nFN;CHARSET=utf-8:Ann Lee\r\nN;CHARSET=utf-8:Ann;Lee;\r\nBDAY:1990-03-14\r\n" +
+                "BEGIN:VCARD\r\nVERSION:3.0\r\nFN;CHARSET=utf-8:Ann Lee\r\nN;CHARSET=utf-8:Lee;Ann;\r\nBDAY:1990-03-14\r\n" +
                 "NOTE;CHARSET=utf-8:line1&abpline2\r\nORG;CHARSET=utf-8:Acme;Sales\r\nTITLE;CHARSET=utf-8:Clerk\r\n" +
                 "TEL;TYPE=cell:555-0100\r\nEMAIL;TYPE=home:ann@example.com\r\nURL;TYPE=Home page:http //example.com\r\n" +
                 "ADR;TYPE=home:1 Main St;Springfield;IL;12345;USA\r\nX-IM;TYPE=home;Skype:ann.lee\r\n" +

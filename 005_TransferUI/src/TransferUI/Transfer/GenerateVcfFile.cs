@@ -157,8 +157,8 @@ namespace TransferUI.Transfer
                 content.AppendLine("BEGIN:VCARD");
                 content.AppendLine("VERSION:3.0");
                 content.AppendLine("FN;CHARSET=utf-8:" + VcfFilterContent(item.FullName));
-                // The components are written in the order FirstName;LastName;MiddleName.
-                content.AppendLine("N;CHARSET=utf-8:" + VcfFilterContent(item.FirstName) + ";" + VcfFilterContent(item.LastName)
+                // The components are written in the vCard order LastName;FirstName;MiddleName.
+                content.AppendLine("N;CHARSET=utf-8:" + VcfFilterContent(item.LastName) + ";" + VcfFilterContent(item.FirstName)
                     + ";" + VcfFilterContent(item.MiddleName));
                 if (item.Birthday != null)
                     content.AppendLine("BDAY:" + VcfFilterContent(item.Birthday.Value.ToString("yyyy-MM-dd")));

@@ -138,9 +138,9 @@ namespace TransferUI.Utilities
                         fullName = value;
                         break;
                     case "N":
-                        // This program writes First;Last;Middle.
-                        contact.FirstName = Part(parts, 0);
-                        contact.LastName = Part(parts, 1);
+                        // Last;First;Middle, as vCard orders them.
+                        contact.LastName = Part(parts, 0);
+                        contact.FirstName = Part(parts, 1);
                         contact.MiddleName = Part(parts, 2);
                         break;
                     case "BDAY":
