@@ -119,6 +119,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             _importFolder = ImportFolder;
             _fileType = fileType;
+            _importFiles = Directory.GetFiles(ImportFolder, "*" + fileType);
             this.menuItem = menuType;
             this.targetPod = ipod;
             this.InitTransferWinodow();
@@ -138,6 +139,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             _importFolder = ImportFolder;
             _fileType = fileType;
+            _importFiles = Directory.GetFiles(ImportFolder, "*" + fileType);
             _playlistID = playlistID;
             this.menuItem = menuType;
             this.targetPod = ipod;
