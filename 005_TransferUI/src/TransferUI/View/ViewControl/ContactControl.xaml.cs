@@ -615,7 +615,7 @@ namespace TransferUI.View.ViewControl
                     {
                         contactVM.ModifyContact();
                     }
-                    else
+                    else if (contactVM.SelectedContact != null)
                     {
                         ContactEntity contactEntity = contactVM.SelectedContact.CreateContactEntity(false);
                         if (contactEntity != null)
