@@ -417,8 +417,7 @@ namespace TransferUI.View.Windows.TransferControl
         /// <param name="e"></param>
         private void _autoPlayTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _rightAnimationNode = _currentAnimationNode.Next;
-            MoveToLeftAnimate();
+            MoveToLeftAnimate(_currentAnimationNode.Next);
         }
 
         /// <summary>
@@ -454,29 +453,30 @@ namespace TransferUI.View.Windows.TransferControl
                 var clickBtn = sender as RadioButton;
                 int clickRadioBtnIndex = Convert.ToInt32(clickBtn.Tag);
                 int curRadioBtnIndex = _currentAnimationNode.Value.AnimationKey;
+                TwoWayLinkNode<AnimationItem> targetNode;
                 if (clickRadioBtnIndex > curRadioBtnIndex)
                 {
                     if (clickRadioBtnIndex == imagePathes.Count - 1)
                     {
-                        _leftAnimationNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == imagePathes.Count - 1);
+                        targetNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == imagePathes.Count - 1);
                     }
                     else
                     {
-                        _leftAnimationNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == clickRadioBtnIndex);
+                        targetNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == clickRadioBtnIndex);
                     }
-                    MoveToRightAnimate();
+                    MoveToRightAnimate(targetNode);
                 }
                 else if (clickRadioBtnIndex < curRadioBtnIndex)
                 {
                     if (clickRadioBtnIndex == 0)
                     {
-                        _rightAnimationNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == 0);
+                        targetNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == 0);
                     }
                     else
                     {
-                        _rightAnimationNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == clickRadioBtnIndex);
+                        targetNode = _animationLinkList.LinkNodeList.Find(p => p.Value.AnimationKey == clickRadioBtnIndex);
                     }
-                    MoveToLeftAnimate();
+                    MoveToLeftAnimate(targetNode);
                 }
             }
         }
@@ -492,8 +492,7 @@ namespace TransferUI.View.Windows.TransferControl
         {
             if (_isAnimationCompleted)
             {
-                _rightAnimationNode = _currentAnimationNode.Privious;
-                MoveToLeftAnimate();
+                MoveToLeftAnimate(_currentAnimationNode.Privious);
             }
         }
 
@@ -506,15 +505,14 @@ namespace TransferUI.View.Windows.TransferControl
         {
             if (_isAnimationCompleted)
             {
-                _leftAnimationNode = _currentAnimationNode.Next;
-                MoveToRightAnimate();
+                MoveToRightAnimate(_currentAnimationNode.Next);
             }
         }
 
         /// <summary>
         /// 执行向右移动的动画
         /// </summary>
-        private void MoveToRightAnimate()
+        private void MoveToRightAnimate(TwoWayLinkNode<AnimationItem> leftNode)
         {
             if (_isAnimationCompleted)
             {
@@ -528,6 +526,7 @@ namespace TransferUI.View.Windows.TransferControl
                     {
                         return;
                     }
+                    _leftAnimationNode = leftNode;
                     AnimateCanvas.Children.Add(_leftAnimationNode.Value.AnimationStackPanel);
                     _isAnimationCompleted = false;
                     AnimateCanvas.Children[0].BeginAnimation(Canvas.LeftProperty, _middleToRightAnimation);
@@ -542,7 +541,7 @@ namespace TransferUI.View.Windows.TransferControl
         /// <summary>
         /// 执行向左移动的动画
         /// </summary>
-        private void MoveToLeftAnimate()
+        private void MoveToLeftAnimate(TwoWayLinkNode<AnimationItem> rightNode)
         {
             if (_isAnimationCompleted)
             {
@@ -556,6 +555,7 @@ namespace TransferUI.View.Windows.TransferControl
                     {
                         return;
                     }
+                    _rightAnimationNode = rightNode;
                     AnimateCanvas.Children.Add(_rightAnimationNode.Value.AnimationStackPanel);
                     AnimateCanvas.Children[0].BeginAnimation(Canvas.LeftProperty, _middleToLeftAnimation);
                     if (AnimateCanvas.Children.Count > 1)
