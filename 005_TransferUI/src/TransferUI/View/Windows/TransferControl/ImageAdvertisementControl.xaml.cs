@@ -417,7 +417,7 @@ namespace TransferUI.View.Windows.TransferControl
         /// <param name="e"></param>
         private void _autoPlayTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            MoveToLeftAnimate(_currentAnimationNode.Next);
+            Dispatcher.Invoke(new Action(() => MoveToLeftAnimate(_currentAnimationNode.Next)));
         }
 
         /// <summary>
