@@ -43,7 +43,7 @@ namespace ralviTo.Dialog
         private ConfirmStyle _firmstyle;
         /// <summary>
         /// True after OK or Return and false after Cancel. Closing with the close image leaves it
-        /// unchanged because that path skips EnterMethod.
+        /// unchanged.
         /// </summary>
         public bool FirmResult
         {
@@ -222,11 +222,11 @@ namespace ralviTo.Dialog
         }
 
         /// <summary>
-        /// Closes without calling EnterMethod, so no event is raised and no thread is resumed.
+        /// Answers Cancel through EnterMethod, so OnCancel is raised and a suspended thread is resumed.
         /// </summary>
         private void ImgClose_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            this.Close();
+            EnterMethod(CustomDialogResult.OnCancel);
             return;
         }
 
