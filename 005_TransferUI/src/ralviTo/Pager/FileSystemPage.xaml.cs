@@ -876,59 +876,62 @@ namespace ralviTo.Pager
         {
             // Finds the tree node for filepath under the root of the current kind (regular or
             // jailbroken) and selects and expands it. Paths are compared with every "/" removed,
-            // so "/var/mobile/" and "var/mobile" match. Reader threads call this, so the changes
-            // to tree containers are made inside Dispatcher.Invoke.
-            List<PropertyNodeItem> NodeList = TreeFileSystem.ItemsSource as List<PropertyNodeItem>;
-
-            ItemsControl container = TreeFileSystem;
-
-            foreach (PropertyNodeItem NodeItem in NodeList)
+            // so "/var/mobile/" and "var/mobile" match. Reader threads call this, so the whole
+            // search runs through the dispatcher.
+            this.Dispatcher.Invoke(new Action(delegate
             {
-                if (NodeItem.IsJailbroken == CurrIsJailbreaked)
+                List<PropertyNodeItem> NodeList = TreeFileSystem.ItemsSource as List<PropertyNodeItem>;
+
+                ItemsControl container = TreeFileSystem;
+
+                foreach (PropertyNodeItem NodeItem in NodeList)
                 {
-                    // A container exists only for items the TreeView has generated; when it is
-                    // null, the search does not descend into that root.
-                    TreeViewItem TreeViewContainer = container.ItemContainerGenerator.ContainerFromItem(NodeItem) as TreeViewItem;
-
-                    if (NodeItem.Path.Replace("/", "") == filepath.Replace("/", ""))
+                    if (NodeItem.IsJailbroken == CurrIsJailbreaked)
                     {
-                        this.Dispatcher.Invoke(new Action(delegate
+                        // A container exists only for items the TreeView has generated; when it is
+                        // null, the search does not descend into that root.
+                        TreeViewItem TreeViewContainer = container.ItemContainerGenerator.ContainerFromItem(NodeItem) as TreeViewItem;
+
+                        if (NodeItem.Path.Replace("/", "") == filepath.Replace("/", ""))
                         {
-                            // IsReadDate forces a fresh read of the node's children through
-                            // NodeType.QueryIsExpandedNode; without it that read happens only when
-                            // the node has no children yet. The returned node replaces the
-                            // container's Header.
-                            if (IsReadDate || NodeItem.Children == null || NodeItem.Children.Count == 0)
+                            this.Dispatcher.Invoke(new Action(delegate
                             {
-                                IPhone ip = null;
-
-                                if (CurrIsJailbreaked)
+                                // IsReadDate forces a fresh read of the node's children through
+                                // NodeType.QueryIsExpandedNode; without it that read happens only when
+                                // the node has no children yet. The returned node replaces the
+                                // container's Header.
+                                if (IsReadDate || NodeItem.Children == null || NodeItem.Children.Count == 0)
                                 {
-                                    ip = (IPhone)Pod.iPod.JailbreakFileSystem.GetProvider();
-                                }
-                                else
-                                {
-                                    ip = (IPhone)Pod.iPod.FileSystem.GetProvider();
-                                }
-                                PropertyNodeItem item = NodeType.QueryIsExpandedNode(ip, NodeItem, NodeItem.Path, this._infinity.ToString());
+                                    IPhone ip = null;
 
-                                TreeViewContainer.Header = item;
-                            }
-                            TreeViewContainer.IsSelected = true;
-                            TreeViewContainer.IsExpanded = true;
-                            TreeViewContainer.UpdateLayout();
-                        }));
-                        break;
-                    }
+                                    if (CurrIsJailbreaked)
+                                    {
+                                        ip = (IPhone)Pod.iPod.JailbreakFileSystem.GetProvider();
+                                    }
+                                    else
+                                    {
+                                        ip = (IPhone)Pod.iPod.FileSystem.GetProvider();
+                                    }
+                                    PropertyNodeItem item = NodeType.QueryIsExpandedNode(ip, NodeItem, NodeItem.Path, this._infinity.ToString());
 
-                    // Not the target: search the root's children, starting from its generated
-                    // container.
-                    if (TreeViewContainer != null && NodeItem.Children != null && NodeItem.Children.Count > 0)
-                    {
-                        SelectNodeItem(filepath, NodeItem.Children, TreeViewContainer, IsReadDate);
+                                    TreeViewContainer.Header = item;
+                                }
+                                TreeViewContainer.IsSelected = true;
+                                TreeViewContainer.IsExpanded = true;
+                                TreeViewContainer.UpdateLayout();
+                            }));
+                            break;
+                        }
+
+                        // Not the target: search the root's children, starting from its generated
+                        // container.
+                        if (TreeViewContainer != null && NodeItem.Children != null && NodeItem.Children.Count > 0)
+                        {
+                            SelectNodeItem(filepath, NodeItem.Children, TreeViewContainer, IsReadDate);
+                        }
                     }
                 }
-            }
+            }));
         }
 
         #region 树形选中节点
