@@ -152,17 +152,25 @@ namespace ralviTo.Windows
                 // reset while more files remain.
                 CopyFileThread = new Thread((() =>
                 {
-                    Pod.FileSystem.CopyFileFromDevice(FileOriginalPath, ExportDestinationPath);
-                    if (MusicNum < FileList.Count)
+                    try
                     {
-                        this.Dispatcher.Invoke(new Action(() => {
-                            progressBar1.Value = 0;
-                        }));
-                        Export(ExportPath, MusicNum);
+                        Pod.FileSystem.CopyFileFromDevice(FileOriginalPath, ExportDestinationPath);
+                        if (MusicNum < FileList.Count)
+                        {
+                            this.Dispatcher.Invoke(new Action(() => {
+                                progressBar1.Value = 0;
+                            }));
+                            Export(ExportPath, MusicNum);
+                        }
+                        else
+                        {
+                            Export(ExportPath, MusicNum);
+                        }
                     }
-                    else
+                    catch (Exception)
                     {
-                        Export(ExportPath, MusicNum);
+                        // A failed copy ends only this thread; the window stays open and closing
+                        // it removes the partial file.
                     }
 
                 }));
