@@ -522,6 +522,7 @@ namespace BackupLibrary
                         catch (Exception ex)
                         {
                             SysLog.LogMessager.WriteInfo("----Error----:merge contact error:" + ex.StackTrace.ToString() + ex.Message);
+                            throw;
                         }
 
                       

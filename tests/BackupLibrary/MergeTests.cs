@@ -117,6 +117,26 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void ContactThatFailsLeavesTheTargetAndItsTriggersAsTheyWere()
+        {
+            using (F f = new F())
+            {
+                // Bob's address entry names a key the source has no row for, so merging him fails.
+                f.Create(f.A, F.AddressBook, "insert into ABPerson(First) values('Ann'), ('Bob')",
+                    "insert into ABMultiValue(record_id, property, identifier) values(2, 5, 0)", "insert into ABMultiValueEntry(parent_id, key, value) values(1, 7, 'Main St')");
+                f.Create(f.B, F.AddressBook, "create trigger person_changed after insert on ABPerson begin select ab_person_changed(new.ROWID); end");
+                f.Create(f.A, F.AddressBookImages);
+                f.Create(f.B, F.AddressBookImages);
+
+                Assert.False(Merge(f, BackupDataBaseEnum.Contact));
+
+                string db = Path.Combine(f.B, F.AddressBook);
+                Assert.Equal(0L, F.Scalar(db, "select count(*) from ABPerson"));
+                Assert.Equal(1L, F.Scalar(db, "select count(*) from sqlite_master where type='trigger' and name='person_changed'"));
+            }
+        }
+
+        [Fact]
         public void NotesWithTheirBodies()
         {
             using (F f = new F())
