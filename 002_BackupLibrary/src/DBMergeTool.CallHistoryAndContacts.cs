@@ -355,6 +355,7 @@ namespace BackupLibrary
                                             catch (Exception ex)
                                             {
                                                 LogMessager.WriteInfo("insert CallHistory is error:" + ex);
+                                                continue;
                                             }
                                         }
                                         targetCmd.ExecuteNonQuery();

@@ -176,6 +176,22 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void OldCallThatCannotBeReadIsNotInsertedWithThePreviousCallsValues()
+        {
+            using (F f = new F())
+            {
+                // The second call has no country code, which the iOS 6 reading cannot convert.
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 4, -1, 'A', 460, 1), ('+200', 200, 5, 4, -1, 'C', null, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal(1L, F.Scalar(Path.Combine(f.B, F.NewCalls), "select count(*) from ZCALLRECORD where ZNAME='A'"));
+            }
+        }
+
+        [Fact]
         public void NewCallHistory()
         {
             using (F f = new F())
