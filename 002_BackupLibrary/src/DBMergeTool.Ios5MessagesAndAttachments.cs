@@ -16,8 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Data.SQLite;
 using System.IO;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using ToolsHelper.SysLog;
 using ToolsHelper;
 
@@ -250,9 +248,9 @@ namespace BackupLibrary
         }
 
         /// <summary>
-        /// For each queued source message, builds a BinaryFormatter-serialized dictionary listing
-        /// its attachment guids and stores it in madrid_attachmentInfo of the target row whose
-        /// madrid_guid matches the source message guid.
+        /// For each queued source message, builds the byte stream of its attachment guids (the
+        /// dictionary's entries written one after another in the order they were added) and stores
+        /// it in madrid_attachmentInfo of the target row whose madrid_guid matches the source message guid.
         /// </summary>
         private static void UpdateIOS5MessageAttachmentInfo(SQLiteCommand sourceCmd, SQLiteCommand targetCmd, List<int> attachmentItems)
         {
@@ -299,8 +297,10 @@ namespace BackupLibrary
                 byte[] bytes = null;
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    IFormatter formatter = new BinaryFormatter();
-                    formatter.Serialize(stream, attachmentInfo);
+                    foreach (byte[] item in attachmentInfo.Values)
+                    {
+                        stream.Write(item, 0, item.Length);
+                    }
                     bytes = stream.ToArray();
                 }
 
