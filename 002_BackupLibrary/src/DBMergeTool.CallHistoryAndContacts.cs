@@ -318,6 +318,10 @@ namespace BackupLibrary
                                                         {
                                                             targetCmd.Parameters.AddWithValue("@ZISO_COUNTRY_CODE", "cn");
                                                         }
+                                                        else
+                                                        {
+                                                            targetCmd.Parameters.AddWithValue("@ZISO_COUNTRY_CODE", sourceReader["country_code"]);
+                                                        }
                                                     }
                                                     else
                                                     {

@@ -192,6 +192,21 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void OldCallFromOutsideChinaIsMerged()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 4, -1, 'A', 310, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("A", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
+            }
+        }
+
+        [Fact]
         public void NewCallHistory()
         {
             using (F f = new F())
