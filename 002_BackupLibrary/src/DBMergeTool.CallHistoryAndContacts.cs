@@ -318,6 +318,10 @@ namespace BackupLibrary
                                                         {
                                                             targetCmd.Parameters.AddWithValue("@ZISO_COUNTRY_CODE", "cn");
                                                         }
+                                                        else
+                                                        {
+                                                            targetCmd.Parameters.AddWithValue("@ZISO_COUNTRY_CODE", sourceReader["country_code"]);
+                                                        }
                                                     }
                                                     else
                                                     {
@@ -355,6 +359,7 @@ namespace BackupLibrary
                                             catch (Exception ex)
                                             {
                                                 LogMessager.WriteInfo("insert CallHistory is error:" + ex);
+                                                continue;
                                             }
                                         }
                                         targetCmd.ExecuteNonQuery();
@@ -522,6 +527,7 @@ namespace BackupLibrary
                         catch (Exception ex)
                         {
                             SysLog.LogMessager.WriteInfo("----Error----:merge contact error:" + ex.StackTrace.ToString() + ex.Message);
+                            throw;
                         }
 
                       

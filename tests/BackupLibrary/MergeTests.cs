@@ -117,6 +117,26 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void ContactThatFailsLeavesTheTargetAndItsTriggersAsTheyWere()
+        {
+            using (F f = new F())
+            {
+                // Bob's address entry names a key the source has no row for, so merging him fails.
+                f.Create(f.A, F.AddressBook, "insert into ABPerson(First) values('Ann'), ('Bob')",
+                    "insert into ABMultiValue(record_id, property, identifier) values(2, 5, 0)", "insert into ABMultiValueEntry(parent_id, key, value) values(1, 7, 'Main St')");
+                f.Create(f.B, F.AddressBook, "create trigger person_changed after insert on ABPerson begin select ab_person_changed(new.ROWID); end");
+                f.Create(f.A, F.AddressBookImages);
+                f.Create(f.B, F.AddressBookImages);
+
+                Assert.False(Merge(f, BackupDataBaseEnum.Contact));
+
+                string db = Path.Combine(f.B, F.AddressBook);
+                Assert.Equal(0L, F.Scalar(db, "select count(*) from ABPerson"));
+                Assert.Equal(1L, F.Scalar(db, "select count(*) from sqlite_master where type='trigger' and name='person_changed'"));
+            }
+        }
+
+        [Fact]
         public void NotesWithTheirBodies()
         {
             using (F f = new F())
@@ -152,6 +172,37 @@ namespace Tests.BackupLibrary
                 string db = Path.Combine(f.B, F.OldCalls);
                 Assert.Equal("5550000,+1 555 0100 4321", F.Column(db, "call", "address"));
                 Assert.Equal(42L, F.Scalar(db, "select id from call where name='A'"));
+            }
+        }
+
+        [Fact]
+        public void OldCallThatCannotBeReadIsNotInsertedWithThePreviousCallsValues()
+        {
+            using (F f = new F())
+            {
+                // The second call has no country code, which the iOS 6 reading cannot convert.
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 4, -1, 'A', 460, 1), ('+200', 200, 5, 4, -1, 'C', null, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal(1L, F.Scalar(Path.Combine(f.B, F.NewCalls), "select count(*) from ZCALLRECORD where ZNAME='A'"));
+            }
+        }
+
+        [Fact]
+        public void OldCallFromOutsideChinaIsMerged()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 4, -1, 'A', 310, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("A", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
             }
         }
 
