@@ -163,10 +163,9 @@ namespace BackupLibrary
                                 catch (Exception ex)
                                 {
                                     // Errors are logged with their stack trace and message, and
-                                    // the transaction is rolled back. The loop then goes on with
-                                    // the next rowid.
+                                    // the loop goes on with the next rowid; the rows already
+                                    // inserted stay in the transaction.
                                     LogMessager.WriteInfo("----error----:Merge voice mail error:" + ex.StackTrace.ToString() + ex.Message);
-                                    transaction.Rollback();
                                 }
                             }
                             transaction.Commit();

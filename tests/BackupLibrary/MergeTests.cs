@@ -237,6 +237,21 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void VoicemailThatCannotBeAddedLeavesTheOthers()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.Voicemail, "insert into voicemail(remote_uid, date, sender) values(2, 100, '+200'), (1, 100, '+100')");
+                // The target already holds voicemail 1, and keeps one row per remote_uid.
+                f.Create(f.B, F.Voicemail, "insert into voicemail(remote_uid, date, sender) values(1, 100, '+100')", "create unique index voicemail_uid on voicemail(remote_uid)");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.VoiceMail));
+
+                Assert.Equal("+100,+200", F.Column(Path.Combine(f.B, F.Voicemail), "voicemail", "sender"));
+            }
+        }
+
+        [Fact]
         public void BookmarksUnderTheSameFolderAreNotDoubled()
         {
             using (F f = new F())
