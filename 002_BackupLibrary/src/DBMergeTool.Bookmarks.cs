@@ -453,7 +453,8 @@ namespace BackupLibrary
                 {
                     // No titles paired: every non-Root source row is copied with its original
                     // parent id. Those parent ids are fixed in the final pass.
-                    using (SQLiteDataReader reader = sourceCmd.ExecuteReader())
+                    using (SQLiteCommand readCmd = new SQLiteCommand(sourceCmd.CommandText, sourceCmd.Connection))
+                    using (SQLiteDataReader reader = readCmd.ExecuteReader())
                     {
                         while (reader.Read())
                         {
@@ -478,8 +479,9 @@ namespace BackupLibrary
                                 targetCmd.CommandText = commandString5;
                             }
 
-                            // The text is rebuilt on sourceCmd while its reader is still open. The
-                            // reader keeps the rows of the query it started with.
+                            // The text is rebuilt on sourceCmd while the reader, which runs on its
+                            // own command, is still open. The reader keeps the rows of the query
+                            // it started with.
                             sourceCmd.CommandText += " where title not in('Root')";
 
                             targetCmd.Parameters.AddWithValue("@special_id", reader["special_id"]);
