@@ -305,7 +305,7 @@ namespace BackupLibrary
                                 targetCmd.Parameters.AddWithValue("@ZORIGINATED", reader["ZORIGINATED"]);
                                 targetCmd.Parameters.AddWithValue("@ZREAD", reader["ZREAD"]);
                                 //init datetime is 2001-01-01 00:00:00.000
-                                double initDateTime = reader.GetDouble(9);
+                                double initDateTime = reader.IsDBNull(9) ? 0 : reader.GetDouble(9);
                                 if (initDateTime > 0)
                                 {
                                     targetCmd.Parameters.AddWithValue("@ZDATE", initDateTime);

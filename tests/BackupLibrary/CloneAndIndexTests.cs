@@ -54,6 +54,28 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CloneOfCallsKeepsACallWithoutDate()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 3, x'2B31', 'no date')");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                List<string> results = new List<string>();
+                DBCloneTool tool = new DBCloneTool();
+                tool.CloneDataResultEvent += (kind, isSuccess) => results.Add(kind + ":" + isSuccess);
+
+                tool.CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal(new[] { "Calls:True" }, results);
+                Assert.Equal("no date", F.Scalar(Path.Combine(f.B, F.NewCalls), "select ZNAME from ZCALLRECORD where ZDATE is null"));
+            }
+        }
+
+        [Fact]
         public void CloneOfMessagesKeepsTheirLinks()
         {
             using (F f = new F())
