@@ -187,14 +187,14 @@ namespace BackupLibrary
         /// <param name="minIosVersion"></param>
         private static void MergeCalendarRecords(List<int> sourceTableKeyList, SQLiteConnection sourceConn, SQLiteConnection targetConn, string minIosVersion)
         {
-            // Every CalendarItem rowid in the source is appended to the caller's list, and the
-            // per-item loop below walks that whole list.
+            // Every CalendarItem rowid in the source is appended to the caller's list, when one
+            // is given, and the per-item loop below walks that whole list.
             using (SQLiteCommand sourceCmd = new SQLiteCommand(sourceConn))
             {
                 sourceCmd.CommandText = @"select rowid from CalendarItem";
                 using (var reader = sourceCmd.ExecuteReader())
                 {
-                    while (reader.Read())
+                    while (sourceTableKeyList != null && reader.Read())
                     {
                         sourceTableKeyList.Add(reader.GetInt32(0));
                     }

@@ -223,6 +223,22 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CalendarMergeWithoutAKeyListChangesNothing()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Calendar, "insert into CalendarItem(summary, calendar_id, UUID) values('event', 1, 'ev')");
+                }
+
+                Assert.True(DBMergeTool.MergeDBRecords(null, f.A, f.B, "9.0", "9.0", BackupDataBaseEnum.Calendar));
+
+                Assert.Equal(1L, F.Scalar(Path.Combine(f.B, F.Calendar), "select count(*) from CalendarItem"));
+            }
+        }
+
+        [Fact]
         public void Voicemail()
         {
             using (F f = new F())
