@@ -14,7 +14,7 @@ namespace BackupLibrary
             string sourceMainVersion = sourceIOSVersion.Substring(0, 1);
             string targetMainVersion = targetIOSVersion.Substring(0, 1);
             ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Transfer call table");
-            if (minIosVersion != "8" || minIosVersion != "9")
+            if (minIosVersion != "8" && minIosVersion != "9")
             {
                 ClearTable(targetCmd, "call");
             }
