@@ -163,10 +163,9 @@ namespace BackupLibrary
                                 catch (Exception ex)
                                 {
                                     // Errors are logged with their stack trace and message, and
-                                    // the transaction is rolled back. The loop then goes on with
-                                    // the next rowid.
+                                    // the loop goes on with the next rowid; the rows already
+                                    // inserted stay in the transaction.
                                     LogMessager.WriteInfo("----error----:Merge voice mail error:" + ex.StackTrace.ToString() + ex.Message);
-                                    transaction.Rollback();
                                 }
                             }
                             transaction.Commit();
@@ -188,14 +187,14 @@ namespace BackupLibrary
         /// <param name="minIosVersion"></param>
         private static void MergeCalendarRecords(List<int> sourceTableKeyList, SQLiteConnection sourceConn, SQLiteConnection targetConn, string minIosVersion)
         {
-            // Every CalendarItem rowid in the source is appended to the caller's list, and the
-            // per-item loop below walks that whole list.
+            // Every CalendarItem rowid in the source is appended to the caller's list, when one
+            // is given, and the per-item loop below walks that whole list.
             using (SQLiteCommand sourceCmd = new SQLiteCommand(sourceConn))
             {
                 sourceCmd.CommandText = @"select rowid from CalendarItem";
                 using (var reader = sourceCmd.ExecuteReader())
                 {
-                    while (reader.Read())
+                    while (sourceTableKeyList != null && reader.Read())
                     {
                         sourceTableKeyList.Add(reader.GetInt32(0));
                     }

@@ -274,6 +274,22 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CalendarMergeWithoutAKeyListChangesNothing()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Calendar, "insert into CalendarItem(summary, calendar_id, UUID) values('event', 1, 'ev')");
+                }
+
+                Assert.True(DBMergeTool.MergeDBRecords(null, f.A, f.B, "9.0", "9.0", BackupDataBaseEnum.Calendar));
+
+                Assert.Equal(1L, F.Scalar(Path.Combine(f.B, F.Calendar), "select count(*) from CalendarItem"));
+            }
+        }
+
+        [Fact]
         public void Voicemail()
         {
             using (F f = new F())
@@ -284,6 +300,21 @@ namespace Tests.BackupLibrary
                 Assert.True(Merge(f, BackupDataBaseEnum.VoiceMail));
 
                 Assert.Equal("+900,+100", F.Column(Path.Combine(f.B, F.Voicemail), "voicemail", "sender"));
+            }
+        }
+
+        [Fact]
+        public void VoicemailThatCannotBeAddedLeavesTheOthers()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.Voicemail, "insert into voicemail(remote_uid, date, sender) values(2, 100, '+200'), (1, 100, '+100')");
+                // The target already holds voicemail 1, and keeps one row per remote_uid.
+                f.Create(f.B, F.Voicemail, "insert into voicemail(remote_uid, date, sender) values(1, 100, '+100')", "create unique index voicemail_uid on voicemail(remote_uid)");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.VoiceMail));
+
+                Assert.Equal("+100,+200", F.Column(Path.Combine(f.B, F.Voicemail), "voicemail", "sender"));
             }
         }
 
@@ -335,6 +366,26 @@ namespace Tests.BackupLibrary
                 Assert.Equal("Work", F.Scalar(db, "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site a'"));
                 Assert.Equal("News", F.Scalar(db, "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site b'"));
                 Assert.Equal(2L, F.Scalar(db, "select num_children from bookmarks where title='BookmarksMenu'"));
+            }
+        }
+
+        [Fact]
+        public void BookmarkFoldersWithoutATwinAreCopied()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "a" : "b";
+                    f.Create(backup, F.Bookmarks, "insert into generations values(1, 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children) values(0, 0, null, 1, 'Root', 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(1, 1, 0, 1, '" + (name == "a" ? "BookmarksMenu" : "BookmarksBar") + "', 1, 'f" + name + "')",
+                        "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(2, 0, 1, 0, 'site " + name + "', 'http://" + name + ".example/', 'u" + name + "')");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Bookmarks));
+
+                Assert.Equal("BookmarksMenu", F.Scalar(Path.Combine(f.B, F.Bookmarks), "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site a'"));
             }
         }
 
