@@ -93,6 +93,21 @@ namespace Tests.iTunesAnalyze
         }
 
         [Fact]
+        public void TrackOf2GiBOrMoreIsRead()
+        {
+            string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\"><dict><key>Tracks</key><dict>\n"
+                + TrackXml(101, "Film", "MPEG-4 video file", 7200000, Path.Combine(_dir, "Film.m4v"), "").Replace("<integer>4000000</integer>", "<integer>3000000000</integer>")
+                + "</dict>\n<key>Playlists</key><array>\n" + PlaylistXml("Library", 200, "<key>Master</key><true/>", 101) + "</array></dict></plist>";
+            File.WriteAllText(Path.Combine(_dir, "iTunes Library.xml"), xml, Encoding.UTF8);
+
+            ParseLibrary parser = new ParseLibrary();
+            Library library = parser.parse(new FileInfo(Path.Combine(_dir, "iTunes Library.itl")));
+
+            Assert.False(parser.IsItlDamage);
+            Assert.Equal("Film", library.Tracks.Single().Name);
+        }
+
+        [Fact]
         public void BrokenExportMarksLibraryDamaged()
         {
             File.WriteAllText(Path.Combine(_dir, "iTunes Library.xml"), "<?xml version=\"1.0\"?><plist version=\"1.0\"><dict><key>Tracks</key><dict>");

@@ -64,7 +64,7 @@ namespace iTunesAnalyze.XmlAnalyze
                 }
                 if (trackNode.Elements("Size").Count() > 0)
                 {
-                    currentTrack.Size = Convert.ToInt32(trackNode.Element("Size").Value);
+                    currentTrack.Size = (int)Math.Min(Convert.ToInt64(trackNode.Element("Size").Value), int.MaxValue);
                 }
                 if (trackNode.Elements("TotalTime").Count() > 0)
                 {
