@@ -1426,7 +1426,7 @@ namespace ToolsHelper.Tool
                 for (int i = 0; i < entriesread; i++)
                 {
                     userInfo[i] = (Win32API.USER_INFO_0)Marshal.PtrToStructure(iter, typeof(Win32API.USER_INFO_0));
-                    iter = (IntPtr)((int)iter + Marshal.SizeOf(typeof(Win32API.USER_INFO_0)));
+                    iter = (IntPtr)((long)iter + Marshal.SizeOf(typeof(Win32API.USER_INFO_0)));
                     userNames.Add(userInfo[i].UserName);
                 }
                 Win32API.NetApiBufferFree(bufPtr);
