@@ -117,10 +117,14 @@ namespace TransferUI.DataAccess.Photo.PhotoFromXP
                     {
                         this.EnumResult = EnumDevice.NoDevices;
                     }
+                    else
+                    {
+                        this.EnumResult = EnumDevice.Success;
+                    }
                 }
                 else
                 {
-                    this.EnumResult = EnumDevice.Success;
+                    this.EnumResult = EnumDevice.RegSvrError;
                 }
             }
             else
