@@ -413,55 +413,69 @@ namespace ralviTo.Pager
             // Runs on the reader thread or on whichever thread called GetFileSystemListBox; every
             // control access below goes through Dispatcher.Invoke. Statistics are posted before
             // the tiles so the status line updates even for an empty folder.
-            List<IPhoneFileInfo> FileList = iphone.GetItemsInDirectory(path, DirectoryItems.Both);
-
-            //Statistics Files
-            StatisticsFiles(FileList);
-
-            if (FileList != null && FileList.Count > 0)
+            try
             {
-                // OrderByDescending on a bool puts directories (true) before everything else, and
-                // LINQ's ordering is stable, so each group keeps the device's order. Example:
-                // [a.txt, Docs, b.png, Music] becomes [Docs, Music, a.txt, b.png].
-                FileList = FileList.OrderByDescending(p => p.Type == FileType.Directory).ToList();
+                List<IPhoneFileInfo> FileList = iphone.GetItemsInDirectory(path, DirectoryItems.Both);
 
-                this.Dispatcher.Invoke(new Action(delegate
+                //Statistics Files
+                StatisticsFiles(FileList);
+
+                if (FileList != null && FileList.Count > 0)
                 {
-                    // Tiles are rebuilt from scratch on every read; each is a plain StackPanel
-                    // whose DataContext holds its IPhoneFileInfo, which export and delete read
-                    // back later.
-                    this.FsListBox.Items.Clear();
+                    // OrderByDescending on a bool puts directories (true) before everything else, and
+                    // LINQ's ordering is stable, so each group keeps the device's order. Example:
+                    // [a.txt, Docs, b.png, Music] becomes [Docs, Music, a.txt, b.png].
+                    FileList = FileList.OrderByDescending(p => p.Type == FileType.Directory).ToList();
 
-                    foreach (var item in FileList)
+                    this.Dispatcher.Invoke(new Action(delegate
                     {
-                        // Entries named like storageName, compared case-insensitively by
-                        // lower-casing both sides, are not shown as tiles.
-                        if (item.Name.ToLower() != storageName.ToLower())
+                        // Tiles are rebuilt from scratch on every read; each is a plain StackPanel
+                        // whose DataContext holds its IPhoneFileInfo, which export and delete read
+                        // back later.
+                        this.FsListBox.Items.Clear();
+
+                        foreach (var item in FileList)
                         {
-                            StackPanel contentView = CreateContentView(item.Name, item.Type, item.Path, false, false);
+                            // Entries named like storageName, compared case-insensitively by
+                            // lower-casing both sides, are not shown as tiles.
+                            if (item.Name.ToLower() != storageName.ToLower())
+                            {
+                                StackPanel contentView = CreateContentView(item.Name, item.Type, item.Path, false, false);
 
-                            contentView.DataContext = item;
+                                contentView.DataContext = item;
 
-                            FsListBox.Items.Add(contentView);
+                                FsListBox.Items.Add(contentView);
+                            }
                         }
-                    }
 
-                    this.BorderLoading.Visibility = System.Windows.Visibility.Hidden;
-                    ShieldedBorder.Visibility = Visibility.Hidden;
-                }));
+                        this.BorderLoading.Visibility = System.Windows.Visibility.Hidden;
+                        ShieldedBorder.Visibility = Visibility.Hidden;
+                    }));
+                }
+                else
+                {
+                    // A null or empty listing still clears the tiles and the overlay, so the previous
+                    // folder's items do not stay on screen.
+                    this.Dispatcher.Invoke(new Action(delegate
+                    {
+                        BorderLoading.Visibility = Visibility.Hidden;
+                        ShieldedBorder.Visibility = Visibility.Hidden;
+                        this.FsListBox.Items.Clear();
+                    }));
+                }
             }
-            else
+            catch (Exception ex)
             {
-                // A null or empty listing still clears the tiles and the overlay, so the previous
-                // folder's items do not stay on screen.
+                LogMessager.Init();
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message),
+                    LogMessager.LogMessageType.ERROR);
+
                 this.Dispatcher.Invoke(new Action(delegate
                 {
                     BorderLoading.Visibility = Visibility.Hidden;
                     ShieldedBorder.Visibility = Visibility.Hidden;
-                    this.FsListBox.Items.Clear();
                 }));
             }
-
         }
         /// <summary>
         /// Statistics Files
