@@ -521,7 +521,7 @@ namespace ralviTo.Pager
         private void GetIosFileSystemList(IPhone iphone, string path)
         {
             // Any exception during the grid read or model building is written to the error log and
-            // not rethrown, so the reader thread ends quietly.
+            // not rethrown, so the reader thread ends quietly with the overlay hidden.
             try
             {
                 List<IPhoneFileInfo> FileList = iphone.GetItemsInDirectory(path, DirectoryItems.Both);
@@ -576,6 +576,12 @@ namespace ralviTo.Pager
                 LogMessager.Init();
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message),
                     LogMessager.LogMessageType.ERROR);
+
+                this.Dispatcher.Invoke(new Action(delegate
+                {
+                    this.BorderLoading.Visibility = Visibility.Hidden;
+                    ShieldedBorder.Visibility = Visibility.Hidden;
+                }));
             }
         }
 
