@@ -1242,14 +1242,14 @@ namespace ralviTo.Pager
         private void RenameFile(string FolderName, TextBlock textblock)
         {
             // Renames on the device, then updates the label's text, stored path and tooltip so
-            // later operations use the new path. The new path comes from replacing the old display
-            // name inside the old path: "/Docs/a.txt" with a.txt renamed to b.txt gives
+            // later operations use the new path. The new path is the old path's parent folder
+            // followed by the new name: "/Docs/a.txt" with a.txt renamed to b.txt gives
             // "/Docs/b.txt".
             if (!string.IsNullOrEmpty(FolderName) && textblock != null)
             {
                 string OldFilePath = textblock.Tag != null ? textblock.Tag.ToString() : "";
 
-                string NewFilePath = OldFilePath.Replace(textblock.Text, FolderName);
+                string NewFilePath = GetPrantPath(OldFilePath) + FolderName;
 
                 if (!string.IsNullOrEmpty(OldFilePath) && !string.IsNullOrEmpty(NewFilePath))
                 {
