@@ -1286,7 +1286,7 @@ namespace ralviTo.Pager
                 {
                     string OldFilePath = FileInfo.Path != null ? FileInfo.Path : "";
 
-                    string NewFilePath = OldFilePath.Replace(FileInfo.Name, FolderName);
+                    string NewFilePath = GetPrantPath(OldFilePath) + FolderName;
 
                     if (!string.IsNullOrEmpty(OldFilePath) && !string.IsNullOrEmpty(NewFilePath))
                     {
