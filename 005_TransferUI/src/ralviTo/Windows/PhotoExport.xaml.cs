@@ -155,6 +155,7 @@ namespace ralviTo.Windows
                     try
                     {
                         Pod.FileSystem.CopyFileFromDevice(FileOriginalPath, ExportDestinationPath);
+                        Pod.FileSystem.FileCopyProgress -= _phone_FileCopyProgress;
                         if (MusicNum < FileList.Count)
                         {
                             this.Dispatcher.Invoke(new Action(() => {
@@ -171,12 +172,14 @@ namespace ralviTo.Windows
                     {
                         // A failed copy ends only this thread; the window stays open and closing
                         // it removes the partial file.
+                        Pod.FileSystem.FileCopyProgress -= _phone_FileCopyProgress;
                     }
 
                 }));
 
                 CopyFileThread.Name = MusicNum.ToString();
-                // Subscribed before Start so progress from the start of the copy reaches the bar.
+                // Subscribed before Start so progress from the start of the copy reaches the bar,
+                // and removed by the thread once its copy ends or fails.
                 Pod.FileSystem.FileCopyProgress += _phone_FileCopyProgress;
                 CopyFileThread.Start();
             }
@@ -253,7 +256,8 @@ namespace ralviTo.Windows
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // Asks only while the export is unfinished. OK stops the copy and removes the partial
-            // file, and Cancel keeps the window open.
+            // file, and Cancel keeps the window open. A window that closes stops listening for
+            // disconnects.
             if (!ExportResult)
             {
                 var result = MessageBox.Show("Exporting the file,Sure to close the window?", "Tips", MessageBoxButton.OKCancel);
@@ -269,6 +273,8 @@ namespace ralviTo.Windows
 
 
             }
+            if (!e.Cancel)
+                conn.OnIPodDisconnected -= OnMonitorCloseConnected;
 
         }
         /// <summary>
