@@ -48,7 +48,7 @@ namespace BackupLibrary
                             //address
                             if (sourceMainVersion == "9")
                             {
-                                targetCmd.Parameters.AddWithValue("@address", Encoding.Default.GetString(reader["ZADDRESS"] as byte[]));
+                                targetCmd.Parameters.AddWithValue("@address", reader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])reader["ZADDRESS"]) : reader["ZADDRESS"]);
                             }
                             else
                             {

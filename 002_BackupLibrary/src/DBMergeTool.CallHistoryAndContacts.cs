@@ -163,7 +163,7 @@ namespace BackupLibrary
 
                                                 if (sourceFirstVersion == "9")
                                                 {
-                                                    targetCmd.Parameters.AddWithValue("@address", Encoding.Default.GetString(sourceReader["ZADDRESS"] as byte[]));
+                                                    targetCmd.Parameters.AddWithValue("@address", sourceReader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])sourceReader["ZADDRESS"]) : sourceReader["ZADDRESS"]);
                                                 }
                                                 else
                                                 {
@@ -401,7 +401,7 @@ namespace BackupLibrary
                                             {
                                                 if (targetFirstversion == "9")
                                                 {
-                                                    targetAddress = System.Text.Encoding.Default.GetString(targetReader["ZADDRESS"] as byte[]);
+                                                    targetAddress = targetReader["ZADDRESS"] is byte[] ? System.Text.Encoding.Default.GetString((byte[])targetReader["ZADDRESS"]) : targetReader["ZADDRESS"].ToString();
                                                 }
                                                 else
                                                 {

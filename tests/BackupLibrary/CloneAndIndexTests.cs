@@ -76,6 +76,31 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CloneOfCallsToAnOldDeviceSkipsACallWithoutAddress()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 2)",
+                    "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZNAME) values(2, 1, 0, 500.0, 3, 'hidden')",
+                    "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 1, 600.0, 4, x'2B31', 'known')");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+                List<string> results = new List<string>();
+                DBCloneTool tool = new DBCloneTool();
+                tool.CloneDataResultEvent += (kind, isSuccess) => results.Add(kind + ":" + isSuccess);
+
+                tool.CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "7.1",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal(new[] { "Calls:True" }, results);
+                Assert.Equal("+1", F.Column(Path.Combine(f.B, F.OldCalls), "call", "address"));
+            }
+        }
+
+        [Fact]
         public void CloneOfMessagesKeepsTheirLinks()
         {
             using (F f = new F())

@@ -207,6 +207,36 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void OldCallIsMergedBesideATargetCallWithoutAddress()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, read, answered) values('+100', 100, 5, 1, -1, 'A', 1, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZNAME) values(2, 1, 500.0, 3, 'hidden')");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "7.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("hidden,A", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
+            }
+        }
+
+        [Fact]
+        public void NewCallWithoutAddressIsMergedIntoAnOldDevice()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZNAME) values(2, 1, 0, 500.0, 3, 'hidden')");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "7.1", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("hidden", F.Column(Path.Combine(f.B, F.OldCalls), "call", "name"));
+            }
+        }
+
+        [Fact]
         public void NewCallHistory()
         {
             using (F f = new F())
