@@ -82,7 +82,7 @@ namespace BackupLibrary
                                 {
                                     targetCmd.Parameters.AddWithValue("@flags", 5);
                                 }
-                                if (flag == 0)
+                                else
                                 {
                                     targetCmd.Parameters.AddWithValue("@flags", 4);
                                 }

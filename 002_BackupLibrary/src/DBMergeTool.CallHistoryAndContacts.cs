@@ -178,14 +178,14 @@ namespace BackupLibrary
                                                 TimeSpan ts = new TimeSpan(stopdate.Ticks - starttime.Ticks);
                                                 targetCmd.Parameters.AddWithValue("@date", (int)ts.TotalSeconds);
                                                 targetCmd.Parameters.AddWithValue("@duration", sourceReader["zduration"]);
-                                                if (targetFirstversion == "6")
+                                                if (targetFirstversion == "6" || targetFirstversion == "5")
                                                 {
                                                     int flags = Convert.ToInt32(sourceReader["zoriginated"]);
                                                     if (flags == 1)
                                                     {
                                                         targetCmd.Parameters.AddWithValue("@flags", 5);
                                                     }
-                                                    if (flags == 0)
+                                                    else
                                                     {
                                                         targetCmd.Parameters.AddWithValue("@flags", 4);
                                                     }

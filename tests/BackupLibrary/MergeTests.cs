@@ -237,6 +237,24 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void NewCallsAreMergedIntoAnIOS5DeviceWithTheirDirection()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 2)",
+                    "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 1, 500.0, 3, x'2B313030', 'out'), (2, 1, 0, 600.0, 4, x'2B323030', 'in')");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "5.1", BackupDataBaseEnum.CallHistory));
+
+                string db = Path.Combine(f.B, F.OldCalls);
+                Assert.Equal("out,in", F.Column(db, "call", "name"));
+                Assert.Equal("5,4", F.Column(db, "call", "flags"));
+            }
+        }
+
+        [Fact]
         public void NewCallHistory()
         {
             using (F f = new F())
