@@ -319,6 +319,10 @@ namespace BackupLibrary
                                 {
                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"] as byte[] ?? Encoding.Default.GetBytes(reader["ZADDRESS"].ToString()));
                                 }
+                                else if (sourceMainVersion == "9" && targetMainVersion == "8")
+                                {
+                                    targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])reader["ZADDRESS"]) : reader["ZADDRESS"]);
+                                }
                                 else
                                 {
                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"]);

@@ -137,6 +137,10 @@ namespace BackupLibrary
                                                 {
                                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", System.Text.Encoding.Default.GetBytes(sourceReader["ZADDRESS"].ToString()));
                                                 }
+                                                else if (sourceFirstVersion == "9" && targetFirstversion == "8")
+                                                {
+                                                    targetCmd.Parameters.AddWithValue("@ZADDRESS", sourceReader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])sourceReader["ZADDRESS"]) : sourceReader["ZADDRESS"]);
+                                                }
                                                 else
                                                 {
                                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", sourceReader["ZADDRESS"]);

@@ -101,6 +101,27 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CloneOfIOS9CallsToAnIOS8DeviceWritesTheAddressAsText()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                }
+                BackupFixture.Exec(Path.Combine(f.A, F.NewCalls), "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 500.0, 3, x'2B31', 'A')");
+
+                new DBCloneTool().CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "8.4",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal("text:+1", F.Scalar(Path.Combine(f.B, F.NewCalls), "select typeof(ZADDRESS) || ':' || ZADDRESS from ZCALLRECORD"));
+            }
+        }
+
+        [Fact]
         public void CloneOfMessagesKeepsTheirLinks()
         {
             using (F f = new F())

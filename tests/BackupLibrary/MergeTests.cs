@@ -255,6 +255,23 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void IOS9CallAddressIsMergedAsTextIntoAnIOS8Device()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                }
+                F.Exec(Path.Combine(f.A, F.NewCalls), "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME, ZUNIQUE_ID) values(2, 1, 500.0, 3, x'2B313030', 'A', 'u')");
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "8.4", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("text:+100", F.Scalar(Path.Combine(f.B, F.NewCalls), "select typeof(ZADDRESS) || ':' || ZADDRESS from ZCALLRECORD"));
+            }
+        }
+
+        [Fact]
         public void NewCallHistory()
         {
             using (F f = new F())
