@@ -266,6 +266,8 @@ namespace BackupLibrary
                                 {
                                     targetCmd.Parameters.AddWithValue("@ZORIGINATED", reader["flags"]);
                                 }
+                                //ZISO_COUNTRY_CODE
+                                targetCmd.Parameters.AddWithValue("@ZISO_COUNTRY_CODE", sourceIOSVersion.Substring(0, 1) == "6" && Convert.ToString(reader["country_code"]) == "460" ? (object)"cn" : reader["country_code"]);
                                 //ZNAME
                                 targetCmd.Parameters.AddWithValue("@ZNAME", reader["name"]);
                                 //ZREAD

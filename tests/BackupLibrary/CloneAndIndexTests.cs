@@ -122,6 +122,28 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CloneOfOldCallsToANewDeviceKeepsTheirCountry()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 5, -1, 'out', 460, 1), ('+200', 200, 5, 4, -1, 'in', 310, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                List<string> results = new List<string>();
+                DBCloneTool tool = new DBCloneTool();
+                tool.CloneDataResultEvent += (kind, isSuccess) => results.Add(kind + ":" + isSuccess);
+
+                tool.CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "6.1", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal(new[] { "Calls:True" }, results);
+                Assert.Equal("cn,310", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZISO_COUNTRY_CODE"));
+            }
+        }
+
+        [Fact]
         public void CloneOfMessagesKeepsTheirLinks()
         {
             using (F f = new F())
