@@ -257,7 +257,7 @@ namespace BackupLibrary
                                     {
                                         targetCmd.Parameters.AddWithValue("@ZORIGINATED", 1);
                                     }
-                                    if (flag == 4)
+                                    else
                                     {
                                         targetCmd.Parameters.AddWithValue("@ZORIGINATED", 0);
                                     }

@@ -307,7 +307,7 @@ namespace BackupLibrary
                                                         {
                                                             targetCmd.Parameters.AddWithValue("@ZORIGINATED", 1);
                                                         }
-                                                        if (flags == 4)
+                                                        else
                                                         {
                                                             targetCmd.Parameters.AddWithValue("@ZORIGINATED", 0);
                                                         }

@@ -144,6 +144,24 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CloneOfOldCallsGivesAFaceTimeCallItsOwnDirection()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 5, -1, 'out', 460, 1), ('+200', 200, 5, 16, -1, 'facetime', 460, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+
+                new DBCloneTool().CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "6.1", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal("1,0", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZORIGINATED"));
+            }
+        }
+
+        [Fact]
         public void CloneOfMessagesKeepsTheirLinks()
         {
             using (F f = new F())

@@ -207,6 +207,21 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void OldFaceTimeCallDoesNotTakeThePreviousCallsDirection()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 5, -1, 'out', 460, 1), ('+200', 200, 5, 16, -1, 'facetime', 460, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("1,0", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZORIGINATED"));
+            }
+        }
+
+        [Fact]
         public void OldCallIsMergedBesideATargetCallWithoutAddress()
         {
             using (F f = new F())
