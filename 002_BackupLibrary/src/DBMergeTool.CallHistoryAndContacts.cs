@@ -123,7 +123,7 @@ namespace BackupLibrary
                                                 targetCmd.Parameters.AddWithValue("@ZNUMBER_AVAILABILITY", sourceReader["ZNUMBER_AVAILABILITY"]);
                                                 targetCmd.Parameters.AddWithValue("@ZORIGINATED", sourceReader["ZORIGINATED"]);
                                                 targetCmd.Parameters.AddWithValue("@ZREAD", sourceReader["ZREAD"]);
-                                                double zDate = sourceReader.GetDouble(9);
+                                                double zDate = sourceReader.IsDBNull(9) ? 0 : sourceReader.GetDouble(9);
                                                 if (zDate > 0)
                                                 {
                                                     targetCmd.Parameters.AddWithValue("@ZDATE", zDate);
@@ -174,7 +174,7 @@ namespace BackupLibrary
                                                     targetCmd.Parameters.AddWithValue("@address", sourceReader["ZADDRESS"]);
                                                 }
                                                 //CFAbsoluteTimeGetCurrent()-978307200
-                                                int zDateTime = Convert.ToInt32(sourceReader.GetDouble(9));
+                                                int zDateTime = sourceReader.IsDBNull(9) ? 0 : Convert.ToInt32(sourceReader.GetDouble(9));
                                                 DateTime startdate = new DateTime(2001, 1, 1, 8, 0, 0);
                                                 startdate = startdate.AddSeconds(zDateTime);
                                                 DateTime stopdate = startdate;

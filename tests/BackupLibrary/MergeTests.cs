@@ -304,6 +304,24 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void NewCallWithoutDateIsMerged()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDURATION, ZADDRESS, ZNAME, ZUNIQUE_ID) values(2, 1, 0, 3, x'2B313030', 'no date', 'u')");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(Merge(f, BackupDataBaseEnum.CallHistory));
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "7.1", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("no date", F.Scalar(Path.Combine(f.B, F.NewCalls), "select ZNAME from ZCALLRECORD where ZDATE is null"));
+                Assert.Equal("no date", F.Column(Path.Combine(f.B, F.OldCalls), "call", "name"));
+            }
+        }
+
+        [Fact]
         public void CalendarEventsKeepOneCalendarStoreAndCategory()
         {
             using (F f = new F())
