@@ -356,7 +356,7 @@ namespace BackupLibrary
                                                     }
                                                     if (targetFirstversion == "7")
                                                     {
-                                                        targetCmd.Parameters.AddWithValue("@answered", sourceReader["answered"]);
+                                                        targetCmd.Parameters.AddWithValue("@answered", sourceFirstVersion == "6" ? (Convert.ToInt32(sourceReader["flags"]) == 4 && Convert.ToInt32(sourceReader["duration"]) > 0 ? 1 : 0) : sourceReader["answered"]);
                                                     }
                                                 }
                                             }

@@ -176,6 +176,22 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void IOS6CallsAreMergedIntoAnIOS7Device()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, read) values('+100', 100, 5, 4, -1, 'A', 1), ('+200', 200, 0, 4, -1, 'C', 1)");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "7.1", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("A,C", F.Column(Path.Combine(f.B, F.OldCalls), "call", "name"));
+                Assert.Equal("1,0", F.Column(Path.Combine(f.B, F.OldCalls), "call", "answered"));
+            }
+        }
+
+        [Fact]
         public void OldCallThatCannotBeReadIsNotInsertedWithThePreviousCallsValues()
         {
             using (F f = new F())
