@@ -48,7 +48,7 @@ namespace BackupLibrary
                             //address
                             if (sourceMainVersion == "9")
                             {
-                                targetCmd.Parameters.AddWithValue("@address", Encoding.Default.GetString(reader["ZADDRESS"] as byte[]));
+                                targetCmd.Parameters.AddWithValue("@address", reader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])reader["ZADDRESS"]) : reader["ZADDRESS"]);
                             }
                             else
                             {
@@ -82,7 +82,7 @@ namespace BackupLibrary
                                 {
                                     targetCmd.Parameters.AddWithValue("@flags", 5);
                                 }
-                                if (flag == 0)
+                                else
                                 {
                                     targetCmd.Parameters.AddWithValue("@flags", 4);
                                 }
@@ -257,7 +257,7 @@ namespace BackupLibrary
                                     {
                                         targetCmd.Parameters.AddWithValue("@ZORIGINATED", 1);
                                     }
-                                    if (flag == 4)
+                                    else
                                     {
                                         targetCmd.Parameters.AddWithValue("@ZORIGINATED", 0);
                                     }
@@ -266,6 +266,8 @@ namespace BackupLibrary
                                 {
                                     targetCmd.Parameters.AddWithValue("@ZORIGINATED", reader["flags"]);
                                 }
+                                //ZISO_COUNTRY_CODE
+                                targetCmd.Parameters.AddWithValue("@ZISO_COUNTRY_CODE", sourceIOSVersion.Substring(0, 1) == "6" && Convert.ToString(reader["country_code"]) == "460" ? (object)"cn" : reader["country_code"]);
                                 //ZNAME
                                 targetCmd.Parameters.AddWithValue("@ZNAME", reader["name"]);
                                 //ZREAD
@@ -318,6 +320,10 @@ namespace BackupLibrary
                                 if (targetMainVersion == "9")
                                 {
                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"] as byte[] ?? Encoding.Default.GetBytes(reader["ZADDRESS"].ToString()));
+                                }
+                                else if (sourceMainVersion == "9" && targetMainVersion == "8")
+                                {
+                                    targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])reader["ZADDRESS"]) : reader["ZADDRESS"]);
                                 }
                                 else
                                 {

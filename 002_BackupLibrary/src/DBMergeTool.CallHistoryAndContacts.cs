@@ -123,7 +123,7 @@ namespace BackupLibrary
                                                 targetCmd.Parameters.AddWithValue("@ZNUMBER_AVAILABILITY", sourceReader["ZNUMBER_AVAILABILITY"]);
                                                 targetCmd.Parameters.AddWithValue("@ZORIGINATED", sourceReader["ZORIGINATED"]);
                                                 targetCmd.Parameters.AddWithValue("@ZREAD", sourceReader["ZREAD"]);
-                                                double zDate = sourceReader.GetDouble(9);
+                                                double zDate = sourceReader.IsDBNull(9) ? 0 : sourceReader.GetDouble(9);
                                                 if (zDate > 0)
                                                 {
                                                     targetCmd.Parameters.AddWithValue("@ZDATE", zDate);
@@ -136,6 +136,10 @@ namespace BackupLibrary
                                                 if (sourceFirstVersion == "8" && targetFirstversion == "9")
                                                 {
                                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", System.Text.Encoding.Default.GetBytes(sourceReader["ZADDRESS"].ToString()));
+                                                }
+                                                else if (sourceFirstVersion == "9" && targetFirstversion == "8")
+                                                {
+                                                    targetCmd.Parameters.AddWithValue("@ZADDRESS", sourceReader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])sourceReader["ZADDRESS"]) : sourceReader["ZADDRESS"]);
                                                 }
                                                 else
                                                 {
@@ -163,14 +167,14 @@ namespace BackupLibrary
 
                                                 if (sourceFirstVersion == "9")
                                                 {
-                                                    targetCmd.Parameters.AddWithValue("@address", Encoding.Default.GetString(sourceReader["ZADDRESS"] as byte[]));
+                                                    targetCmd.Parameters.AddWithValue("@address", sourceReader["ZADDRESS"] is byte[] ? (object)Encoding.Default.GetString((byte[])sourceReader["ZADDRESS"]) : sourceReader["ZADDRESS"]);
                                                 }
                                                 else
                                                 {
                                                     targetCmd.Parameters.AddWithValue("@address", sourceReader["ZADDRESS"]);
                                                 }
                                                 //CFAbsoluteTimeGetCurrent()-978307200
-                                                int zDateTime = Convert.ToInt32(sourceReader.GetDouble(9));
+                                                int zDateTime = sourceReader.IsDBNull(9) ? 0 : Convert.ToInt32(sourceReader.GetDouble(9));
                                                 DateTime startdate = new DateTime(2001, 1, 1, 8, 0, 0);
                                                 startdate = startdate.AddSeconds(zDateTime);
                                                 DateTime stopdate = startdate;
@@ -178,14 +182,14 @@ namespace BackupLibrary
                                                 TimeSpan ts = new TimeSpan(stopdate.Ticks - starttime.Ticks);
                                                 targetCmd.Parameters.AddWithValue("@date", (int)ts.TotalSeconds);
                                                 targetCmd.Parameters.AddWithValue("@duration", sourceReader["zduration"]);
-                                                if (targetFirstversion == "6")
+                                                if (targetFirstversion == "6" || targetFirstversion == "5")
                                                 {
                                                     int flags = Convert.ToInt32(sourceReader["zoriginated"]);
                                                     if (flags == 1)
                                                     {
                                                         targetCmd.Parameters.AddWithValue("@flags", 5);
                                                     }
-                                                    if (flags == 0)
+                                                    else
                                                     {
                                                         targetCmd.Parameters.AddWithValue("@flags", 4);
                                                     }
@@ -303,7 +307,7 @@ namespace BackupLibrary
                                                         {
                                                             targetCmd.Parameters.AddWithValue("@ZORIGINATED", 1);
                                                         }
-                                                        if (flags == 4)
+                                                        else
                                                         {
                                                             targetCmd.Parameters.AddWithValue("@ZORIGINATED", 0);
                                                         }
@@ -352,7 +356,7 @@ namespace BackupLibrary
                                                     }
                                                     if (targetFirstversion == "7")
                                                     {
-                                                        targetCmd.Parameters.AddWithValue("@answered", sourceReader["answered"]);
+                                                        targetCmd.Parameters.AddWithValue("@answered", sourceFirstVersion == "6" ? (Convert.ToInt32(sourceReader["flags"]) == 4 && Convert.ToInt32(sourceReader["duration"]) > 0 ? 1 : 0) : sourceReader["answered"]);
                                                     }
                                                 }
                                             }
@@ -401,7 +405,7 @@ namespace BackupLibrary
                                             {
                                                 if (targetFirstversion == "9")
                                                 {
-                                                    targetAddress = System.Text.Encoding.Default.GetString(targetReader["ZADDRESS"] as byte[]);
+                                                    targetAddress = targetReader["ZADDRESS"] is byte[] ? System.Text.Encoding.Default.GetString((byte[])targetReader["ZADDRESS"]) : targetReader["ZADDRESS"].ToString();
                                                 }
                                                 else
                                                 {

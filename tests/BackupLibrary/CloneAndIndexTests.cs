@@ -76,6 +76,92 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CloneOfCallsToAnOldDeviceSkipsACallWithoutAddress()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 2)",
+                    "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZNAME) values(2, 1, 0, 500.0, 3, 'hidden')",
+                    "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 1, 600.0, 4, x'2B31', 'known')");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+                List<string> results = new List<string>();
+                DBCloneTool tool = new DBCloneTool();
+                tool.CloneDataResultEvent += (kind, isSuccess) => results.Add(kind + ":" + isSuccess);
+
+                tool.CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "7.1",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal(new[] { "Calls:True" }, results);
+                Assert.Equal("+1", F.Column(Path.Combine(f.B, F.OldCalls), "call", "address"));
+            }
+        }
+
+        [Fact]
+        public void CloneOfIOS9CallsToAnIOS8DeviceWritesTheAddressAsText()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                }
+                BackupFixture.Exec(Path.Combine(f.A, F.NewCalls), "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 500.0, 3, x'2B31', 'A')");
+
+                new DBCloneTool().CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "9.0", TargetIOSVersion = "8.4",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal("text:+1", F.Scalar(Path.Combine(f.B, F.NewCalls), "select typeof(ZADDRESS) || ':' || ZADDRESS from ZCALLRECORD"));
+            }
+        }
+
+        [Fact]
+        public void CloneOfOldCallsToANewDeviceKeepsTheirCountry()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 5, -1, 'out', 460, 1), ('+200', 200, 5, 4, -1, 'in', 310, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                List<string> results = new List<string>();
+                DBCloneTool tool = new DBCloneTool();
+                tool.CloneDataResultEvent += (kind, isSuccess) => results.Add(kind + ":" + isSuccess);
+
+                tool.CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "6.1", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal(new[] { "Calls:True" }, results);
+                Assert.Equal("cn,310", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZISO_COUNTRY_CODE"));
+            }
+        }
+
+        [Fact]
+        public void CloneOfOldCallsGivesAFaceTimeCallItsOwnDirection()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 5, -1, 'out', 460, 1), ('+200', 200, 5, 16, -1, 'facetime', 460, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+
+                new DBCloneTool().CopyDBWhileCloneData(new CloneBaseModel
+                {
+                    SourceBackupPath = f.A, TargetBackupPath = f.B, SourceIOSVersion = "6.1", TargetIOSVersion = "9.0",
+                    SelectedBackupDBs = new List<BackupDataBaseEnum> { BackupDataBaseEnum.Calls }
+                });
+
+                Assert.Equal("1,0", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZORIGINATED"));
+            }
+        }
+
+        [Fact]
         public void CloneOfMessagesKeepsTheirLinks()
         {
             using (F f = new F())

@@ -176,6 +176,22 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void IOS6CallsAreMergedIntoAnIOS7Device()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, read) values('+100', 100, 5, 4, -1, 'A', 1), ('+200', 200, 0, 4, -1, 'C', 1)");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "7.1", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("A,C", F.Column(Path.Combine(f.B, F.OldCalls), "call", "name"));
+                Assert.Equal("1,0", F.Column(Path.Combine(f.B, F.OldCalls), "call", "answered"));
+            }
+        }
+
+        [Fact]
         public void OldCallThatCannotBeReadIsNotInsertedWithThePreviousCallsValues()
         {
             using (F f = new F())
@@ -207,6 +223,86 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void OldFaceTimeCallDoesNotTakeThePreviousCallsDirection()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, country_code, read) values('+100', 100, 5, 5, -1, 'out', 460, 1), ('+200', 200, 5, 16, -1, 'facetime', 460, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "6.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("1,0", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZORIGINATED"));
+            }
+        }
+
+        [Fact]
+        public void OldCallIsMergedBesideATargetCallWithoutAddress()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.OldCalls, "insert into call(address, date, duration, flags, id, name, read, answered) values('+100', 100, 5, 1, -1, 'A', 1, 1)");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZNAME) values(2, 1, 500.0, 3, 'hidden')");
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "7.1", "9.0", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("hidden,A", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
+            }
+        }
+
+        [Fact]
+        public void NewCallWithoutAddressIsMergedIntoAnOldDevice()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZNAME) values(2, 1, 0, 500.0, 3, 'hidden')");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "7.1", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("hidden", F.Column(Path.Combine(f.B, F.OldCalls), "call", "name"));
+            }
+        }
+
+        [Fact]
+        public void NewCallsAreMergedIntoAnIOS5DeviceWithTheirDirection()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 2)",
+                    "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZNAME) values(2, 1, 1, 500.0, 3, x'2B313030', 'out'), (2, 1, 0, 600.0, 4, x'2B323030', 'in')");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "5.1", BackupDataBaseEnum.CallHistory));
+
+                string db = Path.Combine(f.B, F.OldCalls);
+                Assert.Equal("out,in", F.Column(db, "call", "name"));
+                Assert.Equal("5,4", F.Column(db, "call", "flags"));
+            }
+        }
+
+        [Fact]
+        public void IOS9CallAddressIsMergedAsTextIntoAnIOS8Device()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                }
+                F.Exec(Path.Combine(f.A, F.NewCalls), "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZDATE, ZDURATION, ZADDRESS, ZNAME, ZUNIQUE_ID) values(2, 1, 500.0, 3, x'2B313030', 'A', 'u')");
+
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "8.4", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("text:+100", F.Scalar(Path.Combine(f.B, F.NewCalls), "select typeof(ZADDRESS) || ':' || ZADDRESS from ZCALLRECORD"));
+            }
+        }
+
+        [Fact]
         public void NewCallHistory()
         {
             using (F f = new F())
@@ -220,6 +316,24 @@ namespace Tests.BackupLibrary
                 Assert.True(Merge(f, BackupDataBaseEnum.CallHistory));
 
                 Assert.Equal("B,A", F.Column(Path.Combine(f.B, F.NewCalls), "ZCALLRECORD", "ZNAME"));
+            }
+        }
+
+        [Fact]
+        public void NewCallWithoutDateIsMerged()
+        {
+            using (F f = new F())
+            {
+                f.Create(f.A, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 1)", "insert into ZCALLRECORD(Z_ENT, Z_OPT, ZORIGINATED, ZDURATION, ZADDRESS, ZNAME, ZUNIQUE_ID) values(2, 1, 0, 3, x'2B313030', 'no date', 'u')");
+                f.Create(f.B, F.NewCalls, "insert into Z_PRIMARYKEY values(2, 'CallRecord', 0, 0)");
+                f.Create(f.B, F.OldCalls);
+                f.Create(f.B, F.AddressBook);
+
+                Assert.True(Merge(f, BackupDataBaseEnum.CallHistory));
+                Assert.True(DBMergeTool.MergeDBRecords(new List<int>(), f.A, f.B, "9.0", "7.1", BackupDataBaseEnum.CallHistory));
+
+                Assert.Equal("no date", F.Scalar(Path.Combine(f.B, F.NewCalls), "select ZNAME from ZCALLRECORD where ZDATE is null"));
+                Assert.Equal("no date", F.Column(Path.Combine(f.B, F.OldCalls), "call", "name"));
             }
         }
 
