@@ -31,9 +31,8 @@ namespace BackupLibrary
         /// <returns>Inserted records.</returns>
         private static Dictionary<int, int> InsertBookmarkRecord(int item, SQLiteCommand sourceCmd, SQLiteCommand targetCmd, string minIOSVersion)
         {
-            // Id that the target assigned to the row just copied, found through its external_uuid.
-            // It is declared outside the loops, so a row whose lookup yields nothing keeps the
-            // value from the previous row.
+            // Id that the target assigned to the row just copied, read back as the last rowid
+            // inserted on the target connection.
             int targetId = -1;
             // Result map from each new target id to the parent id the row had in the source. The
             // source parent is stored, not any remapped parent.
@@ -47,7 +46,7 @@ namespace BackupLibrary
             string getAllBookMarksSQL5 = "SELECT id, special_id, parent, type, title, url, num_children, editable, deletable, hidden, hidden_ancestor_count, order_index, external_uuid, read, last_modified, server_id, sync_key, sync_data, added, deleted, extra_attributes, fetched_icon, icon, dav_generation FROM bookmarks where id=@id";
 
             // Insert texts matching the three column layouts. The id column is omitted, so the
-            // target database assigns the new id, which is read back later through external_uuid.
+            // target database assigns the new id, which is read back after each insert.
             string commandString = @"insert into bookmarks( special_id, parent, type, title, url, num_children, editable, deletable, hidden, hidden_ancestor_count, order_index, external_uuid, read, last_modified, server_id, sync_key, sync_data, added, deleted, extra_attributes, local_attributes, fetched_icon, icon, dav_generation, locally_added, archive_status, syncable, web_filter_status )
                                         values( @special_id, @parent, @type, @title, @url, @num_children, @editable, @deletable, @hidden, 
                                         @hidden_ancestor_count, @order_index, @external_uuid, @read, @last_modified, @server_id, @sync_key, 
@@ -408,14 +407,10 @@ namespace BackupLibrary
                             // among the inserted columns.
                             targetCmd.ExecuteNonQuery();
 
-                            // Looks up the new row by its external_uuid. If several rows share
-                            // that uuid, ExecuteScalar returns the id of the first row the query
-                            // yields.
-                            targetCmd.CommandText = "select id from bookmarks where external_uuid=@external_uuid";
-                            targetCmd.Parameters.AddWithValue("@external_uuid", readeri["external_uuid"]);
+                            // Reads back the id of the row just inserted, whatever its
+                            // external_uuid holds.
+                            targetCmd.CommandText = "select last_insert_rowid()";
                             object newExternalIdResult = targetCmd.ExecuteScalar();
-                            // ExecuteScalar returns null rather than DBNull when no row matches.
-                            // null passes this test, and Convert.ToInt32(null) yields 0.
                             if (newExternalIdResult != DBNull.Value)
                             {
                                 targetId = Convert.ToInt32(newExternalIdResult);
@@ -431,8 +426,7 @@ namespace BackupLibrary
                                 }
                             }
 
-                            // Keeps the first source parent for each new id. A repeated targetId,
-                            // for example from a failed lookup, adds nothing further.
+                            // Keeps the first source parent for each new id.
                             if (!returnResult.ContainsKey(targetId))
                             {
                                 returnResult.Add(targetId, Convert.ToInt32(readeri["parent"]));
@@ -524,8 +518,7 @@ namespace BackupLibrary
                             }
                             targetCmd.ExecuteNonQuery();
 
-                            targetCmd.CommandText = "select id from bookmarks where external_uuid=@external_uuid";
-                            targetCmd.Parameters.AddWithValue("@external_uuid", reader["external_uuid"]);
+                            targetCmd.CommandText = "select last_insert_rowid()";
                             object newExternalIdResult = targetCmd.ExecuteScalar();
                             if (newExternalIdResult != DBNull.Value)
                             {

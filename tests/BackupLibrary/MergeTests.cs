@@ -390,6 +390,26 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void BookmarkFolderWithoutAUuidKeepsItsChildren()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "a" : "b";
+                    f.Create(backup, F.Bookmarks, "insert into generations values(1, 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children) values(0, 0, null, 1, 'Root', 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(1, 1, 0, 1, '" + (name == "a" ? "BookmarksMenu" : "BookmarksBar") + "', 1, " + (name == "a" ? "null" : "'fb'") + ")",
+                        "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(2, 0, 1, 0, 'site " + name + "', 'http://" + name + ".example/', 'u" + name + "')");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Bookmarks));
+
+                Assert.Equal("BookmarksMenu", F.Scalar(Path.Combine(f.B, F.Bookmarks), "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site a'"));
+            }
+        }
+
+        [Fact]
         public void MissingSourceDatabaseFailsOnlyItsOwnKind()
         {
             using (F f = new F())
