@@ -279,13 +279,12 @@ namespace BackupLibrary
             sourceCmd.Parameters.AddWithValue("@owner_id", item);
             using (var reader = sourceCmd.ExecuteReader())
             {
-                // Only the first matching row is read, so at most one exception date is copied per
-                // item.
-                if (reader.Read())
+                // Every exception date of the item is copied.
+                while (reader.Read())
                 {
                     targetCmd.CommandText = @"insert into ExceptionDate (owner_id,date, sync_order)values(@owner_id,@date, @sync_order)";
                     targetCmd.Parameters.AddWithValue("@owner_id", newItemID);
-                    // GetDouble requires a numeric date. A value of 0 or less ends the method with
+                    // GetDouble requires a numeric date. A value of 0 or less skips the row with
                     // no insert: a date of 0.0 is skipped, while 450000000.0 is written.
                     var date = reader.GetDouble(0);
                     if (date > 0)
@@ -293,7 +292,7 @@ namespace BackupLibrary
                         targetCmd.Parameters.AddWithValue("@date", date);
                         targetCmd.Parameters.AddWithValue("@sync_order", reader["sync_order"]);
                     }
-                    else return;
+                    else continue;
 
                     // The insert is reached only with a positive date, after both remaining
                     // parameters have been bound.
@@ -433,8 +432,8 @@ namespace BackupLibrary
                             // completed and count keep their source values.
                             targetCmd.Parameters.AddWithValue("@task_id", newItemID);
                             targetCmd.Parameters.AddWithValue("@count", reader["count"]);
-                            // Every matching source row is inserted, unlike the exception date and
-                            // alarm steps, which take only the first.
+                            // Every matching source row is inserted, unlike the alarm step, which
+                            // takes only the first.
                             targetCmd.ExecuteNonQuery();
                         }
                     }

@@ -274,6 +274,26 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CalendarEventKeepsAllItsExceptionDates()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Calendar, "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', 0, 4, 'cal')");
+                }
+                F.Exec(Path.Combine(f.A, F.Calendar),
+                    "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('weekly', 10.0, 20.0, 1, 'ev', 2)",
+                    "insert into ExceptionDate(owner_id, date, sync_order) values(1, 100.0, 0), (1, 200.0, 1), (1, 300.0, 2)");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+
+                Assert.Equal("100.0,200.0,300.0", F.Column(Path.Combine(f.B, F.Calendar), "ExceptionDate", "date"));
+            }
+        }
+
+        [Fact]
         public void CalendarMergeWithoutAKeyListChangesNothing()
         {
             using (F f = new F())
