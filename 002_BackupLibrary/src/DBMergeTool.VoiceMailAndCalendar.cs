@@ -432,8 +432,7 @@ namespace BackupLibrary
                             // completed and count keep their source values.
                             targetCmd.Parameters.AddWithValue("@task_id", newItemID);
                             targetCmd.Parameters.AddWithValue("@count", reader["count"]);
-                            // Every matching source row is inserted, unlike the alarm step, which
-                            // takes only the first.
+                            // Every matching source row is inserted.
                             targetCmd.ExecuteNonQuery();
                         }
                     }
@@ -584,8 +583,8 @@ namespace BackupLibrary
             }
             using (var reader = sourceCmd.ExecuteReader())
             {
-                // Only the first matching alarm is read, so at most one alarm is copied per item.
-                if (reader.Read())
+                // Every alarm of the item is copied.
+                while (reader.Read())
                 {
                     // The insert text is chosen from minIosVersion "5" first and then from the
                     // first character of tIOSVersion, so the written layout can differ from the

@@ -294,6 +294,26 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CalendarEventKeepsAllItsAlarms()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Calendar, "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', 0, 4, 'cal')");
+                }
+                F.Exec(Path.Combine(f.A, F.Calendar),
+                    "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('event', 10.0, 20.0, 1, 'ev', 2)",
+                    "insert into Alarm(trigger_interval, calendaritem_owner_id, UUID) values(-600, 1, 'al1'), (-60, 1, 'al2')");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+
+                Assert.Equal("al1,al2", F.Column(Path.Combine(f.B, F.Calendar), "Alarm", "UUID"));
+            }
+        }
+
+        [Fact]
         public void CalendarMergeWithoutAKeyListChangesNothing()
         {
             using (F f = new F())
