@@ -388,6 +388,46 @@ namespace Tests.BackupLibrary
         }
 
         [Fact]
+        public void CalendarEventKeepsAllItsExceptionDates()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Calendar, "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', 0, 4, 'cal')");
+                }
+                F.Exec(Path.Combine(f.A, F.Calendar),
+                    "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('weekly', 10.0, 20.0, 1, 'ev', 2)",
+                    "insert into ExceptionDate(owner_id, date, sync_order) values(1, 100.0, 0), (1, 200.0, 1), (1, 300.0, 2)");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+
+                Assert.Equal("100.0,200.0,300.0", F.Column(Path.Combine(f.B, F.Calendar), "ExceptionDate", "date"));
+            }
+        }
+
+        [Fact]
+        public void CalendarEventKeepsAllItsAlarms()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    f.Create(backup, F.Calendar, "insert into Store(name, type) values('Default', 0)",
+                        "insert into Calendar(store_id, title, flags, supported_entity_types, UUID) values(1, 'Home', 0, 4, 'cal')");
+                }
+                F.Exec(Path.Combine(f.A, F.Calendar),
+                    "insert into CalendarItem(summary, start_date, end_date, calendar_id, UUID, entity_type) values('event', 10.0, 20.0, 1, 'ev', 2)",
+                    "insert into Alarm(trigger_interval, calendaritem_owner_id, UUID) values(-600, 1, 'al1'), (-60, 1, 'al2')");
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Calendar));
+
+                Assert.Equal("al1,al2", F.Column(Path.Combine(f.B, F.Calendar), "Alarm", "UUID"));
+            }
+        }
+
+        [Fact]
         public void CalendarMergeWithoutAKeyListChangesNothing()
         {
             using (F f = new F())
@@ -494,6 +534,26 @@ namespace Tests.BackupLibrary
                     f.Create(backup, F.Bookmarks, "insert into generations values(1, 1)",
                         "insert into bookmarks(id, special_id, parent, type, title, num_children) values(0, 0, null, 1, 'Root', 1)",
                         "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(1, 1, 0, 1, '" + (name == "a" ? "BookmarksMenu" : "BookmarksBar") + "', 1, 'f" + name + "')",
+                        "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(2, 0, 1, 0, 'site " + name + "', 'http://" + name + ".example/', 'u" + name + "')");
+                }
+
+                Assert.True(Merge(f, BackupDataBaseEnum.Bookmarks));
+
+                Assert.Equal("BookmarksMenu", F.Scalar(Path.Combine(f.B, F.Bookmarks), "select f.title from bookmarks s join bookmarks f on f.id=s.parent where s.title='site a'"));
+            }
+        }
+
+        [Fact]
+        public void BookmarkFolderWithoutAUuidKeepsItsChildren()
+        {
+            using (F f = new F())
+            {
+                foreach (string backup in new[] { f.A, f.B })
+                {
+                    string name = backup == f.A ? "a" : "b";
+                    f.Create(backup, F.Bookmarks, "insert into generations values(1, 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children) values(0, 0, null, 1, 'Root', 1)",
+                        "insert into bookmarks(id, special_id, parent, type, title, num_children, external_uuid) values(1, 1, 0, 1, '" + (name == "a" ? "BookmarksMenu" : "BookmarksBar") + "', 1, " + (name == "a" ? "null" : "'fb'") + ")",
                         "insert into bookmarks(id, special_id, parent, type, title, url, external_uuid) values(2, 0, 1, 0, 'site " + name + "', 'http://" + name + ".example/', 'u" + name + "')");
                 }
 
