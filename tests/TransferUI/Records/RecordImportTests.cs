@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using CalrivioPodLib.Parsers.Information;
+using TransferUI.Transfer;
 using TransferUI.Utilities;
 using TransferUI.Utilities.Bookmark;
 using Xunit;
@@ -13,7 +15,8 @@ namespace Tests.TransferUI.Records
 {
     /// <summary>
     /// The contact import (ContactViewModel) reads back the files the contact export writes, and the
-    /// bookmark import (ImportBookmarkVM) reads the desktop browser's bookmark file.
+    /// bookmark import (ImportBookmarkVM) reads the desktop browser's bookmark file; the note text export
+    /// (GenerateTextFile) writes the note's own text.
     /// </summary>
     public class RecordImportTests : IDisposable
     {
@@ -128,6 +131,20 @@ namespace Tests.TransferUI.Records
             Assert.Equal("folder", bar.children[1].type);
             Assert.Equal("http://news.example.com/", bar.children[1].children[0].url);
             Assert.Throws<SerializationException>(() => JsonSerializer.Parse<List<ChromeRootBookmark>>("[{\"roots\":"));
+        }
+
+        [Fact]
+        public void NoteTextExportWritesTheNoteText()
+        {
+            // GenerateTextFile.GetSingelNoteInfo puts each note's content through CovertNoteContent. A note of the
+            // device keeps the form NoteViewModel.ModifySaveContent gives it; a note of a backup is already plain text
+            // (BackupNoteViewModel.ModifyNoteContent). GenerateTextFile's constructor takes SingleTransfer, which
+            // does not load without WPF, and the conversion uses no field.
+            object generator = FormatterServices.GetUninitializedObject(typeof(GenerateTextFile));
+            MethodInfo convert = typeof(GenerateTextFile).GetMethod("CovertNoteContent", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal("Shopping list\r\nmilk and eggs\r\n", convert.Invoke(generator, new object[] { "Shopping list<div>milk&nbsp;and eggs</div><div><br></div>" }));
+            Assert.Equal("Shopping list\r\nmilk and eggs", convert.Invoke(generator, new object[] { "Shopping list\r\nmilk and eggs" }));
         }
     }
 }
