@@ -306,6 +306,7 @@ namespace TransferUI.Transfer
                     {
                         foreach (var attItem in attachmentList)
                         {
+                            isConverted = true;
                             try
                             {
                                 if (_msgVM != null)
@@ -352,6 +353,7 @@ namespace TransferUI.Transfer
                 }
                 else
                 {
+                    isConverted = true;
                     try
                     {
                         if (_msgVM != null)
