@@ -331,13 +331,13 @@ namespace TransferUI.Transfer
 
                                 // IsRead true puts the image on the left and false on the right.
                                 // The same flag tells AddImageToPdfDocument which bubble to
-                                // capture.
-                                if (pItem.IsRead)
+                                // capture. A null image, already logged there, is not added.
+                                if (msgImg != null && pItem.IsRead)
                                 {
                                     msgImg.Alignment = Element.ALIGN_LEFT;
                                     iTextDocument.Add(msgImg);
                                 }
-                                else
+                                else if (msgImg != null)
                                 {
                                     msgImg.Alignment = Element.ALIGN_RIGHT;
                                     iTextDocument.Add(msgImg);
@@ -372,12 +372,12 @@ namespace TransferUI.Transfer
                         Thread.Sleep(100);
                         var msgImg = AddImageToPdfDocument(pItem);
 
-                        if (pItem.IsRead)
+                        if (msgImg != null && pItem.IsRead)
                         {
                             msgImg.Alignment = Element.ALIGN_LEFT;
                             iTextDocument.Add(msgImg);
                         }
-                        else
+                        else if (msgImg != null)
                         {
                             msgImg.Alignment = Element.ALIGN_RIGHT;
                             iTextDocument.Add(msgImg);
