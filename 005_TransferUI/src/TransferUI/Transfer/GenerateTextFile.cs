@@ -557,7 +557,7 @@ namespace TransferUI.Transfer
             string tempTargetPath = Path.Combine(attachmentPath, fileName);
             if (File.Exists(tempTargetPath))
             {
-                tempTargetPath = Path.Combine(attachmentPath, System.DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + fileName);
+                tempTargetPath = singleT.GetGenarateFilePath(attachmentPath, System.DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + fileName);
             }
             if (File.Exists(filePath))
             {
