@@ -241,7 +241,7 @@ namespace TransferUI.Utilities
                             }
                      
                         }
-                        catch (System.IO.IOException ioExp)
+                        catch (Exception ioExp)
                         {
                             ToolsHelper.SysLog.LogMessager.WriteInfo("read device photo error" + ioExp.ToString());
                         }
@@ -274,7 +274,7 @@ namespace TransferUI.Utilities
                             }
                         }
                     }
-                    catch (System.IO.IOException ioExp)
+                    catch (Exception ioExp)
                     {
                         ToolsHelper.SysLog.LogMessager.WriteInfo("get device file fail" + ioExp.ToString());
                     }
