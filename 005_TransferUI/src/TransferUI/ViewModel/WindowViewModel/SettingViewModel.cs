@@ -129,7 +129,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             NoteFormat = setting.NoteFormat;
             SafariHistoryFormat = setting.SafariHistoryFormat;
             BookmarkFormat = setting.BookmarkFormat;
-            IsOpenOutputFolder = true;
+            IsOpenOutputFolder = setting.IsOpenOutputFolder;
         }
 
 
