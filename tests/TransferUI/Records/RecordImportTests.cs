@@ -136,15 +136,18 @@ namespace Tests.TransferUI.Records
         [Fact]
         public void NoteTextExportWritesTheNoteText()
         {
-            // GenerateTextFile.GetSingelNoteInfo puts each note's content through CovertNoteContent. A note of the
+            // GenerateTextFile and GenerateCsvFile put each note's content through CovertNoteContent. A note of the
             // device keeps the form NoteViewModel.ModifySaveContent gives it; a note of a backup is already plain text
-            // (BackupNoteViewModel.ModifyNoteContent). GenerateTextFile's constructor takes SingleTransfer, which
-            // does not load without WPF, and the conversion uses no field.
-            object generator = FormatterServices.GetUninitializedObject(typeof(GenerateTextFile));
-            MethodInfo convert = typeof(GenerateTextFile).GetMethod("CovertNoteContent", BindingFlags.NonPublic | BindingFlags.Instance);
+            // (BackupNoteViewModel.ModifyNoteContent). Their constructors take WPF types, which do not load here,
+            // and the conversion uses no field.
+            foreach (Type type in new[] { typeof(GenerateTextFile), typeof(GenerateCsvFile) })
+            {
+                object generator = FormatterServices.GetUninitializedObject(type);
+                MethodInfo convert = type.GetMethod("CovertNoteContent", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            Assert.Equal("Shopping list\r\nmilk and eggs\r\n", convert.Invoke(generator, new object[] { "Shopping list<div>milk&nbsp;and eggs</div><div><br></div>" }));
-            Assert.Equal("Shopping list\r\nmilk and eggs", convert.Invoke(generator, new object[] { "Shopping list\r\nmilk and eggs" }));
+                Assert.Equal("Shopping list\r\nmilk and eggs\r\n", convert.Invoke(generator, new object[] { "Shopping list<div>milk&nbsp;and eggs</div><div><br></div>" }));
+                Assert.Equal("Shopping list\r\nmilk and eggs", convert.Invoke(generator, new object[] { "Shopping list\r\nmilk and eggs" }));
+            }
         }
     }
 }

@@ -210,14 +210,10 @@ namespace TransferUI.Transfer
         {
             if (!string.IsNullOrEmpty(str))
             {
-                str = str.Replace("\r\n", "</div><div>");
-                if (str.Contains("</div><div>"))
-                {
-                    str = str.Insert(str.Count(), "</div>");
-                    str = str.Remove(str.IndexOf("</div>"), 6);
-                    str = str.Replace("<div></div>", "<div><br></div>");
-                }
-                str = str.Replace(" ", "&nbsp;");
+                str = str.Replace("<div>", "\r\n");
+                str = str.Replace("</div>", "");
+                str = str.Replace("<br>", "");
+                str = str.Replace("&nbsp;", " ");
                 return str;
             }
             else
