@@ -1251,7 +1251,7 @@ namespace TransferUI.Transfer
                 picLocalPath = Path.Combine(fileChildPath, erroName);
                 if (File.Exists(picLocalPath))
                 {
-                    picLocalPath = Path.Combine(fileChildPath, DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + erroName);
+                    picLocalPath = singleT.GetGenarateFilePath(fileChildPath, DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + erroName);
                 }
 
                 File.Copy(picSourcePath, picLocalPath);
